@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace FiberizerWeb.AbstractUi.Markers
+{
+    public class PositionChangedEventArgs : RoutedEventArgs
+    {
+        public double NewValue { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FiberizerWeb.AbstractUi.Document
+{
+    public interface IHaveName
+    {
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace FiberizerWeb.AbstractUi.Markers
+{
+    public enum MarkerStretch
+    {
+        None,
+        Vertically,
+        Horizontally,
+        FillLeft,
+        FillRight
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fiberizer.Common
+{
+    public interface IBuildDatetimeGetter
+    {
+        DateTime Get();
+    }
+}

@@ -1,0 +1,4 @@
+namespace FiberizerWeb.Site.DataAccessLayer.Entities
+{
+    public enum RelationEnum { Embedded, Related, }
+}

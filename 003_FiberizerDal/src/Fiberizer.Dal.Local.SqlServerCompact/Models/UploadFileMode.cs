@@ -1,0 +1,9 @@
+namespace Fiberizer.Dal.Models
+{
+	public enum UploadFileMode
+	{
+		Regular,
+		Replace,
+		Rename
+	}
+}

@@ -1,0 +1,9 @@
+using FiberizerShared;
+
+namespace Fiberizer.Dal.Models
+{
+    public class UploadReportTemplateSettings
+    {
+        public UploadFileMode Mode;
+    }
+}

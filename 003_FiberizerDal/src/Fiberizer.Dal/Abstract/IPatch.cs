@@ -1,0 +1,7 @@
+namespace Fiberizer.Dal
+{
+	public interface IPatch
+	{
+		bool NothingToUpdate { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fiberizer.Dal
+{
+	public class BadRequestException : Exception
+	{
+		public BadRequestException(string message) : base(message) { }
+	}
+}

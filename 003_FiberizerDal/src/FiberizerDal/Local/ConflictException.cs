@@ -1,0 +1,9 @@
+using System;
+
+namespace Fiberizer.Dal
+{
+	public class ConflictException : Exception
+	{
+		public ConflictException(string message) : base(message) { }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fiberizer.Dal
+{
+	public class ForbiddenException : Exception
+	{
+		public ForbiddenException(string message) : base(message) { }
+	}
+}

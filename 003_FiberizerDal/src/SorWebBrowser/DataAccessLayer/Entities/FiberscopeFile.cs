@@ -1,0 +1,16 @@
+using Fiberizer.Dal;
+
+namespace FiberizerWeb.Site.DataAccessLayer.Entities
+{
+    [PlatformAwareTable("file.Files")]
+    [System.Data.Services.Common.DataServiceKey("Id")]
+    public class FiberscopeFile : File
+    {
+        public int? MpoIndex { get; set; }
+
+        public override void Accept(IFileVisitor v)
+        {
+            v.Visit(this);
+        }
+    }
+}

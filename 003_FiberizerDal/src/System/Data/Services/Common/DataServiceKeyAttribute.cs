@@ -1,0 +1,10 @@
+using System;
+
+namespace System.Data.Services.Common {
+    internal class DataServiceKeyAttribute : Attribute
+    {
+        public DataServiceKeyAttribute(string name)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace FiberizerApi.Shared.Models
+{
+    public enum ApiAnalyzeThesholdMode
+    {
+        FromSor,
+        AutoMinimal,
+        Custom,
+    }
+}

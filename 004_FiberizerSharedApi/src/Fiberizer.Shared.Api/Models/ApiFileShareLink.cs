@@ -1,0 +1,7 @@
+namespace FiberizerApi.Shared.Models
+{
+    public class ApiFileShareLink : ApiShareLink
+    {
+        public ApiFile Entity { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FiberizerApi.Shared.Models
+{
+    public class ApiStatistic
+    {
+        public string EventName { get; set; }
+    }
+}

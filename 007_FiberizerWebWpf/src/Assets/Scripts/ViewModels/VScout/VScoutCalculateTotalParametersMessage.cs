@@ -1,0 +1,9 @@
+namespace FiberizerWeb.ViewModels.VScout
+{
+    public class VScoutCalculateTotalParametersMessage
+    {
+        public VScoutCalculateTotalParametersMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FiberizerWeb.DocumentManagement.Documents
+{
+    public interface IFlexProp
+    {
+        string Description { get; }
+    }
+}

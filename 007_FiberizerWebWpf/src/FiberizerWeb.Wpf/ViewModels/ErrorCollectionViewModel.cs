@@ -1,0 +1,10 @@
+namespace FiberizerWeb.ViewModels
+{
+    public class ErrorCollectionViewModel : CollectionViewModel
+    {
+        public ErrorCollectionViewModel()
+        {
+            DisableSelection = true;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FiberizerWeb.ViewModels
+{
+    public class RelatedFileViewModel
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace FiberizerWeb.ViewModels.VScout
+{
+    public class VScoutIsDirtyMessage
+    {
+    }
+}

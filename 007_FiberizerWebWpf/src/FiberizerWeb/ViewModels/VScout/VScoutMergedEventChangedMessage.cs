@@ -1,0 +1,7 @@
+namespace FiberizerWeb.ViewModels.VScout
+{
+    public class VScoutMergedEventChangedMessage
+    {
+        public VScoutConnectorViewModel VScoutConnectorViewModel { get; set; }
+    }
+}

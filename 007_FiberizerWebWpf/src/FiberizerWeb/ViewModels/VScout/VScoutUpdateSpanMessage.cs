@@ -1,0 +1,15 @@
+namespace FiberizerWeb.ViewModels.VScout
+{
+    public class VScoutUpdateSpanMessage
+    {
+        public UpdateSpanStatus Status { get; set; }
+
+        public enum UpdateSpanStatus
+        {
+            BeginIndex,
+            BeginIncludesEventLoss,
+            EndIndex,
+            EndIncludesEventLoss
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace FiberizerWeb.ViewModels.Dialogs
+{
+    public class CreateCompareManyViewModel : NameActionDialogViewModel
+    {
+        public CreateCompareManyViewModel()
+        {
+        }
+    }
+}

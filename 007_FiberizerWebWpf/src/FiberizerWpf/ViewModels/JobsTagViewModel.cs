@@ -1,0 +1,21 @@
+using System.Diagnostics;
+using System.Net.Http;
+using Caliburn.Micro;
+using ExtensionMethods;
+using FiberizerApi.Shared.Models;
+using FiberizerShared;
+using FiberizerWeb.ViewModels.Files;
+using FiberizerWeb.ViewModels.Tags;
+using FiberizerWeb.ViewModels.UIOps;
+
+namespace FiberizerWeb.ViewModels
+{
+    [DebuggerDisplay("Name = {Name}, Id = {Id}")]
+    public class JobsTagViewModel : TagViewModel
+    {
+        public JobsTagViewModel(ApiCollection apiCollection)
+            :base(apiCollection)
+        {
+        }        
+    }
+}

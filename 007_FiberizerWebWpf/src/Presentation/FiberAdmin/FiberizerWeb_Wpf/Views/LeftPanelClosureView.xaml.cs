@@ -1,0 +1,10 @@
+namespace FiberizerWeb.Views
+{
+    public partial class LeftPanelClosureView : System.Windows.Controls.UserControl
+    {
+        public LeftPanelClosureView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FiberizerWeb.Views
+{
+    public partial class LeftPanelFilterView : System.Windows.Controls.UserControl
+    {
+        public LeftPanelFilterView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

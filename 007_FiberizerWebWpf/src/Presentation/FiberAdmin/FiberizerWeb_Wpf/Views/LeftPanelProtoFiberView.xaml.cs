@@ -1,0 +1,10 @@
+namespace FiberizerWeb.Views
+{
+    public partial class LeftPanelProtoFiberView : System.Windows.Controls.UserControl
+    {
+        public LeftPanelProtoFiberView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

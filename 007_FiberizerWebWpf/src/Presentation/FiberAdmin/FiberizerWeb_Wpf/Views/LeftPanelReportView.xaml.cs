@@ -1,0 +1,10 @@
+namespace FiberizerWeb.Views
+{
+    public partial class LeftPanelReportView : System.Windows.Controls.UserControl
+    {
+        public LeftPanelReportView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

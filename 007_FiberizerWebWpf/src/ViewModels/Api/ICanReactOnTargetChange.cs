@@ -1,0 +1,7 @@
+namespace FiberizerWeb.Abstract
+{
+  public interface ICanReactOnTargetChange
+  {
+    bool CanReactOnTargetChange { get; set; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace FiberizerWeb.Abstract
+{
+  using System.Threading.Tasks;
+
+  public interface IRemoveObsoleteCableRoutesTask
+  {
+    Task RunAsync();
+  }
+}

@@ -1,0 +1,13 @@
+namespace FiberizerWeb.ViewModels.Dialogs
+{
+    public class GenerateBidirViewModel : NameActionDialogViewModel
+    {
+        public bool IsPreviewRequested { get; set; }
+
+        public void Preview()
+        {
+            IsPreviewRequested = true;
+            ForceOk();
+        }
+    }
+}

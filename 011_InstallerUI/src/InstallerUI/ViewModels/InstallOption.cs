@@ -1,0 +1,11 @@
+namespace InstallerUI.ViewModels
+{
+    public enum InstallOption
+    {
+        Remove,
+        Install,
+        Update,
+        Downgrade,
+        Skip
+    }
+}

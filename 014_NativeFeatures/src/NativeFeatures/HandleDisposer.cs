@@ -1,0 +1,22 @@
+using System;
+
+namespace NativeFeatures
+{
+    public class HandleDisposer : IDisposable
+    {
+        public IntPtr Handle { get; }
+
+        public void Dispose()
+        {
+            if (Handle != IntPtr.Zero)
+            {
+                Native.FreeLinkMap(Handle);
+            }
+        }
+
+        public HandleDisposer(IntPtr handle)
+        {
+            Handle = handle;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Brasazo.SharedCommons.Lists
+{
+    public enum BeginningState
+    {
+        AlreadySynchronized,
+        ProbablySynchronized,
+        AtLeastInTheSameOrder,
+        DefinetelyNotSynchronized,
+        Unknown
+    }
+}

@@ -1,0 +1,8 @@
+namespace Brasazo.SharedCommons
+{
+    public interface IClickController
+    {
+        void Click();
+        void DoubleClick();
+    }
+}

@@ -1,0 +1,32 @@
+using AutoMapper;
+using Brasazo.SorExaminer.DomainModel.Sor;
+using Brasazo.SorExaminer.OtdrDataFormat.Structures;
+using System;
+
+namespace Brasazo.SorExaminer
+{
+    public class PartialOtdrToSorMappingProfile : Profile
+    {
+        private static void ReadSpan(IitParametersBlock i, Span span)
+        {
+            span.BeginIncludesEventLoss = i.SpanBeginIncludesEventLoss;
+            span.EndIncludesEventLoss = i.SpanEndIncludesEventLoss;
+
+            bool beginIsDefined = i.SpanBegin.SpanDefinitionMethod == OtdrDataFormat.IitSpanDefinitionMethod.PointMeasurementIndexes;
+            bool endIsDefined = i.SpanEnd.SpanDefinitionMethod == OtdrDataFormat.IitSpanDefinitionMethod.PointMeasurementIndexes
+                || i.SpanEnd.SpanDefinitionMethod == OtdrDataFormat.IitSpanDefinitionMethod.DataPointsOrPointIndexes;
+
+            if (beginIsDefined && endIsDefined)
+            {
+                span.BeginIndex = i.SpanBegin.Value;
+                span.EndIndex = i.SpanEnd.SpanDefinitionMethod == OtdrDataFormat.IitSpanDefinitionMethod.PointMeasurementIndexes ? i.SpanEnd.Value : span.ReverseEvent(i.SpanEnd.Value);
+                if (!span.IsValid)
+                    span.SetSpanDefaults();
+                else
+                    span.SetBeginIndexWithOffset(i.SpanBegin.Value);
+            }
+            else
+                span.SetSpanDefaults();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TraceGen
+{
+    public interface INoiseGenerator
+    {
+        double NoiseStandardDeviation { get; set; }
+        double GetNoise();
+    }
+}

@@ -1,0 +1,12 @@
+namespace TraceGen
+{
+    public class ZeroPhotodiode : IPhotodiode
+    {
+        public double SaturationPower { get; set; }
+
+        public double GetElectricalPower(double opticalPower)
+        {
+            return opticalPower;
+        }
+    }
+}
