@@ -177,6 +177,7 @@ namespace SchemeEditorShared.Conversion
 			Mapper.BasedOn<SchemeEditorShared.V2.SchemeElement, SchemeEditorShared.V1.SchemeElement>()
 				.CreateMap<SchemeEditorShared.V2.Otdr, SchemeEditorShared.V1.Otdr>((src, dest, ctx) =>
 				{
+					dest.OtdrWavelengths = new System.Collections.Generic.List<SchemeEditorShared.V1.OtdrWavelength>();
 				}
 			);
 		}

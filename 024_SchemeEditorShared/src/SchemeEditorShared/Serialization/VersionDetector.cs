@@ -25,7 +25,11 @@ namespace SchemeEditorShared.Serialization
             if (xmlString.Length < 2)
                 throw new ArgumentException("XML string is too short to detect it's version");
             if (xmlString[1] == '?')
-                return true;
+            {
+                // After the XML declaration: V2 roots carry the V2 namespace, V1 roots (XmlSerializer) don't
+                var root = xmlString.Substring(xmlString.IndexOf("?>", StringComparison.Ordinal) + 2).TrimStart();
+                return !root.Substring(0, root.IndexOf('>') + 1).Contains(V2.Serialization.Serializer.Namespace);
+            }
             if (xmlString.Length < 8)
                 throw new ArgumentException("XML string is too short to detect it's version");
             return xmlString[7] == '>';

@@ -23,7 +23,7 @@ namespace TraceGen
             return Convert(trace, otdr, measurementParameters, refractiveIndex, averagingTime, false);
         }
 
-        public static OtdrDataKnownBlocks ConvertToDalnezaAnalyzable(
+        public static OtdrDataKnownBlocks ConvertToIitAnalyzable(
             Trace trace,
             Otdr otdr,
             Otdr.MeasurementParameters measurementParameters,
@@ -60,7 +60,7 @@ namespace TraceGen
                     PulseWidths = new[] { measurementParameters.PulseLength * 1e9 },
                     NumberOfDataPointsPerPulseWidth = new[] { dataPointsGroup.PointsCount },
                     PulsesCount = 1,
-                    NoiseFloorLevel = otdr.ToDecibels(otdr.NoiseStandardDeviation * OtdrPhysics.NormalDistribution98PercentDeviationRatio, measurementParameters.EnableDalnezaNegativeNoise)
+                    NoiseFloorLevel = otdr.ToDecibels(otdr.NoiseStandardDeviation * OtdrPhysics.NormalDistribution98PercentDeviationRatio, measurementParameters.EnableIitNegativeNoise)
                 },
                 DataPoints = new DataPointsBlock
                 {

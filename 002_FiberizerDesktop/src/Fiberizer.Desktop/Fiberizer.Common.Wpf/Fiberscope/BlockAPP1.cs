@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -28,9 +29,8 @@ namespace Fiberizer.Common.Fiberscope
             int textSize = data[19] << 8;
             textSize += data[20];
 
-            var allData = new string(data);
-
-            text = allData;
+            // The text follows the 32 bytes of the EXIF header written by Serialize
+            text = new string(data, EXIF_IMAGE_DATA.Length, Math.Min(textSize, size - EXIF_IMAGE_DATA.Length));
         }
 
         public byte[] Serialize()

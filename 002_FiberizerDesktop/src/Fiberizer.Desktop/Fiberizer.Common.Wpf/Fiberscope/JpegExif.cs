@@ -281,9 +281,10 @@ namespace Fiberizer.Common.Fiberscope
             int posWithMarker = pos + 2;
             int exifSize = ProcessUnknownBlock(ref data, pos);
 
-            var exif = new char[pos + exifSize];
-            Array.Copy(data, posWithMarker, exif, 0, pos + exifSize);
-            m_imageData = new BlockAPP1(exif, exifSize);
+            // The block size counts its own two size bytes
+            var exif = new char[exifSize - 2];
+            Array.Copy(data, posWithMarker, exif, 0, exifSize - 2);
+            m_imageData = new BlockAPP1(exif, exifSize - 2);
 
             return exifSize;
         }

@@ -18,7 +18,7 @@ namespace TraceGen.Utils
             OtdrAttenuationDeadZone = 4;
             SuppressGhosts = true;
 
-            EnableDalnezaNegativeNoise = false;
+            EnableIitNegativeNoise = false;
         }
 
         public double MeasurementPulsePower { get; set; }
@@ -32,7 +32,7 @@ namespace TraceGen.Utils
         public double OtdrDynamicRange { get; set; }
         public double OtdrAttenuationDeadZone { get; set; }
         public bool SuppressGhosts { get; set; }
-        public bool EnableDalnezaNegativeNoise { get; set; }
+        public bool EnableIitNegativeNoise { get; set; }
         public double? TailCoefficient { get; set; }
         public double? BeardCoefficient { get; set; }
         public double? DropCoefficient { get; set; }
@@ -75,7 +75,7 @@ namespace TraceGen.Utils
                 Resolution = Physics.DistanceToDelayTime(MeasurementDistanceResolution, MeasurementRefractiveIndex),
                 Wavelength = MeasurementWavelength,
                 SuppressGhosts = SuppressGhosts,
-                EnableDalnezaNegativeNoise = EnableDalnezaNegativeNoise
+                EnableIitNegativeNoise = EnableIitNegativeNoise
             };
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Valvidor.Common.Fiberscope
+namespace Fiberizer.Common.Fiberscope
 {
     public static class AnalysisFactory
     {

@@ -1,4 +1,4 @@
-namespace Valvidor.Common.Fiberscope
+namespace Fiberizer.Common.Fiberscope
 {
     public class FiberDiameters
     {

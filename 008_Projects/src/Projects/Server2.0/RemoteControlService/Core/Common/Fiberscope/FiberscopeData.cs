@@ -1,6 +1,6 @@
 using System;
 
-namespace Valvidor.Common.Fiberscope
+namespace Fiberizer.Common.Fiberscope
 {
     public class Defect
     {

@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
-using Valvidor.Common.Fiberscope;
 using Newtonsoft.Json;
 
-namespace Valvidor.Common.Fiberscope
+namespace Fiberizer.Common.Fiberscope
 {
     public static class FiberscopeDataHelpers
     {
