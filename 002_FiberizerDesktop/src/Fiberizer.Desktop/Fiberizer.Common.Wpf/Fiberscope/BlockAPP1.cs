@@ -26,7 +26,7 @@ namespace Fiberizer.Common.Fiberscope
                 return;
             }
 
-            int textSize = data[19] << 8;
+            int textSize = data[21] << 8;
             textSize += data[20];
 
             // The text follows the 32 bytes of the EXIF header written by Serialize
@@ -36,7 +36,7 @@ namespace Fiberizer.Common.Fiberscope
         public byte[] Serialize()
         {
             var data = new List<byte>(EXIF_IMAGE_DATA);
-            data[19] = (byte)(text.Length >> 8);
+            data[21] = (byte)(text.Length >> 8);
             data[20] = (byte)(text.Length & 0x000000FF);
             foreach (char ch in text)
             {
