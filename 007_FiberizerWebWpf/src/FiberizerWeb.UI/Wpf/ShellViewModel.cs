@@ -1,6 +1,5 @@
 using System;
 using Caliburn.Micro;
-using C1.WPF.Map;
 using C1.WPF.PdfViewer;
 using FiberizerShared;
 using FiberizerWeb.Abstract;

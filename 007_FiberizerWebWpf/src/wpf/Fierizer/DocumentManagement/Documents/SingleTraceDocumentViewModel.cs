@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using C1.WPF.Docking;
 using Caliburn.Micro;
 using FiberizerModel.Sorting;
 using FiberizerShared.Sorting;
