@@ -1,0 +1,100 @@
+// Stands in for Caliburn.Micro's IWindowManager and WindowManager: finds the view of a view model by name
+// (…ViewModels.XViewModel -> …Views.XView, or XView beside it), puts it into a window and shows it.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace Caliburn.Micro
+{
+    public interface IWindowManager
+    {
+        Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
+    }
+
+    public class WindowManager : IWindowManager
+    {
+        // Shows the dialog modally; the task completes when it has closed.
+        public Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        {
+            return Task.FromResult(CreateWindow(rootModel, true, context, settings).ShowDialog());
+        }
+
+        // The view's window (a Window view is used as is, any other view is put into a new Window) bound to the
+        // view model, with the settings applied by property name; a Screen is activated with the view, closes
+        // the window when it deactivates itself with close = true and is closed when the window closes.
+        internal static Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        {
+            var view = LocateView(rootModel);
+            var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+            view.DataContext = rootModel;
+            window.DataContext = rootModel;
+            if (rootModel is Screen && BindingOperations.GetBindingBase(window, Window.TitleProperty) == null)
+                window.SetBinding(Window.TitleProperty, new Binding(nameof(Screen.DisplayName)) { Mode = BindingMode.TwoWay });
+
+            var owner = isDialog ? InferOwner(window) : null;
+            if (owner != null)
+            {
+                window.Owner = owner;
+                window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            }
+            else
+                window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            if (settings != null)
+                foreach (var setting in settings)
+                    window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value, null);
+
+            if (rootModel is Screen screen)
+            {
+                var closed = false;
+                screen.Deactivated += close =>
+                {
+                    if (close && !closed)
+                        window.Close();
+                };
+                window.Closed += (sender, e) =>
+                {
+                    closed = true;
+                    ((IDeactivate)screen).Deactivate(true);
+                };
+                screen.AttachViewAndActivate(view, context);
+            }
+            return window;
+        }
+
+        private static Window InferOwner(Window window)
+        {
+            var application = Application.Current;
+            if (application == null)
+                return null;
+            var owner = application.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive)
+                        ?? (application.MainWindow != null && application.MainWindow.IsVisible ? application.MainWindow : null);
+            return owner == window ? null : owner;
+        }
+
+        private static FrameworkElement LocateView(object model)
+        {
+            var name = model.GetType().FullName;
+            if (name.EndsWith("ViewModel"))
+            {
+                name = name.Substring(0, name.Length - "Model".Length);
+                var names = new[] { name.Replace(".ViewModels.", ".Views."), name };
+                var assemblies = new[] { model.GetType().Assembly }.Concat(AssemblySource.Instance).Distinct();
+                var viewType = names.SelectMany(x => assemblies.Select(a => a.GetType(x))).FirstOrDefault(x => x != null);
+                if (viewType != null)
+                    return (FrameworkElement)System.Activator.CreateInstance(viewType);
+            }
+            return new TextBlock { Text = "Cannot find view for " + model.GetType() + "." };
+        }
+    }
+
+    // The assemblies searched for views: the bootstrapper's SelectAssemblies.
+    internal static class AssemblySource
+    {
+        public static readonly List<Assembly> Instance = new List<Assembly>();
+    }
+}
