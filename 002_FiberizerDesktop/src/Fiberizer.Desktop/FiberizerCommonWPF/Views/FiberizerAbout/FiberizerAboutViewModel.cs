@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Fiberizer.Common.Properties;
 
 namespace Fiberizer.Common
 {
