@@ -10,8 +10,8 @@ namespace Brasazo.SharedCommons.Intervals
         public static Interval HorizontalInterval(this Rect r)
         {
             return new Interval(
-                left: r.Left,
-                right: r.Right
+                l: r.Left,
+                r: r.Right
                 );
         }
     }
