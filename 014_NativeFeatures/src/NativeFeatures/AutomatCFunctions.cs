@@ -92,7 +92,7 @@ namespace NativeFeatures
         public static extern IntPtr automatc2_GetBufferPtr(IntPtr buff);
 
         [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-        public static extern IntPtr automatc2_DeserializeLinkMapFromJson([MarshalAs(UnmanagedType.LPStr)]string buff, int len);
+        public static extern IntPtr automatc2_DeserializeLinkMapFromJson([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "NativeFeatures.Utf8Marshaler")]string buff, int len);
 
         [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr automatc2_SerializeLinkMapToJson(IntPtr linkMap);

@@ -10,7 +10,7 @@ namespace NativeFeatures
         {
             if (Handle != IntPtr.Zero)
             {
-                Native.FreeLinkMap(Handle);
+                Native.automatc2_FreeObject(Handle);
             }
         }
 

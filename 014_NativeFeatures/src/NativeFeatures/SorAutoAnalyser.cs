@@ -115,7 +115,7 @@ namespace NativeFeatures
 
         public string ChangeLinkMapSpan(string json, ChangedLinkMapSpanParameters parameters)
         {
-            using (var loadedLinkMap = new HandleDisposer(Native.automatc2_DeserializeLinkMapFromJson(json, json.Length)))
+            using (var loadedLinkMap = new HandleDisposer(Native.automatc2_DeserializeLinkMapFromJson(json, System.Text.Encoding.UTF8.GetByteCount(json))))
             {
                 using (var span = new HandleDisposer(Native.automatc2_GetLinkMapSpanParameters(loadedLinkMap.Handle)))
                 {

@@ -33,13 +33,13 @@ namespace FiberizerWeb.Infrastructure
       {
         StartInfo =
         {
-          FileName = HostProcessExecutable,
+          FileName = Type.GetType("Mono.Runtime") == null ? HostProcessExecutable : "mono",
           UseShellExecute = false,
           RedirectStandardOutput = true,
           RedirectStandardError = true,
           RedirectStandardInput = true,
           CreateNoWindow = true,
-          Arguments = ServiceEndpointAddress
+          Arguments = (Type.GetType("Mono.Runtime") == null ? "" : "\"" + System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, HostProcessExecutable) + "\" ") + ServiceEndpointAddress
         }
       };
       hostProcess.Start();

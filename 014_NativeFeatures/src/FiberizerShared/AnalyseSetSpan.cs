@@ -1,0 +1,9 @@
+namespace FiberizerShared.Abstract
+{
+    public class AnalyseSetSpan
+    {
+        public int? Index { get; set; }
+
+        public double? Position { get; set; }
+    }
+}

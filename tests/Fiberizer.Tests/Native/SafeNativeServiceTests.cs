@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Text;
+using FiberizerApi.Shared.Models.LinkMap;
+using FiberizerShared;
+using FiberizerShared.Abstract;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Fiberizer.Tests.Native
+{
+    public class SafeNativeServiceTests : IClassFixture<SafeNativeServiceHostFixture>
+    {
+        private static readonly byte[] Sor = TestSor.Build(1550, new[] { 0, 1.2, 3.4 }, new[] { 0, 0.35, 0 }, 4.321, 37.5);
+        private readonly SafeNativeServiceHostFixture _host;
+
+        public SafeNativeServiceTests(SafeNativeServiceHostFixture host)
+        {
+            _host = host;
+        }
+
+        [Fact]
+        public void SorCalculate_returns_the_sors_end_to_end_loss_and_orl()
+        {
+            var result = _host.Call(s => s.SorCalculate(Sor));
+
+            Assert.Equal(4.321, result.TotalLoss, 9);
+            Assert.Equal(37.5, result.Orl, 9);
+        }
+
+        [Fact]
+        public void Analyze_and_filter_give_the_sor_back()
+        {
+            var custom = new AnalyzeSettings(0.05, -60, 3) { SpanBegin = new AnalyseSetSpan { Position = 0.5 } };
+
+            Assert.Equal(Sor, _host.Call(s => s.Analyze(Sor, AnalyzeSettings.FromSor)));
+            Assert.Equal(Sor, _host.Call(s => s.Analyze(Sor, custom)));
+            Assert.Equal(Sor, _host.Call(s => s.Filter(Sor)));
+        }
+
+        [Fact]
+        public void Link_map_of_both_directions_names_both_traces_and_takes_span_changes()
+        {
+            var ab = new SorTraceInfo { Name = "A→B", Direction = SorTraceInfo.TraceDirection.Forward, Data = Sor };
+            var ba = new SorTraceInfo
+            {
+                Name = "B→A", Direction = SorTraceInfo.TraceDirection.Backward,
+                Data = TestSor.Build(1550, new[] { 0, 2.2, 3.4 }, new[] { 0, 0.33, 0 }, 4.4, 36)
+            };
+
+            var json = _host.Call(s => s.BuildLinkMap(new List<SorTraceInfo> { ab, ba }, 0.2));
+            var linkMap = JsonConvert.DeserializeObject<ApiLinkMap>(json);
+
+            Assert.Equal(new[] { "A→B", "B→A" }, linkMap.SourceTraces.Select(t => t.Name));
+            Assert.Equal(new[] { "linkStart", "splice", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
+            Assert.All(linkMap.Nodes, n => Assert.Equal(2, n.Events.Count));
+            Assert.Equal(1.2, linkMap.Nodes[1].Events[0].Position, 3);
+            Assert.Equal(new double?[] { 0.33, 0.35 }, linkMap.Nodes[1].Events.Select(e => e.Loss).OrderBy(l => l));
+
+            var changed = JsonConvert.DeserializeObject<ApiLinkMap>(_host.Call(s => s.ChangeLinkMapSpan(json,
+                new ChangedLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIndex = -2 })));
+
+            Assert.True(changed.SpanParameters.BeginIncludesEventLoss);
+            Assert.Equal(1, changed.SpanParameters.EndIndex);
+            Assert.Equal(new[] { "A→B", "B→A" }, changed.SourceTraces.Select(t => t.Name));
+        }
+
+        [Fact]
+        public void Pdf_gives_its_sor_attachment_and_itself_without_it()
+        {
+            var pdf = PdfWithAttachment("trace.sor", Sor);
+
+            var output = _host.Call(s => s.GetPdfEmbeddedSorsAndPdfWithoutAttachments(pdf));
+
+            var sor = Assert.Single(output.EmbededSors);
+            Assert.Equal("trace.sor", sor.Name);
+            Assert.Equal(Sor, sor.Data);
+            var text = Encoding.GetEncoding("ISO-8859-1").GetString(output.PdfData);
+            Assert.StartsWith("%PDF-1.4", text);
+            Assert.DoesNotContain("/Filespec", text);
+            Assert.Contains("/Type /Page ", text);
+            Assert.Empty(_host.Call(s => s.GetPdfEmbeddedSorsAndPdfWithoutAttachments(output.PdfData)).EmbededSors);
+        }
+
+        // Catalog, pages, a page, the file specification and its uncompressed embedded-file stream; xref and trailer.
+        private static byte[] PdfWithAttachment(string name, byte[] data)
+        {
+            var latin1 = Encoding.GetEncoding("ISO-8859-1");
+            var pdf = new MemoryStream();
+            var offsets = new List<long>();
+            void Write(string text) => pdf.Write(latin1.GetBytes(text), 0, text.Length);
+            void Object(string body, byte[] stream = null)
+            {
+                offsets.Add(pdf.Position);
+                Write($"{offsets.Count} 0 obj\n{body}\n");
+                if (stream != null)
+                {
+                    Write("stream\n");
+                    pdf.Write(stream, 0, stream.Length);
+                    Write("\nendstream\n");
+                }
+                Write("endobj\n");
+            }
+
+            Write("%PDF-1.4\n");
+            Object($"<< /Type /Catalog /Pages 2 0 R /Names << /EmbeddedFiles << /Names [({name}) 4 0 R] >> >> >>");
+            Object("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
+            Object("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>");
+            Object($"<< /Type /Filespec /F ({name}) /EF << /F 5 0 R >> >>");
+            Object($"<< /Type /EmbeddedFile /Length {data.Length} >>", data);
+            var xref = pdf.Position;
+            Write($"xref\n0 {offsets.Count + 1}\n0000000000 65535 f\r\n");
+            offsets.ForEach(o => Write($"{o:D10} 00000 n\r\n"));
+            Write($"trailer\n<< /Size {offsets.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return pdf.ToArray();
+        }
+    }
+}
