@@ -15,6 +15,7 @@ namespace InstallerUI.Installers
         private readonly Engine _engine;
         private readonly ILogger _logger;
         private AutoResetEvent _done;
+        private int _exitCode = 1603;
         private BootstrapperApplication _bootstrapper;
         readonly SilentInstallation _silentInstallation;
 
@@ -58,7 +59,7 @@ namespace InstallerUI.Installers
                     _logger.Log(ex);
                 }
             }
-            _engine.Quit(0);
+            _engine.Quit(_exitCode);
             _logger.Log("Exiting silent uninstall.");
         }
 
@@ -95,6 +96,7 @@ namespace InstallerUI.Installers
             else
             {
                 _logger.Log(string.Format("Status {0} is less then zero?!", e.Status));
+                _done.Set();
             }
         }
 
@@ -107,6 +109,7 @@ namespace InstallerUI.Installers
             _bootstrapper.ApplyComplete -= ApplyComplete;
 
             _logger.LogEvent("ApplyComplete", e);
+            _exitCode = e.Status >= 0 ? 0 : 1603;
             _done.Set();
         }
     }

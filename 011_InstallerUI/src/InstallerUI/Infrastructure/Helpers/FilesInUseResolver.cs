@@ -68,7 +68,7 @@ namespace InstallerUI.Infrastructure.Helpers
             if (secondLine.StartsWith(firstLine))
             {
                 //[File0, Service0, File1, Service1, .....]
-                for (var i = 0; i < lines.Count; i += 2)
+                for (var i = 0; i + 1 < lines.Count; i += 2)
                 {
                     if (lines[i + 1].StartsWith(lines[i]))
                     {
@@ -88,7 +88,7 @@ namespace InstallerUI.Infrastructure.Helpers
             if (int.TryParse(firstLine, out _))
             {
                 //[ProcessId0, Service0, ProcessId1, Service1 ....]
-                for (var i = 0; i < lines.Count; i += 2)
+                for (var i = 0; i + 1 < lines.Count; i += 2)
                 {
                     if (int.TryParse(lines[i], out var id))
                     {
@@ -103,7 +103,7 @@ namespace InstallerUI.Infrastructure.Helpers
             if (int.TryParse(secondLine, out _))
             {
                 //[Service0, ProcessId0, Service1, ProcessId1 ....]
-                for (var i = 0; i < lines.Count; i += 2)
+                for (var i = 0; i + 1 < lines.Count; i += 2)
                 {
                     if (int.TryParse(lines[i + 1], out var id))
                     {

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using InstallerUI.Infrastructure.Abstract;
-using InstallerUI.Installations.SilentInstallation;
+using static InstallerUI.Installations.SilentInstallation;
 using InstallerUI.ViewModels;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Newtonsoft.Json;
@@ -96,7 +96,7 @@ namespace InstallerUI.Infrastructure.Helpers
 
             // check for different bundle version but the same type as this
             var thisBundleOfDifferentVersion = installedBundlesFull.Keys.Where(k => !k.Equals(_thisBundleKey, StringComparison.InvariantCultureIgnoreCase))
-                                                                       .SingleOrDefault(k => k.Equals(_bundle.BundleType.ToString(), StringComparison.InvariantCultureIgnoreCase));
+                                                                       .SingleOrDefault(k => k.Split(',')[0].Equals(_bundle.BundleType.ToString(), StringComparison.InvariantCultureIgnoreCase));
 
             // install new  version (modify old one)
             if (!string.IsNullOrEmpty(thisBundleOfDifferentVersion))
@@ -167,7 +167,7 @@ namespace InstallerUI.Infrastructure.Helpers
                                                                   .Concat(installedOldBundlesDependendentPackages.Select(p => new { Id = p.Id, Version = p.Version }))
                                                                   .Concat(installedOldBundlesDependendentPackagesForInstall.Select(p => new { Id = p.Id, Version = p.Version }))
                                                                   .GroupBy(p => p.Id, StringComparer.InvariantCultureIgnoreCase)
-                                                                  .ToDictionary(g => g.Key, g => g.Max(p => p.Version));
+                                                                  .ToDictionary(g => g.Key, g => g.Max(p => new Version(p.Version)).ToString());
             #endregion
 
             CalculateSilentSetups(installedBundlesFull, installedBundlesToRemove, installedBundlesToModify);

@@ -1,0 +1,8 @@
+// Stands in for WPF's System.Windows.Data.IValueConverter (PresentationFramework) under Mono: an empty shell, so that
+// the converters implementing it load.
+namespace System.Windows.Data
+{
+    public interface IValueConverter
+    {
+    }
+}
