@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Brasazo.OtdrDataFormat.SorSerialization;
+using Brasazo.SharedCommons.Miscellanea;
 
 namespace Brasazo.SharedCommons.SorSerialization
 {

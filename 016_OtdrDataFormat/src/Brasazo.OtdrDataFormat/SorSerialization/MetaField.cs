@@ -121,7 +121,7 @@ namespace Brasazo.SharedCommons.SorSerialization
 				if (serializeAsAttr == null)
 					return;
 
-				if (serializeAsAttr.SizeType == SizeType.Auto)
+				if (serializeAsAttr.SizeType == SizeType.None)
 					return;
 
 				throw new LorvarelSerializationException(string.Format("Only array and string fields can have size specified. Check up {1}.{0} field [SerializeAs] attribute", _field.Name,
@@ -131,7 +131,7 @@ namespace Brasazo.SharedCommons.SorSerialization
 			if (!SerializeAsType.IsArray)
 				return;
 
-			if (serializeAsAttr == null || serializeAsAttr.SizeType == SizeType.Auto)
+			if (serializeAsAttr == null || serializeAsAttr.SizeType == SizeType.None)
 				throw new LorvarelSerializationException(string.Format("Array field {1}.{0} has no size specified.\nTry [SerializeAs(..., FixedSize = 10)] attribute.", _field.Name, DeclaringMetaBlock.ClrBlockType.Name));
 
 			return;

@@ -22,7 +22,7 @@ namespace Brasazo.SharedCommons.SorSerialization
         [CLSCompliant(false)]
         public UInt16 Value { get; private set; }
 
-        public static Checksum Calc(BinaryReader reader)
+        public static Checksum Calc(System.IO.BinaryReader reader)
         {
             if (reader == null)
             {

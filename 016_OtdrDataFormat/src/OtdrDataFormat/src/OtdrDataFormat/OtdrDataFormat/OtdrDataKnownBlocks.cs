@@ -252,7 +252,7 @@ namespace Brasazo.SorExaminer.OtdrDataFormat
                 KeyEvents,
                 LinkParameters,
                 DataPoints,
-                IitEvents, IitParameters, RftsEvents, RftsParameters,
+                IitEvents, IitParameters, MeasureParameters, RftsEvents, RftsParameters,
                 EmbeddedData
             }.Where(o => o != null).Select(o => new OtdrBlock(o)).Concat(_unknown.Values), -1))
             {

@@ -120,8 +120,7 @@ namespace Brasazo.SharedCommons.SorSerialization
 
             if (value == null || value.Length < fixedSize)
             {
-                WriteVarString(value, encoding);
-                return;
+                value = (value ?? string.Empty).PadRight(fixedSize, '\0');
             }
 
             byte[] bytes = enc.GetBytes(value.Substring(0, fixedSize));

@@ -1,0 +1,11 @@
+using System;
+
+namespace Brasazo.SorExaminer.OtdrDataFormat
+{
+    public class SorFormatException : Exception
+    {
+        public SorFormatException(string message) : base(message)
+        {
+        }
+    }
+}
