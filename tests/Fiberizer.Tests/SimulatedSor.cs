@@ -18,7 +18,8 @@ namespace Fiberizer.Tests
     {
         public const double RefractiveIndex = 1.468;
 
-        public static OtdrDataKnownBlocks Blocks()
+        /// <summary>The OTDR at the head of the simulated line, configured</summary>
+        public static Otdr Network(out Otdr.MeasurementParameters parameters)
         {
             var otdr = new Otdr { NoiseGenerator = new ZeroNoiseGenerator() };
             var connector = new Coupler(2);
@@ -36,7 +37,13 @@ namespace Fiberizer.Tests
                 MeasurementRefractiveIndex = RefractiveIndex
             };
             configurator.ConfigureOtdr(otdr);
-            var parameters = configurator.CreateMeasurementParameters();
+            parameters = configurator.CreateMeasurementParameters();
+            return otdr;
+        }
+
+        public static OtdrDataKnownBlocks Blocks()
+        {
+            var otdr = Network(out var parameters);
 
             var blocks = TraceToSorConverter.Convert(otdr.Measure(parameters), otdr, parameters, RefractiveIndex, 15);
             blocks.SupplierParameters = new SupplierParametersBlock { SupplierName = "TraceGen" };

@@ -12,7 +12,7 @@ namespace Fiberizer.Tests.Native
 {
     public class SafeNativeServiceTests : IClassFixture<SafeNativeServiceHostFixture>
     {
-        private static readonly byte[] Sor = TestSor.Build(1550, new[] { 0, 1.2, 3.4 }, new[] { 0, 0.35, 0 }, 4.321, 37.5);
+        private static readonly byte[] Sor = SimulatedSorWithOrl(37.5);
         private readonly SafeNativeServiceHostFixture _host;
 
         public SafeNativeServiceTests(SafeNativeServiceHostFixture host)
@@ -25,7 +25,7 @@ namespace Fiberizer.Tests.Native
         {
             var result = _host.Call(s => s.SorCalculate(Sor));
 
-            Assert.Equal(4.321, result.TotalLoss, 9);
+            Assert.Equal(2.3, result.TotalLoss, 3);
             Assert.Equal(37.5, result.Orl, 9);
         }
 
@@ -46,17 +46,16 @@ namespace Fiberizer.Tests.Native
             var ba = new SorTraceInfo
             {
                 Name = "B→A", Direction = SorTraceInfo.TraceDirection.Backward,
-                Data = TestSor.Build(1550, new[] { 0, 2.2, 3.4 }, new[] { 0, 0.33, 0 }, 4.4, 36)
+                Data = SimulatedSorWithOrl(36)
             };
 
             var json = _host.Call(s => s.BuildLinkMap(new List<SorTraceInfo> { ab, ba }, 0.2));
             var linkMap = JsonConvert.DeserializeObject<ApiLinkMap>(json);
 
             Assert.Equal(new[] { "A→B", "B→A" }, linkMap.SourceTraces.Select(t => t.Name));
-            Assert.Equal(new[] { "linkStart", "splice", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
+            Assert.Equal(new[] { "linkStart", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
             Assert.All(linkMap.Nodes, n => Assert.Equal(2, n.Events.Count));
-            Assert.Equal(1.2, linkMap.Nodes[1].Events[0].Position, 3);
-            Assert.Equal(new double?[] { 0.33, 0.35 }, linkMap.Nodes[1].Events.Select(e => e.Loss).OrderBy(l => l));
+            Assert.Equal(10.0, linkMap.Nodes[1].Events[0].Position, 2);
 
             var changed = JsonConvert.DeserializeObject<ApiLinkMap>(_host.Call(s => s.ChangeLinkMapSpan(json,
                 new ChangedLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIndex = -2 })));
@@ -81,6 +80,13 @@ namespace Fiberizer.Tests.Native
             Assert.DoesNotContain("/Filespec", text);
             Assert.Contains("/Type /Page ", text);
             Assert.Empty(_host.Call(s => s.GetPdfEmbeddedSorsAndPdfWithoutAttachments(output.PdfData)).EmbededSors);
+        }
+
+        private static byte[] SimulatedSorWithOrl(double orl)
+        {
+            var blocks = SimulatedSor.Blocks();
+            blocks.KeyEvents.OpticalReturnLoss = orl;
+            return SimulatedSor.ToBytes(blocks);
         }
 
         // Catalog, pages, a page, the file specification and its uncompressed embedded-file stream; xref and trailer.
