@@ -13,6 +13,7 @@ namespace Fiberizer.Tests.Dal
 {
     // The local database stack (SQLite in place of SQL Server Compact) on a context of its own, until 003's
     // entities are built: EF6 with the app's config and OxDbConfiguration, and Dapper over 003 DapperContext.
+    [Collection(LocalDatabaseCollection.Name)]
     public class SqliteStackTests
     {
         private const string Schema = @"

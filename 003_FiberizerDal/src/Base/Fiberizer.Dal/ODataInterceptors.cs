@@ -11,6 +11,7 @@ using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using Brasazo.FiberizerModel.Utils;
 using Brasazo.SorExaminer;
+using File = FiberizerWeb.Site.DataAccessLayer.Entities.File;
 
 namespace Fiberizer.Dal
 {

@@ -3,6 +3,7 @@ namespace Fiberizer.Dal.Models
 	public enum UploadFileMode
 	{
 		Regular,
+		Default = Regular,
 		Replace,
 		Rename
 	}

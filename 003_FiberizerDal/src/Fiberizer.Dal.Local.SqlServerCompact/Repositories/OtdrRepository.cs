@@ -1,4 +1,3 @@
-using FiberizerApi.DAL.Entities.Construction;
 using FiberizerApi.DAL.Entities.UserNetwork2;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Site.DataAccessLayer.Context;

@@ -1,4 +1,3 @@
-using FiberizerApi.DAL.Entities.Construction;
 using FiberizerApi.DAL.Entities.UserNetwork;
 using FiberizerApi.DAL.Entities.UserNetwork2;
 using FiberizerApi.Shared.Models;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Fiberizer.Dal.Models;
-using SchemeEditorShared.Trace;
 namespace Fiberizer.Dal
 {
     public class ProjectsRepository : IProjectsRepository

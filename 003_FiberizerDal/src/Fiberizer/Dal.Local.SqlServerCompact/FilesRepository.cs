@@ -48,7 +48,7 @@ namespace Fiberizer.Dal
             _applicationLogger = applicationLogger;
 		}
 
-        public async Task<List<Entities.File>> GetAllFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetAllFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -57,7 +57,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetCollectionFiles(CurrentProject acc, Guid collectionId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetCollectionFiles(CurrentProject acc, Guid collectionId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -69,11 +69,11 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetReportFiles(CurrentProject acc, Guid reportId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetReportFiles(CurrentProject acc, Guid reportId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
-                if (Entities.DefaultReportTemplate.IsDefaultReportId(reportId))
+                if (Entities::DefaultReportTemplate.IsDefaultReportId(reportId))
                 {
                     var report = ctx.GetDefaultReportsQuery(null).SingleOrDefault(x => x.Id == reportId);
                     if (report == null) throw new NotFoundIdException("reportId");
@@ -90,7 +90,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetSelectedFiles(CurrentProject acc, List<Guid> fileIds, FileIncluder includer,
+        public async Task<List<Entities::File>> GetSelectedFiles(CurrentProject acc, List<Guid> fileIds, FileIncluder includer,
             FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
@@ -120,7 +120,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetRootFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetRootFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -129,7 +129,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetOtdrFiles(CurrentProject acc, string opticalModuleSerialNumber, string otdrMainframeId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetOtdrFiles(CurrentProject acc, string opticalModuleSerialNumber, string otdrMainframeId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -138,7 +138,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetRouteFiles(CurrentProject acc, Guid routeId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetRouteFiles(CurrentProject acc, Guid routeId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -147,7 +147,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetRootRouteFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetRootRouteFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -156,7 +156,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetOtdrFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetOtdrFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -165,7 +165,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetProtoCableFiles(CurrentProject acc, Guid protoCableId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetProtoCableFiles(CurrentProject acc, Guid protoCableId, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -174,7 +174,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetCableInstanceFiles(CurrentProject acc, string filter, bool includeCables, bool includeModules, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetCableInstanceFiles(CurrentProject acc, string filter, bool includeCables, bool includeModules, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -183,7 +183,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetProtoCableFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetProtoCableFiles(CurrentProject acc, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -192,7 +192,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public async Task<List<Entities.File>> GetFilterFiles(CurrentProject acc, FilterParameters filter, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
+        public async Task<List<Entities::File>> GetFilterFiles(CurrentProject acc, FilterParameters filter, FileIncluder includer, GetFilesInfo info, FileQuerySettings querySettings = null)
         {
             using (var ctx = new OxDataContext())
             {
@@ -222,7 +222,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        private async Task<List<Entities.File>> GetFiles(OxDataContext ctx, IQueryable<Entities.File> filesQuery, FileIncluder includer, GetFilesInfo info)
+        private async Task<List<Entities::File>> GetFiles(OxDataContext ctx, IQueryable<Entities::File> filesQuery, FileIncluder includer, GetFilesInfo info)
         {
             var pager = info != null ? Pager.Create(info) : null;
             if (includer != null && includer.Collection)
@@ -231,7 +231,7 @@ namespace Fiberizer.Dal
             }
             var ct = info?.Ct ?? default(System.Threading.CancellationToken);
             ct.ThrowIfCancellationRequested();
-            List<Entities.File> files;
+            List<Entities::File> files;
             if (pager != null)
             {
                 files = await filesQuery.FilesPaging(pager.Skip, pager.PageSize).ToListAsync(ct);
@@ -250,7 +250,7 @@ namespace Fiberizer.Dal
             return files;
         }
 
-        private async Task<List<Entities.File>> GetFiles(OxDataContext ctx, IQueryable<Entities.File> filesQuery, FileIncluder includer)
+        private async Task<List<Entities::File>> GetFiles(OxDataContext ctx, IQueryable<Entities::File> filesQuery, FileIncluder includer)
         {
             return await GetFiles(ctx, filesQuery, includer, null);
         }
@@ -384,7 +384,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public Entities.File GetFile(CurrentProject acc, Guid fileId, bool includeFileBody = false, bool includeCollection = false, bool includeRelations = false)
+        public Entities::File GetFile(CurrentProject acc, Guid fileId, bool includeFileBody = false, bool includeCollection = false, bool includeRelations = false)
         {
             using (var ctx = new OxDataContext())
             {
@@ -428,14 +428,14 @@ namespace Fiberizer.Dal
             discFile.ZippedData = ZipUtility.Zip(System.Text.Encoding.UTF8.GetBytes(json));
         }
 
-        public Entities.Tag UploadBidirFile(CurrentProject acc, Guid? collectionId, UploadBidirFileModel bidirFile)
+        public Entities::Tag UploadBidirFile(CurrentProject acc, Guid? collectionId, UploadBidirFileModel bidirFile)
         {
             var abTag = GetOrAddTagOnCurrentLevel(null, acc, "AB", collectionId);
             var baTag = GetOrAddTagOnCurrentLevel(null, acc, "BA", collectionId);
             return DoUploadBidirFile(null, acc, abTag.Id, baTag.Id, bidirFile);
         }
 
-        private Entities.Tag DoUploadBidirFile(List<Entities.Tag> addedCollections, CurrentProject acc, Guid abCollectionId, Guid baCollectionId, UploadBidirFileModel bidirFile)
+        private Entities::Tag DoUploadBidirFile(List<Entities::Tag> addedCollections, CurrentProject acc, Guid abCollectionId, Guid baCollectionId, UploadBidirFileModel bidirFile)
         {
             using (var ctx = new OxDataContext())
             {
@@ -467,11 +467,11 @@ namespace Fiberizer.Dal
             }
         }
 
-        public Tuple<Entities.Tag, List<Entities.Tag>, List<SkippedFile>> UploadBidirFiles(CurrentProject acc, Guid? collectionId, List<UploadBidirFileModel> bidirFiles)
+        public Tuple<Entities::Tag, List<Entities::Tag>, List<SkippedFile>> UploadBidirFiles(CurrentProject acc, Guid? collectionId, List<UploadBidirFileModel> bidirFiles)
         {
             var skipped = new List<SkippedFile>();
-            var addedCollections = new List<Entities.Tag>();
-            Entities.Tag firstAB = null;
+            var addedCollections = new List<Entities::Tag>();
+            Entities::Tag firstAB = null;
             var abTag = GetOrAddTagOnCurrentLevel(addedCollections, acc, "AB", collectionId);
             var baTag = GetOrAddTagOnCurrentLevel(addedCollections, acc, "BA", collectionId);
             foreach (var bidirFile in bidirFiles)
@@ -493,10 +493,10 @@ namespace Fiberizer.Dal
                     skipped.Add(new SkippedFile(bidirFile));
                 }
             }
-            return new Tuple<Entities.Tag, List<Entities.Tag>, List<SkippedFile>>(firstAB, addedCollections, skipped);
+            return new Tuple<Entities::Tag, List<Entities::Tag>, List<SkippedFile>>(firstAB, addedCollections, skipped);
         }
 
-        private Entities.Tag GetOrAddTagOnCurrentLevel(List<Entities.Tag> addedCollections, CurrentProject acc, string name, Guid? parentId)
+        private Entities::Tag GetOrAddTagOnCurrentLevel(List<Entities::Tag> addedCollections, CurrentProject acc, string name, Guid? parentId)
         {
             var tag = _collectionsRepository.TryGetCollectionByName(acc, name, parentId);
             if (tag == null)
@@ -507,10 +507,10 @@ namespace Fiberizer.Dal
             return tag;
         }
 
-        public Tuple<List<SkippedFile>, List<Entities.File>> UploadFiles(CurrentProject acc, Guid? tagId, List<UploadFileModel> files, bool fsSync, bool extractEmbedded)
+        public Tuple<List<SkippedFile>, List<Entities::File>> UploadFiles(CurrentProject acc, Guid? tagId, List<UploadFileModel> files, bool fsSync, bool extractEmbedded)
         {
             var skipped = new List<SkippedFile>();
-            var savedFiles = new List<Entities.File>();
+            var savedFiles = new List<Entities::File>();
             using (var ctx = new OxDataContext(fsSync))
             {
                 if (tagId.HasValue)
@@ -545,11 +545,11 @@ namespace Fiberizer.Dal
                 ctx.SaveChanges();
                 
             }
-            return new Tuple<List<SkippedFile>, List<Entities.File>>(skipped, savedFiles);
+            return new Tuple<List<SkippedFile>, List<Entities::File>>(skipped, savedFiles);
             
         }
 
-        public Entities.File UploadFile(CurrentProject acc, UploadFileModel uploadFileModel, UploadFileSettings uploadSetting)
+        public Entities::File UploadFile(CurrentProject acc, UploadFileModel uploadFileModel, UploadFileSettings uploadSetting)
         {
             if (uploadFileModel.Extension.IsSupportedToUpload() == false)
             {
@@ -606,9 +606,9 @@ namespace Fiberizer.Dal
                         }
                     }
                 }
-                if (uploadSetting.RouteId.HasValue && savedFile is Entities.SorFile)
+                if (uploadSetting.RouteId.HasValue && savedFile is Entities::SorFile)
                 {
-                    var sorFile = (Entities.SorFile)savedFile;
+                    var sorFile = (Entities::SorFile)savedFile;
                     Route route = ctx.DoGetRoute(acc, uploadSetting.RouteId.Value);
                     sorFile.RouteId = route.Id;
                 }
@@ -664,7 +664,7 @@ namespace Fiberizer.Dal
             }
         }
 
-        public Entities.File PatchFile(CurrentProject acc, Guid fileId, PatchFile patch)
+        public Entities::File PatchFile(CurrentProject acc, Guid fileId, PatchFile patch)
         {
             using (var ctx = new OxDataContext())
             {
@@ -706,7 +706,7 @@ namespace Fiberizer.Dal
                 var files = ctx.DoGetSelectedFiles(acc, shouldBeSorFileIds, null, true, false);
                 foreach (var file in files)
                 {
-                    if (file is Entities.SorFile)
+                    if (file is Entities::SorFile)
                     {
                         byte[] unzippedData = file.GetUnzippedData();
                         byte[] analyzed = _native.Analyze(unzippedData, settings);
@@ -724,7 +724,7 @@ namespace Fiberizer.Dal
             {
                 using (var tran = ctx.Database.BeginTransaction())
                 {
-                    var sorFile = ctx.DoGetFile(acc, sorId, includeData: true) as Entities.SorFile;
+                    var sorFile = ctx.DoGetFile(acc, sorId, includeData: true) as Entities::SorFile;
                     if (sorFile == null) throw new ArgumentException("There is no SOR file with the provided GUID");
                     var sorData = sorFile.GetUnzippedData().ToSorData();
                     sorData.UpdateWithChangeSet(changeset);
@@ -752,7 +752,7 @@ namespace Fiberizer.Dal
 
         public ApiSorCommonProperties GetSorCommonProperties(CurrentProject acc, List<Guid> fileIds)
         {
-            List<Entities.SorFile> sorFiles;
+            List<Entities::SorFile> sorFiles;
             using (var ctx = new OxDataContext())
             {
                 sorFiles = ctx.DoGetSelectedSorFiles(acc, fileIds, null, includeData: true, includeCollection: false);
@@ -829,7 +829,7 @@ namespace Fiberizer.Dal
 
         public void SetSorCommonProperties(CurrentProject acc, List<Guid> sorIds, ApiSorCommonProperties changeset)
         {
-            List<Entities.SorFile> sorFiles = null;
+            List<Entities::SorFile> sorFiles = null;
             using (var ctx = new OxDataContext())
             {
                 sorFiles = ctx.DoGetSelectedSorFiles(acc, sorIds, null, includeData: true, includeCollection: false);
@@ -917,7 +917,7 @@ namespace Fiberizer.Dal
 
             public bool IsExist { get; set; }
 
-            public List<string> GetAlreadyUserNames(Entities.File file)
+            public List<string> GetAlreadyUserNames(Entities::File file)
             {
                 var typeString = file.ToFileType().ToTypeString();
                 if (!AlreadyUsedFileNamesMap.ContainsKey(typeString))

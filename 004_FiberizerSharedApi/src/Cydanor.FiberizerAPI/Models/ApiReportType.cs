@@ -53,6 +53,46 @@ namespace FiberizerApi.Shared.Models
         /// </summary>
         PlatformOTDR = 11,
 
+        // Names the program and its templates use (GetTemplateType); those of a kind above share its value.
+        Undefined = Unknown,
+        None = Unknown,
+        Otdr = Sor,
+        FiberScope = Fiberscope,
+        TracesGroupedByKeyEvents = Bidir,
+        VScoutReport = VScout,
+        OpticalTester = OltsVeex,
+        FiberscopeSummary = FiberscopeMpoView,
+        MpoView = FiberscopeMpoView,
+        P2PBidirSplice = SorsGrouped,
+        OpticalTester2 = Olts2,
+        P2POneWaySplice = SorBatches,
+        PlatformOtdr = PlatformOTDR,
+        OpticalTester2Wizards = Sweep,
+        OltsTable = 13,
+        OltsPassFail = 14,
+        OltsWp = 15,
+        TestReport = 16,
+        OtdrVerticalSmart = 17,
+        Smart4 = 18,
+        FiberMicro = 19,
+        LinkMap = 20,
+        Scout = 21,
+        FiberView = 22,
+        BrasatorOlts = 23,
+        OlmOls = 24,
+        ExfoOls = 25,
+        OpticalTesterProvBrasator = 26,
+        ChekedSorFileList = 27,
+        OtdrVisualization = 28,
+        NetworkOtdr = 29,
+        NetworkOlts = 30,
+        NetworkFailedConnections = 31,
+        End2EndOlts = 32,
+        End2EndBidir = 33,
+        SorFileForResults = 34,
+        ScanReport = 35,
+
+
         Sweep = 12
     }
 }

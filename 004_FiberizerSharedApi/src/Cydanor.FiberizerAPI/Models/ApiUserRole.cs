@@ -10,6 +10,8 @@ namespace FiberizerApi.Shared.Models
         /// </summary>
         Owner=0,
 
+        Super = Owner,
+
         /// <summary>
         /// Only write data inside, cannot share collection
         /// </summary>

@@ -1,4 +1,3 @@
-using Fiberizer.ServiceLayer.BusinessLayer.DataLayer;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -10,8 +10,6 @@ namespace FiberizerWeb.Site.DataAccessLayer.Context
     using Fiberizer.Dal.Context;
     using FiberizerWeb.Site.DataAccessLayer.Entities;
     using Fiberizer.Dal.Context.Helper;
-    using Fiberizer.ServiceLayer.BusinessLayer.DataManagers;
-    using Fiberizer.ServiceLayer.BusinessLayer.DataLayer;
 
     public class OxDataContext : DbContext, IOxDataContext
     {

@@ -19,7 +19,6 @@ namespace FiberizerWeb.Site.DataAccessLayer.Context
 
     using FiberizerApi.DAL.Models.FileType;
 
-    using Brasazo.FiberizerModel.Files.Otdr;
 
     using Fiberizer.Common;
     using FiberizerWeb.Site.DataAccessLayer.Entities;

@@ -203,7 +203,12 @@ namespace FiberizerApi.Shared.Models.LinkMap
     {
         Tiny,
         Normal,
-        Huge
+        Huge,
+        NoReflectance,
+        NoReflect = NoReflectance,
+        None = NoReflectance,
+        Unknown,
+        PowerMeter
     }
 
     public class ApiLinkMapMeasurementPlan

@@ -3,34 +3,20 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Fiberizer.Common.Utils;
 using FiberizerApi.DAL.Models.FileType;
-using FiberizerApi.DAL.Models.UI;
 using FiberizerShared;
 using FiberizerShared.Abstract;
-using FiberizerShared.Utils;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using System.Linq;
 using FiberizerApi.DAL.Entities.UserNetwork;
 using FiberizerApi.DAL.Entities.UserNetwork2;
-using FiberizerApi.DAL.Models.Memento;
 using Fiberizer.Dal.Models;
 using FiberizerReport;
 using static FiberizerReport.ReportGenerator;
-using FiberizerWeb.Site.DataAccessLayer.Context.MigratorMysql;
-using FiberizerWeb.Site.Models.Utils;
 using ZetaLongPaths;
 using Fiberizer.Dal.Utils;
-using Fiberizer.Dal.Utils.FileUtils;
 using FiberizerApi.Shared.Models;
-using FiberizerApi.Shared.Utils.FilePath;
-using Fiberizer.Dal.Models.Quota;
-using Fiberizer.Dal.Sharding;
-using FiberizerApi.DAL.Entities.UserNetwork2.Copy;
-using FiberizerApi.DAL.Entities.UserNetwork2.OpticalChain;
-using FiberizerApi.Shared.Utils;
-using Fiberizer.Dal.Search;
 
 namespace Fiberizer.Dal
 {

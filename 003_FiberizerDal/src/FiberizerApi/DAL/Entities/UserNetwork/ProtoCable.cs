@@ -1,0 +1,22 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Runtime.Serialization;
+using Fiberizer.Dal;
+
+namespace FiberizerApi.DAL.Entities.UserNetwork
+{
+    [DataContract]
+    [PlatformAwareTable("ProtoCables")]
+    public class ProtoCable
+    {
+        [Key]
+        [DataMember]
+        public Guid Id { get; set; }
+
+        [DataMember]
+        public bool IsCable { get; set; }
+
+        [DataMember]
+        public Guid AccountId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace FiberizerShared
+{
+    public class FileFullName
+    {
+        public string Name { get; set; }
+
+        public string Extenstion { get; set; }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace Fiberizer.Tests.Dal
+{
+    /// <summary>
+    /// A copy of the shipped database (Database/ox.sdf, made from Database/ox.sql by the build) in a temporary folder, which
+    /// the connection string OxDataContext (|DataDirectory|/ox.sdf) then opens, and a folder for the files beside it.
+    /// </summary>
+    public sealed class LocalDatabase : IDisposable
+    {
+        static LocalDatabase()
+        {
+            // Mono has no WPF: EF6 reads every type of Fiberizer.dll, so the shells of the WPF types some of them use load from wpf/.
+            AppDomain.CurrentDomain.AssemblyResolve += (_, e) =>
+            {
+                var shell = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpf", new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(shell) ? Assembly.LoadFrom(shell) : null;
+            };
+        }
+
+        public LocalDatabase()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "ox-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(Folder, "MyCollections");
+            Directory.CreateDirectory(DataFolder);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "ox.sdf"), Path.Combine(Folder, "ox.sdf"));
+            AppDomain.CurrentDomain.SetData("DataDirectory", Folder);
+        }
+
+        public string Folder { get; }
+
+        public string DataFolder { get; }
+
+        public void Dispose()
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>The tests of the local database share the process-wide DataDirectory: they run one after another.</summary>
+    [CollectionDefinition(Name)]
+    public class LocalDatabaseCollection
+    {
+        public const string Name = "Local database";
+    }
+}
