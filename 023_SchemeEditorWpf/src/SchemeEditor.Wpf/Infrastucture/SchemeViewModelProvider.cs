@@ -93,7 +93,7 @@ namespace SchemeEditor.Infrastucture
 
                 _standardFibers = value;
                 _standardFiberTypes = _standardFibers
-                    .Select(x => x.Name)
+                    .Select(x => x.SelectedType)
                     .OrderBy(x => x)
                     .Concat(new[] { "Custom" })
                     .ToList();

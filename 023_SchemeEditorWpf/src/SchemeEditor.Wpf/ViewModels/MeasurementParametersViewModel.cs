@@ -253,7 +253,7 @@ namespace SchemeEditor.ViewModels
                     SimpleParameterViewModel.WhyNotInRanges(s, -90, -50)
             };
 
-            _subscriptions = new[]
+            _subscriptions = new IDisposable[]
             {
                 RefractiveIndexViewModel.TrackProp()
                                   .RegisterHandler(ri => ri.StringValue,

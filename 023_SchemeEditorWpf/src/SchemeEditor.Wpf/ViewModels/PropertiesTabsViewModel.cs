@@ -1,5 +1,5 @@
 using SchemeEditor.Infrastucture;
-using SchemeEditor.Utils;
+using JetBrains.Annotations;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;

@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using Caliburn.Micro;
 using FiberizerWeb.AbstractUi.Document;
 using SchemeEditor.Infrastucture;
-using SchemeEditor.Utils;
+using JetBrains.Annotations;
 
 namespace SchemeEditor.ViewModels
 {

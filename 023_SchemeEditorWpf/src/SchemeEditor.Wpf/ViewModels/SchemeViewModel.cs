@@ -338,6 +338,16 @@ namespace SchemeEditor.ViewModels
 
         public void RemoveEquipment(EquipmentViewModel equipment)
         {
+            if (!IsEditable)
+            {
+                throw new InvalidOperationException("Scheme is not in edit mode");
+            }
+
+            if (SelectedElement == equipment)
+            {
+                SelectedElement = null;
+            }
+            equipment.Remove();
         }
 
         public async Task AddWavelengthParametersUi<TWavelengthParametersVm>(WavelengthParameterizedViewModel<TWavelengthParametersVm> addToMe, double wavelength) where TWavelengthParametersVm : WavelengthParametersViewModel

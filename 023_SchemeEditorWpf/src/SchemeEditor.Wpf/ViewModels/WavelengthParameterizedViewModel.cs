@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel.DataAnnotations;
 using Caliburn.Micro;
+using JetBrains.Annotations;
 using SchemeEditor.Infrastucture;
 
 namespace SchemeEditor.ViewModels

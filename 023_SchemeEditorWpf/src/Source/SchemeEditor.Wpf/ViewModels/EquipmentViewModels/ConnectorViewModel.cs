@@ -7,7 +7,6 @@ using SchemeEditor.Infrastucture;
 using SchemeEditor.Infrastucture.Mapping;
 using Languages;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using SchemeEditor.ViewModels.BaseViewModels;
 using SchemeEditor.Wpf.ViewModels;
 using SchemeEditorShared.V2;
 

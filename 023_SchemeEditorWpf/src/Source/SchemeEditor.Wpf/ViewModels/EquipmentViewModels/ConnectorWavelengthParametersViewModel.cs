@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using SchemeEditor.Infrastucture;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using SchemeEditor.ViewModels.BaseViewModels;
 using Languages;
 
 namespace SchemeEditor.ViewModels

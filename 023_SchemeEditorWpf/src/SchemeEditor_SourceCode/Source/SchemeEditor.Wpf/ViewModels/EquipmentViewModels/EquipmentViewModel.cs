@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using SchemeEditor.ViewModels.BaseViewModels;
 
 namespace SchemeEditor.ViewModels
 {

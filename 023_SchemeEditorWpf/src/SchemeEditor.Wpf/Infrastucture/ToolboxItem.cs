@@ -1,0 +1,13 @@
+namespace SchemeEditor.Infrastucture
+{
+    public enum ToolboxItem
+    {
+        NoTool,
+        Fiber,
+        Patchcord,
+        Connector,
+        ConnectorWithReflection,
+        MultipleConnector,
+        Otdr
+    }
+}
