@@ -1,5 +1,5 @@
 using FiberizerShared;
-using FiberizerShared.Utils;
+using SchemeEditorShared.V1;
 using FiberizerWeb.Infrastructure;
 using Brasazo.FiberizerModel;
 using Brasazo.OtdrDataFormat;

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Brasazo.SorExaminer.DomainModel.Sor;
-using Brasazo.SorExaminer.DomainModel.Sor.PortableGeometry;
 using Brasazo.SorExaminer.OtdrDataFormat;
 using Brasazo.SorExaminer.OtdrDataFormat.Structures;
 using System.Linq;
@@ -11,6 +10,10 @@ namespace Brasazo.SorExaminer
     {
         public PartialSorToOtdrMappingProfile()
         {
+            CreateMap<Owt, int>().ConvertUsing(x => (int)System.Math.Round(x.Value));
+            CreateMap<DomainModel.Sor.LossMeasurementTechnique, OtdrDataFormat.LossMeasurementTechnique>().ConvertUsing(x => x == DomainModel.Sor.LossMeasurementTechnique.TwoPoint ? OtdrDataFormat.LossMeasurementTechnique.TwoPoint
+                : x == DomainModel.Sor.LossMeasurementTechnique.Other ? OtdrDataFormat.LossMeasurementTechnique.Other : OtdrDataFormat.LossMeasurementTechnique.LeastSquaresApproximation);
+
             CreateMap<MyEvent, KeyEvent>()
                 .ForMember(d => d.Index, d => d.MapFrom(p => p.Index + 1))
                 .ForMember(d => d.Markers, d => d.MapFrom(x => KeyEventsMappingRules.MarkersToSorFormat(x)));

@@ -21,7 +21,8 @@ namespace Brasazo.SorExaminer.EventsTable
 		Attenuation,
 		TotalLoss,
 		TotalOrl,
-		FiberLenght
+		FiberLenght,
+		Event = SpliceLoss
 	}
 
 	public enum OltsThresholdMode

@@ -51,6 +51,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Other,
 		TwoPoint,
 		LeastSquares,
+		OneLine,
 	}
 
 	public enum UnitOfDistance
@@ -91,7 +92,9 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 	{
 		RawOwt,
 		Owt,
-		Distance
+		Distance,
+		SorData = RawOwt,
+		V = Owt
 	}
 
 	public enum ApproximationMode

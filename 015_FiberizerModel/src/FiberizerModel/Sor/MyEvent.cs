@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Text;
 using AbstractUi.Sl.Ported;
-using Brasazo.SharedCommons.Ports;
 using Brasazo.SharedCommons.Lists;
 using Brasazo.SharedCommons.Mvvm;
 

@@ -4,12 +4,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Brasazo.PortableGeometry;
 using Brasazo.SharedCommons;
-using Brasazo.SharedCommons.ExtraLinq;
 using Brasazo.SharedCommons.Lists;
-using Brasazo.SorExaminer.OtdrDataFormat.BrasaTor_Extensions;
-using Brasazo.SorExaminer.DomainModel.Sor.CustomExtensions;
 using OtdrDataFormat = Brasazo.OtdrDataFormat.OtdrDataFormat;
 using Brasazo.FiberizerModel.Utils;
+using SorMath = Brasazo.FiberizerModel.Utils.SorMath;
 
 namespace Brasazo.SorExaminer.DomainModel.Sor
 {

@@ -6,7 +6,6 @@ using Brasazo.SharedCommons.Mvvm;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
 using FiberizerShared;
 using AbstractUi.Sl.Ported;
-using Brasazo.SorExaminer.DomainModel.Sor.CustomExtensions;
 
 namespace Brasazo.SorExaminer.DomainModel.Sor
 {

@@ -1,7 +1,6 @@
 using Brasazo.FiberizerModel.Utils;
 using Brasazo.PortableGeometry;
 using Brasazo.SharedCommons;
-using OtdrDataFormat.Sor;
 using SorMath = Brasazo.FiberizerModel.Utils.SorMath;
 
 namespace Brasazo.SorExaminer.DomainModel.Sor

@@ -138,7 +138,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
             if (_sorData.KeyEvents == null || _sorData.KeyEvents.Count == 0) return;
             if (index >= _sorData.KeyEvents.Count) return;
             var ept = _sorData.KeyEvents[index].EventPropagationTime.Value;
-            _sorData.UserOffsetDistance = (Len)(Brasazo.SharedCommons.SorMath.OwtToLen(ept, _sorData.RefractionIndex) * 1000.0);
+            _sorData.UserOffsetDistance = (Len)(Brasazo.OtdrDataFormat.OtdrDataFormat.SorMath.OwtToLen(ept, _sorData.RefractionIndex) * 1000.0);
             BeginIndex = index;
         }
         /// <summary>

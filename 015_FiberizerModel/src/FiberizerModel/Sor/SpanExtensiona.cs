@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 
 using Brasazo.PortableGeometry;
 using Brasazo.SharedCommons.Mvvm;
-using OtdrDataFormat.Sor;
 
 namespace Brasazo.SorExaminer.DomainModel.Sor
 {

@@ -46,7 +46,7 @@ namespace Brasazo.SorExaminer
 		public static string ToChangeSet( this SorData sorData )
 		{
 			var serializer = new XmlSerializer( XmlSerializationContext.Context );
-			return serializer.SerializeToString( sorData );
+			return serializer.Serialize( sorData );
 		}
 
 		public static DataPointsCollection DeserializeDataPoints( this OtdrDataKnownBlocks b )
@@ -150,7 +150,7 @@ namespace Brasazo.SorExaminer
 				   };
 		}
 
-		public static IitSpanLocationInfo GetSpanBeginLocationInfo( SorData sorData )
+		public static IitSpanLocationInfo GetSpanBeginLocationInfo( this SorData sorData )
 		{
 			return GetSpanBeginLocationInfo( sorData.Span.BeginIndex, sorData.KeyEvents?.Count );
 		}
@@ -183,7 +183,7 @@ namespace Brasazo.SorExaminer
 			return count.Value - index - 1;
 		}
 
-		public static IitSpanLocationInfo GetSpanEndLocationInfo( SorData sorData )
+		public static IitSpanLocationInfo GetSpanEndLocationInfo( this SorData sorData )
 		{
 			IitSpanDefinitionMethod spanDefinitionMethod = IitSpanDefinitionMethod.EndFiber;
 			int value = sorData.Span.ReverseEvent( sorData.Span.EndIndex );

@@ -7,6 +7,24 @@ namespace Brasazo.SorExaminer
 {
     public class PartialOtdrToSorMappingProfile : Profile
     {
+        public PartialOtdrToSorMappingProfile()
+        {
+            CreateMap<FixedParametersBlock, SorData>();
+
+            CreateMap<GeneralParametersBlock, SorData>()
+                .ForMember(d => d.UserOffsetDistance, d => d.Condition(s => s.UserOffset == 0));
+
+            CreateMap<SupplierParametersBlock, SorData>();
+
+            CreateMap<IitParametersBlock, SorData>()
+                .ForMember(d => d.AveragingTime, d => d.Ignore())
+                .ForMember(d => d.AcquisitionOffsetDistance, d => d.Ignore())
+                .AfterMap((s, d) => ReadSpan(s, d.Span));
+
+            CreateMap<Landmark, MyLandmark>()
+                .ForMember(d => d.Code, d => d.MapFrom(s => Enum.IsDefined(typeof(LandmarkCode), s.Code ?? "") ? (LandmarkCode)Enum.Parse(typeof(LandmarkCode), s.Code) : LandmarkCode.Other));
+        }
+
         private static void ReadSpan(IitParametersBlock i, Span span)
         {
             span.BeginIncludesEventLoss = i.SpanBeginIncludesEventLoss;

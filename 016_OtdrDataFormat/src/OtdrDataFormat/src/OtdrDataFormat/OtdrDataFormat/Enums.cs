@@ -47,13 +47,18 @@ namespace Brasazo.SorExaminer.OtdrDataFormat
         [Label("LS")] TwoLossMeasurements
     }
 
+    /// <summary>
+    /// How an end of the span is stored: unused (the default span), by event index from the beginning, or from the end.
+    /// The writer (NoMappingExtensions) names them FiberLength and EndFiber, the reader (ReadSpan) PointMeasurementIndexes
+    /// and DataPointsOrPointIndexes.
+    /// </summary>
     public enum IitSpanDefinitionMethod
     {
+        Unsuded,
         PointMeasurementIndexes,
         DataPointsOrPointIndexes,
-        FiberLength,
-        EndFiber,
-        Unsuded
+        FiberLength = PointMeasurementIndexes,
+        EndFiber = DataPointsOrPointIndexes
     }
 
     public enum MeasurementDirection
@@ -62,6 +67,15 @@ namespace Brasazo.SorExaminer.OtdrDataFormat
         BA,
         Forward = AB,
         A2B = AB
+    }
+
+    /// <summary>   Whether and how the trace was taken through a PON splitter. </summary>
+    public enum PonType
+    {
+        NotAPon,
+        ManualPon,
+        AutoPon,
+        AutoPonToOnt
     }
 
     [Flags]

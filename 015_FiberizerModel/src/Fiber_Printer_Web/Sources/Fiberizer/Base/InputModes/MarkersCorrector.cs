@@ -2,7 +2,7 @@ namespace FiberizerWeb.InputModes {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using AbstractUi.Sl.Ported;
+    using global::AbstractUi.Sl.Ported;
     using Brasazo.PortableGeometry;
     using Brasazo.SorExaminer.DomainModel.Sor;
 

@@ -1,0 +1,25 @@
+using System;
+
+namespace Brasazo.SharedCommons
+{
+	/// <summary>OTDR power and time conversions (the owt/length/attenuation ones are in Brasazo.OtdrDataFormat.OtdrDataFormat.SorMath).</summary>
+	public static class SorMath
+	{
+		/// <summary>Linear power of an OTDR level: trace dB are 5·log10 of the power (the light goes there and back).</summary>
+		public static double PowW(double db)
+		{
+			return Math.Pow(10, db / 5);
+		}
+
+		/// <summary>Pulse width in ns of a pulse one-way time (100 ps units): the pulse goes there and back.</summary>
+		public static double OwtToNs(double owt)
+		{
+			return owt * 2 * 0.1;
+		}
+
+		public static double GHzToNm(double frequency)
+		{
+			return 299792.458 / frequency;
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using SchemeEditorShared.V1;
+
+namespace FiberizerShared
+{
+	/// <summary>The user's settings: the OTDR and OLTS pass/fail thresholds.</summary>
+	public class UserSettingsData
+	{
+		public bool EnableOtdrPassFail { get; set; }
+		public bool PassFailConnectorLossActive { get; set; }
+		public bool PassFailSpliceLossActive { get; set; }
+		public bool PassFailReflectanceActive { get; set; }
+		public bool PassFailAttenuationActive { get; set; }
+		public bool PassFailTotalLossActive { get; set; }
+		public bool PassFailTotalORLActive { get; set; }
+		public bool PassFailFiberLengthActive { get; set; }
+
+		/// <summary>OTDR thresholds by wavelength (nm).</summary>
+		public SerializableDictionary<int, PassFailOtdrThresholds> PassFailOtdrThresholds { get; set; } = new SerializableDictionary<int, PassFailOtdrThresholds>();
+
+		public bool EnableOltsPassFail { get; set; }
+
+		/// <summary>OLTS thresholds by wavelength.</summary>
+		public SerializableDictionary<string, OltsThreshold> OltsThresholds { get; set; } = new SerializableDictionary<string, OltsThreshold>();
+
+		public double PassFailOltsORLThreshold { get; set; }
+		public double PassFailBidirLossThreshold { get; set; }
+	}
+
+	/// <summary>OTDR pass/fail thresholds of a wavelength: greatest losses (dB), reflectance (dB), attenuation (dB/km), ORL (dB); least fibre length (km).</summary>
+	public class PassFailOtdrThresholds
+	{
+		public double ConnectorLoss { get; set; }
+		public double SpliceLoss { get; set; }
+		public double Reflectance { get; set; }
+		public double Attenuation { get; set; }
+		public double TotalLoss { get; set; }
+		public double TotalOrl { get; set; }
+		public double FiberLenght { get; set; }
+	}
+
+	/// <summary>OLTS pass/fail thresholds of a wavelength.</summary>
+	public class OltsThreshold
+	{
+		public ThresholdMinMax LossThreshold { get; set; } = new ThresholdMinMax();
+		public ThresholdMinMax PowerThreshold { get; set; } = new ThresholdMinMax();
+		public Threshold OrlThreshold { get; set; } = new Threshold();
+	}
+
+	public class ThresholdMinMax
+	{
+		public Threshold Min { get; set; } = new Threshold();
+		public Threshold Max { get; set; } = new Threshold();
+	}
+
+	public class Threshold
+	{
+		public bool IsEnabled { get; set; }
+		public double Value { get; set; }
+	}
+}
