@@ -16,6 +16,7 @@ namespace Brasazo.SorExaminer
 
             CreateMap<MyEvent, KeyEvent>()
                 .ForMember(d => d.Index, d => d.MapFrom(p => p.Index + 1))
+                .ForMember(d => d.MarkerLocations, d => d.Ignore())
                 .ForMember(d => d.Markers, d => d.MapFrom(x => KeyEventsMappingRules.MarkersToSorFormat(x)));
 
             CreateMap<EventsCollection, KeyEventsBlock>()
