@@ -3,9 +3,25 @@ using SchemeEditorShared.V1;
 
 namespace FiberizerShared
 {
-	/// <summary>The user's settings: the OTDR and OLTS pass/fail thresholds.</summary>
+	/// <summary>The user's settings: the OTDR and OLTS pass/fail thresholds, the page size of the file lists, whether the samples were made.</summary>
 	public class UserSettingsData
 	{
+		public const int DefaultPageSize = 48;
+
+		public UserSettingsData()
+		{
+		}
+
+		/// <summary>A new user's settings (the local database stores them as XML, UserSetting.DataXml).</summary>
+		public UserSettingsData(bool withDefaults)
+		{
+			if (withDefaults)
+				PageSize = DefaultPageSize;
+		}
+
+		public bool SamplesWasCreated { get; set; }
+		public int PageSize { get; set; }
+
 		public bool EnableOtdrPassFail { get; set; }
 		public bool PassFailConnectorLossActive { get; set; }
 		public bool PassFailSpliceLossActive { get; set; }

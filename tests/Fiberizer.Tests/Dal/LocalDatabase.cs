@@ -1,13 +1,15 @@
 using System;
 using System.IO;
 using System.Reflection;
+using FiberizerWeb.Site.DataAccessLayer.Context;
 using Xunit;
 
 namespace Fiberizer.Tests.Dal
 {
     /// <summary>
     /// A copy of the shipped database (Database/ox.sdf, made from Database/ox.sql by the build) in a temporary folder, which
-    /// the connection string OxDataContext (|DataDirectory|/ox.sdf) then opens, and a folder for the files beside it.
+    /// the connection string OxDataContext (|DataDirectory|/ox.sdf) then opens, and the folder of the files beside it (the
+    /// disk mirror's root).
     /// </summary>
     public sealed class LocalDatabase : IDisposable
     {
@@ -28,6 +30,7 @@ namespace Fiberizer.Tests.Dal
             Directory.CreateDirectory(DataFolder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "ox.sdf"), Path.Combine(Folder, "ox.sdf"));
             AppDomain.CurrentDomain.SetData("DataDirectory", Folder);
+            OxFileSyncronizer.Init(DataFolder);
         }
 
         public string Folder { get; }
