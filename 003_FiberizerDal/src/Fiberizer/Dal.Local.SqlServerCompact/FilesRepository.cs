@@ -25,6 +25,9 @@ using FiberizerShared;
 using FiberizerShared.Filter;
 using System.Windows;
 using Entities = FiberizerWeb.Site.DataAccessLayer.Entities;
+using FiberType = Brasazo.SorExaminer.OtdrDataFormat.FiberType;
+using LineStatus = Brasazo.SorExaminer.OtdrDataFormat.LineStatus;
+using TraceType = Brasazo.SorExaminer.OtdrDataFormat.TraceType;
 
 namespace Fiberizer.Dal
 {
@@ -265,7 +268,7 @@ namespace Fiberizer.Dal
             {
                 using (var ctx = new OxDataContext())
                 {
-                    var query = ctx.GetRootFilesQuery(acc, querySettings, filterOnly: true);
+                    var query = ctx.GetRootFilesQuery(acc, querySettings, usedInCountQuery: true);
                     totalCount = query.Count();
                 }
             }
@@ -276,7 +279,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetFilesQuery(acc, querySettings, filterOnly: true);
+                var query = ctx.GetFilesQuery(acc, querySettings, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -287,13 +290,13 @@ namespace Fiberizer.Dal
             {
                 using (var conn = _dapperContext.CreateSqlConnection())
                 {
-                    SqlMapper.ExecuteScalar<int>(conn, "SELECT count(1) FROM [file_Files] WHERE ([AccountId] = @accountId) AND ([ParentTagId] = @collectionId)",
+                    return SqlMapper.ExecuteScalar<int>(conn, "SELECT count(1) FROM [file_Files] WHERE ([AccountId] = @accountId) AND ([ParentTagId] = @collectionId)",
                         new {accountId = acc.AccountId, collectionId});
                 }
             }
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetCollectionFilesQuery(acc, collectionId, querySettings, filterOnly: true);
+                var query = ctx.GetCollectionFilesQuery(acc, collectionId, querySettings, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -302,7 +305,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetReportFilesQuery(acc, reportId, querySettings, filterOnly: true);
+                var query = ctx.GetReportFilesQuery(acc, reportId, querySettings, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -311,7 +314,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetOtdrFilesQuery(acc, opticalModuleSerialNumber, otdrMainframeId, null, filterOnly: true);
+                var query = ctx.GetOtdrFilesQuery(acc, opticalModuleSerialNumber, otdrMainframeId, null, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -320,7 +323,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetRouteFilesQuery(acc, routeId, filterOnly: true);
+                var query = ctx.GetRouteFilesQuery(acc, routeId, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -329,7 +332,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetRootRouteFilesQuery(acc, filterOnly: true);
+                var query = ctx.GetRootRouteFilesQuery(acc, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -338,7 +341,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetOtdrFilesQuery(acc, filterOnly: true);
+                var query = ctx.GetOtdrFilesQuery(acc, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -347,7 +350,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetProtoCableFilesQuery(acc, protoCableId, filterOnly: true);
+                var query = ctx.GetProtoCableFilesQuery(acc, protoCableId, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -356,7 +359,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetCableInstanceFilesQuery(acc, filter, includeCables, includeModules, filterOnly: true);
+                var query = ctx.GetCableInstanceFilesQuery(acc, filter, includeCables, includeModules, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -365,7 +368,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetProtoCableFilesQuery(acc, filterOnly: true);
+                var query = ctx.GetProtoCableFilesQuery(acc, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -374,7 +377,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var query = ctx.GetFilterFilesQuery(acc, filter, querySettings, filterOnly: true);
+                var query = ctx.GetFilterFilesQuery(acc, filter, querySettings, usedInCountQuery: true);
                 return query.Count();
             }
         }
@@ -407,7 +410,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var file = ctx.DoGetFile(acc, fileId, includeData: true);
+                var file = ctx.DoGetFile(acc, fileId, includeFileBody: true);
                 file.SetData(zippedData);
                 ctx.SaveChanges();
             }
@@ -496,7 +499,7 @@ namespace Fiberizer.Dal
             var tag = _collectionsRepository.TryGetCollectionByName(acc, name, parentId);
             if (tag == null)
             {
-                tag = _collectionsRepository.CreateCollection(acc, name, parentId, saveChanges: true);
+                tag = _collectionsRepository.CreateCollection(acc, name, parentId, fsSync: true);
                 if (addedCollections != null) addedCollections.Add(tag);
             }
             return tag;
@@ -585,7 +588,7 @@ namespace Fiberizer.Dal
                 {
                     if (uploadSetting.Mode == UploadFileMode.Default)
                     {
-                        foreach (FiberizerWeb.Site.DataAccessLayer.Entities.Relation relation in savedFile.RightRelations.Where(x => x.Type == RelationType.SorToPdf))
+                        foreach (FiberizerWeb.Site.DataAccessLayer.Entities.Relation relation in savedFile.RightRelations.Where(x => x.Type == (byte)RelationType.SorToPdf))
                         {
                             if (NewCollectionNameAlgoritm.IsNameUsed(relation.RightFile.Name, uploadFileInfo.GetAlreadyUserNames(relation.RightFile)))
                             {
@@ -595,7 +598,7 @@ namespace Fiberizer.Dal
                     }
                     if (uploadSetting.Mode == UploadFileMode.Rename || uploadSetting.Mode == UploadFileMode.Replace)
                     {
-                        foreach (FiberizerWeb.Site.DataAccessLayer.Entities.Relation relation in savedFile.RightRelations.Where(x => x.Type == RelationType.SorToPdf))
+                        foreach (FiberizerWeb.Site.DataAccessLayer.Entities.Relation relation in savedFile.RightRelations.Where(x => x.Type == (byte)RelationType.SorToPdf))
                         {
                             relation.RightFile.Name = NewCollectionNameAlgoritm.GenerateNewName(relation.RightFile.Name, uploadFileInfo.GetAlreadyUserNames(relation.RightFile), true);
                         }
@@ -639,7 +642,7 @@ namespace Fiberizer.Dal
                     fileInfo.RemoveFileIdsBeforeReplace = new List<Guid>() { file.Id };
                     if (file.IsPdfAndHaveExtractedSors())
                     {
-                        IEnumerable<Guid> sorFileIds = file.RightRelations.Where(x => x.Type == RelationType.SorToPdf).Select(x => x.RightFile.Id);
+                        IEnumerable<Guid> sorFileIds = file.RightRelations.Where(x => x.Type == (byte)RelationType.SorToPdf).Select(x => x.RightFile.Id);
                         fileInfo.RemoveFileIdsBeforeReplace.AddRange(sorFileIds);
                     }
                 }
@@ -665,7 +668,7 @@ namespace Fiberizer.Dal
             {
                 ctx.Configuration.AutoDetectChangesEnabled = false;
                 ctx.Configuration.ValidateOnSaveEnabled = false;
-                var file = ctx.DoGetFile(acc, fileId, includeData: false, includeCollection: false);
+                var file = ctx.DoGetFile(acc, fileId, includeFileBody: false, includeCollection: false);
                 var dbEntry = ctx.Entry(file);
                 if (patch.IncludeName)
                 {
@@ -719,7 +722,7 @@ namespace Fiberizer.Dal
             {
                 using (var tran = ctx.Database.BeginTransaction())
                 {
-                    var sorFile = ctx.DoGetFile(acc, sorId, includeData: true) as Entities::SorFile;
+                    var sorFile = ctx.DoGetFile(acc, sorId, includeFileBody: true) as Entities::SorFile;
                     if (sorFile == null) throw new ArgumentException("There is no SOR file with the provided GUID");
                     var sorData = sorFile.GetUnzippedData().ToSorData();
                     sorData.UpdateWithChangeSet(changeset);
@@ -739,7 +742,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var file = ctx.DoGetFile(acc, fileId, includeData: true);
+                var file = ctx.DoGetFile(acc, fileId, includeFileBody: true);
                 file.UiParameters = uiParameters;
                 ctx.SaveChanges();
             }
@@ -750,7 +753,7 @@ namespace Fiberizer.Dal
             List<Entities::SorFile> sorFiles;
             using (var ctx = new OxDataContext())
             {
-                sorFiles = ctx.DoGetSelectedSorFiles(acc, fileIds, null, includeData: true, includeCollection: false);
+                sorFiles = ctx.DoGetSelectedSorFiles(acc, fileIds, null, includeBody: true, includeCollection: false);
 
                 var firstSorOtdrData = sorFiles.First().GetUnzippedData().ToSorData();
                 var firstSorData = firstSorOtdrData.ToFiberizerModel();
@@ -827,7 +830,7 @@ namespace Fiberizer.Dal
             List<Entities::SorFile> sorFiles = null;
             using (var ctx = new OxDataContext())
             {
-                sorFiles = ctx.DoGetSelectedSorFiles(acc, sorIds, null, includeData: true, includeCollection: false);
+                sorFiles = ctx.DoGetSelectedSorFiles(acc, sorIds, null, includeBody: true, includeCollection: false);
             }
             foreach (var sorFile in sorFiles)
             {

@@ -10,11 +10,14 @@ namespace FiberizerApi.Shared.Models
         /// </summary>
         Owner=0,
 
-        Super = Owner,
-
         /// <summary>
         /// Only write data inside, cannot share collection
         /// </summary>
-        Member=1
+        Member=1,
+
+        /// <summary>
+        /// The local project's user (UserRoleEx.ToUserRole needs one member per value)
+        /// </summary>
+        Super=2
     }
 }

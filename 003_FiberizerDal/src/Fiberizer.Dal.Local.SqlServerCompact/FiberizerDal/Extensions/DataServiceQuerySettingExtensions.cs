@@ -35,7 +35,7 @@ namespace Fiberizer.Dal
             { "lmap", q => q.OfType<LinkMapFile>() }
         };
 
-        public static IQueryable<T> WithFileQuerySettings<T>(this IQueryable<T> query, FileQuerySettings querySetttings, bool usedInCountQuery) where T : File
+        public static IQueryable<T> WithFileQuerySettings<T>(this IQueryable<T> query, FileQuerySettings querySetttings, bool usedInCountQuery = false) where T : File
         {
             var query1 = (querySetttings?.TypeFilter != null && !querySetttings.TypeFilter.IsEmpty()) ? query.ApplyFileTypeFilter(querySetttings.TypeFilter) : query;
 

@@ -211,44 +211,44 @@ namespace Fiberizer.Dal
 
 		#region File
 
-		public static IQueryable<File> GetFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
-			var files = ctx.GetFilesQuery(acc.AccountId, querySettings, false);
+			var files = ctx.GetFilesQuery(acc.AccountId, querySettings, false, isTracked);
 
 			return files;
 		}
 
-		public static IQueryable<File> GetFilesQuery(this OxDataContext ctx, Guid accountId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetFilesQuery(this OxDataContext ctx, Guid accountId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
-			var files = ctx.Files.Where(x => x.AccountId == accountId);
+			var files = (isTracked ? ctx.Files : ctx.Files.AsNoTracking()).Where(x => x.AccountId == accountId);
 
 			return files.WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
-		public static IQueryable<File> GetRootFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetRootFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
-			var files = ctx.GetCollectionOrRootFilesQuery(acc, null, querySettings, usedInCountQuery);
+			var files = ctx.GetCollectionOrRootFilesQuery(acc, null, querySettings, usedInCountQuery, isTracked);
 
 			return files;
 		}
 
-		public static IQueryable<File> GetCollectionFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid collectionId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetCollectionFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid collectionId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
-			var files = ctx.GetCollectionOrRootFilesQuery(acc, collectionId, querySettings, usedInCountQuery);
+			var files = ctx.GetCollectionOrRootFilesQuery(acc, collectionId, querySettings, usedInCountQuery, isTracked);
 
 			return files;
 		}
 
-		public static IQueryable<File> GetCollectionOrRootFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid? collectionId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetCollectionOrRootFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid? collectionId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var entities = ctx.Files.Where(x => x.AccountId == acc.AccountId).Where(x => x.ParentTagId == collectionId);
 
-			return entities.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? entities : entities.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
 		#region Report
 
-		public static IQueryable<File> GetReportFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid reportId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetReportFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid reportId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			Expression<Func<File, bool>> whereClause = DefaultReportTemplate.IsDefaultReportId(reportId)
 				? (Expression<Func<File, bool>>)(ex => ex.DefaultReports.FirstOrDefault(y => y.Id == reportId) != null)
@@ -256,7 +256,7 @@ namespace Fiberizer.Dal
 
 			var entities = ctx.Files.Where(x => x.AccountId == acc.AccountId).Where(whereClause);
 
-			return entities.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? entities : entities.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
 		#endregion
@@ -264,7 +264,7 @@ namespace Fiberizer.Dal
 
 		#region Otdr
 
-		public static IQueryable<File> GetOtdrFilesQuery(this OxDataContext ctx, CurrentProject acc, string opticalModuleSerialNumber, string otdrMainframeId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetOtdrFilesQuery(this OxDataContext ctx, CurrentProject acc, string opticalModuleSerialNumber, string otdrMainframeId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var files =
 				ctx.Files.OfType<SorFile>()
@@ -272,27 +272,27 @@ namespace Fiberizer.Dal
 					.Where(x => x.OpticalModuleSerialNumber == opticalModuleSerialNumber && x.OtdrMainframeId == otdrMainframeId); ;
 
 
-			return files.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? files : files.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
-		public static IQueryable<File> GetRootRouteFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetRootRouteFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var files =
 				ctx.Files.OfType<SorFile>()
 					.Where(x => x.AccountId == acc.AccountId)
 					.Where(x => x.RouteId != null);
 
-			return files.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? files : files.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
-		public static IQueryable<File> GetRouteFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid routeId, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetRouteFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid routeId, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var files =
 				ctx.Files.OfType<SorFile>()
 					.Where(x => x.AccountId == acc.AccountId)
 					.Where(x => x.RouteId == routeId);
 
-			return files.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? files : files.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
 		public static IQueryable<File> GetOtdrFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
@@ -316,14 +316,14 @@ namespace Fiberizer.Dal
 
 		#region ProtoCable
 
-		public static IQueryable<File> GetProtoCableFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid protoCableId,  FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetProtoCableFilesQuery(this OxDataContext ctx, CurrentProject acc, Guid protoCableId,  FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var entities = ctx.Files.OfType<CableInstanceFile>()
 				.Where(x => x.AccountId == acc.AccountId)
 				.Where(x => x.ProtoCableId == protoCableId);
 
 			
-			return entities.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? entities : entities.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
 		public static IQueryable<File> GetCableInstanceFilesQuery(this OxDataContext ctx, CurrentProject acc, string filter, bool includeCables, bool includeModules, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
@@ -339,12 +339,12 @@ namespace Fiberizer.Dal
 			return entities.WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 
-		public static IQueryable<File> GetCableInstanceFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)
+		public static IQueryable<File> GetCableInstanceFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
 			var entities = ctx.Files.OfType<CableInstanceFile>()
 				.Where(x => x.AccountId == acc.AccountId);
 
-			return entities.WithFileQuerySettings(querySettings, usedInCountQuery);
+			return (isTracked ? entities : entities.AsNoTracking()).WithFileQuerySettings(querySettings, usedInCountQuery);
 		}
 		
 		public static IQueryable<File> GetProtoCableFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false)

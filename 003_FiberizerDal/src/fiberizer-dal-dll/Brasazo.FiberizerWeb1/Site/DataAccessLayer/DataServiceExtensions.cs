@@ -48,7 +48,7 @@ namespace Fiberizer.Dal
             return route;
         }
 
-        public static Route DoGetRoute(this OxDataContext ctx, CurrentProject acc, Guid routeId, bool includeCollections, bool includeRtuConnections)
+        public static Route DoGetRoute(this OxDataContext ctx, CurrentProject acc, Guid routeId, bool includeCollections = false, bool includeRtuConnections = false)
         {
             var route = ctx.GetRoutesQuery(acc, includeCollections, includeRtuConnections).SingleOrDefault(x => x.Id == routeId);
             if (route == null) throw new NotFoundIdException("routeId");
@@ -76,9 +76,9 @@ namespace Fiberizer.Dal
             return fiberType;
         }
 
-        public static Tag DoGetCollection(this OxDataContext ctx, CurrentProject acc, Guid collectionId, bool includeChildTags = false, bool includeChildFiles = false)
+        public static Tag DoGetCollection(this OxDataContext ctx, CurrentProject acc, Guid collectionId, bool includeChildTags = false, bool includeChildFiles = false, bool isReadonly = false)
         {
-            var query = ctx.GetCollectionsQuery(acc);
+            var query = isReadonly ? ctx.GetCollectionsQuery(acc).AsNoTracking() : ctx.GetCollectionsQuery(acc);
             if (includeChildTags)
             {
                 query = query.Include(x => x.ChildTags);
@@ -130,9 +130,9 @@ namespace Fiberizer.Dal
         }
 
         public static List<SorFile> DoGetSelectedSorFiles(this OxDataContext ctx, CurrentProject acc,
-            List<Guid> sorFileIds, FileTypeFilter fileTypeFilter = null, bool includeBody = false, bool includeRightRelations = false)
+            List<Guid> sorFileIds, FileTypeFilter fileTypeFilter = null, bool includeBody = false, bool includeRightRelations = false, bool includeCollection = false)
         {
-            var selectedFiles = ctx.DoGetSelectedFiles(acc, sorFileIds, fileTypeFilter, includeBody, includeRightRelations);
+            var selectedFiles = ctx.DoGetSelectedFiles(acc, sorFileIds, fileTypeFilter, includeBody, includeRightRelations, includeCollection);
 
             var selectedSorFiles = selectedFiles.OfType<SorFile>().ToList();
             if (selectedSorFiles.Count != selectedFiles.Count)
@@ -165,9 +165,13 @@ namespace Fiberizer.Dal
         }
 
         public static List<File> DoGetSelectedFiles(this OxDataContext ctx, CurrentProject acc, List<Guid> fileIds,
-            FileTypeFilter fileTypeFilter = null, bool includeBody = false, bool includeRightRelations = false)
+            FileTypeFilter fileTypeFilter = null, bool includeBody = false, bool includeRightRelations = false, bool includeCollection = false, bool isReadonly = false)
         {
             var files = ctx.GetSelectedFilesQuery(acc, fileIds, new FileQuerySettings(fileTypeFilter));
+            if (includeCollection)
+                files = files.Include(x => x.ParentTag);
+            if (isReadonly)
+                files = files.AsNoTracking();
             if (includeBody)
                 files = files.Include(x => x.FileBody);
 
@@ -269,7 +273,7 @@ namespace Fiberizer.Dal
             return file;
         }
 
-        public static File GetFileByName(this OxDataContext ctx, CurrentProject acc, Guid? collectionId, string fileName, string fileExt, bool includeRightRelations = false)
+        public static File GetFileByName(this OxDataContext ctx, CurrentProject acc, Guid? collectionId, string fileName, string fileExt, bool includeRightRelations = false, bool caseInsensitive = false)
         {
             var query = ctx.Files.AsQueryable();
             if (includeRightRelations)
@@ -277,7 +281,7 @@ namespace Fiberizer.Dal
                 query = query
                     .Include(x => x.RightRelations.Select(y => y.RightFile));
             }
-            var file = query.WithExtension(fileExt).SingleOrDefault(x => x.AccountId == acc.AccountId && x.ParentTagId == collectionId && x.Name.ToLower() == fileName.ToLower());
+            var file = query.WithExtension(fileExt).SingleOrDefault(x => x.AccountId == acc.AccountId && x.ParentTagId == collectionId && (caseInsensitive ? x.Name.ToLower() == fileName.ToLower() : x.Name == fileName));
             return file;
         }
 
