@@ -6,7 +6,7 @@ namespace FiberizerWeb.AbstractUi.Ruler
 {
 	public static class RulerUtils
 	{
-		public static IEnumerable<double> CalcRuler(double l, double r, double fractCount)
+		public static IEnumerable<double> CalcRuler(this double l, double r, double fractCount)
 		{
 			var count = (int)fractCount;
 			if (count == 0)

@@ -1,7 +1,6 @@
 namespace FiberizerWeb.AbstractUi.Markers
 {
     using Brasazo.FiberizerModel;
-    using Brasazo.FiberizerModel.Wpf;
     using Brasazo.PortableGeometry;
     using Brasazo.SharedCommons.Mvvm.PropertyObserver;
     using System;

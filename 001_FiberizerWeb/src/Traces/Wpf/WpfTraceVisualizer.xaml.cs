@@ -344,7 +344,7 @@ namespace FiberizerWeb.AbstractUi.Traces.Wpf
 
             using (var bc = DynamicContentBitmap.GetBitmapContext())
             {
-                TraceDrawer.DrawOnBitmapContext(draggedTrace, bc, w, h, showTraceFull: ShowTraceFull, localCoords: true);
+                TraceDrawer.DrawOnBitmapContext(draggedTrace, bc, w, h, showTraceFull: ShowTraceFull, drawThicker: true);
             }
         }
 
@@ -362,7 +362,7 @@ namespace FiberizerWeb.AbstractUi.Traces.Wpf
             DynamicContentBitmap.Clear();
             using (var bc = DynamicContentBitmap.GetBitmapContext())
             {
-                TraceDrawer.DrawOnBitmapContext(draggedTrace, bc, w, h, showTraceFull: ShowTraceFull, localCoords: true);
+                TraceDrawer.DrawOnBitmapContext(draggedTrace, bc, w, h, showTraceFull: ShowTraceFull, drawThicker: true);
             }
         }
 

@@ -8,6 +8,6 @@ namespace FiberizerWeb.AbstractUi.Ruler
     public interface IMeasurableArea : INotifyPropertyChanged
     {
         Matrix NormToDistanceInSelectedUnit { get; }
-        string GetText(Orientation axis, double value, MeshLevel level);
+        string GetText(Orientation axis, double value);
     }
 }

@@ -3,9 +3,9 @@ namespace AbstractUi.Wpf.Traces.Wpf
     using System.IO;
     using System.Windows.Media.Imaging;
 
-    public class WriteableBitmapConverters
+    public static class WriteableBitmapConverters
     {
-        public static byte[] ConvertWriteableBitmapToByteArray(WriteableBitmap wb)
+        public static byte[] ConvertWriteableBitmapToByteArray(this WriteableBitmap wb)
         {
             var bi = new BitmapImage();
             byte[] pngArray;

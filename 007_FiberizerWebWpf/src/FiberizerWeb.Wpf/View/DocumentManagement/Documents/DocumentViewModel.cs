@@ -728,7 +728,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
             NotifyOfPropertyChange("NormToDistanceInSelectedUnit");
         }
 
-        public virtual string GetText(Orientation axis, double value, MeshLevel level)
+        public virtual string GetText(Orientation axis, double value)
         {
             switch (axis)
             {
