@@ -1,5 +1,5 @@
-// Stands in for WPF's controls (PresentationFramework) under Mono: empty shells in WPF's class hierarchy, so that the views
-// deriving from UserControl and the controls they name (x:Name fields) load.
+// Stands in for WPF's controls (PresentationFramework) under Mono: empty shells in WPF's class hierarchy, so that the views,
+// the controls deriving from Control (the trace view's markers) and the controls types name or hold load.
 namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
@@ -19,6 +19,30 @@ namespace System.Windows.Controls
     }
 
     public class Button : Primitives.ButtonBase
+    {
+    }
+
+    public class Panel : FrameworkElement
+    {
+    }
+
+    public class Canvas : Panel
+    {
+    }
+
+    public class Grid : Panel
+    {
+    }
+
+    public class StackPanel : Panel
+    {
+    }
+
+    public class Image : FrameworkElement
+    {
+    }
+
+    public class UIElementCollection
     {
     }
 }

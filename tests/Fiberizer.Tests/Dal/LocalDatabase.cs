@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using Xunit;
 
@@ -13,16 +12,6 @@ namespace Fiberizer.Tests.Dal
     /// </summary>
     public sealed class LocalDatabase : IDisposable
     {
-        static LocalDatabase()
-        {
-            // Mono has no WPF: EF6 reads every type of Fiberizer.dll, so the shells of the WPF types some of them use load from wpf/.
-            AppDomain.CurrentDomain.AssemblyResolve += (_, e) =>
-            {
-                var shell = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpf", new AssemblyName(e.Name).Name + ".dll");
-                return File.Exists(shell) ? Assembly.LoadFrom(shell) : null;
-            };
-        }
-
         public LocalDatabase()
         {
             Folder = Path.Combine(Path.GetTempPath(), "ox-" + Guid.NewGuid().ToString("N"));
