@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -6,24 +7,23 @@ using FiberizerApi.Shared.Models.LinkMap;
 using FiberizerShared;
 using FiberizerShared.Abstract;
 using Newtonsoft.Json;
+using FiberizerWeb.Infrastructure;
 using Xunit;
 
 namespace Fiberizer.Tests.Native
 {
-    public class SafeNativeServiceTests : IClassFixture<SafeNativeServiceHostFixture>
+    // Through the program's client: NativeFeaturesOutOfProc starts SafeNativeService.Host.exe and calls it over net.pipe.
+    public class SafeNativeServiceTests : IDisposable
     {
         private static readonly byte[] Sor = SimulatedSorWithOrl(37.5);
-        private readonly SafeNativeServiceHostFixture _host;
+        private readonly NativeFeaturesOutOfProc _native = new NativeFeaturesOutOfProc(new WpfApplicationLogger());
 
-        public SafeNativeServiceTests(SafeNativeServiceHostFixture host)
-        {
-            _host = host;
-        }
+        public void Dispose() => _native.Dispose();
 
         [Fact]
         public void SorCalculate_returns_the_sors_end_to_end_loss_and_orl()
         {
-            var result = _host.Call(s => s.SorCalculate(Sor));
+            var result = _native.SorCalculate(Sor);
 
             Assert.Equal(2.3, result.TotalLoss, 3);
             Assert.Equal(37.5, result.Orl, 9);
@@ -34,9 +34,9 @@ namespace Fiberizer.Tests.Native
         {
             var custom = new AnalyzeSettings(0.05, -60, 3) { SpanBegin = new AnalyseSetSpan { Position = 0.5 } };
 
-            Assert.Equal(Sor, _host.Call(s => s.Analyze(Sor, AnalyzeSettings.FromSor)));
-            Assert.Equal(Sor, _host.Call(s => s.Analyze(Sor, custom)));
-            Assert.Equal(Sor, _host.Call(s => s.Filter(Sor)));
+            Assert.Equal(Sor, _native.Analyze(Sor, AnalyzeSettings.FromSor));
+            Assert.Equal(Sor, _native.Analyze(Sor, custom));
+            Assert.Equal(Sor, _native.Filter(Sor));
         }
 
         [Fact]
@@ -49,7 +49,7 @@ namespace Fiberizer.Tests.Native
                 Data = SimulatedSorWithOrl(36)
             };
 
-            var json = _host.Call(s => s.BuildLinkMap(new List<SorTraceInfo> { ab, ba }, 0.2));
+            var json = _native.BuildLinkMap(new List<SorTraceInfo> { ab, ba }, 0.2);
             var linkMap = JsonConvert.DeserializeObject<ApiLinkMap>(json);
 
             Assert.Equal(new[] { "A→B", "B→A" }, linkMap.SourceTraces.Select(t => t.Name));
@@ -57,8 +57,8 @@ namespace Fiberizer.Tests.Native
             Assert.All(linkMap.Nodes, n => Assert.Equal(2, n.Events.Count));
             Assert.Equal(10.0, linkMap.Nodes[1].Events[0].Position, 2);
 
-            var changed = JsonConvert.DeserializeObject<ApiLinkMap>(_host.Call(s => s.ChangeLinkMapSpan(json,
-                new ChangedLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIndex = -2 })));
+            var changed = JsonConvert.DeserializeObject<ApiLinkMap>(_native.ChangeLinkMapSpan(json,
+                new ChangedLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIndex = -2 }));
 
             Assert.True(changed.SpanParameters.BeginIncludesEventLoss);
             Assert.Equal(1, changed.SpanParameters.EndIndex);
@@ -70,7 +70,7 @@ namespace Fiberizer.Tests.Native
         {
             var pdf = PdfWithAttachment("trace.sor", Sor);
 
-            var output = _host.Call(s => s.GetPdfEmbeddedSorsAndPdfWithoutAttachments(pdf));
+            var output = _native.GetPdfEmbeddedSorsAndPdfWithoutAttachments(pdf);
 
             var sor = Assert.Single(output.EmbededSors);
             Assert.Equal("trace.sor", sor.Name);
@@ -79,7 +79,7 @@ namespace Fiberizer.Tests.Native
             Assert.StartsWith("%PDF-1.4", text);
             Assert.DoesNotContain("/Filespec", text);
             Assert.Contains("/Type /Page ", text);
-            Assert.Empty(_host.Call(s => s.GetPdfEmbeddedSorsAndPdfWithoutAttachments(output.PdfData)).EmbededSors);
+            Assert.Empty(_native.GetPdfEmbeddedSorsAndPdfWithoutAttachments(output.PdfData).EmbededSors);
         }
 
         private static byte[] SimulatedSorWithOrl(double orl)
