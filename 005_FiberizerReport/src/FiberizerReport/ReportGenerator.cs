@@ -13,9 +13,7 @@ using Fiberizer.Common;
 using Fiberizer.Common.Fiberscope;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.Shared.Models.OpticalTester;
-using FiberizerReport.BIdirectionalSplicesMode;
 using FiberizerReport.Interception;
-using FiberizerReport.Units;
 using FiberizerReport.Utils;
 using FiberizerReport.VScout;
 using FiberizerShared;
@@ -27,7 +25,6 @@ using FlexCel.Render;
 using FlexCel.Report;
 using FlexCel.XlsAdapter;
 using Brasazo.PortableGeometry;
-using Brasazo.PortableGeometry.RectImpl;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.EventsTable;
 

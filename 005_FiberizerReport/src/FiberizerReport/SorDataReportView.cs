@@ -19,6 +19,7 @@ namespace FiberizerReport
 
     using Rect = Brasazo.PortableGeometry.Rect;
     using Size = System.Windows.Size;
+    using SorMath = Brasazo.OtdrDataFormat.OtdrDataFormat.SorMath;
 
     using FiberizerWeb.AbstractUi.Ruler;
     using FiberizerWeb.Shared.MarkupExt;
@@ -455,7 +456,7 @@ namespace FiberizerReport
             {
                 if (_sorData.LaserFrequency == 0) 
                     return null;
-                return SorMath.GHzToNm(_sorData.LaserFrequency);
+                return Brasazo.SharedCommons.SorMath.GHzToNm(_sorData.LaserFrequency);
             }
         }
 

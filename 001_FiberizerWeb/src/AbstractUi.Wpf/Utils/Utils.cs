@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -29,5 +30,17 @@ namespace FiberizerWeb.AbstractUi.Utils
 		}
 
 		public static Vector GetChange(DragDeltaEventArgs e) => new(e.HorizontalChange, e.VerticalChange);
+
+		private const double EarthRadiusKm = 6378.137;
+
+		/// <summary>
+		///   The spherical Mercator x (km east of Greenwich) of a longitude in degrees.
+		/// </summary>
+		public static double LongitudeDegToKm(double longitude) => EarthRadiusKm * longitude * Math.PI / 180;
+
+		/// <summary>
+		///   The spherical Mercator y (km north of the equator) of a latitude in degrees.
+		/// </summary>
+		public static double LatitudeDegToKm(double latitude) => EarthRadiusKm * Math.Log(Math.Tan(Math.PI / 4 + latitude * Math.PI / 360));
 	}
 }

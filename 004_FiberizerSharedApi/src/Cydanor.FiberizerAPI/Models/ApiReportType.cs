@@ -53,6 +53,19 @@ namespace FiberizerApi.Shared.Models
         /// </summary>
         PlatformOTDR = 11,
 
-        Sweep = 12
+        Sweep = 12,
+
+        // The names the report generator (005) gives the template types.
+        Undefined = Unknown,
+        Otdr = Sor,
+        TracesGroupedByKeyEvents = Bidir,
+        P2PBidirSplice = SorsGrouped,
+        P2POneWaySplice = SorBatches,
+        FiberscopeSummary = FiberscopeMpoView,
+        OpticalTester = OltsVeex,
+        OpticalTester2 = Olts2,
+        OpticalTester2Wizards = Sweep,
+        VScoutReport = VScout,
+        PlatformOtdr = PlatformOTDR
     }
 }

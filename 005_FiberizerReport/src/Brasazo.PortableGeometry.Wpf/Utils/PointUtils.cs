@@ -12,7 +12,7 @@ namespace Brasazo.PortableGeometry.Utils
 
   internal static class PointUtils2
   {
-    public static IEnumerable<Point> NormalizePoints(DataPointsCollection dataPoints, Rect viewPort, SharpDX.Matrix pointsToNorm, Brasazo.PortableGeometry.Matrix traceToNorm)
+    public static IEnumerable<Point> NormalizePoints(DataPointsCollection dataPoints, Brasazo.PortableGeometry.Rect viewPort, SharpDX.Matrix pointsToNorm, Brasazo.PortableGeometry.Matrix traceToNorm)
     {
         var res = dataPoints.InRange(viewPort.Left, viewPort.Right, true, p => pointsToNorm.TransformX(p.X.Value)).Select(p => p.AsPoint());
         if (traceToNorm.IsReversingXAxis())

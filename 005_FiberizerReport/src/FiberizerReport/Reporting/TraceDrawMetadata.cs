@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Brasazo.OtdrDataFormat;
-using AbstractUi.Common;
 using AbstractUi.Traces;
-using Brasazo.OtdrDataFormat.Traces;
 using System.Windows.Media;
 using System.Windows;
 using Brasazo.PortableGeometry;

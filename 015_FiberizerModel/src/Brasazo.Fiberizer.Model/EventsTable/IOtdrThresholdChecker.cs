@@ -22,14 +22,20 @@ namespace Brasazo.SorExaminer.EventsTable
 		TotalLoss,
 		TotalOrl,
 		FiberLenght,
-		Event = SpliceLoss
+		Event = SpliceLoss,
+		SpanDistance = FiberLenght,
+		SpanLoss = TotalLoss,
+		OpticalReturnLoss = TotalOrl
 	}
 
 	public enum OltsThresholdMode
 	{
 		Loss,
 		Orl,
-		Power
+		Power,
+		InsertionLoss = Loss,
+		OpticalReturnLoss = Orl,
+		ReferencePower = Power
 	}
 
 	public interface IOltsThresholdChecker

@@ -60,7 +60,11 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Meters,
 		Feet,
 		Kilofeet,
-		Miles
+		Miles,
+		Kilometer = Kilometers,
+		Kilometre = Kilometers,
+		KiloFeet = Feet,
+		Kiloft = Kilofeet
 	}
 
 	[AllMembersInEnumHaveDisplayName]
@@ -94,7 +98,11 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Owt,
 		Distance,
 		SorData = RawOwt,
-		V = Owt
+		V = Owt,
+		RawOwtUnitRef = RawOwt,
+		OwtUnitRef = Owt,
+		EvetsUnitRef = Distance,
+		DistAndDbConstAttDependent = Distance
 	}
 
 	public enum ApproximationMode
@@ -102,5 +110,6 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		None,
 		Linear,
 		Squares,
+		StairStep = None,
 	}
 }

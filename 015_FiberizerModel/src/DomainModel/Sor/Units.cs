@@ -41,6 +41,8 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		public double Value { get; private set; }
 
 		public Owt ToOwt(double refractionIndex) { return SorMath.LenToOwt(Value, refractionIndex); }
+		public double To(UnitOfDistance unit) { return Value * KmTo[(int)unit]; }
+		private static readonly double[] KmTo = { 1, 1000, 3280.839895013, 3.280839895013, 0.6213711922373 }; // per UnitOfDistance member
 		public static implicit operator Len(double value) { return new Len(value); }
 		public static implicit operator double(Len x) { return x.Value; }
 		public static Len operator +(Len a, Len b) { return a.Value + b.Value; }

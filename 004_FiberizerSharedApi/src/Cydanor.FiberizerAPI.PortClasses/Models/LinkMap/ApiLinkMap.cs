@@ -203,7 +203,9 @@ namespace FiberizerApi.Shared.Models.LinkMap
     {
         Tiny,
         Normal,
-        Huge
+        Huge,
+        None,
+        NoReflectance = None
     }
 
     public class ApiLinkMapMeasurementPlan

@@ -12,7 +12,7 @@ namespace FiberizerWeb.Shared.MarkupExt
         private const double FeetCoeff = 3280.839895013;
         private const double MileCoeff = 0.6213711922373;
 
-        public enum DistanceUnitMode { Distance, Slope, MeterAndFeet }
+        public enum DistanceUnitMode { Distance, Slope, MeterAndFeet, TENTH = Distance, PreciseDistance = Distance, RepresentingDistanceMode = Distance }
         
         class DistanceUnitSetting
         {

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ClosedXML.Excel;
+using FiberizerApi.Shared.Models;
+using FiberizerReport;
+using FiberizerShared.ReportGenerator;
+using Xunit;
+
+namespace Fiberizer.Tests.Reports
+{
+    public class ReportTemplateTests
+    {
+        // A template: its report sheet (cells with tags, a band over a named range of the report type), the <#CONFIG>
+        // sheet and the #dynamic settings sheet with two sets.
+        private static byte[] Template(string rangeName, params string[] extraSheets)
+        {
+            using (var workbook = new XLWorkbook())
+            using (var stream = new MemoryStream())
+            {
+                var report = workbook.AddWorksheet("Report");
+                report.Cell("A1").Value = "<#CompanyName>";
+                report.Cell("A2").Value = "Fiber <#Fiber> at <#Location>";
+                report.Cell("A3").Value = "<#" + rangeName + ".FileName>";
+                workbook.DefinedNames.Add("__" + rangeName + "__", report.Range("A3:B3"));
+
+                var config = workbook.AddWorksheet("<#CONFIG>");
+                config.Cell("A3").Value = "v2.1";
+                config.Cell("B3").Value = "de";
+                config.Cell("A4").Value = "x=1";
+
+                var dynamic = workbook.AddWorksheet("#dynamic");
+                var rows = new[]
+                {
+                    new XLCellValue[] { "Name", "Type", "Description", "Set A", "Set B" },
+                    new XLCellValue[] { "CompanyName", "string", "Company", "ACME", "Globex" },
+                    new XLCellValue[] { "Fiber", "number", "Fiber number", 12, 13 },
+                    new XLCellValue[] { "Location", "string(North,South)", Blank.Value, "North", "North" }
+                };
+                for (var r = 0; r < rows.Length; r++)
+                    for (var c = 0; c < rows[r].Length; c++)
+                        dynamic.Cell(r + 1, c + 1).Value = rows[r][c];
+
+                foreach (var name in extraSheets)
+                    workbook.AddWorksheet(name).Cell("A1").Value = "<#Traces.Paired.SpanLoss>";
+
+                workbook.SaveAs(stream);
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void TheTemplateTypeComesFromItsNamedRangesAndCells()
+        {
+            Assert.Equal(ApiReportType.P2POneWaySplice, ReportGenerator.GetReportInfo(Template("TraceBatches")).ReportType);
+            Assert.Equal(ApiReportType.Otdr, ReportGenerator.GetReportInfo(Template("Traces")).ReportType);
+            Assert.Equal(ApiReportType.Olts, ReportGenerator.GetReportInfo(Template("OltsFiles")).ReportType);
+            Assert.Equal(ApiReportType.Undefined, ReportGenerator.GetReportInfo(Template("Nothing")).ReportType);
+            Assert.False(ReportGenerator.GetReportInfo(Template("Traces")).Unsupported);
+            Assert.False(ReportGenerator.IsTemplateUsePairs(Template("Traces")));
+
+            var paired = Template("Traces", "Bidir");
+            Assert.True(ReportGenerator.IsTemplateUsePairs(paired));
+            Assert.Equal(ApiReportType.TracesGroupedByKeyEvents, ReportGenerator.GetReportInfo(paired).ReportType);
+
+            // The settings sheets of the old format ("##" sheets) are not supported.
+            Assert.True(ReportGenerator.GetReportInfo(Template("Traces", "##Set A")).Unsupported);
+        }
+
+        [Fact]
+        public void TheDynamicSheetGivesTheFieldsAndTheirSets()
+        {
+            var settings = new ReportSettingProvider().Get(Template("TraceBatches"));
+
+            Assert.Equal(new[] { "CompanyName", "Fiber", "Location" }, settings.Fields.Select(f => f.Name));
+            Assert.Equal(new[] { "string", "number", "string(North,South)" }, settings.Fields.Select(f => f.Type));
+            Assert.Equal(new[] { "Company", "Fiber number", null }, settings.Fields.Select(f => f.Description));
+            Assert.Equal(new[] { "Set A", "Set B" }, settings.Sets.Select(s => s.Name));
+            Assert.Equal(new[] { 0, 1 }, settings.Sets.Select(s => s.Id));
+            Assert.Equal("Globex", settings.Sets[1].Values["CompanyName"]);
+            Assert.Equal(12d, settings.Sets[0].Values["Fiber"]);
+        }
+
+        [Fact]
+        public void AReportIsTheTemplateFilledWithTheChosenSetAndTheGivenValues()
+        {
+            var sor = SimulatedSor.ToBytes(SimulatedSor.Blocks());
+            var generator = new ReportGenerator(null, ReportMedia.Excel, 0, null, null, null);
+            var inputs = new List<ReportInput> { new ReportInput { FileName = "a.sor", Data = sor } };
+            generator.AddReportInput(ApiReportType.P2POneWaySplice, Template("TraceBatches"), inputs, 1, new Dictionary<string, object> { { "Location", "South" } });
+            generator.AddReportInput(ApiReportType.P2POneWaySplice, Template("TraceBatches"), inputs, 0, null);
+
+            using (var workbook = new XLWorkbook(new MemoryStream(generator.Run())))
+            {
+                // Both reports in one workbook, the second one's sheets renamed; no settings sheet is left.
+                var names = workbook.Worksheets.Select(s => s.Name).ToList();
+                Assert.DoesNotContain("#dynamic", names);
+                Assert.Equal(new[] { "Report", "Report (2)" }, names.Where(n => n.StartsWith("Report")));
+
+                var first = workbook.Worksheet("Report");
+                Assert.Equal("Globex", first.Cell("A1").GetText());
+                Assert.Equal("Fiber 13 at South", first.Cell("A2").GetText());
+                var second = workbook.Worksheet("Report (2)");
+                Assert.Equal("ACME", second.Cell("A1").GetText());
+                Assert.Equal("Fiber 12 at North", second.Cell("A2").GetText());
+            }
+        }
+
+        [Fact]
+        public void OldSettingsSheetsBecomeTheDynamicSheet()
+        {
+            byte[] old;
+            using (var workbook = new XLWorkbook())
+            using (var stream = new MemoryStream())
+            {
+                workbook.AddWorksheet("Report").Cell("A1").Value = "<#CompanyName>";
+                foreach (var set in new[] { "ACME", "Globex" })
+                {
+                    var sheet = workbook.AddWorksheet("##" + set);
+                    sheet.Cell("A1").Value = "CompanyName";
+                    sheet.Cell("B1").Value = set;
+                    sheet.Cell("A2").Value = "Fiber";
+                    sheet.Cell("B2").Value = 7;
+                }
+                workbook.SaveAs(stream);
+                old = stream.ToArray();
+            }
+
+            var converter = new ReportTemplateConverter(old);
+            Assert.Equal(ReportTemplateConverter.ConvertStatus.Ok, converter.Convert());
+
+            Assert.False(ReportGenerator.GetReportInfo(converter.Result).Unsupported);
+            var settings = new ReportSettingProvider().Get(converter.Result);
+            Assert.Equal(new[] { "string", "number" }, settings.Fields.Select(f => f.Type));
+            Assert.Equal(new[] { "ACME", "Globex" }, settings.Sets.Select(s => s.Name));
+            Assert.Equal("Globex", settings.Sets[1].Values["CompanyName"]);
+        }
+    }
+}
