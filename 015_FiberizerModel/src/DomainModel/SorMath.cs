@@ -17,6 +17,11 @@ namespace Brasazo.SharedCommons
 			return owt * 2 * 0.1;
 		}
 
+		public static double OwtToLen(double owt, double refractionIndex)
+		{
+			return Brasazo.OtdrDataFormat.OtdrDataFormat.SorMath.OwtToLen(owt, refractionIndex);
+		}
+
 		public static double GHzToNm(double frequency)
 		{
 			return 299792.458 / frequency;

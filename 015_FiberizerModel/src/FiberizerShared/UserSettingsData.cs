@@ -23,6 +23,7 @@ namespace FiberizerShared
 		public int PageSize { get; set; }
 
 		public bool EnableOtdrPassFail { get; set; }
+		public bool PassFailUseDefaults { get; set; }
 		public bool PassFailConnectorLossActive { get; set; }
 		public bool PassFailSpliceLossActive { get; set; }
 		public bool PassFailReflectanceActive { get; set; }
@@ -41,6 +42,15 @@ namespace FiberizerShared
 
 		public double PassFailOltsORLThreshold { get; set; }
 		public double PassFailBidirLossThreshold { get; set; }
+
+		/// <summary>The default OTDR thresholds (the usual limits of connector and splice loss and of reflectance) for every
+		/// wavelength, with those checks on.</summary>
+		public void SetOtdrDefaults()
+		{
+			foreach (var wavelength in new[] { 850, 1270, 1300, 1310, 1490, 1550, 1577, 1625, 1650 })
+				PassFailOtdrThresholds[wavelength] = new PassFailOtdrThresholds { ConnectorLoss = 0.75, SpliceLoss = 0.3, Reflectance = -35 };
+			PassFailConnectorLossActive = PassFailSpliceLossActive = PassFailReflectanceActive = true;
+		}
 	}
 
 	/// <summary>OTDR pass/fail thresholds of a wavelength: greatest losses (dB), reflectance (dB), attenuation (dB/km), ORL (dB); least fibre length (km).</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Fiberizer.Common;
 using Fiberizer.Common.Fiberscope;
 using Fiberizer.Dal;
@@ -32,7 +33,7 @@ namespace Fiberizer.Tests.Dal
         private static List<string> Names(IEnumerable<File> files) => files.Select(x => x.FullName()).ToList();
 
         [Fact]
-        public void EveryKindOfFileIsUploadedIntoItsCollectionFolderAndListedByPagesTypesAndOrder()
+        public async Task EveryKindOfFileIsUploadedIntoItsCollectionFolderAndListedByPagesTypesAndOrder()
         {
             using (var db = new LocalDatabase())
             {
@@ -56,19 +57,20 @@ namespace Fiberizer.Tests.Dal
                 Assert.Equal(0, files.GetRootFilesCount(acc));
 
                 var byName = new FileQuerySettings(null, "Name");
-                Assert.Equal(new[] { "Trace 2.sor", "Trace 10.sor" }, Names(files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(3, 3), byName).Result));
+                Assert.Equal(new[] { "Trace 2.sor", "Trace 10.sor" }, Names(await files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(3, 3), byName)));
+                Assert.Equal(7, NotInTheRepository.GetFilePositionInTag(acc, route.Id, result.Item2.Single(x => x.Name == "Trace 10").Id, byName));
                 var sors = new FileQuerySettings(new FileTypeFilter(FileType.Sor), "Name DESC");
-                Assert.Equal(new[] { "Trace 10.sor", "Trace 2.sor", "trace 1.sor" }, Names(files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(1, 10), sors).Result));
+                Assert.Equal(new[] { "Trace 10.sor", "Trace 2.sor", "trace 1.sor" }, Names(await files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(1, 10), sors)));
                 Assert.Equal(3, files.GetCollectionFilesCount(acc, route.Id, sors));
-                var byType = Names(files.GetAllFiles(acc, null, new GetFilesInfo(1, 3), new FileQuerySettings(null, "Type,Name")).Result);
+                var byType = Names(await files.GetAllFiles(acc, null, new GetFilesInfo(1, 3), new FileQuerySettings(null, "Type,Name")));
                 Assert.Equal(new[] { "Table.xlsx", "Connector.jpg", "Map.lmap" }, byType);
-                var sor = files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(1, 1), sors).Result.OfType<SorFile>().Single();
+                var sor = (await files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(1, 1), sors)).OfType<SorFile>().Single();
                 Assert.Equal(1550, sor.NominalWaveLength);
             }
         }
 
         [Fact]
-        public void PdfGivesItsEmbeddedSorAndBidirTracesGoIntoTheirEndAndWavelengthCollections()
+        public async Task PdfGivesItsEmbeddedSorAndBidirTracesGoIntoTheirEndAndWavelengthCollections()
         {
             using (new LocalDatabase())
             {
@@ -79,7 +81,7 @@ namespace Fiberizer.Tests.Dal
                 var pdf = files.UploadFile(acc, Upload("Report", ".pdf", PdfWithAttachment("Embedded.sor", Sor)), new UploadFileSettings());
                 var withRelations = files.GetFile(acc, pdf.Id, includeRelations: true);
                 Assert.Equal(("Embedded", RelationType.PdfContainsSor), (withRelations.RightRelations.Single().RightFile.Name, (RelationType)withRelations.RightRelations.Single().Type));
-                Assert.Equal(new[] { "Embedded.sor", "Report.pdf" }, Names(files.GetRootFiles(acc, null, new GetFilesInfo(1, 10)).Result));
+                Assert.Equal(new[] { "Embedded.sor", "Report.pdf" }, Names(await files.GetRootFiles(acc, null, new GetFilesInfo(1, 10))));
 
                 var ab = files.UploadBidirFile(acc, null, new UploadBidirFileModel { AB = Upload("A", ".sor", Sor), BA = Upload("B", ".sor", Sor) });
                 Assert.Equal("1550nm", ab.Name);
@@ -114,8 +116,12 @@ namespace Fiberizer.Tests.Dal
                 Assert.Equal(new byte[] { 7 }, System.IO.File.ReadAllBytes(Path.Combine(db.DataFolder, "renamed.sor")));
                 Assert.Equal(new byte[] { 7 }, files.GetFile(acc, file.Id, includeFileBody: true).GetUnzippedData());
 
-                files.RemoveFiles(acc, new List<Guid> { file.Id });
+                NotInTheRepository.MoveFiles(acc, new List<Guid> { file.Id }, route.Id);
+                Assert.Equal(new byte[] { 7 }, System.IO.File.ReadAllBytes(Path.Combine(db.DataFolder, "route", "renamed.sor")));
                 Assert.False(System.IO.File.Exists(Path.Combine(db.DataFolder, "renamed.sor")));
+
+                files.RemoveFiles(acc, new List<Guid> { file.Id });
+                Assert.False(System.IO.File.Exists(Path.Combine(db.DataFolder, "route", "renamed.sor")));
                 Assert.Throws<NotFoundIdException>(() => files.GetFile(acc, file.Id));
                 Assert.Throws<NotFoundIdException>(() => files.RemoveFiles(acc, new List<Guid> { file.Id }));
             }

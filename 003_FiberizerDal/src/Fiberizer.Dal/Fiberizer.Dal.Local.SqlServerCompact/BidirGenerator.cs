@@ -1,5 +1,4 @@
 using System.Text;
-using FiberizerShared.Extensions;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using Brasazo.SorExaminer;

@@ -20,7 +20,7 @@ namespace Fiberizer.Dal
         Guid GenerateBidir(CurrentProject acc, Guid? collectionId, BidirSource bidirSource);
         Guid CreateCompareMany(CurrentProject acc, Guid? collectionId, string name, List<Guid> ids);
         List<FileName> GetSorFileNames(CurrentProject acc, Guid collectionId);
-        Task<List<FileFullName>> GetFileNamesWithExtension(CurrentProject acc, Guid? collectionId, string extension);
+        Task<List<FileFullName>> GetFileNamesWithExtension(CurrentProject acc, Guid? collectionId, string extension = null);
 
         void TemplateFiles(CurrentProject acc, 
             Guid templateId, 

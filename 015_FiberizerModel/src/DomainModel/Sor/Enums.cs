@@ -102,7 +102,10 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		RawOwtUnitRef = RawOwt,
 		OwtUnitRef = Owt,
 		EvetsUnitRef = Distance,
-		DistAndDbConstAttDependent = Distance
+		DistAndDbConstAttDependent = Distance,
+		PreciseOwt = RawOwt,
+		Optical = Owt,
+		OffsettedDistance = Distance
 	}
 
 	public enum ApproximationMode

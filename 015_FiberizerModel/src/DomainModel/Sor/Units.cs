@@ -8,6 +8,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 	public struct Owt : IDoubleWrapper, IComparable<Owt>, IEquatable<Owt>
 	{
 		public Owt(double value) : this() { Value = value; }
+		public static Owt Value1 => 1;
 		public double Value { get; private set; }
 
 		public Owt Min(Owt other) { return Value <= other.Value ? this : other; }

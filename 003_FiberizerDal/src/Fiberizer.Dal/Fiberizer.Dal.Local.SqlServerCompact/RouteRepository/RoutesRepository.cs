@@ -5,11 +5,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using FiberizerApi.DAL.Entities.UserNetwork2;
 using FiberizerApi.Shared.Models;
-using FiberizerApi.Site.HttpExceptions;
 using FiberizerApi.Site.Infrastracture;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
-using FiberizerWeb.Site.DataAccessLayer.Extensions.Controllers;
 
 namespace Fiberizer.Dal
 {
@@ -222,6 +220,37 @@ namespace Fiberizer.Dal
 				ctx.SaveChanges();
 
 				return route;
+			}
+		}
+
+		public void AddRouteToCollection(Models.CurrentProject acc, Guid collectionId, Guid routeId)
+		{
+			using (var ctx = new OxDataContext())
+			{
+				var route = ctx.DoGetRoute(acc, routeId, true, false);
+				if (route.Tags.Any(x => x.Id == collectionId))
+				{
+					throw new ConflictException("route is already in the collection");
+				}
+
+				route.Tags.Add(ctx.DoGetRouteCollection(acc, collectionId));
+				ctx.SaveChanges();
+			}
+		}
+
+		public void RemoveRouteFromCollection(Models.CurrentProject acc, Guid collectionId, Guid routeId)
+		{
+			using (var ctx = new OxDataContext())
+			{
+				var route = ctx.DoGetRoute(acc, routeId, true, false);
+				var collection = route.Tags.SingleOrDefault(x => x.Id == collectionId);
+				if (collection == null)
+				{
+					throw new NotFoundIdException("collectionId");
+				}
+
+				route.Tags.Remove(collection);
+				ctx.SaveChanges();
 			}
 		}
 

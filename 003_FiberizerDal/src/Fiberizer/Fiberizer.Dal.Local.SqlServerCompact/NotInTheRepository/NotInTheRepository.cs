@@ -179,7 +179,7 @@ namespace Fiberizer.Dal
                 {
                     file.ParentTagId = collectionId;
                     var filter = Models.FileTypeExtension.ToFileType(file).ToTypeString();
-                    file.Name = NewCollectionNameAlgoritm.GenerateNewName(file.Name, existingFileNamesByFilter[filter], isForClones: true);
+                    file.Name = NewCollectionNameAlgoritm.GenerateNewName(file.Name, existingFileNamesByFilter[filter], autoAdd: true);
                     
                     var entry = ctx.Entry(file);
                     entry.Property(x => x.Name).IsModified = true;

@@ -9,7 +9,7 @@ using Brasazo.FiberizerModel;
 using Fiberizer.Dal.Entities;
 using FiberizerApi.DAL.Models.FileType;
 using Fiberizer.Dal.Models;
-using Fiberizer.Dal.OperationRepository;
+using static Fiberizer.Dal.OperationRepository;
 using Newtonsoft.Json;
 using Fiberizer.Common;
 using FiberizerShared;

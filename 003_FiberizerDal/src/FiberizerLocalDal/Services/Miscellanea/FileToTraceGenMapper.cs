@@ -5,6 +5,7 @@ using FiberizerWeb.Site.Tools;
 using SchemeEditorShared.V2.Serialization.Extensions;
 using TraceGen;
 using File = FiberizerWeb.Site.DataAccessLayer.Entities.File;
+using Otdr = TraceGen.Otdr;
 
 namespace FiberizerWeb.Site.Services.Miscellanea
 {

@@ -220,7 +220,7 @@ namespace FiberizerWeb.Site.Tools
             InvertEventResult previousResult)
         {
             var distances = sourceEvent.GetMarkers().Select(x => _sourceOwtToDistance.TransformX(x.Value)).ToArray();
-            distances = distances.Reverse().ToArray();
+            distances = Enumerable.Reverse(distances).ToArray();
             distances[0] = reflectionPoint - distances[0] + spandBeginOffset;
             distances[1] = reflectionPoint - distances[1] + spandBeginOffset;
             distances[2] = reflectionPoint - distances[2] + spandBeginOffset;

@@ -7,6 +7,7 @@ using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using AutoMapper;
 using SchemeEditorShared.V2;
+using Otdr = SchemeEditorShared.V2.Otdr;
 
 namespace FiberizerWeb.Site.Services.Miscellanea
 {

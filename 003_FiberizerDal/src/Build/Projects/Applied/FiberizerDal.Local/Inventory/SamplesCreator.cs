@@ -75,6 +75,7 @@ namespace Fiberizer.Dal {
 		}
 
 		void CreateFileSamples(Tag sampleTag) {
+			if( !Directory.Exists( Path.Combine(_rootPath, RelativeFileSamples) ) ) return;
 			foreach( var fn in Directory.GetFiles( Path.Combine(_rootPath, RelativeFileSamples), "*.*", SearchOption.AllDirectories) ) {
 				var bytes = System.IO.File.ReadAllBytes( fn );
 				var fileModel = new UploadFileModel {
@@ -90,6 +91,7 @@ namespace Fiberizer.Dal {
 		}
 
 		void CreateDemoCablesRecursively(Tag parentTag, string parentPath) {
+			if( !Directory.Exists( parentPath ) ) return;
 			var dirs = Directory.GetDirectories( parentPath );
 			foreach( var subDir in dirs ) {
 				var tag = new Tag {

@@ -4,7 +4,6 @@ namespace FiberizerWeb.Site.Services.Miscellanea
 	using System.Linq;
 
 	using global::FiberizerWeb.Site.DataAccessLayer.Context;
-	using global::FiberizerWeb.Site.Services.Miscellanea.Mapping;
 
 	using SchemeEditorShared.V2;
 	using SchemeEditorShared.V2.Util;

@@ -9,7 +9,6 @@ namespace FiberizerWeb.Site.Services.Miscellanea
 	using FiberizerShared.Utils;
 
 	using FiberizerWeb.Site.DataAccessLayer.Context;
-	using FiberizerWeb.Site.Services.Miscellanea.Mapping;
 
 	using Newtonsoft.Json;
 
