@@ -23,7 +23,7 @@ namespace Fiberizer.Dal
         Route AddRoute(CurrentProject acc, ApiRoute routeToAdd, Guid? collectionId);
         RtuRouteConnection AddRtuRouteConnection(CurrentProject acc, Guid routeId, ApiRtuRouteConnection connection);
 
-        List<Route> GetRoutes(CurrentProject acc, bool includeCollections, bool includerRtuConnections); // just get a flat list of all routes
+        List<Route> GetRoutes(CurrentProject acc, bool includeCollections = false, bool includerRtuConnections = false); // just get a flat list of all routes
         void RemoveRoutes(CurrentProject acc, List<Guid> routeIds);
         void RemoveRtuRouteConnection(CurrentProject acc, Guid routeId);
     }

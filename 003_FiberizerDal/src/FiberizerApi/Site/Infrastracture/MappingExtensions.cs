@@ -537,7 +537,7 @@ namespace FiberizerApi.Site.Infrastracture
             };
         }
 
-        public static IEnumerable<ApiRoute> ToApiRoutes(this IEnumerable<Route> routes, RouteIncluder includer)
+        public static IEnumerable<ApiRoute> ToApiRoutes(this IEnumerable<Route> routes, RouteIncluder includer = null)
         {
             return routes.Select(route => route.ToApiRoute(includer));
         }
