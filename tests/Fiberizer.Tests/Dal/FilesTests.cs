@@ -11,6 +11,7 @@ using Fiberizer.Dal.Models;
 using Fiberizer.Dal.Utils;
 using FiberizerApi.DAL.Models.FileType;
 using FiberizerShared;
+using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using NativeFeatures;
@@ -28,7 +29,7 @@ namespace Fiberizer.Tests.Dal
             new UploadFileModel { Name = name, Extension = extension, ZippedData = ZipUtility.Zip(data) };
 
         private static IFilesRepository Files(ICollectionsRepository collections) =>
-            new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new TestLogger());
+            new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
 
         private static List<string> Names(IEnumerable<File> files) => files.Select(x => x.FullName()).ToList();
 
@@ -66,6 +67,14 @@ namespace Fiberizer.Tests.Dal
                 Assert.Equal(new[] { "Table.xlsx", "Connector.jpg", "Map.lmap" }, byType);
                 var sor = (await files.GetCollectionFiles(acc, route.Id, null, new GetFilesInfo(1, 1), sors)).OfType<SorFile>().Single();
                 Assert.Equal(1550, sor.NominalWaveLength);
+
+                // export of selected files: a zip of their bodies
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(NotInTheRepository.GetZipStream(acc, new List<Guid> { sor.Id }))))
+                using (var entry = new MemoryStream())
+                {
+                    zip.GetInputStream(zip.GetEntry(sor.FullName())).CopyTo(entry);
+                    Assert.Equal(Sor, entry.ToArray());
+                }
             }
         }
 
@@ -78,7 +87,7 @@ namespace Fiberizer.Tests.Dal
                 ICollectionsRepository collections = new CollectionRepository();
                 var files = Files(collections);
 
-                var pdf = files.UploadFile(acc, Upload("Report", ".pdf", PdfWithAttachment("Embedded.sor", Sor)), new UploadFileSettings());
+                var pdf = files.UploadFile(acc, Upload("Report", ".pdf", TestFiles.PdfWithAttachment("Embedded.sor", Sor)), new UploadFileSettings());
                 var withRelations = files.GetFile(acc, pdf.Id, includeRelations: true);
                 Assert.Equal(("Embedded", RelationType.PdfContainsSor), (withRelations.RightRelations.Single().RightFile.Name, (RelationType)withRelations.RightRelations.Single().Type));
                 Assert.Equal(new[] { "Embedded.sor", "Report.pdf" }, Names(await files.GetRootFiles(acc, null, new GetFilesInfo(1, 10))));
@@ -130,14 +139,7 @@ namespace Fiberizer.Tests.Dal
         // A 640 x 240 JPEG frame (a fiberscope image's size) with a fiberscope result as its EXIF description.
         private static byte[] FiberscopeJpeg()
         {
-            var jpeg = new byte[]
-            {
-                0xFF, 0xD8,
-                0xFF, 0xE0, 0x00, 0x10, (byte)'J', (byte)'F', (byte)'I', (byte)'F', 0, 1, 1, 0, 0, 1, 0, 1, 0, 0,
-                0xFF, 0xC0, 0x00, 0x0B, 8, 0x00, 0xF0, 0x02, 0x80, 1, 1, 0x11, 0,
-                0xFF, 0xDA, 0x00, 0x08, 1, 1, 0, 0, 0x3F, 0, 0x12, 0x34,
-                0xFF, 0xD9
-            };
+            var jpeg = TestFiles.MinimalJpeg();
             var none = new FiberscopeData.Triplet(0, 0, 0);
             var result = new FiberscopeData
             {
@@ -147,55 +149,6 @@ namespace Fiberizer.Tests.Dal
             };
             Assert.True(JpegExif.SerializeImageDataToJpeg(ref jpeg, FiberscopeDataHelpers.SerializeFiberscopeData(result)));
             return jpeg;
-        }
-
-        // Catalog, pages, a page, the file specification and its uncompressed embedded-file stream; xref and trailer.
-        private static byte[] PdfWithAttachment(string name, byte[] data)
-        {
-            var latin1 = Encoding.GetEncoding("ISO-8859-1");
-            var pdf = new MemoryStream();
-            var offsets = new List<long>();
-            void Write(string text) => pdf.Write(latin1.GetBytes(text), 0, text.Length);
-            void Object(string body, byte[] stream = null)
-            {
-                offsets.Add(pdf.Position);
-                Write($"{offsets.Count} 0 obj\n{body}\n");
-                if (stream != null)
-                {
-                    Write("stream\n");
-                    pdf.Write(stream, 0, stream.Length);
-                    Write("\nendstream\n");
-                }
-                Write("endobj\n");
-            }
-
-            Write("%PDF-1.4\n");
-            Object($"<< /Type /Catalog /Pages 2 0 R /Names << /EmbeddedFiles << /Names [({name}) 4 0 R] >> >> >>");
-            Object("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
-            Object("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>");
-            Object($"<< /Type /Filespec /F ({name}) /EF << /F 5 0 R >> >>");
-            Object($"<< /Type /EmbeddedFile /Length {data.Length} >>", data);
-            var xref = pdf.Position;
-            Write($"xref\n0 {offsets.Count + 1}\n0000000000 65535 f\r\n");
-            offsets.ForEach(o => Write($"{o:D10} 00000 n\r\n"));
-            Write($"trailer\n<< /Size {offsets.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-            return pdf.ToArray();
-        }
-
-        private class TestLogger : IApplicationLogger
-        {
-            public void Error(Exception exception, string messageTemplate) { }
-            public void Error<T>(Exception exception, string messageTemplate, T propertyValue) { }
-            public void Information(string messageTemplate) { }
-            public void Information<T>(string messageTemplate, T propertyValue) { }
-            public void Information<T0, T1>(string messageTemplate, T0 propertyValue0, T1 propertyValue1) { }
-            public void Information(string messageTemplate, params object[] propertyValues) { }
-            public void Debug(string messageTemplate) { }
-            public void Debug<T>(string messageTemplate, T propertyValue) { }
-            public void Debug<T0, T1>(string messageTemplate, T0 propertyValue0, T1 propertyValue1) { }
-            public void Verbose(string messageTemplate) { }
-            public void Verbose<T>(string messageTemplate, T propertyValue) { }
-            public void Verbose<T0, T1>(string messageTemplate, T0 propertyValue0, T1 propertyValue1) { }
         }
     }
 }

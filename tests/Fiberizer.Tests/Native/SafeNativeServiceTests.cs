@@ -68,7 +68,7 @@ namespace Fiberizer.Tests.Native
         [Fact]
         public void Pdf_gives_its_sor_attachment_and_itself_without_it()
         {
-            var pdf = PdfWithAttachment("trace.sor", Sor);
+            var pdf = TestFiles.PdfWithAttachment("trace.sor", Sor);
 
             var output = _native.GetPdfEmbeddedSorsAndPdfWithoutAttachments(pdf);
 
@@ -87,39 +87,6 @@ namespace Fiberizer.Tests.Native
             var blocks = SimulatedSor.Blocks();
             blocks.KeyEvents.OpticalReturnLoss = orl;
             return SimulatedSor.ToBytes(blocks);
-        }
-
-        // Catalog, pages, a page, the file specification and its uncompressed embedded-file stream; xref and trailer.
-        private static byte[] PdfWithAttachment(string name, byte[] data)
-        {
-            var latin1 = Encoding.GetEncoding("ISO-8859-1");
-            var pdf = new MemoryStream();
-            var offsets = new List<long>();
-            void Write(string text) => pdf.Write(latin1.GetBytes(text), 0, text.Length);
-            void Object(string body, byte[] stream = null)
-            {
-                offsets.Add(pdf.Position);
-                Write($"{offsets.Count} 0 obj\n{body}\n");
-                if (stream != null)
-                {
-                    Write("stream\n");
-                    pdf.Write(stream, 0, stream.Length);
-                    Write("\nendstream\n");
-                }
-                Write("endobj\n");
-            }
-
-            Write("%PDF-1.4\n");
-            Object($"<< /Type /Catalog /Pages 2 0 R /Names << /EmbeddedFiles << /Names [({name}) 4 0 R] >> >> >>");
-            Object("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
-            Object("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>");
-            Object($"<< /Type /Filespec /F ({name}) /EF << /F 5 0 R >> >>");
-            Object($"<< /Type /EmbeddedFile /Length {data.Length} >>", data);
-            var xref = pdf.Position;
-            Write($"xref\n0 {offsets.Count + 1}\n0000000000 65535 f\r\n");
-            offsets.ForEach(o => Write($"{o:D10} 00000 n\r\n"));
-            Write($"trailer\n<< /Size {offsets.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-            return pdf.ToArray();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Fiberizer.Dal
                     zipOutputStream.SetLevel(9);
                     using (var ctx = new OxDataContext())
                     {
-                        var allFiles = ctx.DoGetSelectedFiles(acc, fileIds);
+                        var allFiles = ctx.DoGetSelectedFiles(acc, fileIds, includeBody: true);
                         foreach (var file in allFiles)
                         {
                             AddFileToZip("", file, duplicateEliminator, zipOutputStream);
@@ -75,7 +75,7 @@ namespace Fiberizer.Dal
                     zipOutputStream.SetLevel(9);
                     using (var ctx = new OxDataContext())
                     {
-                        var allFiles = ctx.DoGetSelectedFiles(acc, fileIds);
+                        var allFiles = ctx.DoGetSelectedFiles(acc, fileIds, includeBody: true);
                         foreach (var file in allFiles)
                         {
                             var data = file.GetUnzippedData();
