@@ -27,7 +27,6 @@ using Fiberizer.Dal.Models;
 using Fiberizer.Common;
 using Newtonsoft.Json.Linq;
 using Brasazo.PortableGeometry;
-using Fiberizer.Dal.Models.Extensions;
 
 namespace FiberizerWeb.ServiceClients.WebApi
 {

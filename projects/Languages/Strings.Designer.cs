@@ -3427,6 +3427,15 @@ namespace Languages {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to "{0}" is a name Windows keeps for itself.
+        /// </summary>
+        public static string IDS_X_is_reserved_on_Win {
+            get {
+                return ResourceManager.GetString("IDS_X_is_reserved_on_Win", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The name "{0}" is already used.
         /// </summary>
         public static string IDS_X_name_is_already_used {

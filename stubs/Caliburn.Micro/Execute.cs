@@ -9,8 +9,9 @@ namespace Caliburn.Micro
 {
     public static class Execute
     {
+        // WPF's Application with its Current (the tests' empty shells of WPF types under Mono don't count).
         private static readonly bool HasWpf = Type.GetType(
-            "System.Windows.Application, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") != null;
+            "System.Windows.Application, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.GetProperty("Current") != null;
 
         public static bool InDesignMode => HasWpf && Wpf.InDesignMode();
 

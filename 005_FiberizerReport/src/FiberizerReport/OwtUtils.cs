@@ -12,12 +12,12 @@ namespace Brasazo.FiberizerModel.Utils
             return Matrix.Identity.FlipVertical(distanceBounds).RectToNorm(distanceBounds);
         }
 
-        public static Matrix GetOwtToNorm(SorData sorData)
+        public static Matrix GetOwtToNorm(this SorData sorData)
         {
             return GetOwtToNorm(sorData, sorData.GetEnvelope(Space.Distance));
         }
 
-        public static Matrix GetOwtToNorm(SorData sorData, Rect distanceBounds)
+        public static Matrix GetOwtToNorm(this ISpaceTrasnformationProvider sorData, Rect distanceBounds)
         {
             return sorData.GetTransform(Space.Owt, Space.Distance) * GetDistanceToNorm(distanceBounds);
         }

@@ -9,7 +9,6 @@ namespace FiberizerWeb
   using FiberizerWeb.ViewModels.Dialogs;
   using FiberizerWeb.ViewModels.Files;
   using FiberizerWeb.ViewModels.Filter;
-  using FiberizerWeb.ViewModels.SaveSettings;
   using System;
   using System.Collections.Generic;
   using System.Threading.Tasks;
@@ -23,6 +22,8 @@ namespace FiberizerWeb
   using FiberizerShared.ReportGenerator;
   using LorvarelService;
   using Filter = FiberizerWebDataOperationsService.Filter;
+  using Otdr = FiberizerWebDataOperationsService.Otdr;
+  using MeasurementParameters = SchemeEditorShared.V2.MeasurementParameters;
 
   public interface IDataStore
   {
@@ -254,7 +255,7 @@ namespace FiberizerWeb
 
     Task<ApiCopyResult> Copy(ApiCopy copy);
     
-    Task<Infrastructure> GetInfrastructure();
+    Task<FiberizerWebDataOperationsService.Infrastructure> GetInfrastructure();
 
     Task<List<Connector>> GetStandardComponents();
 

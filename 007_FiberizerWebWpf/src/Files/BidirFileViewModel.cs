@@ -99,7 +99,7 @@ namespace FiberizerWeb.ViewModels.Files
 
         private string _source;
 
-        public override IKeyEventsProvider KeyEventsProvider => Meta;
+        public override IKeyEventsProvider KeyEventsProvider => Meta?.First;
 
         public override void ReloadFromSource()
         {

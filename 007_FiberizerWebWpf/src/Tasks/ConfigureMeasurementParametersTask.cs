@@ -1,10 +1,8 @@
 using Caliburn.Micro;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.LorvarelService;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Dialogs;
-using FiberizerWeb.ViewModels.IpSearchingPanel;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@ using InventoryProj.Common.PCL.Utils;
 using Fiberizer.Common;
 using Languages;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Utils;
 using System.Collections.ObjectModel;
@@ -37,7 +36,7 @@ namespace FiberizerWeb.ViewModels.UIOps {
 
 		public async Task AddCollection() {
 			var existingCollectionsNames = GetCollectionUsedNamesOnCurrentLevel(_collectionsPanel.SelectedCollection);
-			var recommendedName = NewCollectionNameAlgoritm.GenerateNewName(Strings.IDS_ProposeCollectionName, existingCollectionsNames, defaultNameExtraNumeration: false);
+			var recommendedName = NewCollectionNameAlgoritm.GenerateNewName(Strings.IDS_ProposeCollectionName, existingCollectionsNames, autoAdd: false);
 			var newTagDialogViewModel = new NewDialogViewModel(Strings.IDS_Create_collection, recommendedName)
 				.AddNameValidationRule(new NameProhibitedSymbolRule())
 				.AddNameValidationRule(new NameProhibitedOnWindowsRule())
@@ -77,7 +76,7 @@ namespace FiberizerWeb.ViewModels.UIOps {
 			string newCollectionName = null;
 			var existingCollectionsNames = moveToVm.SelectedCollection.Children.Select(x => x.Name).ToList();
 			if (NewCollectionNameAlgoritm.IsNameUsed(collectionVm.Name, existingCollectionsNames)) {
-				var nameVm = new NewDialogViewModel(Strings.IDS_Collection_name_exist, NewCollectionNameAlgoritm.GenerateNewName(collectionVm.Name, existingCollectionsNames, defaultNameExtraNumeration: false))
+				var nameVm = new NewDialogViewModel(Strings.IDS_Collection_name_exist, NewCollectionNameAlgoritm.GenerateNewName(collectionVm.Name, existingCollectionsNames, autoAdd: false))
 					.AddNameValidationRule(new NameProhibitedSymbolRule())
 					.AddNameValidationRule(new NameProhibitedOnWindowsRule())
 					.AddNameValidationRule(new NameAlreadyUsedRule(existingCollectionsNames));

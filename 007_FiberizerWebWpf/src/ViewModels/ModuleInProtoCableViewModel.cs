@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using InventoryProj.Common.PCL.Models.Portable;
 using InventoryProj.Common.PCL.Utils;
-using Brasazo.PortableGeometry.Portable;
 
 namespace FiberizerWeb.ViewModels
 {

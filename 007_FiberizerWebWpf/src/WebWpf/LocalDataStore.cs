@@ -20,7 +20,7 @@ using FiberizerWeb.ViewModels.Api;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
 using FiberizerWeb.ViewModels.Filter;
-using FiberizerWeb.ViewModels.Reports;
+using FiberizerApi.Shared.Models.LinkMap;
 using Newtonsoft.Json;
 using SchemeEditorShared.V2;
 using System;
@@ -31,12 +31,13 @@ using System.Threading.Tasks;
 using File = FiberizerWeb.Site.DataAccessLayer.Entities.File;
 using ReportSettings = FiberizerApi.Shared.Models.ApiReportSettings;
 using AnalyzeSettings = FiberizerShared.Abstract.AnalyzeSettings;
+using Otdr = FiberizerWeb.FiberizerWebDataOperationsService.Otdr;
 
 #endregion
 
 namespace FiberizerWeb {
-    public class LocalDataStore : IDataStore {
-        private readonly Guid _localUserId = new Guid(0x11111111, 0x1111, 0x1111, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11);
+    public partial class LocalDataStore : IDataStore {
+        private readonly Guid _localUserId = new Guid(0x11111111, 0x1111, 0x1111, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11, 0x11);
         private readonly Fiberizer.Dal.Models.FileIncluder _fileIncluder = new Fiberizer.Dal.Models.FileIncluder() {
             UiParameters = true, 
             Relations = true, 
@@ -365,7 +366,7 @@ namespace FiberizerWeb {
         ) {
             return Task.Run(async () => {
                 var qs = new Fiberizer.Dal.Models.FileQuerySettings(
-                    new FiberizerApi.DAL.Models.FileType.FileTypeFilter(filter.FileTypeFilters), 
+                    new FiberizerApi.DAL.Models.FileType.FileTypeFilter(filter.FileTypeFilters.ToArray()), 
                     querySettings.OrderString
                 );
                 var files = await _filesRepository.GetFilterFiles(Acc, filter, _fileIncluder, info, qs);
@@ -525,9 +526,9 @@ namespace FiberizerWeb {
         public Task<byte[]> GetReportTemplateTagBody(Guid tagId) {
             return Task.Run(() => {
                 var body = FiberizerWeb.Site.DataAccessLayer.Entities.DefaultReportTemplate.IsDefaultReportId(tagId) 
-                    ? _reportRepository.GetDefaultReportWithBody(tagId).Body
-                    : _reportRepository.GetReportWithBody(Acc, tagId).Body;
-                return body.UnzippedData;
+                    ? _reportRepository.GetDefaultReportWithBody(tagId).Body.UnzippedData
+                    : _reportRepository.GetReportWithBody(Acc, tagId).Body.UnzippedData;
+                return body;
             });
         }
 
@@ -546,9 +547,9 @@ namespace FiberizerWeb {
         public Task<ReportSettings> GetReportSettings(Guid reportId) {
             return Task.Run(() => {
                 var body = FiberizerWeb.Site.DataAccessLayer.Entities.DefaultReportTemplate.IsDefaultReportId(reportId)
-                    ? _reportRepository.GetDefaultReportWithBody(reportId).Body
-                    : _reportRepository.GetReportWithBody(Acc, reportId).Body;
-                return _reportSettingProvider.Get(body.UnzippedData).ToApiReportSettings();
+                    ? _reportRepository.GetDefaultReportWithBody(reportId).Body.UnzippedData
+                    : _reportRepository.GetReportWithBody(Acc, reportId).Body.UnzippedData;
+                return _reportSettingProvider.Get(body).ToApiReportSettings();
             });
         }
 

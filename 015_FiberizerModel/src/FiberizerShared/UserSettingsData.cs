@@ -37,6 +37,26 @@ namespace FiberizerShared
 
 		public bool EnableOltsPassFail { get; set; }
 
+		/// <summary>The thresholds of the three analysis modes (null: not set yet).</summary>
+		public AnalyzeThresholds DefaultAnalyzeThresholds { get; set; }
+		public AnalyzeThresholds DefaultTightAnalyzeThresholds { get; set; }
+		public AnalyzeThresholds CustomAnalyzeThresholds { get; set; }
+
+		/// <summary>The defaults the settings fall back to.</summary>
+		public static readonly UserSettingsData Default = CreateDefault();
+
+		private static UserSettingsData CreateDefault()
+		{
+			var defaults = new UserSettingsData(true)
+			{
+				DefaultAnalyzeThresholds = new AnalyzeThresholds { EventLoss = 0.05, Reflectance = -65, EndOfFiber = 3 },
+				DefaultTightAnalyzeThresholds = new AnalyzeThresholds { EventLoss = 0.02, Reflectance = -72, EndOfFiber = 3 },
+				CustomAnalyzeThresholds = new AnalyzeThresholds { EventLoss = 0.05, Reflectance = -65, EndOfFiber = 3 }
+			};
+			defaults.SetOtdrDefaults();
+			return defaults;
+		}
+
 		/// <summary>OLTS thresholds by wavelength.</summary>
 		public SerializableDictionary<string, OltsThreshold> OltsThresholds { get; set; } = new SerializableDictionary<string, OltsThreshold>();
 
@@ -83,5 +103,14 @@ namespace FiberizerShared
 	{
 		public bool IsEnabled { get; set; }
 		public double Value { get; set; }
+	}
+
+	/// <summary>Analysis thresholds: event loss (dB), reflectance (dB), end of fibre (dB); UseDefaults takes Default's.</summary>
+	public class AnalyzeThresholds
+	{
+		public bool UseDefaults { get; set; }
+		public double EventLoss { get; set; }
+		public double Reflectance { get; set; }
+		public double EndOfFiber { get; set; }
 	}
 }

@@ -14,6 +14,7 @@ namespace Fiberizer.Common
             Error,
             Reset,
             Warning,
+            OneButton = Warning,
         }
 
         #endregion

@@ -13,6 +13,7 @@ namespace FiberizerApi.Shared.Models
         /// <summary>
         /// Join nodes and references, set thresholds for client if needed
         /// </summary>
-        Completing
+        Completing,
+        InProgress = Copying
     }
 }

@@ -13,6 +13,11 @@ namespace FiberizerApi.Shared.Models
         /// <summary>
         /// Collection of links
         /// </summary>
-        Collection
+        Collection,
+
+        /// <summary>
+        /// A file of the project
+        /// </summary>
+        Project = File
     }
 }

@@ -21,6 +21,7 @@ namespace Fiberizer.Common
             TCP,
             USB,
             ASN,
+            Ethernet = TCP,
         }
 
         public class CommandParameters

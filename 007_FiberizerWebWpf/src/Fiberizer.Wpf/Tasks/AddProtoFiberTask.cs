@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Dialogs;

@@ -3,9 +3,7 @@ using Fiberizer.Dal.Utils;
 using FiberizerApi.DAL.Models.FileType;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels;
-using FiberizerWeb.ViewModels.PropertiesEditor;
 using InventoryProj.Common.PCL.Utils;
 using Languages;
 using System;
@@ -131,7 +129,7 @@ namespace FiberizerWeb.Infrastructure
             {
                 _applicationLogger.Information($"Creating {{@collection}}", folder.Name);
                 var parentTagId = parentTag.Id == default(Guid) ? null : (Guid?) parentTag.Id;
-                correspondingTagViewModel = await _collectionOperations.AddCollection(folder.Name, parentTagId, isNewFile: false);
+                correspondingTagViewModel = await _collectionOperations.AddCollection(folder.Name, parentTagId, select: false);
             }
 
             var files = folder.GetFiles();

@@ -3,18 +3,14 @@ using Caliburn.Micro;
 using C1.WPF.PdfViewer;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Map;
 using FiberizerWeb.Map.C1MultiScaleTileSources;
 using FiberizerWeb.Models;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
-using FiberizerWeb.ViewModels.Profile;
-using FiberizerWeb.ViewModels.Users;
 using Languages;
 using Brasazo.SharedCommons.Mvvm;
-using Brasazo.SharedCommons.Mvvm.Converters;
 using Brasazo.SharedCommons.Wpf;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,15 +19,9 @@ using System.Windows;
 using System.Windows.Input;
 using AutoMapper;
 using FiberizerWeb.Shared.Tasks;
-using FiberizerApi.Shared.Api;
 using FiberizerApi.Shared.Models;
 using SchemeEditor.ViewModels;
 using SchemeEditorShared.V2;
-using ModelEventType = FiberizerWeb.Models.EventType;
-using ApiEventType = SchemeEditorShared.V2.EventType;
-using ModelLocationType = FiberizerWeb.Models.LocationType;
-using SchemeEditorShared.SettingsModel.Locations;
-using SupplyCheckType = FiberizerShared.SupplyCheckType;
 using InventoryProj.Common.PCL.Utils;
 
 namespace FiberizerWeb.ViewModels
@@ -63,18 +53,9 @@ namespace FiberizerWeb.ViewModels
 
             await ExceptionHandler.RunSafely(BusyIndicatorState.Downloading, async () =>
             {
-                var response = await DataStore.Current.DownloadCollection(collectionId);
-
-                using (response.ResponseStream)
-                {
-                    var getSaveResult = await saveFileTask.For(collectionName + ".zip").GetSaveResult();
-
-                    if (getSaveResult.Item1)
-                    {
-                        using var fileStream = getSaveResult.Item2;
-                        await response.ResponseStream.CopyToAsync(fileStream);
-                    }
-                }
+                var zip = await DataStore.Current.ZipCollection(collectionId);
+                await saveFileTask.ForFilter("Zip|*.zip").ForDefaultExt(".zip").ForDefaultFileName(collectionName + ".zip")
+                    .ForOutputStreamExecuteAsyncFunction(s => s.WriteAsync(zip, 0, zip.Length)).ExecuteAsync();
             });
         }
 
@@ -454,7 +435,7 @@ namespace FiberizerWeb.ViewModels
 
             await ExceptionHandler.RunSafelySave(async () =>
             {
-                await DataStore.Current.Rename_file(fileViewModel.Id, TypeFs.DB, renameFileViewModel.Name);
+                await DataStore.Current.RenameFile(fileViewModel.Id, renameFileViewModel.Name);
                 await SelectFileInTag(selectedTag, fileViewModel.Id);
                 FilesPanel.ClearCheckedItems();
             });

@@ -20,6 +20,8 @@ using SchemeEditor.ViewModels;
 using SchemeEditorShared.V2;
 using InventoryProj.Common.PCL.Utils;
 using TagViewModel = FiberizerWeb.ViewModels.TagViewModel;
+using Otdr = FiberizerWeb.FiberizerWebDataOperationsService.Otdr;
+using Fiber = SchemeEditorShared.V2.Fiber;
 
 namespace FiberizerWeb.Infrastructure
 {

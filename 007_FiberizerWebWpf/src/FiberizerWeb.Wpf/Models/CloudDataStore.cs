@@ -11,7 +11,6 @@ using FiberizerShared.Abstract;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Models;
 using FiberizerWeb.Models.Signalr;
-using FiberizerWeb.Properties;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels;
@@ -72,7 +71,7 @@ namespace FiberizerWeb
 
         #region Collection
 
-        public async Task<ApiCollection> AddCollection(string name, Guid? parentTagId, bool fsSync)
+        public async Task<ApiCollection> AddCollection(string name, Guid? parentTagId = null, bool fsSync = true)
         {
             return await _webApiClient.AddCollection(name, parentTagId);
         }
@@ -82,7 +81,7 @@ namespace FiberizerWeb
             return await _webApiClient.GetCollections(parentId);
         }
 
-        public async Task DeleteCollection(Guid collectionId, bool fsSync)
+        public async Task DeleteCollection(Guid collectionId, bool fsSync = true)
         {
             await _webApiClient.DeleteCollection(collectionId);
         }
@@ -109,7 +108,7 @@ namespace FiberizerWeb
         public async Task<FileViewModel> GetFile(Guid fileId, bool isSorFile = false, bool includeRelations = true)
         {
             return ModelProvider.MapPreservingType(
-                await _webApiClient.GetFile(fileId, includeRelations, isZipped: false, isSorFile: isSorFile),
+                await _webApiClient.GetFile(fileId, includeRelations, includeForeign: isSorFile),
                 includeRelations);
         }
 
@@ -179,7 +178,7 @@ namespace FiberizerWeb
             return await _webApiClient.GetSelectedFiles(fileIds, includeCollections);
         }
 
-        public async Task<UploadFilesResult> UploadFiles(Guid? tagId, List<UploadFileModel> files, bool fsSync)
+        public async Task<UploadFilesResult> UploadFiles(Guid? tagId, List<UploadFileModel> files, bool fsSync = true)
         {
             var uploadResult = await _wcfClient.UploadFilesAsync(tagId, files, fsSync);
 
@@ -351,7 +350,7 @@ namespace FiberizerWeb
 
             if (!_cachedFilteredFileBodies.TryGetValue(id, out var result))
             {
-                result = await _webApiClient.GetSorFileBody(id, isFilter: true, isZipped: false);
+                result = await _webApiClient.GetSorFileBody(id, filter: true);
                 _cachedFilteredFileBodies.Add(id, result);
             }
             return result;

@@ -358,9 +358,9 @@ namespace FiberizerWeb.Models
                 svc => { svc.UpdateRtuAsync(rtu); });
         }
 
-        public async Task<Infrastructure> GetInfrastructureAsync()
+        public async Task<FiberizerWebDataOperationsService.Infrastructure> GetInfrastructureAsync()
         {
-            return await this.CallService<GetInfrastructureCompletedEventArgs, Infrastructure>(
+            return await this.CallService<GetInfrastructureCompletedEventArgs, FiberizerWebDataOperationsService.Infrastructure>(
                 (svc, h) => { svc.GetInfrastructureCompleted += h; },
                 (svc, h) => { svc.GetInfrastructureCompleted -= h; },
                 ev => ev.Result,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FiberizerWeb.Abstract;
+using FiberizerWeb.ScreenExtensions;
 using FiberizerWeb.ViewModels.RightPanel;
 using InventoryProj.Common.PCL.Models.v2;
 using InventoryProj.Common.PCL.Utils;

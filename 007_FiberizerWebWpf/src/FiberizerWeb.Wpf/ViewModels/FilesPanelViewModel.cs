@@ -18,7 +18,6 @@ using FiberizerApi.Shared.Models.LinkMap;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Document;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement.Documents;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
@@ -57,7 +56,7 @@ namespace FiberizerWeb.ViewModels
         private ReportViewModel _reportViewModel;
         private FiberscopeViewModel _fiberscopeViewModel;
         private OpticalTesterViewModelBase _opticalTesterViewModel;
-        private VScout.LinkMapViewModelBase _linkMapViewModel;
+        private DocumentManagement.Documents.VScout.LinkMapViewModelBase _linkMapViewModel;
         private CollectionViewModel _selectedCollection;
         private ObservableCollection<FileViewModel> _items;
         private ObservableCollection<FileViewModel> _relatedFiles;
@@ -1205,7 +1204,7 @@ namespace FiberizerWeb.ViewModels
             RightPanelManagerViewModel.SetRightPanel(OpticalTesterViewModel);
         }
 
-        public void LoadLinkMap(VScout.LinkMapViewModelBase linkMapViewModel)
+        public void LoadLinkMap(DocumentManagement.Documents.VScout.LinkMapViewModelBase linkMapViewModel)
         {
             LinkMapViewModel = linkMapViewModel;
             RightPanelManagerViewModel.SetRightPanel(LinkMapViewModel);
@@ -1376,7 +1375,7 @@ namespace FiberizerWeb.ViewModels
             }
         }
 
-        public VScout.LinkMapViewModelBase LinkMapViewModel
+        public DocumentManagement.Documents.VScout.LinkMapViewModelBase LinkMapViewModel
         {
             get => _linkMapViewModel;
             set

@@ -6,6 +6,8 @@ using Brasazo.SharedCommons.Mvvm.PropertyObserver;
 
 namespace FiberizerWeb.ViewModels
 {
+    using Utils = FiberizerWeb.AbstractUi.Utils.Utils;
+
     public class LocationOnMapViewModel : PropertyChangedBase
     {
         private Point _geoPoint = Utils.GeoMapDefaultCenter;

@@ -4,10 +4,11 @@ using System.Linq.Expressions;
 using System.Windows;
 using FiberizerWeb.AbstractUi.Utils;
 using FiberizerWeb.Map.C1MultiScaleTileSources;
-using FiberizerWeb.ViewModels.Providers;
 
 namespace FiberizerWeb.ViewModels
 {
+    using Utils = FiberizerWeb.AbstractUi.Utils.Utils;
+
     public class MapViewModel : Caliburn.Micro.PropertyChangedBase
     {
         private OsmSourceBase _selectedMapSource;

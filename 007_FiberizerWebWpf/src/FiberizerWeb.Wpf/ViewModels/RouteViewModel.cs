@@ -9,7 +9,6 @@ using Fiberizer.Common;
 using Fiberizer.Dal.Models;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.UIOps;
 using Languages;

@@ -8,8 +8,6 @@ using Fiberizer.Common;
 using Fiberizer.Dal.Models;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
-using FiberizerWeb.Common;
-using FiberizerWeb.Common.Services;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.RightPanel;
 using FiberizerWeb.ViewModels.UIOps;

@@ -12,39 +12,28 @@ using Caliburn.Micro;
 using C1.WPF.PdfViewer;
 using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models;
-using FiberizerReport.Dto;
-using FiberizerReport.Infra;
-using FiberizerReport.Model;
-using FiberizerReport.ViewModels;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Document;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement.Documents;
-using FiberizerWeb.DocumentManagement.Files;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
-using FiberizerWeb.Infrastructure.AutoMapper.Profiles.CollectionParsing;
-using FiberizerWeb.Routing;
 using FiberizerWeb.Shared.ViewModels.Settings;
 using FiberizerWeb.Tasks;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Api;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
-using FiberizerWeb.ViewModels.Files.HelperCollections;
 using FiberizerWeb.ViewModels.Filter;
 using FiberizerWeb.ViewModels.RightPanel;
 using FiberizerWeb.ViewModels.UIOps;
 using InventoryProj.Common.PCL.Models.Portable;
 using InventoryProj.Common.PCL.Utils;
-using InventoryProj.Common.TabletSync.Operations;
 using Languages;
 using Newtonsoft.Json;
 using Brasazo.OtdrDataFormat.SorSerialization;
 using Brasazo.SharedCommons.Mvvm;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using Brasazo.SharedCommons.Mvvm.Services;
 using SchemeEditor.Infrastucture;
 using SchemeEditor.ViewModels;
 using Fiberizer.Common;
@@ -106,14 +95,14 @@ namespace FiberizerWeb.ViewModels
                     {
                         try
                         {
-                            if (x.OriginalFirstParent is CloudAccountViewModel)
+                            if (!x.SelectedProject.IsLocalProject)
                             {
                                 new CloudOperations(_infrastructureProvider, DataStore, ExceptionHandler,
                                         CollectionsPanel).ProjectLoad()
                                     .ContinueWith(async _ =>
                                     {
                                         await TryConnectToCloud();
-                                        await ExceptionHandler.RunSafely(LoadCloudProjects, false);
+                                        await ExceptionHandler.RunSafely(BusyIndicatorState.Loading, LoadCloudProjects, false);
                                     });
                             }
                             else
@@ -398,7 +387,7 @@ namespace FiberizerWeb.ViewModels
                     var file = new UploadFileModel
                     {
                         Name = newNetworkSchemeDialogViewModel.Name,
-                        ZippedData = ZipUtility.Zip(schemeViewModel.ToXmlBytes())
+                        ZippedData = ZipUtility.Zip(SchemeViewModelProvider.ToXmlBytes(schemeViewModel))
                     };
 
                     file.SetExtension(FileType.NetworkScheme);
@@ -531,7 +520,7 @@ namespace FiberizerWeb.ViewModels
             };
             addRouteViewModel.SelectedRoute =
                 addRouteViewModel.Routes.First(route =>
-                    NetRoute.ToString(PathEnumeration.CableRoute.ToStringArray(route)) == netRouteVm.Route.ToString());
+                    NetRoute.ToString(FiberizerWebDataOperationsService.PathEnumeration.CableRoute.ToStringArray(route)) == netRouteVm.Route.ToString());
 
             if (await RightPanelManagerViewModel.ShowOverlapRightPanel(addRouteViewModel, true))
             {

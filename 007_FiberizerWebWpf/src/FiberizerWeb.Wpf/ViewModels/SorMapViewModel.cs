@@ -5,10 +5,11 @@ using System.Linq.Expressions;
 using System.Windows;
 using FiberizerWeb.AbstractUi.Utils;
 using FiberizerWeb.Map.C1MultiScaleTileSources;
-using FiberizerWeb.ViewModels.Providers;
 
 namespace FiberizerWeb.ViewModels
 {
+    using Utils = FiberizerWeb.AbstractUi.Utils.Utils;
+
     public class SorMapViewModel : Caliburn.Micro.PropertyChangedBase
     {
         private List<SorOnMapViewModel> _sorOnMap;

@@ -1,6 +1,5 @@
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Dialogs;

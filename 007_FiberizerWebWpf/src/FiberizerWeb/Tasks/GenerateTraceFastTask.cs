@@ -120,7 +120,7 @@ namespace FiberizerWeb.Tasks {
 			SingleTraceDocumentViewModel document = SingleTraceDocumentViewModel.Create(new SorFileViewModel {
 				Data = sorData,
 				Name = Languages.Strings.IDS_Fast_sorFile_text
-			}, wrap: false);
+			}, skipInputContextCreating: false);
 
 			document.IsFastModeOn = true;
 

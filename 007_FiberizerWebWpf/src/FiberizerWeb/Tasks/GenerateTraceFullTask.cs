@@ -1,5 +1,4 @@
 using FiberizerApi.Shared.Models;
-using FiberizerWeb.Common;
 using FiberizerWeb.LorvarelService;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Dialogs;

@@ -3,9 +3,7 @@ using FiberizerWeb.Abstract;
 using FiberizerWeb.Models;
 using FiberizerWeb.Utils;
 using FiberizerWeb.FiberizerWebDataOperationsService;
-using Exif;
 using FiberizerApi.Shared.Models;
-using FiberizerModel.Utils.Abstract;
 using FiberizerWeb.ServiceClients.WebApi;
 using System;
 using System.Collections.Generic;
@@ -18,13 +16,11 @@ using FiberizerWeb.ViewModels.UIOps;
 using InventoryProj.Common.PCL.Utils;
 using FiberizerWeb.Shared.Abstract;
 using Fiberizer.Common;
-using FiberizerWeb.Dal;
 using System.Configuration;
 using System.Windows;
 using AutoMapper;
 using SchemeEditor.Infrastucture;
 using FiberizerWeb.ViewModels.Filter;
-using Fiberizer.Common.Wpf;
 using SchemeEditorShared.V2;
 
 namespace FiberizerWeb.ViewModels

@@ -1,11 +1,9 @@
 using System.Diagnostics;
 using System.Net.Http;
 using Caliburn.Micro;
-using ExtensionMethods;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
 using FiberizerWeb.ViewModels.Files;
-using FiberizerWeb.ViewModels.Tags;
 using FiberizerWeb.ViewModels.UIOps;
 
 namespace FiberizerWeb.ViewModels

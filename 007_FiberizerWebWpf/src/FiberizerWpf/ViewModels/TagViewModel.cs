@@ -5,19 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using ExtensionMethods;
 using Fiberizer.Dal.Models;
 using FiberizerApi.DAL.Models;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
-using FiberizerWeb.Data;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.ViewModels.Files;
 using FiberizerWeb.ViewModels.UIOps;
-using InventoryProj.Common.PCL.Machine.Utils;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.OtdrDataFormat;
-using Utils;
 
 namespace FiberizerWeb.ViewModels
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using FiberizerWeb.Common;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.MoveDialog;

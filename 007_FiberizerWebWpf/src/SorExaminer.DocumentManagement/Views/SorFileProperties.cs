@@ -10,6 +10,9 @@ using Brasazo.SharedCommons;
 using Brasazo.SorExaminer.DocumentManagement;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.OtdrDataFormat;
+using FiberType = Brasazo.SorExaminer.DomainModel.Sor.FiberType;
+using LineStatus = Brasazo.SorExaminer.DomainModel.Sor.LineStatus;
+using TraceType = Brasazo.SorExaminer.DomainModel.Sor.TraceType;
 
 
 namespace Brasazo.SorExaminer.DocumentManagement

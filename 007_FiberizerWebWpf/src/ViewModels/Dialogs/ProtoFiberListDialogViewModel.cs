@@ -1,7 +1,6 @@
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using Caliburn.Micro;
-using FiberizerWeb.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,8 +5,6 @@ using Fiberizer.Dal.Models;
 using FiberizerShared;
 using FiberizerShared.Filter;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
-using FiberizerWeb.DataStore;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Filter.Items;

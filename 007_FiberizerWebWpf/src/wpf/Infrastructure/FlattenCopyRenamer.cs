@@ -7,7 +7,6 @@ using System.Windows;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Api;
 using FiberizerWeb.ViewModels.Dialogs;

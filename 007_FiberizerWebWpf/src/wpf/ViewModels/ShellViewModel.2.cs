@@ -1,11 +1,9 @@
 using AutoMapper;
 using Caliburn.Micro;
 using Fiberizer.Common;
-using Fiberizer.Common.Wpf;
 using FiberizerReport;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Mapper;
 using FiberizerWeb.ViewModels.Api;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
@@ -112,14 +110,14 @@ namespace FiberizerWeb.ViewModels
             _protoCableTracker = ChainTracking.TrackCollection<RootProtoCableViewModel, ProtoCableViewModel>(
                 this.CollectionsPanel.MyProtoCables, x => x.InternalChildCollections).Group(x =>
                 {
-                    x.WatchCollectionChange().NotifyPerOperation(() => { args = GetProtoCablesGenerationInput(); });
+                    x.WatchCollectionChange().NotifyPerOperation(() => { NotifyOfPropertyChange(() => CanGenerateCableInstanceFromProtoCableAsync); NotifyOfPropertyChange(() => CanGenerateCableInstanceFromProtoModuleAsync); });
                 });
 
             NotifyOfPropertyChange(() => CanGenerateCableInstanceFromProtoModuleAsync);
             NotifyOfPropertyChange(() => CanGenerateCableInstanceFromProtoCableAsync);
         }
 
-        private async Task<Tuple<Guid, List<SkippedFile>>> HandleFiles(List<UploadFileModel> files, Guid? tagId)
+        private async Task<Tuple<Guid, List<SkippedFile>>> DivideAndUploadFiles(Guid? tagId, List<UploadFileModel> files)
         {
             BusyIndicator.SetUploadingState();
 
@@ -174,7 +172,6 @@ namespace FiberizerWeb.ViewModels
             return new Tuple<Guid, List<SkippedFile>>(fileId.Value, skippedFiles);
         }
 
-        private CollectionTracker<ProtoCableViewModel> _protoCableTracker;
 
         public async Task SaveCollectionAsZip(ISaveFileTask saveFileTask, string collectionName, Guid collectionId)
         {

@@ -14,18 +14,15 @@ using FiberizerApi.Shared.Models.OpticalTester;
 using FiberizerShared;
 using FiberizerShared.ReportGenerator;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
-using FiberizerWeb.ViewModels.CloudFiles;
-using FiberizerWeb.ViewModels.Common;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
-using FiberizerWeb.ViewModels.Reports;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.MoveDialog;
 using InventoryProj.Common.PCL.Utils;
 using Languages;
 using Brasazo.SharedCommons.Mvvm;
+using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 using Brasazo.SorExaminer.DomainModel.Sor;
 
 namespace FiberizerWeb.ViewModels
@@ -65,7 +62,7 @@ namespace FiberizerWeb.ViewModels
               Predicate = name =>
               {
                 var validator = generationViewModel.Media == ReportMedia.Excel ? xlsxChecker : pdfChecker;
-                if (generationViewModel.StoreOnDiskStrategy == GenerateReportDialogViewModel.StoreDialogOnDiskStrategy.Single)
+                if (generationViewModel.StoreOnDiskStrategy == StoreOnDiskStrategy.Single)
                     return validator.IsTrueFor(name);
 
                 foreach (var fileViewModel in FilesPanel.CheckedItems)
@@ -129,7 +126,7 @@ namespace FiberizerWeb.ViewModels
     {
       var lorvarelSettings = IoC.Get<LorvarelSettings>();
       
-      if (generationViewModel.StoreOnDiskStrategy == GenerateReportDialogViewModel.StoreDialogOnDiskStrategy.Single)
+      if (generationViewModel.StoreOnDiskStrategy == StoreOnDiskStrategy.Single)
       {
         return await DataStore.Current.CreateReport(currentCollection?.Id, generationViewModel.Name,
           generationViewModel.Media, generationViewModel.Parts, (int)lorvarelSettings.DistanceUnit, lorvarelSettings.Locale);

@@ -35,13 +35,24 @@ namespace FiberizerShared.ReportGenerator
 		/// <summary>
 		/// Distance fields contain only distance units, e.g. meters, feet, etc.
 		/// </summary>
-		Distance = 5
+		Distance = 5,
+
+		/// <summary>
+		/// A value chosen in a list that can be edited.
+		/// </summary>
+		Array = 6,
+
+		/// <summary>
+		/// A number fixed by the template.
+		/// </summary>
+		Constant = 7
 	}
 
 	public enum ReportMedia
 	{
 		Excel,
 		Pdf,
-		Html
+		Html,
+		PDF = Pdf
 	}
 }

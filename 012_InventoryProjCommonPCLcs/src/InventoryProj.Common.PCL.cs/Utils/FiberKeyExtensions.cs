@@ -11,7 +11,7 @@ namespace InventoryProj.Common.PCL.Utils {
 
         static readonly StringBuilder StringBuilder = new StringBuilder();
 
-        public static String FiberKey(Guid cableId, int fiberModuleId, int fiberId) {
+        public static String FiberKey(this Guid cableId, int fiberModuleId, int fiberId) {
             var stringBuilder = StringBuilder
                 .Append(cableId)
                 .Append(DELIM)

@@ -25,7 +25,9 @@ namespace Brasazo.SorExaminer.EventsTable
 		Event = SpliceLoss,
 		SpanDistance = FiberLenght,
 		SpanLoss = TotalLoss,
-		OpticalReturnLoss = TotalOrl
+		OpticalReturnLoss = TotalOrl,
+		Length = FiberLenght,
+		Loss = TotalLoss
 	}
 
 	public enum OltsThresholdMode

@@ -44,6 +44,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		UndeterminedEnd,
 		Segment,
 		MergedEvent,
+		Unknown,
 	}
 
 	public enum LossMeasurementTechnique
@@ -52,6 +53,10 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		TwoPoint,
 		LeastSquares,
 		OneLine,
+		OnePointLsReverse,
+		TwoMarkers = TwoPoint,
+		OneMarker = OneLine,
+		OnePointLsAuto = LeastSquares,
 	}
 
 	public enum UnitOfDistance
@@ -64,7 +69,10 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Kilometer = Kilometers,
 		Kilometre = Kilometers,
 		KiloFeet = Feet,
-		Kiloft = Kilofeet
+		Kiloft = Kilofeet,
+		Meter = Meters,
+		USFeet = Kilofeet,
+		USMile = Miles
 	}
 
 	[AllMembersInEnumHaveDisplayName]
@@ -99,6 +107,21 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Distance,
 		SorData = RawOwt,
 		V = Owt,
+		OW = Owt,
+		EV = Owt,
+		Norm = Owt,
+		Fiber = Owt,
+		Sor = Owt,
+		Otdr = Owt,
+		Trace = RawOwt,
+		SorPixel = RawOwt,
+		Data = RawOwt,
+		Laser = RawOwt,
+		ML = Distance,
+		Butt = Distance,
+		Meter = Distance,
+		Kilometer = Distance,
+		Cable = Distance,
 		RawOwtUnitRef = RawOwt,
 		OwtUnitRef = Owt,
 		EvetsUnitRef = Distance,
@@ -114,5 +137,6 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Linear,
 		Squares,
 		StairStep = None,
+		ByValue = None,
 	}
 }

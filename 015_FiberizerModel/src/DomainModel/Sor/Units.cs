@@ -13,6 +13,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 
 		public Owt Min(Owt other) { return Value <= other.Value ? this : other; }
 		public Owt Max(Owt other) { return Value >= other.Value ? this : other; }
+		public Owt Abs() { return Math.Abs(Value); }
 		public Len ToLen(double refractionIndex) { return SorMath.OwtToLen(Value, refractionIndex); }
 		public static implicit operator Owt(double value) { return new Owt(value); }
 		public static implicit operator double(Owt x) { return x.Value; }

@@ -109,6 +109,13 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 			return this.ToMergedEvents().Any(g => g.Skip(1).Any(e => e.M1 != g[0].M1 || e.M2 != g[0].M2 || e.M3 != g[0].M3 || e.M4 != g[0].M4));
 		}
 
+		/// <summary>Whether an event measured by its shoulders has one of no width (M1 = M2, or M3 = M4): the fibre's ends and one-marker events aside.</summary>
+		public bool HasEmptyShoulders()
+		{
+			return this.Any(e => e.LossMeasurementTechnique != LossMeasurementTechnique.OneMarker
+			                     && ((!e.IsBeginOfFiber && e.M1 == e.M2) || (!e.IsEndOfFiber && e.M3 == e.M4)));
+		}
+
 		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
 		{
 			base.OnCollectionChanged(e);

@@ -1,5 +1,4 @@
 using SharpDX;
-using FiberizerWeb.Shared.Shared;
 using Brasazo.PortableGeometry;
 using Brasazo.PortableGeometry.Extensions;
 using Brasazo.SorExaminer.DomainModel.Sor;

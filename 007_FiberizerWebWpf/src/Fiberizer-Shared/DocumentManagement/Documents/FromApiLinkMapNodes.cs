@@ -45,7 +45,7 @@ namespace FiberizerWeb.Shared.DocumentManagement.Documents
                         var vm = new VScoutMergedConnectorViewModel()
                         {
                             DistanceKm = sourceMe.Position,
-                            Reflectance = sourceMe.ReflectanceType == (byte) ReflectanceData.NotMeasured ? (double?)null : sourceMe.Reflectance,
+                            Reflectance = sourceMe.ReflectanceType == ApiLinkMapReflectanceType.Unknown ? (double?)null : sourceMe.Reflectance,
                             Loss = sourceMe.Loss,
                             Level = sourceMe.Level,
                             Type = ConnectorType.MergedEvent,

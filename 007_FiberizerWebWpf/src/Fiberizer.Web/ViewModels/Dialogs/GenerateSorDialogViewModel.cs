@@ -11,6 +11,7 @@ using SchemeEditor.ViewModels;
 using Fiberizer.Common;
 using FiberizerApi.Shared.Models;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
+using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 
 namespace FiberizerWeb.ViewModels.Dialogs
 {

@@ -6,12 +6,12 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Fiberizer.Common;
 using FiberizerShared;
-using FiberizerWeb.Common;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.ViewModels.Dialogs;
 using JetBrains.Annotations;
 using Languages;
 using Brasazo.SharedCommons.Mvvm;
+using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 using SchemeEditor.Wpf.ViewModels;
 
 namespace FiberizerWeb.Shared.ViewModels.Settings

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using AbstractUi.Common.Wpf.Others;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.FiberizerWebDataOperationsService;
@@ -130,7 +129,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
             }
 
             _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, refreshed.SerializeToBytesJson(),
-                isRenamed: false);
+                isFilteredSorBody: false);
         }
 
         public Thickness FiberOffset { get; set; }
@@ -267,7 +266,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
 
                 if (CreationParameters.EventLossThreshold >= 0)
                 {
-                    _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, CableInstanceParameters.SerializeToBytesJson(), isRenamed: false);
+                    _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, CableInstanceParameters.SerializeToBytesJson(), isFilteredSorBody: false);
                     _dataStore.Current.SetEventLossThreshold(_cableInstanceFileViewModel.Id, CreationParameters.EventLossThreshold);
                 }
             }
@@ -394,7 +393,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
 
             GetAllFibers().Single(x => x.FiberKey == fiberKey).Initialize(wavelengthMeasurements);
             GetAndUpdateTestStatus(ItemsSource.Single());
-            _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, CableInstanceParameters.SerializeToBytesJson(), isRenamed: false);
+            _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, CableInstanceParameters.SerializeToBytesJson(), isFilteredSorBody: false);
         }
 
         public void UpdateNextMeasuredFiber()

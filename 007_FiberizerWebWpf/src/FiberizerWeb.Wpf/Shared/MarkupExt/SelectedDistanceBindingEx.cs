@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Caliburn.Micro;
 using FiberizerWeb.Infrastructure;
-using FiberizerWeb.Presentation.Commons.Converters;
 
 namespace FiberizerWeb.Shared.MarkupExt
 {

@@ -29,7 +29,7 @@ namespace FiberizerWeb.ViewModels
 
         public void Initialize(IEnumerable<ConnectionInfoViewModel> connectionRef)
         {
-            _subscriptions = new[]
+            _subscriptions = new IDisposable[]
             {
                 CompositionObserver.TrackProp(Name).RegisterHandler(x => x.HasErrors, x => RefreshError("Name", x, x.Errors)),
                 CompositionObserver.TrackProp(ServerUrl).RegisterHandler(x => x.HasErrors, x => RefreshError("ServerUrl", x, x.Errors))

@@ -10,7 +10,7 @@ using Fiberizer.Common;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.Utils;
 using Languages;
-using SchemeEditor.Infrastucture;
+using WavelengthFactory = SchemeEditor.Infrastucture.WavelengthFactory;
 
 namespace FiberizerWeb.ViewModels.Dialogs
 {

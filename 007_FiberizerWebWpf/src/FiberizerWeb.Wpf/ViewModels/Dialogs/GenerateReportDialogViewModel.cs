@@ -5,7 +5,6 @@ using FiberizerShared;
 using FiberizerShared.ReportGenerator;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Markers;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement.Documents;
 using FiberizerWeb.ViewModels.Files;
 using Brasazo.FiberizerModel.Utils;

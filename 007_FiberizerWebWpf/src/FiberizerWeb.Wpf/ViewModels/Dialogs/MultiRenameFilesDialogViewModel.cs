@@ -12,6 +12,7 @@ using Fiberizer.Dal.Models;
 using SchemeEditor.Wpf.ViewModels;
 using Languages;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
+using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 
 namespace FiberizerWeb.ViewModels.Dialogs
 {

@@ -1,6 +1,5 @@
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerApi.Shared.Models;
-using FiberizerWebModel.Utils;
 
 namespace FiberizerWeb.ViewModels
 {

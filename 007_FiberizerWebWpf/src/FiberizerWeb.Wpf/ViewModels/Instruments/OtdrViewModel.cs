@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Caliburn.Micro;
-using FiberizerApi.RTU.WebApi;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
-using FiberizerWeb.Common;
 using Fiberizer.Common;
 using Fiberizer.Dal.Models;
 using FiberizerWeb.Infrastructure;
@@ -17,7 +15,6 @@ using FiberizerWeb.LorvarelService;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
 using FiberizerWeb.ViewModels.UIOps;
-using SchemeEditor.Shared;
 using SchemeEditor.ViewModels;
 
 namespace FiberizerWeb.ViewModels

@@ -9,6 +9,8 @@ using Brasazo.SharedCommons.Mvvm.PropertyObserver;
 
 namespace FiberizerWeb.ViewModels.RightPanel
 {
+    using Utils = FiberizerWeb.AbstractUi.Utils.Utils;
+
     public class AddLocationViewModel : OverlapRightPanelViewModel
     {
         private const int MinZoom = 15;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.ViewModels.Dialogs;
 

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Fiberizer.Common;
-using Fiberizer.Common.Wpf.Others.Mvvm;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels.Dialogs;
 using Languages;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
@@ -467,6 +465,8 @@ namespace FiberizerWeb.ViewModels.RightPanel
 
         private RealOtdrTl1ServiceParameters.ConnTypes _connType;
 
+        public RealOtdrTl1ServiceParameters.ConnTypes[] ConnTypes => (RealOtdrTl1ServiceParameters.ConnTypes[])Enum.GetValues(typeof(RealOtdrTl1ServiceParameters.ConnTypes));
+
         public RealOtdrTl1ServiceParameters.ConnTypes ConnType
         {
             get => _connType;
@@ -600,7 +600,7 @@ namespace FiberizerWeb.ViewModels.RightPanel
             };
 
             // ------------- подписки
-            _subscriptions = new[]
+            _subscriptions = new IDisposable[]
             {
                 MainframeIdViewModel.TrackProp().RegisterHandler(p => p.StringValue, p =>
                 {

@@ -9,12 +9,11 @@ using Fiberizer.Common;
 using System.Runtime.CompilerServices;
 using FiberizerWeb.DocumentManagement.Documents.VScout;
 using FiberizerWeb.Infrastructure;
-using FiberizerWeb.Annotations;
 
 namespace FiberizerWeb.ViewModels.VScout
 {
 	[DebuggerDisplay("{Index2} {IndexReversed2}")]
-	public class VScoutConnectorViewModel : PropertyChangedBase, IVScoutOrdinaryConnector<VScoutEventViewModel>
+	public class VScoutConnectorViewModel : PropertyChangedBase, IVScoutOrdinaryConnector<VScoutEventViewModel>, IDisposable
 	{
 		private const double Tolerance = 1e-8;
 
@@ -437,7 +436,7 @@ namespace FiberizerWeb.ViewModels.VScout
 
 		private void CalcReflectance()
 		{
-			var calc = Events.Where(x => x.ReflectanceType != EventType.Normal).ToArray();
+			var calc = Events.Where(x => x.IsReflective).ToArray();
 			_eventWithReflectance = null;
 			if (calc.Length > 0)
 			{

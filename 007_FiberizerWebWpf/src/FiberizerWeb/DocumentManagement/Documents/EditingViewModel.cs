@@ -4,7 +4,6 @@ using System.Windows;
 using Caliburn.Micro;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Document;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels.Dialogs;
 
 namespace FiberizerWeb.DocumentManagement.Documents

@@ -8,7 +8,6 @@ using FiberizerWeb.ViewModels.MoveDialog;
 using InventoryProj.Common.PCL.Utils;
 using Languages;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using FiberizerWeb.Common;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.ViewModels.UIOps;
@@ -164,7 +163,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
 
           _.Collections = new[]
           {
-            new RootTagViewModel {Name = "IDS_My_collections", IsExpanded = true, Childs = CollectionOperations.LoadCollections(batch.RootCollections)}
+            new RootTagViewModel {Name = "IDS_My_collections", IsExpanded = true, Childs = CollectionOperations.LoadCollections(batch.RootCollections, null, _ => { })}
               .ConvertRecursively()
           };
         });

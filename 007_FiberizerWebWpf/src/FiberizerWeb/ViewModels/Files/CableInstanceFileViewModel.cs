@@ -285,7 +285,7 @@ namespace FiberizerWeb.ViewModels.Files
 					new[] {cableInstanceName}
 						.Concat(
 							moduleNames
-								.Zip(orderInfos.Reverse(), (x,
+								.Zip(orderInfos.AsEnumerable().Reverse(), (x,
 									y) => $"{x} {y}").Reverse())),
 				ProposedFileName = cableInstanceName + "_" + string.Join("_", orderInfos)
 			};

@@ -5,22 +5,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Services;
 using FiberizerWeb.ViewModels.Api;
-using FiberizerWeb.ViewModels.Dialogs.Reports;
 using FiberizerWeb.ViewModels.UIOps;
-using FiberizerWeb.Views.GridColumns;
 using FiberizerApi.Shared.Models;
 using Fiberizer.Dal.Models;
-using FiberizerWeb.Common;
 using FiberizerWeb.Models;
 using FiberizerWeb.Utils;
 using FiberizerShared;
 using Brasazo.SharedCommons.Mvvm;
-using Brasazo.SharedCommons.Utils;
 using FiberizerWeb.ViewModels.Files;
 using InventoryProj.Common.PCL.Utils;
-using FiberizerWeb.ViewModels.Collections;
 
 namespace FiberizerWeb.ViewModels
 {
@@ -98,8 +92,7 @@ namespace FiberizerWeb.ViewModels
                 {
                     Name = NewCollectionNameAlgoritm.GenerateNewName(
                         Dialogs.BidirNamesProposer.ProposeName(abTrace.Name, baTrace.Name),
-                        existsNames,
-                        caseSensitive: false)
+                        existsNames)
                 };
             bidirGenerateViewModel.AddNameValidationRule(new Dialogs.NameProhibitedSymbolRule(),
                     new Dialogs.NameProhibitedOnWindowsRule(),
@@ -138,8 +131,7 @@ namespace FiberizerWeb.ViewModels
             {
                 Name = NewCollectionNameAlgoritm.GenerateNewName(
                     Dialogs.BidirNamesProposer.ProposeName(abTrace.Name, baTrace.Name),
-                    existsNames,
-                    caseSensitive: false)
+                    existsNames)
             };
             viewModel.AddNameValidationRule(new Dialogs.NameProhibitedSymbolRule(),
                     new Dialogs.NameProhibitedOnWindowsRule(),

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.FiberizerWebDataOperationsService;
-using FiberizerWeb.Model;
 using FiberizerWeb.Utils;
 using InventoryProj.Common.PCL.Models.Portable;
 using InventoryProj.Common.PCL.Utils;

@@ -1,12 +1,11 @@
 using System;
 using Caliburn.Micro;
-using ExtensionMethods;
 using FiberizerShared;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Utils;
 using InventoryProj.Common.PCL.Utils;
 
-namespace FiberizerWeb.ViewModels.RightPanel
+namespace FiberizerWeb.ViewModels
 {
     public class FiberInfoViewModel : PropertyChangedBase
     {

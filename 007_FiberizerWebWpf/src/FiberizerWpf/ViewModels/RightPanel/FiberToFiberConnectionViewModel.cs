@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Model;
 using InventoryProj.Common.PCL.Models.Portable;
 
-namespace FiberizerWeb.ViewModels.RightPanel
+namespace FiberizerWeb.ViewModels
 {
     public class FiberToFiberConnectionViewModel : PropertyChangedBase
     {
@@ -40,9 +39,9 @@ namespace FiberizerWeb.ViewModels.RightPanel
                 _target = value;
                 if (FiberToFiberConnectionTracker.CanReactOnTargetChange)
                     FiberToFiberConnectionTracker.TargetFiberChanging(
-                        newValue: value,
-                        oldValue: oldValue,
-                        connectionVm: this);
+                        newTarget: value,
+                        oldTarget: oldValue,
+                        fiberToFiberConnectionVm: this);
                 NotifyOfPropertyChange(() => Target);
                 NotifyOfPropertyChange(() => CanReset);
             }

@@ -4,7 +4,7 @@ using System.Linq.Expressions;
 using Caliburn.Micro;
 using FiberizerShared;
 
-namespace FiberizerWeb.ViewModels.RightPanel
+namespace FiberizerWeb.ViewModels
 {
     public class FileNameViewModel : PropertyChangedBase
     {

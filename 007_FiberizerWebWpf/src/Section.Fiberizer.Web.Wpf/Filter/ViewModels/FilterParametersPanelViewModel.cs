@@ -8,7 +8,6 @@ using FiberizerApi.DAL.Models.FileType;
 using FiberizerShared;
 using FiberizerShared.Filter;
 using FiberizerWeb.Utils;
-using FiberizerWeb.ViewModels.Common;
 using FiberizerWeb.ViewModels.Filter.Items;
 
 namespace FiberizerWeb.ViewModels.Filter
@@ -35,7 +34,7 @@ namespace FiberizerWeb.ViewModels.Filter
                 {
                     vm.FileTypeFiltersPanel = new FileTypeFiltersPanelViewModel
                     {
-                        FileTypeFilter = new FileTypeFilter(filter.FileTypeFilters),
+                        FileTypeFilter = new FileTypeFilter(filter.FileTypeFilters.ToArray()),
                         Description = "IDS_File_has_the_following_type_s"
                     };
                 })

@@ -15,7 +15,7 @@ namespace FiberizerWeb.Infrastructure
                 cfg.AddProfile<FiberizerWebMappingProfile>();
             }).CreateMapper();
 
-        public static CheckableTagViewModel ConvertRecursively(StrongCollectionViewModel<TagViewModel> source)
+        public static CheckableTagViewModel ConvertRecursively(this StrongCollectionViewModel<TagViewModel> source)
         {
             return ConvertRecursivelySkipping(source, _ => false);
         }

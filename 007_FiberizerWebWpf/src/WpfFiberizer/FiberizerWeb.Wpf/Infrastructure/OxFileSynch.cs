@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using Fiberizer.Common;
 using Fiberizer.Dal.Context;
 using FiberizerShared;
-using FiberizerShared.Localization;
-using FiberizerWeb.Common;
 using FiberizerWeb.Tasks;
 using ZetaLongPaths;
 

@@ -5,9 +5,7 @@ using Fiberizer.Dal.Models;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
-using FiberizerWeb.Properties;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Shared.ViewModels.Settings;
 using FiberizerWeb.Tasks;
@@ -93,7 +91,7 @@ namespace FiberizerWeb.ViewModels
             }
 
             var vm = new SettingsRightPanelViewModel(_settingsVm);
-            await RightPanelManagerViewModel.ShowOverlapRightPanel(vm, autoCloseByEvent: true);
+            await RightPanelManagerViewModel.ShowOverlapRightPanel(vm, autoClose: true);
         }
 
         public async Task ShowOtdrSettings()
@@ -115,7 +113,7 @@ namespace FiberizerWeb.ViewModels
             _settingsVm.SelectedPart.IsSelected = true;
 
             var vm = new SettingsRightPanelViewModel(_settingsVm);
-            await RightPanelManagerViewModel.ShowOverlapRightPanel(vm, autoCloseByEvent: true);
+            await RightPanelManagerViewModel.ShowOverlapRightPanel(vm, autoClose: true);
         }
 
         public async Task AddProject()
@@ -374,7 +372,7 @@ namespace FiberizerWeb.ViewModels
             {
                 tempFolderBaseName = Enumerable.Range(0, 1000).Select(i => $@"Temp ({i})").First(x => tags.All(t => !t.Name.Equals(x, StringComparison.InvariantCultureIgnoreCase)));
             }
-            var temp = await DataStore.Current.AddCollection(tempFolderBaseName, null, deleteAfterSession: true);
+            var temp = await DataStore.Current.AddCollection(tempFolderBaseName, null, fsSync: false);
             try
             {
                 foreach (var pdfFile in pdfFiles)
@@ -401,7 +399,7 @@ namespace FiberizerWeb.ViewModels
             }
             finally
             {
-                await DataStore.Current.DeleteCollection(temp.Id, deleteAfterSession: true);
+                await DataStore.Current.DeleteCollection(temp.Id, fsSync: false);
             }
             return skippedFiles;
         }

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Fiberizer.Common;
 using FiberizerShared;
-using FiberizerWeb.Bll.Concrete;
 using FiberizerWeb.DocumentManagement.Documents;
 using FiberizerWeb.Models;
 using FiberizerWeb.Shared.Infrastructure;

@@ -11,6 +11,10 @@ namespace Fiberizer.Common.Fiberscope
         IECv2PcSmRl45 = 5,
         IECv2ApcSm = 6,
         IECv2PcSmRl26 = 7,
-        IECv2PcMm = 8
+        IECv2PcMm = 8,
+        APC = ApcSm,
+        Angled = IECv2ApcSm,
+        StrandProfileApc = ApcSm,
+        FiberEndfaceProfileApc = IECv2ApcSm
     }
 }

@@ -13,6 +13,9 @@ namespace RtuApi.Shared.Models
         VscoutSingleLaser = 1,
         [EnumMember(Value = "vscout_all_lasers")]
 
-        VscoutAllLasers = 2
+        VscoutAllLasers = 2,
+        [EnumMember(Value = "auto_with_current_params")]
+
+        AutoWithCurrentParams = 3
     }
 }

@@ -62,6 +62,12 @@ namespace FiberizerApi.DAL.Models.FileType
             return TryGetFileType(ext, out var type) && UploadableTypes.Contains(type);
         }
 
+        /// <summary>
+        /// The extensions (without the dot) of the files that can be uploaded, other spellings too.
+        /// </summary>
+        public static IEnumerable<string> UploadSupports =>
+            UploadableTypes.Select(ToTypeString).Concat(AlternateExts.Where(x => x.Value.IsSupportedToUpload()).Select(x => x.Key));
+
         public static bool IsSupportedByDatabase(this string ext)
         {
             return TryGetFileType(ext, out _);

@@ -13,7 +13,6 @@ using ZetaLongPaths;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.DAL.Models.FileType;
 using FiberizerWeb.ViewModels;
-using FiberizerWeb.Common;
 using FiberizerWeb.Shared.Infrastructure;
 using Fiberizer.Common;
 using InventoryProj.Common.PCL.Utils;

@@ -3,10 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Fiberizer.Dal.Local;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels.Dialogs;
-using FiberizerWeb.ViewModels.Rtu;
 using FiberizerWeb.ViewModels.Files;
 using Microsoft.AspNet.SignalR.Client;
 

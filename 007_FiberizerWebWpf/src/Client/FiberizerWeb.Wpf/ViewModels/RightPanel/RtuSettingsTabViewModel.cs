@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
-using FiberizerWeb.Common;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Dialogs;
 using Microsoft.AspNet.SignalR.Client;
@@ -14,6 +13,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using ApiRtuSummary = RtuApi.Shared.Models.ApiRtuSummary;
+using ApiOtdr = RtuApi.Shared.Models.ApiOtdr;
 using Languages;
 
 namespace FiberizerWeb.ViewModels.RightPanel

@@ -1,7 +1,7 @@
 using AutoMapper;
 using FiberizerShared;
 using FiberizerShared.Filter;
-using FiberizerShared.Filter.FilterParameters;
+using static FiberizerShared.Filter.FilterParameters;
 using FiberizerWeb.ViewModels.Filter.Items;
 using System.Collections.Generic;
 

@@ -11,6 +11,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
     using FiberizerWeb.Shared.MarkupExt;
 
     using Brasazo.SharedCommons.Mvvm.PropertyObserver;
+    using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 
     using Languages;
 

@@ -2,16 +2,11 @@ using AutoMapper;
 using Caliburn.Micro;
 using Fiberizer.Common;
 using Fiberizer.Common.Fiberscope;
-using Fiberizer.Common.Wpf.Helpers;
-using FiberizerCommon;
-using FiberizerCommon.Models;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Models;
-using FiberizerWeb.Services;
 using FiberizerWeb.Tasks;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Api;
@@ -19,11 +14,8 @@ using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
 using FiberizerWeb.ViewModels.MoveDialog;
 using InventoryProj.Common.PCL.Models.Portable;
-using InventoryProj.OSP.PCL.Models.Portable;
 using Brasazo.SharedCommons.Mvvm;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using Brasazo.SharedCommons.Mvvm.PropertyObserver.Configurator;
-using SingularityPoint;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -33,20 +25,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using FiberizerApi.Shared.Models;
-using FiberizerModel.Portable;
 using FiberizerReport;
-using FiberizerReport.Services;
-using FiberizerWeb.Services.SignalR;
 using System;
 using Serilog;
-using FiberizerWeb.Delvjes;
-using FiberizerWeb.ViewModels.PinSheet;
-using Brasazo.SharedCommons.Portable.Helper;
-using SorMapper;
 
 namespace FiberizerWeb.ViewModels
 {
-    using FiberizerShared.Sor;
 
     public partial class ShellViewModel : Screen, IShell
     {

@@ -11,9 +11,7 @@ namespace FiberizerWeb.ViewModels
     using FiberizerShared;
 
     using FiberizerWeb.Abstract;
-    using FiberizerWeb.Abstract.FileData;
     using FiberizerWeb.AbstractUi.Document;
-    using FiberizerWeb.Common;
     using FiberizerWeb.DocumentManagement.Documents;
     using FiberizerWeb.ViewModels.Dialogs;
     using FiberizerWeb.ViewModels.Files;
@@ -186,5 +184,7 @@ namespace FiberizerWeb.ViewModels
             await DataStore.Current.UpdateReportBody(Id, data);
             _source = data;
         }
+
+        public Task<bool> SaveAs() => throw new System.NotSupportedException();
     }
 }

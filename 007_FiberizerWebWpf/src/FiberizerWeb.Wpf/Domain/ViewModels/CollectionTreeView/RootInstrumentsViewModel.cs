@@ -9,7 +9,6 @@ namespace FiberizerWeb.ViewModels
 
     using FiberizerShared;
 
-    using FiberizerWeb.Infrastructure.Collections.Loading;
 
     using Fiberizer.Dal.Models;
 

@@ -7,7 +7,6 @@ namespace FiberizerWeb.ViewModels
     using Caliburn.Micro;
 
     using FiberizerApi.Shared;
-    using FiberizerApi.Shared.Navigation_Infrastructure.Traversing;
 
     using FiberizerShared;
 

@@ -9,7 +9,6 @@ namespace FiberizerWeb.ViewModels
 
     using FiberizerApi.Shared;
     using FiberizerApi.Shared.Models;
-    using FiberizerApi.Shared.Navigation_Infrastructure.Traversing;
 
     using FiberizerShared;
 

@@ -2,7 +2,6 @@ namespace FiberizerWeb.ViewModels
 {
     using System;
 
-    using FiberizerApi.Shared.Navigation_Infrastructure.Traversing;
 
     using Fiberizer.Common;
 

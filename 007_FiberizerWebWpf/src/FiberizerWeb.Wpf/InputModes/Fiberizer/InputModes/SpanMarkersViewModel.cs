@@ -4,7 +4,6 @@ using Brasazo.FiberizerModel.Utils;
 
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
-using Brasazo.SharedCommons.Mvvm.PropertyObserver.Core;
 using FiberizerWeb.AbstractUi.Markers;
 using FiberizerWeb.InputModes.Base;
 using Brasazo.PortableGeometry.Extensions;

@@ -23,12 +23,12 @@ using Brasazo.SorExaminer.DocumentManagement;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.EventsTable;
 using Brasazo.SorExaminer.InputModes;
-using Brasazo.SorExaminer.Notification;
-using Brasazo.SorExaminer.Telcordia;
 using Rect = Brasazo.PortableGeometry.Rect;
 
 namespace FiberizerWeb.DocumentManagement.Documents
 {
+    using Utils = FiberizerWeb.AbstractUi.Utils.Utils;
+
     public abstract class DocumentViewModel :
         EditingViewModel,
         IMeasurableArea

@@ -1,5 +1,5 @@
 using AutoMapper;
-using FiberizerShared.Filter.FilterParameters;
+using static FiberizerShared.Filter.FilterParameters;
 
 namespace FiberizerWeb.ViewModels.Filter.Items
 {

@@ -1,6 +1,6 @@
 using AutoMapper;
 using Caliburn.Micro;
-using FiberizerShared.Filter.FilterParameters;
+using static FiberizerShared.Filter.FilterParameters;
 using FiberizerWeb.Utils;
 using System;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using Caliburn.Micro;
 using Fiberizer.Common;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.RightPanel;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AbstractUi.Wpf.Controls.Misc;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models.OpticalTester;

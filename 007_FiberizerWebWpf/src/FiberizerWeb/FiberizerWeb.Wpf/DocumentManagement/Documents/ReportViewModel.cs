@@ -1,4 +1,3 @@
-using AbstractUi.Wpf.Controls.Misc;
 using FiberizerWeb.AbstractUi.Document;
 
 // ReSharper disable once CheckNamespace

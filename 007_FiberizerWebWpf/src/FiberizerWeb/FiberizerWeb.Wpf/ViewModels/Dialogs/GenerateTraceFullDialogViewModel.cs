@@ -8,10 +8,8 @@ using Caliburn.Micro;
 using Microsoft.AspNet.SignalR.Client;
 
 using Fiberizer.Common;
-using FiberizerWeb.Api;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.LorvarelService;
-using FiberizerWeb.ViewModels.Ui;
 
 namespace FiberizerWeb.ViewModels.Dialogs
 {

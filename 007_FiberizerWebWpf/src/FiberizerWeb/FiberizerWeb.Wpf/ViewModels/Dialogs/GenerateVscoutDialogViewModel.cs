@@ -4,8 +4,6 @@ using System.Linq;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
-using FiberizerWeb.Api;
-using FiberizerWeb.ViewModels.Ui;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
 using SchemeEditor.ViewModels;
 

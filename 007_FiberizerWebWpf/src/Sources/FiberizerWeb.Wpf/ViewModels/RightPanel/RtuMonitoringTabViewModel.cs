@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels.Dialogs;
 using RtuApi.Shared.Models;
 

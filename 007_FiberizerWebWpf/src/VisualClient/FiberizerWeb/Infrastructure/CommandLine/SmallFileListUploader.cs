@@ -10,7 +10,6 @@ using FiberizerShared;
 using Fiberizer.Common;
 using Fiberizer.Dal.Utils;
 using InventoryProj.Common.PCL.Utils;
-using FiberizerWeb.Common;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.UIOps;
 

@@ -2,7 +2,6 @@
 
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using FiberizerWeb.Shared.Services.DataOperations;
 using FiberizerWeb.Shared.ViewModels.Settings;
 using Languages;
 using FiberizerWeb.ViewModels.Api;

@@ -14,7 +14,7 @@ using Math = System.Math;
 
 namespace FiberizerWeb.ViewModels.Dialogs
 {
-    public class MeasureOnManyWavelengthsDialogViewModel : ScreenDialogViewModel, IDisposable
+    public partial class MeasureOnManyWavelengthsDialogViewModel : ScreenDialogViewModel, IDisposable
     {
         private static readonly IMapper FiberizerWebMapper = new MapperConfiguration(cfg => cfg.AddProfile<FiberizerWebMappingProfile>()).CreateMapper();
 

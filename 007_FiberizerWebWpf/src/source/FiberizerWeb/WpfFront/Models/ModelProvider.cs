@@ -12,7 +12,7 @@ using FiberizerWeb.ViewModels.Files;
 
 namespace FiberizerWeb.Models
 {
-    public static class ModelProvider
+    public static partial class ModelProvider
     {
         public static ObservableCollection<LocationViewModel> LoadLocationViewModels(Graph graph)
         {

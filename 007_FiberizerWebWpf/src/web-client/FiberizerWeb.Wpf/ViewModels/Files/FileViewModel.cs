@@ -1,7 +1,6 @@
 using AutoMapper;
 using Caliburn.Micro;
 using Fiberizer.Common;
-using FiberizerPortableShared.CommunicationModels.Folders;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Document;
 using FiberizerWeb.DocumentManagement.Documents;
@@ -15,7 +14,6 @@ using InventoryProj.Common.PCL.Utils;
 using Languages;
 using Newtonsoft.Json;
 using Brasazo.OtdrDataFormat;
-using Brasazo.OtdrDataFormat.Utils;
 using SchemeEditor.Infrastucture;
 using SchemeEditor.ViewModels;
 using SchemeEditorShared.V2;
@@ -262,12 +260,12 @@ namespace FiberizerWeb.ViewModels.Files
 
         public async Task GoToRelatedFile()
         {
-            await Owner.GoToRelatedFile(Id, locateFile: false);
+            await Owner.GoToRelatedFile(Id, forceReload: false);
         }
 
         public async Task LocateFile()
         {
-            await Owner.GoToRelatedFile(Id, locateFile: true);
+            await Owner.GoToRelatedFile(Id, forceReload: true);
         }
 
         public void Deselect(System.Collections.ObjectModel.ObservableCollection<FileViewModel> source)
@@ -307,7 +305,7 @@ namespace FiberizerWeb.ViewModels.Files
 
         public async Task GetSharedLink()
         {
-            await ShellViewModel.GetShareAndShowDialog(Id, createPdfShare: false);
+            await ShellViewModel.GetShareAndShowDialog(Id, isCollection: false);
         }
 
         public void Download()

@@ -9,6 +9,7 @@ using FiberizerWeb.DocumentManagement.Documents.VScout;
 using InventoryProj.Common.PCL.Utils;
 using Newtonsoft.Json;
 using Brasazo.OtdrDataFormat;
+using SorSerialization = Brasazo.OtdrDataFormat.SorSerialization;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using SchemeEditor.Infrastucture;
 

@@ -3,19 +3,18 @@ using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models.OpticalTester;
 using FiberizerShared;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement.Documents;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Dialogs;
 using Languages;
 using Newtonsoft.Json;
 using Brasazo.OtdrDataFormat;
+using SorSerialization = Brasazo.OtdrDataFormat.SorSerialization;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Fiberizer.Common;
-using SchemeEditor.DomainModel;
 
 namespace FiberizerWeb.ViewModels.Files
 {
@@ -124,10 +123,9 @@ namespace FiberizerWeb.ViewModels.Files
                                 Extension = Extension,
                                 ZippedData = ZipUtility.Zip(newData)
                             }
-                        }, overwriteExisting: true);
+                        }, fsSync: true);
                         await IoC.Get<FilesPanelViewModel>().SelectFileAsync(collectionsPanelVm.SelectedCollection, fileId);
-                    },
-                    toDiscardIfAnyModalShown: false);
+                    });
                 }
 
                 return saveAsDialogVm.IsOkPressed;

@@ -5,28 +5,15 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using FiberizerModel.Sorting;
-using FiberizerShared.Sorting;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement;
-using FiberizerWeb.DocumentManagement.Analysis;
-using FiberizerWeb.DocumentManagement.Analysis.VScout;
-using FiberizerWeb.DocumentManagement.SessionSendXml;
 using FiberizerWeb.InputModes;
-using FiberizerWeb.Mls;
-using FiberizerWeb.Reports.Trace;
-using FiberizerWeb.Reports.Trace.ViewModels;
-using FiberizerWeb.SchemeEditor;
-using FiberizerWeb.Sync;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Dialogs;
 using FiberizerWeb.ViewModels.Files;
 using FiberizerWeb.ViewModels.VScout;
 using Languages;
 using Brasazo.FiberizerModel.Extensions;
-using Brasazo.FiberizerModel.Inspection;
-using Brasazo.FiberizerModel.Inspection.ConnectorStyles;
 using Brasazo.FiberizerModel.Utils;
 using Brasazo.PortableGeometry;
 using Brasazo.SharedCommons.Mvvm.PropertyObserver;
@@ -35,7 +22,6 @@ using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.EventsTable;
 using SchemeEditorShared.V2;
 using SchemeEditorShared.V2.Util;
-using DomainModelSettings = FiberizerWeb.SchemeEditor.DomainModelSettings;
 
 namespace FiberizerWeb.DocumentManagement.Documents
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using FiberizerApi.Shared.Models;
 using FiberizerWeb.Tasks;
-using FiberizerWeb.ViewModels.Common;
 using FiberizerWeb.ViewModels.Files;
 using PropertyObserver = Brasazo.SharedCommons.Mvvm.PropertyObserver;
 

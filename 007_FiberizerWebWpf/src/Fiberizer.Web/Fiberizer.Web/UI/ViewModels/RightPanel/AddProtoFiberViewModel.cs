@@ -11,7 +11,7 @@ using FiberizerWeb.Abstract;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels.Dialogs;
 using Languages;
-using SchemeEditor.Infrastucture;
+using WavelengthFactory = SchemeEditor.Infrastucture.WavelengthFactory;
 
 namespace FiberizerWeb.ViewModels.RightPanel
 {

@@ -1,11 +1,7 @@
 using Caliburn.Micro;
-using Fiberizer.Common.Resources;
 using FiberizerWeb.Abstract;
-using FiberizerWeb.Extensions;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.ScreenExtensions;
-using FiberizerWeb.ViewModels.Common;
-using FiberizerWeb.ViewModels.TopologyContainers;
 using InventoryProj.Common.PCL.Models;
 using InventoryProj.Common.PCL.Models.v2;
 using InventoryProj.Common.PCL.Utils;

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.ScreenExtensions;
-using FiberizerWeb.ViewModels.TopologyContainers;
 using InventoryProj.Common.PCL.Models;
 using InventoryProj.Common.PCL.Models.v2;
 using System.Collections.Generic;

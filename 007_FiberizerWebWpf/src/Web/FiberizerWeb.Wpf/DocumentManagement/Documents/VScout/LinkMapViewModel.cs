@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Fiberizer.Common;
 using FiberizerApi.Shared.Models.LinkMap;
 using FiberizerWeb.AbstractUi.Document;
-using FiberizerWeb.DocumentManagement.Documents.Cable;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.ViewModels.VScout;
 using FiberizerWeb.Shared.DocumentManagement.Documents;
@@ -15,7 +14,6 @@ using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using FiberizerWeb.Models.Cable;
 
 namespace FiberizerWeb.DocumentManagement.Documents.VScout
 {
@@ -172,7 +170,7 @@ namespace FiberizerWeb.DocumentManagement.Documents.VScout
                 }
             }
 
-            var connector = new VScoutConnectorViewModel
+            var connector = (VScoutConnectorViewModel)new VScoutConnectorViewModel
             {
                 Type = ConnectorType.Unknown,
                 Events = new ObservableCollection<VScoutEventViewModel>(prevConnector.Events.Concat(nextConnector.Events).GroupBy(e => e.Wavelength).Select(g =>

@@ -88,7 +88,7 @@ namespace FiberizerWeb.ViewModels.UIOps
                                                               FiberizerWebMapper.Map<OtdrManageViewModel, Otdr>(
                                                                   newOtdrDialogViewModel.BeforeSave());
                                                           await AddOtdr(ToApiOtdr(otdrEntity));
-                                                      }, showMsgBox:false);
+                                                      });
             }
             finally {
                 newOtdrDialogViewModel?.Dispose();
@@ -111,7 +111,7 @@ namespace FiberizerWeb.ViewModels.UIOps
                                                      OkTextId = "IDS_Create",
                                                      CanShowMonitoringTab = false,
                                                      CanOk = false
-                                                 }.InitializeAsync();
+                                                 }.InitializeAsync(new List<ApiRtuRouteConnection>());
 
             try {
                 if (!await _rightPanelManagerViewModel.ShowOverlapRightPanel(addRtuVm)) {

@@ -74,7 +74,10 @@ namespace Fiberizer.Common.Fiberscope
             No_Centre,
             No_Focus,
             No_Fiber,
-            Shake
+            Shake,
+            Not_defined = No_Info,
+            Passed = Pass,
+            Failed = Fail
         }
 
         public enum FiberscopeType
