@@ -24,7 +24,7 @@ namespace Caliburn.Micro
                 return;
             _isInitialized = true;
             if (_useApplication)
-                Application.Current.Startup += OnStartup;
+                HookStartup();
             foreach (var assembly in SelectAssemblies())
                 if (!AssemblySource.Instance.Contains(assembly))
                     AssemblySource.Instance.Add(assembly);
@@ -32,6 +32,12 @@ namespace Caliburn.Micro
             IoC.GetInstance = GetInstance;
             IoC.GetAllInstances = GetAllInstances;
             IoC.BuildUp = BuildUp;
+        }
+
+        // Apart, so that a bootstrapper without the Application (useApplication false) runs where WPF doesn't (Mono).
+        private void HookStartup()
+        {
+            Application.Current.Startup += OnStartup;
         }
 
         protected virtual void Configure()

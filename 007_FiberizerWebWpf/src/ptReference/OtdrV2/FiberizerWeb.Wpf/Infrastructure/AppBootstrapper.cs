@@ -164,10 +164,10 @@ namespace FiberizerWeb
         {
             Serilog.Log.Information("AppBootstrapper.OnStartup()");
 
+            SorDataSyncronizer.GetSorCalculateFunc = data => IoC.Get<INativeFeatures>().SorCalculate(data.ToBytes());
+
             DisplayRootViewFor<ShellViewModel>();
             base.OnStartup(sender, e);
-
-            SorDataSyncronizer.GetSorCalculateFunc = data => IoC.Get<INativeFeatures>().SorCalculate(data.ToBytes());
         }
 
         [System.Diagnostics.DebuggerStepThrough]
