@@ -9,6 +9,8 @@ using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Caliburn.Micro;
 using Fiberizer.Tests.Dal;
+using Fiberizer.Dal.Utils;
+using FiberizerShared;
 using FiberizerShared.Abstract;
 using FiberizerWeb;
 using FiberizerWeb.FiberizerWebDataOperationsService;
@@ -94,6 +96,17 @@ namespace Fiberizer.Tests.App
                     Assert.Contains("System.Windows.Application", noWindow.Message);
                     var calculated = SorDataSyncronizer.GetSorCalculateFunc(sor);
                     Assert.Equal(37.5, calculated.Orl, 9);
+
+                    // A SOR uploaded into the local project; its body as stored and analysed anew by the native host. (Its file
+                    // view model, like every file's, takes the shell from IoC: not here.)
+                    var local = IoC.Get<DataStore>().Local;
+                    var sorBytes = SimulatedSor.ToBytes(blocks);
+                    var uploaded = local.UploadFiles(null, new List<UploadFileModel>
+                        { new UploadFileModel { Name = "Span A", Extension = ".sor", ZippedData = ZipUtility.Zip(sorBytes) } }, true).Result;
+                    Assert.Empty(uploaded.SkippedFiles);
+                    var fileId = Guid.Parse((string)Newtonsoft.Json.Linq.JArray.Parse(uploaded.UploadedApiFilesJson).Single()["id"]);
+                    Assert.Equal(sorBytes, local.GetSorFileBody(fileId, false).Result);
+                    Assert.Equal(2, SorPersist.Load(local.GetAnalyzedFileBody(fileId, AnalyzeSettings.FromSor).Result).KeyEvents.Count);
                 }
                 finally
                 {
