@@ -4,7 +4,6 @@ using Fiberizer.Dal;
 using FiberizerShared.Abstract;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.AbstractUi.Document;
-using FiberizerWeb.Common;
 using FiberizerWeb.DocumentManagement.Documents;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
@@ -27,7 +26,6 @@ using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.EventsTable;
 using SchemeEditor.ViewModels;
-using SchemeEditorShared.ProjLight;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -166,10 +164,10 @@ namespace FiberizerWeb
         {
             Serilog.Log.Information("AppBootstrapper.OnStartup()");
 
+            SorDataSyncronizer.GetSorCalculateFunc = data => IoC.Get<INativeFeatures>().SorCalculate(data.ToBytes());
+
             DisplayRootViewFor<ShellViewModel>();
             base.OnStartup(sender, e);
-
-            SorDataSyncronizer.GetSorCalculateFunc = data => IoC.Get<INativeFeatures>().SorCalculate(data.ToBytes());
         }
 
         [System.Diagnostics.DebuggerStepThrough]
