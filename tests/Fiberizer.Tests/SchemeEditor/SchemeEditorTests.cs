@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using SchemeEditor.Infrastucture;
 using SchemeEditor.Infrastucture.Mapping;
 using SchemeEditor.ViewModels;
@@ -12,16 +10,6 @@ namespace Fiberizer.Tests.SchemeEditor
 {
     public class SchemeEditorTests
     {
-        static SchemeEditorTests()
-        {
-            // Mono has no WPF: PropertiesTabsViewModel's Visibility field loads from the PresentationCore shell in wpf/.
-            AppDomain.CurrentDomain.AssemblyResolve += (_, e) =>
-            {
-                var shell = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpf", new AssemblyName(e.Name).Name + ".dll");
-                return File.Exists(shell) ? Assembly.LoadFrom(shell) : null;
-            };
-        }
-
         // Inserts the toolbox item at the first open port of the equipment, as a click on that connection does.
         private static EquipmentViewModel Append(SchemeViewModel scheme, ToolboxItem item, EquipmentViewModel after)
         {
