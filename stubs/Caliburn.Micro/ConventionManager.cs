@@ -1,9 +1,13 @@
-// Stands in for Caliburn.Micro's ConventionManager and ElementConvention: holds the element conventions and the
-// validation hook the bootstrapper configures (the stand-in makes no bindings by convention, so nothing reads them).
+// Stands in for Caliburn.Micro's ConventionManager and ElementConvention: the element conventions (Caliburn's defaults
+// for the elements the views name, plus those the bootstrapper adds: the property a view-model property binds to, the
+// property a message parameter reads, the event a view-model method runs on) and the validation hook applied to each
+// binding made by convention (View.cs makes them).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
 namespace Caliburn.Micro
@@ -26,6 +30,19 @@ namespace Caliburn.Micro
         // Applied to a binding made by convention: the binding, the view model type and the bound property.
         public static Action<Binding, Type, PropertyInfo> ApplyValidation = (binding, viewModelType, property) => { };
 
+        static ConventionManager()
+        {
+            AddElementConvention<FrameworkElement>(null, "DataContext", "Loaded");
+            AddElementConvention<ContentControl>(ContentControl.ContentProperty, "DataContext", "Loaded");
+            AddElementConvention<ButtonBase>(ContentControl.ContentProperty, "DataContext", "Click");
+            AddElementConvention<ToggleButton>(ToggleButton.IsCheckedProperty, "IsChecked", "Click");
+            AddElementConvention<ItemsControl>(ItemsControl.ItemsSourceProperty, "DataContext", "Loaded");
+            AddElementConvention<Selector>(ItemsControl.ItemsSourceProperty, "SelectedItem", "SelectionChanged");
+            AddElementConvention<MenuItem>(ItemsControl.ItemsSourceProperty, "DataContext", "Click");
+            AddElementConvention<TextBox>(TextBox.TextProperty, "Text", "TextChanged");
+            AddElementConvention<TextBlock>(TextBlock.TextProperty, "Text", "DataContextChanged");
+        }
+
         public static ElementConvention AddElementConvention<T>(DependencyProperty bindableProperty, string parameterProperty, string eventName)
         {
             return ElementConventions[typeof(T)] = new ElementConvention
@@ -35,6 +52,15 @@ namespace Caliburn.Micro
                 ParameterProperty = parameterProperty,
                 EventName = eventName
             };
+        }
+
+        // The convention of the element type or of its nearest base type that has one (null when none has).
+        internal static ElementConvention GetElementConvention(Type elementType)
+        {
+            for (var type = elementType; type != null; type = type.BaseType)
+                if (ElementConventions.TryGetValue(type, out var convention))
+                    return convention;
+            return null;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for Caliburn.Micro's Screen and IDeactivate: a view model with a display name that the window
-// manager activates, attaches its view to and closes when it deactivates itself with close = true.
+// manager activates, attaches its view to and closes when it deactivates itself with close = true; View.Model
+// attaches the view it shows the screen in.
 using System;
 
 namespace Caliburn.Micro
@@ -37,6 +38,12 @@ namespace Caliburn.Micro
         {
             OnViewAttached(view, context);
             _isActive = true;
+        }
+
+        // Called by View.Model when it shows the view model's view as content.
+        internal void AttachView(object view, object context)
+        {
+            OnViewAttached(view, context);
         }
 
         protected virtual void OnViewAttached(object view, object context)

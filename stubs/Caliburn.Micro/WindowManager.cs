@@ -1,5 +1,6 @@
-// Stands in for Caliburn.Micro's IWindowManager and WindowManager: finds the view of a view model by name
-// (…ViewModels.XViewModel -> …Views.XView, or XView beside it), puts it into a window and shows it.
+// Stands in for Caliburn.Micro's IWindowManager and WindowManager (with ViewLocator's naming rule): finds the view of
+// a view model by name (…ViewModels.XViewModel -> …Views.XView, or XView beside it; View.Model uses the same rule),
+// binds it to the view model by convention (View.cs), puts it into a window and shows it.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -31,6 +32,7 @@ namespace Caliburn.Micro
             var view = LocateView(rootModel);
             var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
             view.DataContext = rootModel;
+            ViewBinder.Bind(view, rootModel);
             window.DataContext = rootModel;
             if (rootModel is Screen && BindingOperations.GetBindingBase(window, Window.TitleProperty) == null)
                 window.SetBinding(Window.TitleProperty, new Binding(nameof(Screen.DisplayName)) { Mode = BindingMode.TwoWay });
@@ -76,7 +78,7 @@ namespace Caliburn.Micro
             return owner == window ? null : owner;
         }
 
-        private static FrameworkElement LocateView(object model)
+        internal static FrameworkElement LocateView(object model)
         {
             var name = model.GetType().FullName;
             if (name.EndsWith("ViewModel"))
