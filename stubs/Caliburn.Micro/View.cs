@@ -256,7 +256,7 @@ namespace Caliburn.Micro
             {
                 if (node is ContextMenu menu)
                     return menu.PlacementTarget;
-                return (node is Visual || node is Visual3D ? VisualTreeHelper.GetParent(node) : null) ?? LogicalTreeHelper.GetParent(node);
+                return LogicalTreeHelper.GetParent(node) ?? (node is Visual || node is Visual3D ? VisualTreeHelper.GetParent(node) : null);
             }
 
             private MethodInfo FindMethod(Type type)
