@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Documents;
 
 namespace Caliburn.Micro
 {
@@ -68,6 +69,7 @@ namespace Caliburn.Micro
             AddElementConvention<MenuItem>(ItemsControl.ItemsSourceProperty, "DataContext", "Click");
             AddElementConvention<TextBox>(TextBox.TextProperty, "Text", "TextChanged");
             AddElementConvention<TextBlock>(TextBlock.TextProperty, "Text", "DataContextChanged");
+            AddElementConvention<Hyperlink>(null, "DataContext", "Click");
             foreach (var convention in configured)
                 ElementConventions[convention.ElementType] = convention;
         }
