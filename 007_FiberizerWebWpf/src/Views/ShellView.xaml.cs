@@ -1,13 +1,35 @@
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Brasazo.SharedCommons;
+using FiberizerWeb.Shared;
 using FiberizerWeb.ViewModels;
 
 namespace FiberizerWeb.Views
 {
     public partial class ShellView : Window
     {
+        private SharedButtonManager _shareButtonManager;
+
         public ShellView()
         {
             InitializeComponent();
+
+            // Share Button Manager
+            Button shareButton = (Button)this.Resources["sharedContextButton"];
+            _shareButtonManager = new SharedButtonManager(CollectionsTree, shareButton, dataContext =>
+            {
+                return ShareContextMenuHelper.HasContextMenu(this, dataContext as CollectionViewModel);
+            }, (parentGrid, e) =>
+            {
+                ShareContextMenuHelper.ShowCollectionContextMenu(parentGrid.GetVisualParent<TreeViewItem>(), this);
+            });
+
+            RightPanel.SizeChanged += (sender, e) =>
+            {
+                if (DataContext is ShellViewModel shell)
+                    shell.SizeRightPanel = e.NewSize;
+            };
         }
 
         // The shell starts once its window is up (the window manager has set the view model as the data context).
@@ -15,6 +37,11 @@ namespace FiberizerWeb.Views
         {
             if (DataContext is ShellViewModel shell)
                 await shell.Init();
+        }
+
+        private void OnCollectionsTreeMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ShareContextMenuHelper.ShowCollectionContextMenu((e.OriginalSource as DependencyObject).GetVisualParent<TreeViewItem>(), this);
         }
     }
 }
