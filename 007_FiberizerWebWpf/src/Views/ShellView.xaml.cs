@@ -22,7 +22,7 @@ namespace FiberizerWeb.Views
                 return ShareContextMenuHelper.HasContextMenu(this, dataContext as CollectionViewModel);
             }, (parentGrid, e) =>
             {
-                ShareContextMenuHelper.ShowCollectionContextMenu(parentGrid.GetVisualParent<TreeViewItem>(), this);
+                ShowCollectionContextMenu(parentGrid.GetVisualParent<TreeViewItem>());
             });
 
             RightPanel.SizeChanged += (sender, e) =>
@@ -41,7 +41,16 @@ namespace FiberizerWeb.Views
 
         private void OnCollectionsTreeMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            ShareContextMenuHelper.ShowCollectionContextMenu((e.OriginalSource as DependencyObject).GetVisualParent<TreeViewItem>(), this);
+            ShowCollectionContextMenu((e.OriginalSource as DependencyObject).GetVisualParent<TreeViewItem>());
+        }
+
+        // The menu is opened by code, not by WPF's context-menu service: its placement target is set here, so that
+        // its items reach the shell's methods from the node they were opened for (cal:Message.Attach).
+        private void ShowCollectionContextMenu(TreeViewItem treeViewItem)
+        {
+            ShareContextMenuHelper.ShowCollectionContextMenu(treeViewItem, this);
+            if (treeViewItem?.ContextMenu != null)
+                treeViewItem.ContextMenu.PlacementTarget = treeViewItem;
         }
     }
 }
