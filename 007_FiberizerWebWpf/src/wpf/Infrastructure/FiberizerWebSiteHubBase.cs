@@ -19,7 +19,9 @@ namespace FiberizerWeb.Infrastructure
 
 		public async Task StartAsync()
 		{
-			await _connection.Start();
+			// No server address: not started; the proxy's calls fail as the client fails them when not connected.
+			if (IoC.Get<FiberizerCloudServerProvider>().SharesBaseAddress != null)
+				await _connection.Start();
 		}
 
 		public string HubName { get; protected set; }
@@ -47,8 +49,8 @@ namespace FiberizerWeb.Infrastructure
 		private void InitConnection()
 		{
 			var serverUri = IoC.Get<FiberizerCloudServerProvider>().SharesBaseAddress;
-			var url = new UriBuilder(serverUri) { Path = "/signalr/hubs/" };
-			_connection = new HubConnection(url.Uri.ToString());
+			var url = serverUri == null ? "/" : new UriBuilder(serverUri) { Path = "/signalr/hubs/" }.Uri.ToString();
+			_connection = new HubConnection(url);
 		}
 
 		protected void Initialize()
