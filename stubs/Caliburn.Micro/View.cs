@@ -89,7 +89,8 @@ namespace Caliburn.Micro
             CollectNamedElements(view, view, elements);
             foreach (var element in elements)
             {
-                var method = viewModel.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(x => x.Name == element.Name);
+                var method = viewModel.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(x => x.Name == element.Name).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
                 if (method == null)
                     BindProperty(element, viewModel.GetType());
                 else if (Message.GetAttach(element) == null)
