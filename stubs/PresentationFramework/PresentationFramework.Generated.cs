@@ -151,6 +151,9 @@ namespace System.Windows.Controls
     public class Border : global::System.Windows.Controls.Decorator
     {
     }
+    public class CheckBox : global::System.Windows.Controls.Primitives.ToggleButton
+    {
+    }
     public class ColumnDefinition : global::System.Windows.Controls.DefinitionBase
     {
     }
@@ -200,10 +203,16 @@ namespace System.Windows.Controls
     public class ListBoxItem : global::System.Windows.Controls.ContentControl
     {
     }
+    public class ListView : global::System.Windows.Controls.ListBox
+    {
+    }
     public enum Orientation : int
     {
         Horizontal = unchecked((int)0),
         Vertical = unchecked((int)1),
+    }
+    public class RadioButton : global::System.Windows.Controls.Primitives.ToggleButton
+    {
     }
     public class RowDefinition : global::System.Windows.Controls.DefinitionBase
     {
@@ -257,6 +266,9 @@ namespace System.Windows.Controls.Primitives
     {
     }
     public class Thumb : global::System.Windows.Controls.Control
+    {
+    }
+    public class ToggleButton : global::System.Windows.Controls.Primitives.ButtonBase
     {
     }
 }
@@ -314,6 +326,13 @@ namespace System.Windows.Interop
     public class WindowInteropHelper
     {
     }
+}
+namespace System.Windows.Navigation
+{
+    public class RequestNavigateEventArgs : global::System.Windows.RoutedEventArgs
+    {
+    }
+    public delegate void RequestNavigateEventHandler(object sender, global::System.Windows.Navigation.RequestNavigateEventArgs e);
 }
 namespace System.Windows.Shapes
 {
