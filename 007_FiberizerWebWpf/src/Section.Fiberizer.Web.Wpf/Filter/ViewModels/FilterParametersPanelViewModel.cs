@@ -109,6 +109,9 @@ namespace FiberizerWeb.ViewModels.Filter
             cfg.AddProfile<ItemGroupMappingProfile<FilterParameters.DateTimePeriod,
                 PeriodItemViewModel>>();
             cfg.AddProfile<PeriodItemMappingProfile>();
+            cfg.AddProfile<StringMappingProfile>();
+            cfg.AddProfile<NominalWaveLengthMappingProfile>();
+            cfg.AddProfile<RelationTypeMappingProfile>();
         }).CreateMapper();
 
         private bool _isInitialized;
