@@ -1,14 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Fiberizer.Dal;
 using Fiberizer.Dal.Models;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
+using FiberizerShared.Filter;
+using FiberizerWeb;
+using FiberizerWeb.Models;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
+using FiberizerWeb.ViewModels.Filter;
+using FiberizerWeb.ViewModels.Filter.Items;
+using FiberizerWeb.ViewModels.MoveDialog;
 using Xunit;
+using Wcf = FiberizerWeb.FiberizerWebDataOperationsService;
 
 namespace Fiberizer.Tests.Dal
 {
@@ -109,6 +119,63 @@ namespace Fiberizer.Tests.Dal
                     var settings = ctx.GetOrCreateUserSettings(LocalUser);
                     Assert.Equal((100, 0.1), (settings.PageSize, settings.Data.PassFailOtdrThresholds[1550].SpliceLoss));
                     Assert.Single(ctx.UserSettings);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task A_saved_filter_is_listed_opened_in_the_filter_editor_and_saved_again()
+        {
+            var ioc = IoC.GetInstance;
+            IoC.GetInstance = (type, key) => null; // no shell, window manager nor tree: the editor's panels only keep them
+            try
+            {
+                using (new LocalDatabase())
+                {
+                    var store = new LocalDataStore(null, null, null, null, null, null);
+                    await store.SetProjectId(DefaultProject().AccountId);
+                    await store.AddFilter("Spans", new FilterParameters { FileNameParts = { "span" }, NominalWaveLengths = { 1550 } });
+
+                    // the tree's filters (CollectionsPanelViewModel.LoadProject), one opened in the editor (FilterPanelViewModel)
+                    var filter = ModelProvider.LoadFilters(await store.GetFilters()).Single();
+                    var editor = new FilterParametersPanelViewModel { TagsPanel = new TagsViewModel(new CheckableTagViewModel()) };
+                    editor.FilterParameters = filter.Parameters;
+                    Assert.Equal(("Spans", 1, 1), (filter.Name, editor.FileNamePartsPanel.Items.Count, editor.NominalWaveLengthPanel.Items.Count));
+
+                    editor.FileNamePartsPanel.AddItem(new StringItemViewModel { Text = "fibre" });
+                    filter.Parameters = editor.FilterParameters;
+                    await store.SaveFilter(filter);
+                    var saved = (await store.GetFilters()).Single().Body.ToFilterParameters();
+                    Assert.Equal(new[] { "span", "fibre" }, saved.FileNameParts);
+                    Assert.Equal(new[] { 1550.0 }, saved.NominalWaveLengths);
+
+                    editor.FilterParameters = new FilterParameters(); // a new filter
+                    Assert.Empty(editor.FileNamePartsPanel.Items);
+                }
+            }
+            finally
+            {
+                IoC.GetInstance = ioc;
+            }
+        }
+
+        [Fact]
+        public async Task An_edited_otdr_and_rtu_are_stored()
+        {
+            using (new LocalDatabase())
+            {
+                var store = new LocalDataStore(null, null, null, null, null, null);
+                await store.SetProjectId(DefaultProject().AccountId);
+                var otdr = await store.AddOtdr(new ApiOtdr { SupplierName = "A" });
+                var rtu = await store.AddRtu(new ApiRtu { Name = "RTU" });
+
+                await store.UpdateOtdr(new Wcf.Otdr { Id = otdr.Id, SupplierName = "B", CheckPeriodInMonths = 6 });
+                await store.UpdateRtu(new Wcf.Rtu { Id = rtu.Id, Name = "RTU 2", Ports = new List<Wcf.RtuPort> { new Wcf.RtuPort { RtuId = rtu.Id, PortNumber = 1, Period = 60 } } });
+
+                using (var ctx = new OxDataContext())
+                {
+                    Assert.Equal(("B", 6), (ctx.Otdrs.Find(otdr.Id).SupplierName, (int)ctx.Otdrs.Find(otdr.Id).CheckPeriodInMonths));
+                    Assert.Equal(("RTU 2", 60), (ctx.Rtus.Find(rtu.Id).Name, ctx.RtuPorts.Single(x => x.RtuId == rtu.Id && x.PortNumber == 1).Period));
                 }
             }
         }
