@@ -150,7 +150,7 @@ namespace FiberizerWeb.Infrastructure
             return new UploadFileModel
             {
                 Name = fileInfo.NameWithoutExtension,
-                Extension = fileInfo.Extension,
+                Extension = fileInfo.Extension.AdjustAlternateExt(),
                 ZippedData = ZipUtility.Zip(fileInfo.Data),
             };
         }

@@ -26,6 +26,7 @@ namespace FiberizerApi.DAL.Models.FileType
         private static readonly Dictionary<string, string> AlternateExts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "jpeg", "jpg" },
+            { "oxscout", "lmap" },
         };
 
         private static readonly FileType[] UploadableTypes =
@@ -45,11 +46,12 @@ namespace FiberizerApi.DAL.Models.FileType
         }
 
         /// <summary>
-        /// Maps another spelling of an extension ("jpeg", ".JPEG") to the one the database uses; other extensions are returned as they are.
+        /// Maps another spelling of an extension ("jpeg", ".JPEG") to the one the database uses, with the dot if it had one
+        /// (".jpg"); other extensions are returned as they are.
         /// </summary>
         public static string AdjustAlternateExt(this string ext)
         {
-            return AlternateExts.TryGetValue(Normalize(ext), out var adjusted) ? adjusted : ext;
+            return AlternateExts.TryGetValue(Normalize(ext), out var adjusted) ? (ext.Contains(".") ? "." : "") + adjusted : ext;
         }
 
         public static FileType ToFileType(this string ext)

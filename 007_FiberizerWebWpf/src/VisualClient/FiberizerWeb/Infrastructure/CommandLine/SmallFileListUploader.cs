@@ -157,7 +157,7 @@ namespace FiberizerWeb.Infrastructure.CommandLine
             return new UploadFileModel()
             {
                 Name = fileInfo.NameWithoutExtension, 
-                Extension = fileInfo.Extension,
+                Extension = fileInfo.Extension.AdjustAlternateExt(),
                 ZippedData = ZipUtility.Zip(fileInfo.Data),
             };
         }
