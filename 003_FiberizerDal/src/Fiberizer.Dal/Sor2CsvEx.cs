@@ -20,7 +20,7 @@ namespace Fiberizer.Dal
 
                 sb.AppendLine("Measurement date and time," + sorData.TimeStampUtc.ToString("ddd MMM d yyyy HH:mm:ss"));
                 sb.AppendLine();
-                sb.AppendLine(string.Format("Laser,{0} {1}", sorData.OpticalModuleId.Substring(0, 2), sorData.NominalWavelength));
+                sb.AppendLine(string.Format("Laser,{0} {1}", sorData.OpticalModuleId.Substring(0, Math.Min(2, sorData.OpticalModuleId.Length)), sorData.NominalWavelength));
                 sb.AppendLine("Distance range (km)," + (sorData.AcquisitionRangeDistance.Value + 0.5).ToString("F0"));
                 sb.AppendLine(string.Format("Pulse width (ns),{0}", sorData.FixedParametersPulseWidth));
                 sb.AppendLine(string.Format("Averaging time (s),{0}", sorData.AveragingTime));

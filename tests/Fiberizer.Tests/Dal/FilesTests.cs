@@ -136,6 +136,24 @@ namespace Fiberizer.Tests.Dal
             }
         }
 
+        [Fact]
+        public void Sor_files_are_exported_as_csv_tables_of_their_events()
+        {
+            using (new LocalDatabase())
+            {
+                var acc = CollectionsAndProjectsTests.DefaultProject();
+                var sor = Files(new CollectionRepository()).UploadFile(acc, Upload("Span", ".sor", Sor), new UploadFileSettings());
+
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(NotInTheRepository.ConvertEverySorFileToCsvAndZip(acc, new List<Guid> { sor.Id }))))
+                using (var csv = new StreamReader(zip.GetInputStream(zip[0])))
+                {
+                    var lines = csv.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    Assert.Contains("Laser, 1550", lines); // the simulator writes no optical module id
+                    Assert.Equal("1,10.00000,,,2.000,0.200,ES-,1.46800", lines.Single(x => x.StartsWith("1,"))); // the fibre's end
+                }
+            }
+        }
+
         // A 640 x 240 JPEG frame (a fiberscope image's size) with a fiberscope result as its EXIF description.
         private static byte[] FiberscopeJpeg()
         {
