@@ -7,13 +7,13 @@ namespace Fiberizer.Common
 {
     public static class OpenFileDialogs
     {
-        // The files the user picks in the open dialog (none when cancelled).
+        // The files the user picks in the open dialog (null when cancelled).
         public static IEnumerable<IFileInfo> DoOpen(string filter, bool multiselect)
         {
             var dialog = new OpenFileDialog { Filter = filter, Multiselect = multiselect };
             return dialog.ShowDialog() == true
                 ? dialog.FileNames.Select(x => (IFileInfo)new FileInfoWrapper(x)).ToList()
-                : new List<IFileInfo>();
+                : null;
         }
     }
 }
