@@ -372,7 +372,7 @@ namespace FiberizerWeb.ViewModels
             {
                 tempFolderBaseName = Enumerable.Range(0, 1000).Select(i => $@"Temp ({i})").First(x => tags.All(t => !t.Name.Equals(x, StringComparison.InvariantCultureIgnoreCase)));
             }
-            var temp = await DataStore.Current.AddCollection(tempFolderBaseName, null, fsSync: false);
+            var temp = await DataStore.Current.AddCollection(tempFolderBaseName, null, fsSync: true);
             try
             {
                 foreach (var pdfFile in pdfFiles)
@@ -399,7 +399,7 @@ namespace FiberizerWeb.ViewModels
             }
             finally
             {
-                await DataStore.Current.DeleteCollection(temp.Id, fsSync: false);
+                await DataStore.Current.DeleteCollection(temp.Id, fsSync: true);
             }
             return skippedFiles;
         }
