@@ -1,17 +1,13 @@
-using System.Configuration;
-using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using FiberizerApi.Shared.Models;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
-using FiberizerWeb.ViewModels.Api;
 
 namespace FiberizerWeb.ViewModels
 {
-    // Loads the local project: on the first load the user's settings and the local project of the project selector,
-    // then the project's tree.
+    // Loads the local project through the shell: on the first load the user's settings and the local project of the
+    // project selector, then the project's tree; the first load ends by selecting the startup collection.
     public class LocalOperations
     {
         private readonly DataStore _dataStore;
@@ -28,55 +24,37 @@ namespace FiberizerWeb.ViewModels
 
         public async Task ProjectLoad()
         {
+            var shell = IoC.Get<ShellViewModel>();
             _dataStore.Current = _dataStore.Local;
-            if (_projectToolbar.LocalProject == null)
+            var onStart = _projectToolbar.LocalProject == null;
+            if (onStart)
             {
-                IoC.Get<UserCloudSettings>().Init(await _dataStore.Local.GetUserSettings());
-                var localProject = ToViewModel((await _dataStore.Local.GetProjects()).Single());
-                _dataStore.Local.SetMeProperty(localProject);
-                localProject.Name = Languages.Strings.IDS_Local;
-                localProject.IsLocalProject = true;
-                localProject.FileSystemPath = ConfigurationManager.AppSettings["DataDirectory"];
-                _projectToolbar.LocalProject = localProject;
-                _projectToolbar.SelectedProject = localProject;
+                await shell.RefreshDataStoreAfterLoadingProject();
             }
 
-            await _collectionsPanel.LoadProject(_projectToolbar.LocalProject.Id);
-            _collectionsPanel.SetRootsFromModelProvider();
-        }
-
-        private static ApiProjectViewModel ToViewModel(ApiProject project)
-        {
-            return new ApiProjectViewModel
+            await shell.LoadProject(_projectToolbar);
+            if (onStart)
             {
-                Id = project.Id,
-                Name = project.Name,
-                CreationDate = project.CreationDate,
-                IsDefault = project.IsDefault,
-                Team = project.Team
-            };
+                await _collectionsPanel.SelectStartupCollection(true);
+            }
         }
     }
 
-    // Loads the selected cloud project: the user's cloud settings and the project's tree.
+    // Loads the selected cloud project through the shell: the user's cloud settings and the project's tree.
     public class CloudOperations
     {
         private readonly DataStore _dataStore;
-        private readonly CollectionsPanelViewModel _collectionsPanel;
 
         public CloudOperations(InfrastructureProvider infrastructureProvider, DataStore dataStore, IExceptionHandler exceptionHandler,
             CollectionsPanelViewModel collectionsPanel)
         {
             _dataStore = dataStore;
-            _collectionsPanel = collectionsPanel;
         }
 
         public async Task ProjectLoad()
         {
-            _dataStore.Current = _dataStore.Cloud;
             IoC.Get<UserCloudSettings>().Init(await _dataStore.Cloud.GetUserSettings());
-            await _collectionsPanel.LoadProject(IoC.Get<ProjectToolbarViewModel>().SelectedProject.Id);
-            _collectionsPanel.SetRootsFromModelProvider();
+            await IoC.Get<ShellViewModel>().LoadProject(IoC.Get<ProjectToolbarViewModel>());
         }
     }
 }

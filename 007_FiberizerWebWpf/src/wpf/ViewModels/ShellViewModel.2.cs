@@ -25,7 +25,7 @@ namespace FiberizerWeb.ViewModels
 {
     public partial class ShellViewModel : Screen, IShell
     {
-        async Task RefreshDataStoreAfterLoadingProject()
+        internal async Task RefreshDataStoreAfterLoadingProject()
         {
             var userSettingsTask = IoC.Get<DataStore>().Current.GetUserSettings();
             var projectsTask = this.DataStore.Local.GetProjects();
@@ -45,7 +45,7 @@ namespace FiberizerWeb.ViewModels
             this.ProjectToolbarViewModel.SelectedProject = this.ProjectToolbarViewModel.LocalProject;
         }
 
-        async Task LoadProject(ProjectToolbarViewModel model)
+        internal async Task LoadProject(ProjectToolbarViewModel model)
         {
             FilesPanel.ClearItems();
             FilesPanel.ClearCheckedItems();
