@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -38,12 +39,16 @@ namespace FiberizerWeb
                     InitParams[arg.Substring(0, separator).TrimStart('/', '-')] = arg.Substring(separator + 1);
             }
 
+            // The language chosen in the settings (applied on the next start).
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(IoC.Get<LorvarelSettings>().Locale);
+
             StartPreparations.Run();
             base.OnStartup(e);
 
             IoC.Get<IpcServer>().StartOnBackgroundThread();
+            // The uploader's disk watcher reads DataDirectory once, which StartPreparations writes on a first run.
             if (files.Count > 0)
-                IoC.Get<CommandLineFilesUploader>().UploadNewFiles(files);
+                StartPreparations.Task.ContinueWith(_ => this.DispatcherBeginInvoke(() => IoC.Get<CommandLineFilesUploader>().UploadNewFiles(files)));
         }
     }
 
