@@ -11,6 +11,7 @@ using Fiberizer.Dal.Models;
 using Fiberizer.Dal.Utils;
 using FiberizerApi.DAL.Models.FileType;
 using FiberizerShared;
+using FiberizerWeb;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
@@ -133,6 +134,32 @@ namespace Fiberizer.Tests.Dal
                 Assert.False(System.IO.File.Exists(Path.Combine(db.DataFolder, "route", "renamed.sor")));
                 Assert.Throws<NotFoundIdException>(() => files.GetFile(acc, file.Id));
                 Assert.Throws<NotFoundIdException>(() => files.RemoveFiles(acc, new List<Guid> { file.Id }));
+            }
+        }
+
+        [Fact]
+        public async Task Jpeg_and_oxscout_files_dropped_twice_are_stored_as_jpg_and_link_map_under_new_names()
+        {
+            using (var db = new LocalDatabase())
+            {
+                var acc = CollectionsAndProjectsTests.DefaultProject();
+                var collections = new CollectionRepository();
+                var native = new NativeFeaturesWrapper();
+                var local = new LocalDataStore(native, null, Files(collections), null, new OperationRepository(native), collections);
+                await local.SetProjectId(acc.AccountId);
+                System.IO.File.WriteAllBytes(Path.Combine(db.Folder, "Connector.jpeg"), FiberscopeJpeg());
+                System.IO.File.WriteAllText(Path.Combine(db.Folder, "Map.oxscout"), "{}");
+                var dropped = new[] { "Connector.jpeg", "Map.oxscout" }.Select(x => new ZetaLongPaths.ZlpFileInfo(Path.Combine(db.Folder, x))).ToArray();
+
+                // DragAndDropCopy.Run's upload of the files dropped on the root, less its busy indicator and the files panel's refresh
+                var dragAndDrop = new DragAndDropCopy(new DataStore(null, local), null, null, null, new WpfApplicationLogger(), null, null);
+                var upload = typeof(DragAndDropCopy).GetMethod("UploadFiles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                var root = new FiberizerWeb.ViewModels.RootTagViewModel();
+                await (Task)upload.Invoke(dragAndDrop, new object[] { root, dropped });
+                await (Task)upload.Invoke(dragAndDrop, new object[] { root, dropped });
+
+                Assert.Equal(new[] { "Connector (1).jpg", "Connector.jpg", "Map (1).lmap", "Map.lmap" },
+                    (await local.GetFileNames(null)).Select(x => x.Name + "." + x.Extenstion).OrderBy(x => x));
             }
         }
 
