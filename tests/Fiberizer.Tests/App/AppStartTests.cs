@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.DomainModel.Sor;
@@ -15,6 +16,7 @@ using FiberizerShared.Abstract;
 using FiberizerWeb;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
+using FiberizerWeb.Shared.Abstract;
 using FiberizerWeb.Shared.ViewModels.Settings;
 using FiberizerWeb.ViewModels;
 using FiberizerWeb.ViewModels.Api;
@@ -107,6 +109,18 @@ namespace Fiberizer.Tests.App
                     var fileId = Guid.Parse((string)Newtonsoft.Json.Linq.JArray.Parse(uploaded.UploadedApiFilesJson).Single()["id"]);
                     Assert.Equal(sorBytes, local.GetSorFileBody(fileId, false).Result);
                     Assert.Equal(2, SorPersist.Load(local.GetAnalyzedFileBody(fileId, AnalyzeSettings.FromSor).Result).KeyEvents.Count);
+
+                    // A PDF with an embedded SOR uploaded through the shell (DivideAndUploadFiles) passes through a Temp collection
+                    // of its own, named against the tree (CollectionsPanelViewModel.LoadProject's, less the disk watcher).
+                    var getInstance = IoC.GetInstance;
+                    IoC.GetInstance = (type, key) => type == typeof(IOxFileSystemWatcher) ? null : type == typeof(ShellViewModel) ? shell : getInstance(type, key);
+                    shell.CollectionsPanel.Init();
+                    shell.CollectionsPanel.LoadProject(local.Acc.AccountId).Wait();
+                    var pdf = new UploadFileModel { Name = "Report", Extension = ".pdf", ZippedData = ZipUtility.Zip(TestFiles.PdfWithAttachment("Embedded.sor", sorBytes)) };
+                    var upload = typeof(ShellViewModel).GetMethod("DivideAndUploadFiles", BindingFlags.Instance | BindingFlags.NonPublic);
+                    Assert.Empty(((Task<Tuple<Guid, List<SkippedFile>>>)upload.Invoke(shell, new object[] { null, new List<UploadFileModel> { pdf } })).Result.Item2);
+                    Assert.Equal(new[] { "Embedded", "Report", "Span A" }, local.GetFileNames(null).Result.Select(x => x.Name).OrderBy(x => x));
+                    Assert.DoesNotContain(local.GetCollections(null).Result, x => x.Name == "Temp");
                 }
                 finally
                 {
