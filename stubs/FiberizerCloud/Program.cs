@@ -1,6 +1,8 @@
-// Stands in for the Fiberizer cloud server on this machine: `mono FiberizerCloud.exe http://127.0.0.1:PORT/` serves
-// the REST API (/v1/), the WCF services (/services/) and SignalR 2's long-polling transport (/signalr) until Enter.
+// Stands in for the Fiberizer cloud server on this machine: `mono FiberizerCloud.exe http://127.0.0.1:PORT/
+// [email:password ...]` serves the REST API (/v1/), the WCF services (/services/) and SignalR 2's long-polling transport
+// (/signalr) to the users given (none given: user@example.com:password) until Enter or the end of its input.
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -8,13 +10,22 @@ namespace FiberizerCloud
 {
     public static class Program
     {
+        // The site's address, ending with '/'.
+        public static string Site { get; private set; }
+
         public static void Main(string[] args)
         {
             var site = args.Length > 0 ? args[0] : "http://127.0.0.1:8090/";
+            Site = site.EndsWith("/") ? site : site + "/";
+            var users = args.Skip(1).Select(a => a.Split(new[] { ':' }, 2)).Where(a => a.Length == 2).ToList();
+            if (users.Count == 0)
+                users.Add(new[] { "user@example.com", "password" });
+            foreach (var user in users)
+                CloudData.AddUser(user[0], user[1]);
             var listener = new HttpListener();
-            listener.Prefixes.Add(site.EndsWith("/") ? site : site + "/");
+            listener.Prefixes.Add(Site);
             listener.Start();
-            Console.WriteLine("Fiberizer cloud stand-in at " + site);
+            Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
             listener.Stop();
@@ -41,7 +52,7 @@ namespace FiberizerCloud
         {
             try
             {
-                if (!SignalRServer.TryHandle(context) && !RestApi.TryHandle(context))
+                if (!SignalRServer.TryHandle(context) && !WcfServices.TryHandle(context) && !RestApi.TryHandle(context))
                     context.Response.StatusCode = 404;
             }
             catch (Exception e)

@@ -1,0 +1,316 @@
+// Stands in for the cloud server's storage (issue 19): the users given at the start, their projects and teams, and
+// each project's collections, files with their bodies, reports, routes, instruments, filters, settings and network
+// inventory, kept in memory while the stand-in runs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FiberizerApi.DAL.Models.FileType;
+using FiberizerApi.Shared.Models;
+using FiberizerShared;
+using FiberizerShared.Filter;
+using FiberizerWeb.FiberizerWebDataOperationsService;
+using Newtonsoft.Json.Linq;
+
+namespace FiberizerCloud
+{
+    public class StoredFile
+    {
+        public ApiFile Meta { get; set; }
+        public byte[] Body { get; set; }
+        public Guid? CollectionId { get; set; }
+        public Guid? ReportId { get; set; }
+        public Guid? RouteId { get; set; }
+        public int Order { get; set; }
+    }
+
+    public class CloudProject
+    {
+        public ApiProject Project { get; set; }
+        public List<ApiCollection> Collections { get; } = new List<ApiCollection>();
+        public List<StoredFile> Files { get; } = new List<StoredFile>();
+        public List<ApiReport> Reports { get; } = new List<ApiReport>();
+        public List<ApiRoute> Routes { get; } = new List<ApiRoute>();
+        public List<ApiRouteCollection> RouteCollections { get; } = new List<ApiRouteCollection>();
+        public List<ApiOtdr> Otdrs { get; } = new List<ApiOtdr>();
+        public List<ApiRtu> Rtus { get; } = new List<ApiRtu>();
+        public List<JObject> NetRoutes { get; } = new List<JObject>();
+        public List<JObject> FiberTypes { get; } = new List<JObject>();
+        public List<Filter> Filters { get; } = new List<Filter>();
+        public Infrastructure Infrastructure { get; set; } = new Infrastructure { Graph = new Graph(), Prototypes = new Prototypes() };
+        public JToken Settings { get; set; }
+        public int NextOrder { get; set; }
+    }
+
+    public static class CloudData
+    {
+        public static readonly object Sync = new object();
+        private static readonly Dictionary<string, string> Users = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private static readonly List<CloudProject> Projects = new List<CloudProject>();
+
+        public static void AddUser(string email, string password)
+        {
+            lock (Sync)
+                Users[email] = password;
+        }
+
+        // The user whose Basic "email:password" this is, or null.
+        public static string Authenticate(string authorization)
+        {
+            if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+                return null;
+            string pair;
+            try
+            {
+                pair = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6).Trim()));
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+            var colon = pair.IndexOf(':');
+            if (colon < 0)
+                return null;
+            var email = pair.Substring(0, colon);
+            lock (Sync)
+                return Users.TryGetValue(email, out var password) && password == pair.Substring(colon + 1) ? Users.Keys.First(k => string.Equals(k, email, StringComparison.OrdinalIgnoreCase)) : null;
+        }
+
+        // The user's projects; a user without one gets the default project.
+        public static List<CloudProject> GetProjects(string user)
+        {
+            lock (Sync)
+            {
+                var mine = Projects.Where(p => IsMember(p, user)).ToList();
+                if (!mine.Any(p => p.Project.IsDefault && p.Project.Team[0].UserName.Equals(user, StringComparison.OrdinalIgnoreCase)))
+                    mine.Insert(0, AddProject(user, "Default", true));
+                return mine;
+            }
+        }
+
+        public static CloudProject AddProject(string user, string name, bool isDefault = false)
+        {
+            lock (Sync)
+            {
+                var project = new CloudProject
+                {
+                    Project = new ApiProject
+                    {
+                        Id = Guid.NewGuid(),
+                        Name = name,
+                        CreationDate = DateTime.UtcNow,
+                        IsDefault = isDefault,
+                        Team = new List<ApiProjectTeamMember> { new ApiProjectTeamMember { UserName = user, Role = ApiUserRole.Owner } }
+                    }
+                };
+                Projects.Add(project);
+                return project;
+            }
+        }
+
+        public static void RemoveProject(Guid projectId)
+        {
+            lock (Sync)
+                Projects.RemoveAll(p => p.Project.Id == projectId);
+        }
+
+        // The project, if the user is on its team.
+        public static CloudProject FindProject(Guid projectId, string user)
+        {
+            lock (Sync)
+                return Projects.FirstOrDefault(p => p.Project.Id == projectId && (user == null || IsMember(p, user)));
+        }
+
+        private static bool IsMember(CloudProject project, string user)
+        {
+            return project.Project.Team.Any(m => string.Equals(m.UserName, user, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static bool IsUser(string email)
+        {
+            lock (Sync)
+                return Users.ContainsKey(email);
+        }
+
+        // Clears the project's data (its reset), keeping the project and its team.
+        public static void Reset(CloudProject project)
+        {
+            lock (Sync)
+            {
+                project.Collections.Clear();
+                project.Files.Clear();
+                project.Reports.Clear();
+                project.Routes.Clear();
+                project.RouteCollections.Clear();
+                project.Otdrs.Clear();
+                project.Rtus.Clear();
+                project.NetRoutes.Clear();
+                project.FiberTypes.Clear();
+                project.Filters.Clear();
+            }
+        }
+
+        #region Collections
+
+        public static ApiCollection AddCollection(CloudProject project, string name, Guid? parentId)
+        {
+            lock (Sync)
+            {
+                var collection = new ApiCollection { Id = Guid.NewGuid(), Name = name, ParentId = parentId };
+                project.Collections.Add(collection);
+                return Describe(project, collection, false);
+            }
+        }
+
+        // A copy of the collection with its parents (root first) and its children (their whole tree if asked).
+        public static ApiCollection Describe(CloudProject project, ApiCollection collection, bool tree)
+        {
+            lock (Sync)
+            {
+                var parents = new List<ApiCollection>();
+                for (var parentId = collection.ParentId; parentId != null;)
+                {
+                    var parent = project.Collections.FirstOrDefault(c => c.Id == parentId);
+                    if (parent == null)
+                        break;
+                    parents.Insert(0, new ApiCollection { Id = parent.Id, Name = parent.Name, ParentId = parent.ParentId });
+                    parentId = parent.ParentId;
+                }
+                return new ApiCollection
+                {
+                    Id = collection.Id,
+                    Name = collection.Name,
+                    ParentId = collection.ParentId,
+                    Parents = parents,
+                    Children = project.Collections.Where(c => c.ParentId == collection.Id)
+                        .Select(c => tree ? Describe(project, c, true) : new ApiCollection { Id = c.Id, Name = c.Name, ParentId = c.ParentId })
+                        .ToList()
+                };
+            }
+        }
+
+        public static List<ApiCollection> GetCollections(CloudProject project, Guid? parentId, bool tree)
+        {
+            lock (Sync)
+                return project.Collections.Where(c => c.ParentId == parentId).OrderBy(c => c.Name).Select(c => Describe(project, c, tree)).ToList();
+        }
+
+        // Deletes the collection, the collections under it and their files.
+        public static void DeleteCollection(CloudProject project, Guid collectionId)
+        {
+            lock (Sync)
+            {
+                foreach (var child in project.Collections.Where(c => c.ParentId == collectionId).ToList())
+                    DeleteCollection(project, child.Id);
+                project.Collections.RemoveAll(c => c.Id == collectionId);
+                project.Files.RemoveAll(f => f.CollectionId == collectionId);
+            }
+        }
+
+        #endregion
+
+        #region Files
+
+        public static Guid AddFile(Guid projectId, string name, byte[] body)
+        {
+            return AddFile(FindProject(projectId, null), null, System.IO.Path.GetFileNameWithoutExtension(name), System.IO.Path.GetExtension(name), body, null).Meta.Id;
+        }
+
+        // Keeps the file (name without extension, extension) under the collection (null: the root).
+        public static StoredFile AddFile(CloudProject project, Guid? collectionId, string name, string extension, byte[] body, Guid? id)
+        {
+            var type = extension.TrimStart('.').AdjustAlternateExt().ToLowerInvariant();
+            ApiFile meta;
+            switch (type)
+            {
+                case "sor":
+                    meta = new ApiSorFile { IsForeign = false };
+                    break;
+                case "cableinstance":
+                    meta = new ApiCableInstanceFile();
+                    break;
+                case "jpg":
+                    meta = new ApiFiberscopeFile();
+                    break;
+                default:
+                    meta = new ApiFile();
+                    break;
+            }
+            meta.Id = id ?? Guid.NewGuid();
+            meta.Type = type;
+            meta.Name = name;
+            meta.LastModifiedDate = DateTime.UtcNow;
+            lock (Sync)
+            {
+                project.Files.RemoveAll(f => f.Meta.Id == meta.Id);
+                var file = new StoredFile { Meta = meta, Body = body, CollectionId = collectionId, Order = project.NextOrder++ };
+                project.Files.Add(file);
+                return file;
+            }
+        }
+
+        public static StoredFile FindFile(CloudProject project, Guid fileId)
+        {
+            lock (Sync)
+                return project.Files.FirstOrDefault(f => f.Meta.Id == fileId);
+        }
+
+        // The file as the API gives it, with its collection if asked.
+        public static ApiFile Describe(CloudProject project, StoredFile file, bool includeCollection)
+        {
+            var meta = file.Meta;
+            if (!includeCollection || file.CollectionId == null)
+                return meta;
+            var copy = (ApiFile)Activator.CreateInstance(meta.GetType());
+            foreach (var property in meta.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite))
+                property.SetValue(copy, property.GetValue(meta));
+            var collection = project.Collections.FirstOrDefault(c => c.Id == file.CollectionId);
+            copy.Collection = collection == null ? null : Describe(project, collection, false);
+            return copy;
+        }
+
+        // The files that pass the filter, of the given types (none: all), sorted as asked ("+name,-lastModifiedDate";
+        // none: upload order).
+        public static List<StoredFile> Query(CloudProject project, Func<StoredFile, bool> filter, string[] types, string sort)
+        {
+            lock (Sync)
+            {
+                IEnumerable<StoredFile> files = project.Files.Where(filter);
+                if (types != null && types.Length > 0)
+                    files = files.Where(f => types.Contains(f.Meta.Type, StringComparer.OrdinalIgnoreCase));
+                IOrderedEnumerable<StoredFile> ordered = null;
+                foreach (var key in (sort ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()))
+                {
+                    var descending = key.StartsWith("-");
+                    var name = key.TrimStart('+', '-', ' ');
+                    Func<StoredFile, IComparable> by;
+                    if (name.Equals("lastModifiedDate", StringComparison.OrdinalIgnoreCase) || name.Equals("lastModified", StringComparison.OrdinalIgnoreCase))
+                        by = f => f.Meta.LastModifiedDate;
+                    else if (name.Equals("type", StringComparison.OrdinalIgnoreCase))
+                        by = f => f.Meta.Type;
+                    else
+                        by = f => f.Meta.Name;
+                    ordered = ordered == null
+                        ? (descending ? files.OrderByDescending(by) : files.OrderBy(by))
+                        : (descending ? ordered.ThenByDescending(by) : ordered.ThenBy(by));
+                }
+                return (ordered ?? files.OrderBy(f => f.Order)).ToList();
+            }
+        }
+
+        // The local store's order string ("name, lastModified desc") as the REST sort ("+name,-lastModifiedDate").
+        public static string OrderStringToSort(string orderString)
+        {
+            return string.Join(",", (orderString ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Trim()).Select(p => (p.EndsWith(" desc") ? "-" : "+") + p.Replace(" desc", "").Trim()));
+        }
+
+        public static void DeleteFiles(CloudProject project, IEnumerable<Guid> fileIds)
+        {
+            var ids = new HashSet<Guid>(fileIds);
+            lock (Sync)
+                project.Files.RemoveAll(f => ids.Contains(f.Meta.Id));
+        }
+
+        #endregion
+    }
+}
