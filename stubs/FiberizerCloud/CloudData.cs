@@ -29,6 +29,7 @@ namespace FiberizerCloud
         public List<ApiCollection> Collections { get; } = new List<ApiCollection>();
         public List<StoredFile> Files { get; } = new List<StoredFile>();
         public List<ApiReport> Reports { get; } = new List<ApiReport>();
+        public Dictionary<Guid, byte[]> ReportBodies { get; } = new Dictionary<Guid, byte[]>();
         public List<ApiRoute> Routes { get; } = new List<ApiRoute>();
         public List<ApiRouteCollection> RouteCollections { get; } = new List<ApiRouteCollection>();
         public List<ApiOtdr> Otdrs { get; } = new List<ApiOtdr>();
