@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Fiberizer.Dal.Models;
+using Fiberizer.Tests.Dal;
+using FiberizerShared;
+using FiberizerWeb;
+using FiberizerWeb.Infrastructure;
+using FiberizerWeb.Models;
+using FiberizerWeb.Models.Signalr;
+using FiberizerWeb.ServiceClients.WebApi;
+using FiberizerWeb.Utils;
+using Xunit;
+
+namespace Fiberizer.Tests.Cloud
+{
+    // The cloud stand-in (stubs/FiberizerCloud) started as its own process at a free port of 127.0.0.1, and the program's
+    // cloud clients pointed at it as FiberizerCloudSettingsViewModel.TryConnect does: AliveService gives the REST API's
+    // address, the credentials are set, CloudDataStore's base address is the API's. The container (IoC) is the run's, so
+    // these run one after another with the app-start test.
+    [Collection(LocalDatabaseCollection.Name)]
+    public class CloudStandInTests : IDisposable
+    {
+        private const string Email = "tester@example.com";
+        private const string Password = "secret";
+        private readonly Process _server;
+        private readonly string _site;
+        private readonly WebApiClientCredentials _credentials = new WebApiClientCredentials();
+        private readonly WcfServicesFactory _wcfServicesFactory = new WcfServicesFactory(new WpfApplicationLogger());
+        private readonly Func<Type, string, object> _getInstance = IoC.GetInstance;
+
+        public CloudStandInTests()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            _site = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", $"FiberizerCloud.exe {_site} {Email}:{Password}")
+            {
+                WorkingDirectory = Path.GetDirectoryName(typeof(CloudStandInTests).Assembly.Location),
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            Assert.StartsWith("Fiberizer cloud stand-in at", _server.StandardOutput.ReadLine());
+            // The hubs' view models are not used until the hubs connect.
+            var hubs = new WebApiHubs(null, null, null, null, null, null, null, _credentials);
+            IoC.GetInstance = (type, key) =>
+                type == typeof(WebApiClientCredentials) ? _credentials
+                : type == typeof(WcfServicesFactory) ? _wcfServicesFactory
+                : type == typeof(WebApiHubs) ? hubs
+                : _getInstance(type, key);
+        }
+
+        public void Dispose()
+        {
+            IoC.GetInstance = _getInstance;
+            _server.StandardInput.Close();
+            if (!_server.WaitForExit(5000))
+                _server.Kill();
+        }
+
+        private CloudDataStore Connect(string password, out string apiUrl)
+        {
+            apiUrl = _wcfServicesFactory.CreateAliveServiceClient(_site).GetConnectionInfo().ApiUrl;
+            _wcfServicesFactory.SetRemoteAddress(_site);
+            _credentials.Init(Email, password);
+            var store = new CloudDataStore(new WebApiClient(new WpfApplicationLogger()));
+            store.InitWebApiBaseAddress(apiUrl);
+            store.InitWebApiFiberizerAgent("Fiberizer.Tests");
+            return store;
+        }
+
+        [Fact]
+        public async Task Signed_in_the_user_gets_the_projects_whose_team_holds_him_and_a_default_one()
+        {
+            var store = Connect(Password, out _);
+
+            var project = Assert.Single(await store.GetProjects());
+
+            Assert.True(project.IsDefault);
+            Assert.Equal(Email, Assert.Single(project.Team).UserName);
+        }
+
+        [Fact]
+        public async Task A_wrong_password_is_refused()
+        {
+            var store = Connect("wrong", out _);
+
+            var refusal = await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.GetProjects());
+
+            Assert.Equal(HttpStatusCode.Unauthorized, refusal.StatusCode);
+        }
+
+        // The project's clients as CloudDataStore.SetProjectId sets them once the hubs have connected.
+        [Fact]
+        public async Task Sors_uploaded_into_a_new_collection_are_listed_by_name_a_page_at_a_time_with_their_bodies()
+        {
+            var store = Connect(Password, out var apiUrl);
+            var projectId = (await store.GetProjects()).Single().Id;
+            var webApi = new WebApiClient(new WpfApplicationLogger());
+            webApi.SetBaseAddress(apiUrl);
+            webApi.SetProjectId(projectId, null);
+            var wcf = new WcfClient();
+            wcf.SetProjectId(projectId);
+            var sor = SimulatedSor.ToBytes(SimulatedSor.Blocks());
+
+            var collection = await webApi.AddCollection("Route 7", null);
+            await wcf.UploadFilesAsync(collection.Id, new[] { "c", "a", "b" }
+                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = sor.Zip() }).ToList(), true);
+            var page = await webApi.GetCollectionFiles(collection.Id, new GetFilesInfo(2, 2), new FileQuerySettings(null, "name"));
+
+            Assert.Equal("Route 7", Assert.Single(await webApi.GetCollections(null)).Name);
+            Assert.Equal(3, page.Item1);
+            var file = Assert.Single(page.Item2);
+            Assert.Equal(("c", "sor"), (file.Name, file.Type));
+            Assert.Equal(sor, await webApi.GetFileBody(file.Id));
+        }
+    }
+}
