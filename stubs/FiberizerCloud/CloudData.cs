@@ -4,6 +4,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brasazo.SorExaminer;
+using Brasazo.SorExaminer.OtdrDataFormat;
+using Fiberizer.Dal.Utils;
 using FiberizerApi.DAL.Models.FileType;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
@@ -21,6 +24,8 @@ namespace FiberizerCloud
         public Guid? ReportId { get; set; }
         public Guid? RouteId { get; set; }
         public int Order { get; set; }
+        public string OpticalModuleSerialNumber { get; set; }
+        public string OtdrMainframeId { get; set; }
     }
 
     public class CloudProject
@@ -240,13 +245,39 @@ namespace FiberizerCloud
             meta.Type = type;
             meta.Name = name;
             meta.LastModifiedDate = DateTime.UtcNow;
+            var file = new StoredFile { Meta = meta, Body = body, CollectionId = collectionId };
+            if (meta is ApiSorFile sorFile)
+                ReadSor(file, sorFile);
             lock (Sync)
             {
                 project.Files.RemoveAll(f => f.Meta.Id == meta.Id);
-                var file = new StoredFile { Meta = meta, Body = body, CollectionId = collectionId, Order = project.NextOrder++ };
+                file.Order = project.NextOrder++;
                 project.Files.Add(file);
                 return file;
             }
+        }
+
+        // What the local database reads from a SOR when it is added (ODataInterceptors.OnSorFileAdded): wavelength, the
+        // OTDR, whether it is a foreign device's, the GPS position.
+        private static void ReadSor(StoredFile file, ApiSorFile sorFile)
+        {
+            OtdrDataKnownBlocks sorData;
+            try
+            {
+                sorData = file.Body.ToSorData();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Not a SOR " + sorFile.Name + ": " + e.Message);
+                return;
+            }
+            sorFile.NominalWavelenght = Convert.ToInt32(sorData.GeneralParameters.NominalWavelength);
+            sorFile.IsForeign = !sorData.IsTheSorDataFromOurDevices();
+            file.OpticalModuleSerialNumber = sorData.SupplierParameters?.OpticalModuleSerialNumber;
+            file.OtdrMainframeId = sorData.SupplierParameters?.OtdrMainframeId;
+            var gps = sorData.GetSorGeoLocation();
+            if (gps != null)
+                sorFile.Location = new ApiGpsLocation { Latitude = (double)gps.Latitude.ToDecimal(), Longitude = (double)gps.Longitude.ToDecimal() };
         }
 
         public static StoredFile FindFile(CloudProject project, Guid fileId)

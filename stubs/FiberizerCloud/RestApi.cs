@@ -448,7 +448,9 @@ namespace FiberizerCloud
                         .Select(f => CloudData.Describe(project, f, call.Includes("collection"))).ToList();
                     return new Result { Code = 200, Body = files, TotalCount = files.Count };
                 case "otdrfiles":
-                    return Page(call, f => f.Meta.Type == "sor");
+                    var serial = call.Q("opticalModuleSerialNumber");
+                    var mainframe = call.Q("otdrMainframeId");
+                    return Page(call, f => f.Meta.Type == "sor" && (serial == null || f.OpticalModuleSerialNumber == serial) && (mainframe == null || f.OtdrMainframeId == mainframe));
                 case "protocablefiles":
                     var protoCable = call.Q("protoCableId");
                     return Page(call, f => f.Meta is ApiCableInstanceFile c && (protoCable == null || c.ProtoCableId == Guid.Parse(protoCable)));

@@ -206,7 +206,7 @@ namespace FiberizerCloud
             Position(f => (f.Meta as ApiCableInstanceFile)?.ProtoCableId == protoCableId, fileId, orderString);
 
         public int GetFilePositionInOtdr(string opticalModuleSerialNumber, string mainframeId, Guid fileId, string orderString) =>
-            Position(f => f.Meta.Type == "sor", fileId, orderString);
+            Position(f => f.Meta.Type == "sor" && f.OpticalModuleSerialNumber == opticalModuleSerialNumber && f.OtdrMainframeId == mainframeId, fileId, orderString);
 
         public int GetFilePositionInRoute(Guid routeId, Guid fileId, string orderString) => Position(f => f.RouteId == routeId, fileId, orderString);
 

@@ -9,7 +9,9 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Fiberizer.Dal.Models;
 using Fiberizer.Tests.Dal;
+using FiberizerApi.Shared.Models;
 using FiberizerShared;
+using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Models;
@@ -98,9 +100,8 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(HttpStatusCode.Unauthorized, refusal.StatusCode);
         }
 
-        // The project's clients as CloudDataStore.SetProjectId sets them once the hubs have connected.
-        [Fact]
-        public async Task Sors_uploaded_into_a_new_collection_are_listed_by_name_a_page_at_a_time_with_their_bodies()
+        // The default project's REST and WCF clients as CloudDataStore.SetProjectId sets them once the hubs have connected.
+        private async Task<(WebApiClient, WcfClient)> OpenDefaultProject()
         {
             var store = Connect(Password, out var apiUrl);
             var projectId = (await store.GetProjects()).Single().Id;
@@ -109,6 +110,13 @@ namespace Fiberizer.Tests.Cloud
             webApi.SetProjectId(projectId, null);
             var wcf = new WcfClient();
             wcf.SetProjectId(projectId);
+            return (webApi, wcf);
+        }
+
+        [Fact]
+        public async Task Sors_uploaded_into_a_new_collection_are_listed_by_name_a_page_at_a_time_with_their_bodies()
+        {
+            var (webApi, wcf) = await OpenDefaultProject();
             var sor = SimulatedSor.ToBytes(SimulatedSor.Blocks());
 
             var collection = await webApi.AddCollection("Route 7", null);
@@ -119,8 +127,23 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal("Route 7", Assert.Single(await webApi.GetCollections(null)).Name);
             Assert.Equal(3, page.Item1);
             var file = Assert.Single(page.Item2);
-            Assert.Equal(("c", "sor"), (file.Name, file.Type));
+            Assert.Equal(("c", "sor", 1550), (file.Name, file.Type, ((ApiSorFile)file).NominalWavelenght));
             Assert.Equal(sor, await webApi.GetFileBody(file.Id));
+        }
+
+        [Fact]
+        public async Task A_location_and_a_cable_from_it_are_read_back_in_the_infrastructure()
+        {
+            var (_, wcf) = await OpenDefaultProject();
+            var cable = new Cable { Id = Guid.NewGuid(), Name = "C1", ProtoCableId = Guid.NewGuid() };
+            var location = new Location { Id = Guid.NewGuid(), Name = "Exchange", City = "Leeds", Cables = { cable.Id } };
+
+            await wcf.AddLocationAsync(location);
+            await wcf.AddCableAsync(cable);
+            var graph = (await wcf.GetInfrastructureAsync()).Graph;
+
+            Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
+            Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
         }
     }
 }
