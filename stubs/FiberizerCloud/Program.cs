@@ -28,6 +28,7 @@ namespace FiberizerCloud
             Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
+            SorOperations.Stop();
             listener.Stop();
         }
 

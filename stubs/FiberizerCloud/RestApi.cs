@@ -12,6 +12,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models;
+using FiberizerApi.Shared.Models.LinkMap;
+using FiberizerShared.Abstract;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -195,6 +197,7 @@ namespace FiberizerCloud
                 case "network":
                     return Network(call);
                 case "tools":
+                    return Tools(call);
                 case "copy":
                     return Error(501, p[0] + " is not served by the cloud stand-in");
             }
@@ -410,8 +413,17 @@ namespace FiberizerCloud
                 var ids = new HashSet<Guid>(call.Json<List<Guid>>());
                 return Ok(CloudData.Query(project, f => ids.Contains(f.Meta.Id), Types(call), call.Q("sort")).Select(f => f.Meta.Id).ToArray());
             }
-            if (p.Length == 2 && m == "POST" && (p[1] == "getSorCommonProperties" || p[1] == "setSorCommonProperties"))
-                return Error(501, p[1] + " is not served by the cloud stand-in");
+            if (p.Length == 2 && m == "POST" && p[1] == "getSorCommonProperties")
+                return Ok(SorOperations.GetCommonProperties(project, call.Json<List<Guid>>()));
+            if (p.Length == 2 && m == "POST" && p[1] == "setSorCommonProperties")
+            {
+                var json = call.Json<JObject>();
+                var ids = json["sorIds"].ToObject<List<Guid>>();
+                SorOperations.SetCommonProperties(project, ids, json["changeset"].ToObject<ApiSorCommonProperties>(JsonSerializer.Create(JsonSettings.SerializerSettings)));
+                foreach (var id in ids)
+                    call.Push("FilesHub", "OnUpdateFile", CloudData.FindFile(project, id).Meta);
+                return NoContent();
+            }
             var file2 = CloudData.FindFile(project, Guid.Parse(p[1]));
             if (file2 == null)
                 return Error(404, "File not found");
@@ -430,7 +442,14 @@ namespace FiberizerCloud
                 return NoContent();
             }
             if (p.Length == 3 && m == "GET" && p[2] == "data")
-                return new Result { Code = 200, Data = file2.Body };
+            {
+                var body = file2.Body;
+                if (string.Equals(call.Q("analyze"), "true", StringComparison.OrdinalIgnoreCase))
+                    body = SorOperations.Native.Analyze(body, AnalyzeSettings.FromSor);
+                if (string.Equals(call.Q("filter"), "true", StringComparison.OrdinalIgnoreCase))
+                    body = SorOperations.Filter(body);
+                return new Result { Code = 200, Data = body };
+            }
             return Error(404, "No such resource");
         }
 
@@ -711,6 +730,24 @@ namespace FiberizerCloud
         }
 
         #endregion
+
+        // tools/linkMap {sorFileIds, macrobendThreshold}, tools/change-linkmap-span {linkMap, parameters}: the native service's.
+        private static Result Tools(Call call)
+        {
+            var p = call.Path;
+            if (p.Length != 2 || call.Method != "POST")
+                return Error(404, "No such resource");
+            var json = call.Json<JObject>();
+            var serializer = JsonSerializer.Create(JsonSettings.SerializerSettings);
+            string linkMap;
+            if (p[1] == "linkMap")
+                linkMap = SorOperations.BuildLinkMap(call.Project, json["sorFileIds"].ToObject<List<Guid>>(), (double)json["macrobendThreshold"]);
+            else if (p[1] == "change-linkmap-span")
+                linkMap = SorOperations.Native.ChangeLinkMapSpan(json["linkMap"].ToString(), json["parameters"].ToObject<ChangedLinkMapSpanParameters>(serializer));
+            else
+                return Error(404, "No such resource");
+            return Ok(JToken.Parse(linkMap));
+        }
 
         #region Reports and settings
 

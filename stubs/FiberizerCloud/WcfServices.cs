@@ -184,7 +184,7 @@ namespace FiberizerCloud
 
     public class DataOperationsService : Contracts.FiberizerWebDataOperationsService.IFiberizerWebDataOperationsService
     {
-        public SorCalculateData ApplyChangeSet(Guid sorGuid, string changeSet) => throw WcfServices.NotDone(nameof(ApplyChangeSet));
+        public SorCalculateData ApplyChangeSet(Guid sorGuid, string changeSet) => SorOperations.ApplyChangeSet(WcfServices.Project(), sorGuid, changeSet);
 
         private static int Position(Func<StoredFile, bool> filter, Guid fileId, string orderString, string[] types = null)
         {
@@ -214,9 +214,9 @@ namespace FiberizerCloud
 
         public int GetFilePositionInCableInstances(Guid fileId, string orderString) => Position(f => true, fileId, orderString, new[] { "cableinstance" });
 
-        public string GetAnalyzedChangeSet(Guid sorId, string changeSet, AnalyzeSettings settings) => throw WcfServices.NotDone(nameof(GetAnalyzedChangeSet));
+        public string GetAnalyzedChangeSet(Guid sorId, string changeSet, AnalyzeSettings settings) => SorOperations.AnalyzedChangeSet(WcfServices.Project(), sorId, changeSet, settings);
 
-        public byte[] GetAnalyzedFileBody(Guid sorId, AnalyzeSettings settings) => throw WcfServices.NotDone(nameof(GetAnalyzedFileBody));
+        public byte[] GetAnalyzedFileBody(Guid sorId, AnalyzeSettings settings) => SorOperations.Analyze(WcfServices.Project(), sorId, settings);
 
         public UploadFilesResult UploadFiles(Guid? collectionId, List<UploadFileModel> files, bool fsSync)
         {
@@ -276,7 +276,7 @@ namespace FiberizerCloud
                     file.CollectionId = collectionId;
         }
 
-        public void AnalyzeFiles(List<Guid> shouldBeSorFileIds, AnalyzeSettings settings) => throw WcfServices.NotDone(nameof(AnalyzeFiles));
+        public void AnalyzeFiles(List<Guid> shouldBeSorFileIds, AnalyzeSettings settings) => SorOperations.AnalyzeFiles(WcfServices.Project(), shouldBeSorFileIds, settings);
 
         public void TemplateFiles(Guid templateId, List<Guid> toDirectIds, List<Guid> toInvertIds, OtherEndInfo otherEndInfo, PonInfo ponInfo) =>
             throw WcfServices.NotDone(nameof(TemplateFiles));
