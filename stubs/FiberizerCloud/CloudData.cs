@@ -33,6 +33,8 @@ namespace FiberizerCloud
         public ApiProject Project { get; set; }
         public List<ApiCollection> Collections { get; } = new List<ApiCollection>();
         public List<StoredFile> Files { get; } = new List<StoredFile>();
+        // Relations between files (type, left file id, right file id), as the local database's Relations.
+        public List<Tuple<RelationType, Guid, Guid>> Relations { get; } = new List<Tuple<RelationType, Guid, Guid>>();
         public List<ApiReport> Reports { get; } = new List<ApiReport>();
         public Dictionary<Guid, byte[]> ReportBodies { get; } = new Dictionary<Guid, byte[]>();
         public List<ApiRoute> Routes { get; } = new List<ApiRoute>();
@@ -144,6 +146,7 @@ namespace FiberizerCloud
             {
                 project.Collections.Clear();
                 project.Files.Clear();
+                project.Relations.Clear();
                 project.Reports.Clear();
                 project.Routes.Clear();
                 project.RouteCollections.Clear();
@@ -286,18 +289,42 @@ namespace FiberizerCloud
                 return project.Files.FirstOrDefault(f => f.Meta.Id == fileId);
         }
 
-        // The file as the API gives it, with its collection if asked.
-        public static ApiFile Describe(CloudProject project, StoredFile file, bool includeCollection)
+        // The file as the API gives it, with its collection and its relations (as MappingExtensions.IncludeRelations:
+        // LeftRel where it is on the right, with the file on the left; RightRel the other way) if asked.
+        public static ApiFile Describe(CloudProject project, StoredFile file, bool includeCollection, bool includeRelations = false)
         {
             var meta = file.Meta;
-            if (!includeCollection || file.CollectionId == null)
+            if (!includeCollection && !includeRelations)
                 return meta;
             var copy = (ApiFile)Activator.CreateInstance(meta.GetType());
             foreach (var property in meta.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite))
                 property.SetValue(copy, property.GetValue(meta));
-            var collection = project.Collections.FirstOrDefault(c => c.Id == file.CollectionId);
-            copy.Collection = collection == null ? null : Describe(project, collection, false);
+            lock (Sync)
+            {
+                var collection = includeCollection ? project.Collections.FirstOrDefault(c => c.Id == file.CollectionId) : null;
+                copy.Collection = collection == null ? null : Describe(project, collection, false);
+                if (!includeRelations)
+                    return copy;
+                List<ApiRelation> Related(Func<Tuple<RelationType, Guid, Guid>, bool> side, Func<Tuple<RelationType, Guid, Guid>, Guid> other)
+                {
+                    var related = project.Relations.Where(side)
+                        .Select(r => new ApiRelation { Type = (byte)r.Item1, File = project.Files.FirstOrDefault(f => f.Meta.Id == other(r))?.Meta })
+                        .Where(r => r.File != null).ToList();
+                    return related.Count > 0 ? related : null;
+                }
+                copy.LeftRel = Related(r => r.Item3 == meta.Id, r => r.Item2);
+                copy.RightRel = Related(r => r.Item2 == meta.Id, r => r.Item3);
+            }
             return copy;
+        }
+
+        // A file made from others (compare-many, link map): kept with its relations to them.
+        public static Guid AddDerivedFile(CloudProject project, Guid? collectionId, string name, string type, byte[] body, RelationType relation, IEnumerable<Guid> sources)
+        {
+            var file = AddFile(project, collectionId, name, type, body, null);
+            lock (Sync)
+                project.Relations.AddRange(sources.Select(id => Tuple.Create(relation, file.Meta.Id, id)));
+            return file.Meta.Id;
         }
 
         // The files that pass the filter, of the given types (none: all), sorted as asked ("+name,-lastModifiedDate";
@@ -340,7 +367,10 @@ namespace FiberizerCloud
         {
             var ids = new HashSet<Guid>(fileIds);
             lock (Sync)
+            {
                 project.Files.RemoveAll(f => ids.Contains(f.Meta.Id));
+                project.Relations.RemoveAll(r => ids.Contains(r.Item2) || ids.Contains(r.Item3));
+            }
         }
 
         #endregion

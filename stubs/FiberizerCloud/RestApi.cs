@@ -428,7 +428,7 @@ namespace FiberizerCloud
             if (file2 == null)
                 return Error(404, "File not found");
             if (p.Length == 2 && m == "GET")
-                return Ok(CloudData.Describe(project, file2, call.Includes("collection")));
+                return Ok(CloudData.Describe(project, file2, call.Includes("collection"), call.Includes("relations")));
             if (p.Length == 2 && m == "PATCH")
             {
                 var json = call.Json<JObject>();
@@ -492,7 +492,7 @@ namespace FiberizerCloud
             IEnumerable<StoredFile> paged = files;
             if (int.TryParse(call.Q("page"), out page) && int.TryParse(call.Q("pageSize"), out pageSize) && pageSize > 0)
                 paged = files.Skip((Math.Max(page, 1) - 1) * pageSize).Take(pageSize);
-            return new Result { Code = 200, Body = paged.Select(f => f.Meta).ToList(), TotalCount = files.Count };
+            return new Result { Code = 200, Body = paged.Select(f => CloudData.Describe(call.Project, f, false, call.Includes("relations"))).ToList(), TotalCount = files.Count };
         }
 
         #endregion

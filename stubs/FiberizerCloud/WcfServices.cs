@@ -437,33 +437,58 @@ namespace FiberizerCloud
         public byte[] GetZipStream(List<Guid> fileIds)
         {
             var project = WcfServices.Project();
-            return Zip(CloudData.Query(project, f => fileIds.Contains(f.Meta.Id), null, null));
+            return Zip(CloudData.Query(project, f => fileIds.Contains(f.Meta.Id), null, null).Select(f => Tuple.Create(f.Meta.Name + "." + f.Meta.Type, f.Body)));
         }
 
-        public byte[] ConvertEverySorFileToCsvAndZip(List<Guid> fileIds) => throw WcfServices.NotDone(nameof(ConvertEverySorFileToCsvAndZip));
+        public byte[] ConvertEverySorFileToCsvAndZip(List<Guid> fileIds)
+        {
+            var project = WcfServices.Project();
+            return Zip(CloudData.Query(project, f => fileIds.Contains(f.Meta.Id), new[] { "sor" }, null)
+                .Select(f => Tuple.Create(f.Meta.Name + ".csv", Fiberizer.Dal.Sor2CsvEx.GetSorEventsAndConvertToCsvBytes(f.Body))));
+        }
 
+        // The collection's files and, in folders, its collections'.
         public byte[] GetCollectionAsZip(Guid collectionId)
         {
             var project = WcfServices.Project();
-            return Zip(CloudData.Query(project, f => f.CollectionId == collectionId, null, null));
+            IEnumerable<Tuple<string, byte[]>> Entries(Guid id, string folder)
+            {
+                List<ApiCollection> children;
+                lock (CloudData.Sync)
+                    children = project.Collections.Where(c => c.ParentId == id).ToList();
+                return CloudData.Query(project, f => f.CollectionId == id, null, null).Select(f => Tuple.Create(folder + f.Meta.Name + "." + f.Meta.Type, f.Body))
+                    .Concat(children.SelectMany(c => Entries(c.Id, folder + c.Name + "/")));
+            }
+            return Zip(Entries(collectionId, ""));
         }
 
-        // A zip archive of the files' bodies, named name.type.
-        private static byte[] Zip(List<StoredFile> files)
+        // A zip archive of the entries (name, body).
+        private static byte[] Zip(IEnumerable<Tuple<string, byte[]>> entries)
         {
             using (var stream = new MemoryStream())
             {
                 using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
-                    foreach (var file in files)
-                        using (var entry = archive.CreateEntry(file.Meta.Name + "." + file.Meta.Type).Open())
-                            entry.Write(file.Body, 0, file.Body.Length);
+                    foreach (var file in entries)
+                        using (var entry = archive.CreateEntry(file.Item1).Open())
+                            entry.Write(file.Item2, 0, file.Item2.Length);
                 return stream.ToArray();
             }
         }
 
-        public Guid CreateCompareMany(Guid? collectionId, string name, List<Guid> ids) => throw WcfServices.NotDone(nameof(CreateCompareMany));
+        // An empty compare file related to its SORs (OperationRepository.CreateCompareMany).
+        public Guid CreateCompareMany(Guid? collectionId, string name, List<Guid> ids)
+        {
+            var project = WcfServices.Project();
+            return CloudData.AddDerivedFile(project, collectionId, name, "compare", new byte[0], RelationType.CompareMany, ids);
+        }
 
-        public Guid CreateLinkMap(Guid? collectionId, string name, List<Guid> ids, double macrobendThreshold) => throw WcfServices.NotDone(nameof(CreateLinkMap));
+        // The SORs' link map as a .lmap file related to them (OperationRepository.CreateLinkMap).
+        public Guid CreateLinkMap(Guid? collectionId, string name, List<Guid> ids, double macrobendThreshold)
+        {
+            var project = WcfServices.Project();
+            var linkMap = System.Text.Encoding.UTF8.GetBytes(SorOperations.BuildLinkMap(project, ids, macrobendThreshold));
+            return CloudData.AddDerivedFile(project, collectionId, name, "lmap", linkMap, RelationType.LinkMapHasSor, ids);
+        }
 
         public Guid GenerateBidir(Guid? collectionId, BidirSource bidirSource) => throw WcfServices.NotDone(nameof(GenerateBidir));
 
