@@ -363,6 +363,40 @@ namespace FiberizerCloud
                 .Select(p => p.Trim()).Select(p => (p.EndsWith(" desc") ? "-" : "+") + p.Replace(" desc", "").Trim()));
         }
 
+        // Copies files and collections (with what is under them) of a project into a collection (null: the root) of
+        // another or the same project, under new ids.
+        public static ApiCopyResult Copy(CloudProject from, CloudProject to, ApiCopy copy)
+        {
+            lock (Sync)
+            {
+                StoredFile CopyFile(StoredFile file, Guid? collectionId)
+                {
+                    var copied = AddFile(to, collectionId, file.Meta.Name, file.Meta.Type, file.Body, null);
+                    copied.Meta.UiParameters = file.Meta.UiParameters;
+                    return copied;
+                }
+                ApiCollection CopyCollection(ApiCollection collection, Guid? parentId)
+                {
+                    var copied = new ApiCollection { Id = Guid.NewGuid(), Name = collection.Name, ParentId = parentId };
+                    to.Collections.Add(copied);
+                    foreach (var file in from.Files.Where(f => f.CollectionId == collection.Id).ToList())
+                        CopyFile(file, copied.Id);
+                    foreach (var child in from.Collections.Where(c => c.ParentId == collection.Id).ToList())
+                        CopyCollection(child, copied.Id);
+                    return copied;
+                }
+                return new ApiCopyResult
+                {
+                    Collections = (copy.FromCollections ?? new List<Guid>())
+                        .Select(id => from.Collections.FirstOrDefault(c => c.Id == id)).Where(c => c != null).ToList()
+                        .Select(c => Describe(to, CopyCollection(c, copy.ToCollection), true)).ToList(),
+                    Files = (copy.FromFiles ?? new List<Guid>())
+                        .Select(id => from.Files.FirstOrDefault(f => f.Meta.Id == id)).Where(f => f != null).ToList()
+                        .Select(f => CopyFile(f, copy.ToCollection).Meta).ToList()
+                };
+            }
+        }
+
         public static void DeleteFiles(CloudProject project, IEnumerable<Guid> fileIds)
         {
             var ids = new HashSet<Guid>(fileIds);

@@ -199,7 +199,15 @@ namespace FiberizerCloud
                 case "tools":
                     return Tools(call);
                 case "copy":
-                    return Error(501, p[0] + " is not served by the cloud stand-in");
+                    if (call.Method != "POST")
+                        break;
+                    var copy = call.Json<ApiCopy>();
+                    var from = CloudData.FindProject(copy.FromProjectId, call.User);
+                    if (from == null)
+                        return Error(404, "Project not found");
+                    var copied = CloudData.Copy(from, call.Project, copy);
+                    call.Push("CopyHub", "OnCopy", copied);
+                    return Ok(copied);
             }
             return Error(404, "No such resource: " + string.Join("/", p));
         }

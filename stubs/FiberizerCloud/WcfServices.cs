@@ -288,9 +288,25 @@ namespace FiberizerCloud
                 return !project.Files.Any(f => f.Meta.Type == "cableinstance" && string.Equals(f.Meta.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        public byte[] GetReportTemplateTagBodyAsync(Guid tagId) => throw WcfServices.NotDone(nameof(GetReportTemplateTagBodyAsync));
+        // The report template's body, zipped.
+        public byte[] GetReportTemplateTagBodyAsync(Guid tagId)
+        {
+            var project = WcfServices.Project();
+            lock (CloudData.Sync)
+                return project.ReportBodies.TryGetValue(tagId, out var body) ? Fiberizer.Dal.Utils.ZipUtility.Zip(body) : throw new FaultException("404 Report not found");
+        }
 
-        public void UpdateReportBody(Guid reportId, byte[] body) => throw WcfServices.NotDone(nameof(UpdateReportBody));
+        public void UpdateReportBody(Guid reportId, byte[] body)
+        {
+            var project = WcfServices.Project();
+            ApiReport report;
+            lock (CloudData.Sync)
+            {
+                report = project.Reports.FirstOrDefault(r => r.Id == reportId) ?? throw new FaultException("404 Report not found");
+                project.ReportBodies[reportId] = WcfServices.Unzip(body);
+            }
+            Push.Send(project, null, "ReportsHub", "OnUpdateReport", report);
+        }
 
         public List<Connector> GetStandardComponents()
         {
