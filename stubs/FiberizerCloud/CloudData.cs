@@ -8,10 +8,12 @@ using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.OtdrDataFormat;
 using Fiberizer.Dal.Utils;
 using FiberizerApi.DAL.Models.FileType;
+using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
 using FiberizerShared.Filter;
 using FiberizerWeb.FiberizerWebDataOperationsService;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace FiberizerCloud
@@ -281,6 +283,56 @@ namespace FiberizerCloud
             var gps = sorData.GetSorGeoLocation();
             if (gps != null)
                 sorFile.Location = new ApiGpsLocation { Latitude = (double)gps.Latitude.ToDecimal(), Longitude = (double)gps.Longitude.ToDecimal() };
+        }
+
+        // The child collection of that name, made if missing (FilesRepository.GetOrAddTagOnCurrentLevel).
+        public static ApiCollection GetOrAddCollection(CloudProject project, string name, Guid? parentId, List<ApiCollection> added)
+        {
+            lock (Sync)
+            {
+                var collection = project.Collections.FirstOrDefault(c => c.ParentId == parentId && c.Name == name);
+                if (collection != null)
+                    return collection;
+                collection = new ApiCollection { Id = Guid.NewGuid(), Name = name, ParentId = parentId };
+                project.Collections.Add(collection);
+                added.Add(collection);
+                return collection;
+            }
+        }
+
+        // Bidirectional pairs as FilesRepository.UploadBidirFiles keeps them: collections AB and BA, under each a collection
+        // per wavelength ("1550nm"), the traces' directions set, the pair related as Bidir.
+        public static UploadBidirFilesResult UploadBidirFiles(CloudProject project, Guid? collectionId, List<UploadBidirFileModel> bidirFiles)
+        {
+            var added = new List<ApiCollection>();
+            var result = new UploadBidirFilesResult();
+            var ab = GetOrAddCollection(project, "AB", collectionId, added);
+            var ba = GetOrAddCollection(project, "BA", collectionId, added);
+            foreach (var bidirFile in bidirFiles)
+            {
+                try
+                {
+                    StoredFile Upload(UploadFileModel model, MeasurementDirection direction, Guid parentId, out Guid wavelengthCollection)
+                    {
+                        var sorData = ZipUtility.Unzip(model.ZippedData).ToSorData();
+                        sorData.IitParameters.MeasurementDirection = direction;
+                        wavelengthCollection = GetOrAddCollection(project, sorData.GeneralParameters.NominalWavelength + "nm", parentId, added).Id;
+                        return AddFile(project, wavelengthCollection, model.Name, model.Extension, sorData.ToBytes(), model.Id == Guid.Empty ? (Guid?)null : model.Id);
+                    }
+                    var abFile = Upload(bidirFile.AB, MeasurementDirection.AB, ab.Id, out var abWavelength);
+                    var baFile = Upload(bidirFile.BA, MeasurementDirection.BA, ba.Id, out _);
+                    lock (Sync)
+                        project.Relations.Add(Tuple.Create(RelationType.Bidir, abFile.Meta.Id, baFile.Meta.Id));
+                    result.FirstAbWavelenCollection = result.FirstAbWavelenCollection ?? abWavelength;
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Cannot upload bidir " + bidirFile.AB?.FullName() + ": " + e.Message);
+                    result.SkippedFiles.Add(new SkippedFile(bidirFile));
+                }
+            }
+            result.UploadedApiCollectionsJson = JsonConvert.SerializeObject(added.Select(c => Describe(project, c, false)).ToList(), JsonSettings.SerializerSettings);
+            return result;
         }
 
         public static StoredFile FindFile(CloudProject project, Guid fileId)

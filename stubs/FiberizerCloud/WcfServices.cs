@@ -232,7 +232,8 @@ namespace FiberizerCloud
             return result;
         }
 
-        public UploadBidirFilesResult UploadBidirFiles(Guid? collectionId, List<UploadBidirFileModel> bidirFiles) => throw WcfServices.NotDone(nameof(UploadBidirFiles));
+        public UploadBidirFilesResult UploadBidirFiles(Guid? collectionId, List<UploadBidirFileModel> bidirFiles) =>
+            CloudData.UploadBidirFiles(WcfServices.Project(), collectionId, bidirFiles);
 
         public void UpdateFileBody(Guid fileId, byte[] body)
         {
