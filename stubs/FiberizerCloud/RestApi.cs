@@ -13,7 +13,9 @@ using System.Text.RegularExpressions;
 using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.Shared.Models.LinkMap;
+using FiberizerShared;
 using FiberizerShared.Abstract;
+using FiberizerShared.Filter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -482,9 +484,33 @@ namespace FiberizerCloud
                     var protoCable = call.Q("protoCableId");
                     return Page(call, f => f.Meta is ApiCableInstanceFile c && (protoCable == null || c.ProtoCableId == Guid.Parse(protoCable)));
                 case "filterfiles":
-                    return Page(call, f => true);
+                    return Page(call, FilterPredicate(project, Encoding.UTF8.GetString(call.Body).ToFilterParameters()));
             }
             return Error(404, "No such resource");
+        }
+
+        // A saved filter as the local database applies it (PredicateExtensions.ToPredicate, ToSorPredicate): each kind of
+        // condition given must hold, by any of its values.
+        private static Func<StoredFile, bool> FilterPredicate(CloudProject project, FilterParameters filter)
+        {
+            List<Tuple<RelationType, Guid, Guid>> relations;
+            lock (CloudData.Sync)
+                relations = project.Relations.ToList();
+            bool Any<T>(List<T> values, Func<T, bool> holds) => values.Count == 0 || values.Any(holds);
+            return f =>
+            {
+                var sor = f.Meta as ApiSorFile;
+                return Any(filter.FileNameParts, part => f.Meta.Name.Contains(part))
+                       && Any(filter.TagIds, id => f.CollectionId == id)
+                       && Any(filter.RelationTypes, type => type == RelationType.NoRelation
+                           ? relations.Any(r => r.Item3 == f.Meta.Id && r.Item1 == RelationType.Cable)
+                           : relations.Any(r => r.Item2 == f.Meta.Id && r.Item1 == type))
+                       && Any(filter.LastModificationPeriods, period => f.Meta.LastModifiedDate >= period.From && f.Meta.LastModifiedDate < period.To.AddSeconds(1))
+                       && (!filter.IsFilterBySor || sor != null
+                           && Any(filter.NominalWaveLengths, w => sor.NominalWavelenght == w)
+                           && Any(filter.CableIds, id => sor.CableId == id)
+                           && Any(filter.LocationIds, id => sor.LocationId == id));
+            };
         }
 
         private static string[] Types(Call call)
