@@ -5,13 +5,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using Brasazo.SorExaminer;
+using Brasazo.SorExaminer.ChartViewModelFactory;
+using Brasazo.SorExaminer.DomainModel;
 using Brasazo.SorExaminer.DomainModel.Sor;
 using Brasazo.SorExaminer.OtdrDataFormat;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
 using FiberizerShared.Abstract;
 using FiberizerWeb.Infrastructure;
+using FiberizerWeb.Site.Tools;
+using SchemeEditorShared.V2.Serialization.Extensions;
 
 namespace FiberizerCloud
 {
@@ -78,6 +83,39 @@ namespace FiberizerCloud
                 Data = f.Body,
                 Direction = SorTraceInfo.TraceDirection.Forward
             }).ToList(), macrobendThreshold);
+        }
+
+        // The bidir file of two traces of a fibre (BidirGenerator.GenerateBidir), related to them.
+        public static Guid GenerateBidir(CloudProject project, Guid? collectionId, BidirSource source)
+        {
+            var firstData = Sor(project, source.ABTraceId).Body.ToSorData().ToFiberizerModel();
+            var secondData = Sor(project, source.BATraceId).Body.ToSorData().ToFiberizerModel();
+            var bidir = new BidirData
+            {
+                EventsMatchingThreshold = firstData.GetEventsMatchingThresholdInKm(),
+                First = firstData,
+                RedefinedFirst = new RedefinedSorData { RefractionIndex = firstData.RefractionIndex, UserOffsetDistance = firstData.UserOffsetDistance / 1000 },
+                Second = secondData,
+                RedefinedSecond = new RedefinedSorData { RefractionIndex = secondData.RefractionIndex, UserOffsetDistance = secondData.UserOffsetDistance / 1000 }
+            };
+            bidir.KeyEvents = new BidirAnalysis(bidir).GetAveragedEvents();
+            var file = CloudData.AddFile(project, collectionId, source.Name, "bidir", Encoding.UTF8.GetBytes(XmlSerializationContextForBidir.ToXml(bidir)), null);
+            lock (CloudData.Sync)
+            {
+                project.Relations.Add(Tuple.Create(RelationType.BidirHasFirst, file.Meta.Id, source.ABTraceId));
+                project.Relations.Add(Tuple.Create(RelationType.BidirHasSecond, file.Meta.Id, source.BATraceId));
+            }
+            return file.Meta.Id;
+        }
+
+        // The network scheme of a SOR or a link map (NotInTheRepository.GenerateOxScheme), related to it.
+        public static Guid GenerateOxScheme(CloudProject project, Guid? collectionId, string name, Guid sourceFileId)
+        {
+            var source = CloudData.FindFile(project, sourceFileId) ?? throw new ArgumentException("No such file");
+            var scheme = source.Meta.Type == "sor" ? source.Body.ToSorData().ToFiberizerModel().ToOxScheme()
+                : source.Meta.Type == "lmap" ? source.Body.ToApiLinkMap().ToOxScheme()
+                : throw new InvalidOperationException("Can only work for SorFile or LinkMapFile");
+            return CloudData.AddDerivedFile(project, collectionId, name, "oxscheme", scheme.ToXmlBytes(), RelationType.SchemeHasFile, new[] { sourceFileId });
         }
 
         // The properties all the SORs share (null where they differ), as FilesRepository.GetSorCommonProperties gives them.

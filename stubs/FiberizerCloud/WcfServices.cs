@@ -507,15 +507,22 @@ namespace FiberizerCloud
             return CloudData.AddDerivedFile(project, collectionId, name, "lmap", linkMap, RelationType.LinkMapHasSor, ids);
         }
 
-        public Guid GenerateBidir(Guid? collectionId, BidirSource bidirSource) => throw WcfServices.NotDone(nameof(GenerateBidir));
+        public Guid GenerateBidir(Guid? collectionId, BidirSource bidirSource) => SorOperations.GenerateBidir(WcfServices.Project(), collectionId, bidirSource);
 
         public CableInstanceParameters GetRefreshedCableInstanceParameters(Guid cableInstanceFileId) => throw WcfServices.NotDone(nameof(GetRefreshedCableInstanceParameters));
 
         public void SetEventLossThreshold(Guid cableInstanceFileId, double eventLossThreshold) => throw WcfServices.NotDone(nameof(SetEventLossThreshold));
 
-        public bool CreateBidirLink(List<BidirSource> bidirSources) => throw WcfServices.NotDone(nameof(CreateBidirLink));
+        // The traces of each pair related as the two ends of a fibre (OperationRepository.CreateBidirLink).
+        public bool CreateBidirLink(List<BidirSource> bidirSources)
+        {
+            var project = WcfServices.Project();
+            lock (CloudData.Sync)
+                project.Relations.AddRange(bidirSources.Select(s => Tuple.Create(RelationType.Bidir, s.ABTraceId, s.BATraceId)));
+            return true;
+        }
 
-        public Guid GenerateOxScheme(Guid? collectionId, string name, Guid sorId) => throw WcfServices.NotDone(nameof(GenerateOxScheme));
+        public Guid GenerateOxScheme(Guid? collectionId, string name, Guid sorId) => SorOperations.GenerateOxScheme(WcfServices.Project(), collectionId, name, sorId);
 
         public bool CreateRelationFromCableInstanceToSor(Guid cableInstanceId, Guid sorId) => throw WcfServices.NotDone(nameof(CreateRelationFromCableInstanceToSor));
 
