@@ -65,8 +65,6 @@ namespace FiberizerCloud
             }
         }
 
-        private static readonly Dictionary<string, JToken> UserSettings = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
-
         public static bool TryHandle(HttpListenerContext context)
         {
             var path = context.Request.Url.AbsolutePath;
@@ -842,13 +840,13 @@ namespace FiberizerCloud
             if (call.Method == "GET")
             {
                 lock (CloudData.Sync)
-                    return Ok(UserSettings.TryGetValue(key, out var settings) ? settings : new JObject());
+                    return Ok(CloudData.UserSettings.TryGetValue(key, out var settings) ? settings : new JObject());
             }
             if (call.Method == "PUT")
             {
                 var settings = JToken.Parse(Encoding.UTF8.GetString(call.Body));
                 lock (CloudData.Sync)
-                    UserSettings[key] = settings;
+                    CloudData.UserSettings[key] = settings;
                 return NoContent();
             }
             return Error(404, "No such resource");
