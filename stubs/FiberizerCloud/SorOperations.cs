@@ -118,6 +118,28 @@ namespace FiberizerCloud
             return CloudData.AddDerivedFile(project, collectionId, name, "oxscheme", scheme.ToXmlBytes(), RelationType.SchemeHasFile, new[] { sourceFileId });
         }
 
+        // The template SOR's events applied to the SORs, the inverted ones from the other end (OperationRepository.TemplateFiles).
+        public static void TemplateFiles(CloudProject project, Guid templateId, List<Guid> toDirectIds, List<Guid> toInvertIds, OtherEndInfo otherEndInfo, PonInfo ponInfo)
+        {
+            toDirectIds = toDirectIds ?? new List<Guid>();
+            toInvertIds = toInvertIds ?? new List<Guid>();
+            var template = new EventsTemplate(Sor(project, templateId).Body.ToSorData().ToFiberizerModel(), otherEndInfo, ponInfo);
+            foreach (var file in toDirectIds.Concat(toInvertIds).Select(id => Sor(project, id)).ToList())
+            {
+                var sorData = file.Body.ToSorData().ToFiberizerModel();
+                template.Apply(sorData, toInvertIds.Contains(file.Meta.Id));
+                SetBody(file, sorData.ToBytes());
+            }
+        }
+
+        // The wavelengths of the optical tester files' tables (FilesRepository.GetWavelengthsFromOltsFiles).
+        public static List<string> GetWavelengthsFromOltsFiles(CloudProject project, List<Guid> fileIds)
+        {
+            return CloudData.Query(project, f => fileIds.Contains(f.Meta.Id), new[] { "oxlts" }, null)
+                .SelectMany(f => f.Body.ToApiOlts().Tables.SelectMany(t => t.Rows.Select(pair => pair.Key)))
+                .Distinct(StringComparer.InvariantCultureIgnoreCase).ToList();
+        }
+
         // The properties all the SORs share (null where they differ), as FilesRepository.GetSorCommonProperties gives them.
         public static ApiSorCommonProperties GetCommonProperties(CloudProject project, List<Guid> fileIds)
         {

@@ -280,7 +280,7 @@ namespace FiberizerCloud
         public void AnalyzeFiles(List<Guid> shouldBeSorFileIds, AnalyzeSettings settings) => SorOperations.AnalyzeFiles(WcfServices.Project(), shouldBeSorFileIds, settings);
 
         public void TemplateFiles(Guid templateId, List<Guid> toDirectIds, List<Guid> toInvertIds, OtherEndInfo otherEndInfo, PonInfo ponInfo) =>
-            throw WcfServices.NotDone(nameof(TemplateFiles));
+            SorOperations.TemplateFiles(WcfServices.Project(), templateId, toDirectIds, toInvertIds, otherEndInfo, ponInfo);
 
         public bool IsNewCableInstanceFileName(string name)
         {
@@ -320,7 +320,7 @@ namespace FiberizerCloud
             return WcfServices.Project().Infrastructure;
         }
 
-        public List<string> GetWavelengthsFromOltsFiles(List<Guid> fileIds) => throw WcfServices.NotDone(nameof(GetWavelengthsFromOltsFiles));
+        public List<string> GetWavelengthsFromOltsFiles(List<Guid> fileIds) => SorOperations.GetWavelengthsFromOltsFiles(WcfServices.Project(), fileIds);
 
         public string GetUserFistNameAndLastName(string userName)
         {
