@@ -33,7 +33,10 @@ namespace FiberizerCloud
     public static class WcfServices
     {
         private const string Namespace = "http://tempuri.org/";
-        private static readonly MessageEncoder Encoder = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().Encoder;
+        private static readonly MessageEncoder Encoder = new BinaryMessageEncodingBindingElement
+        {
+            ReaderQuotas = { MaxArrayLength = int.MaxValue, MaxStringContentLength = int.MaxValue, MaxBytesPerRead = int.MaxValue }
+        }.CreateMessageEncoderFactory().Encoder;
         private static readonly Dictionary<string, Tuple<object, Type>> Services = new Dictionary<string, Tuple<object, Type>>(StringComparer.OrdinalIgnoreCase)
         {
             { "AliveService.svc", Tuple.Create((object)new AliveServiceImpl(), typeof(IAliveService)) },
