@@ -797,7 +797,13 @@ namespace FiberizerCloud
             {
                 if (string.IsNullOrEmpty(call.FileName))
                     return Error(400, "No file name");
-                var report = new ApiReport { Id = Guid.NewGuid(), Name = Path.GetFileNameWithoutExtension(call.FileName), Version = "1", Locale = "en" };
+                // The template's kind as the local database reads it (DataServiceExtensions.GetReportInfoAndValidate).
+                if (!Path.GetExtension(call.FileName).Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
+                    return Error(400, "xlsx required");
+                var info = FiberizerReport.ReportGenerator.GetReportInfo(call.Body);
+                if (info.ReportType == ApiReportType.Unknown || info.Unsupported)
+                    return Error(400, info.Unsupported ? "unsupported old report format" : "unknown report type");
+                var report = new ApiReport { Id = Guid.NewGuid(), Name = Path.GetFileNameWithoutExtension(call.FileName), ReportType = info.ReportType, Version = "1", Locale = "en" };
                 lock (CloudData.Sync)
                 {
                     project.Reports.Add(report);
