@@ -57,7 +57,7 @@ namespace FiberizerCloud
         private static readonly Dictionary<string, string> Users = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private static readonly List<CloudProject> Projects = new List<CloudProject>();
 
-        // The users' settings per project (user/projectId), as PUT settings sends them.
+        // The users' settings, as PUT settings sends them.
         public static readonly Dictionary<string, JToken> UserSettings = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
 
         private class Saved

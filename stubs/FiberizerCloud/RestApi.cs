@@ -173,6 +173,8 @@ namespace FiberizerCloud
                     if (m == "POST")
                         return Batch(call);
                     break;
+                case "settings":
+                    return Settings(call);
             }
             if (call.Project == null)
                 return Error(400, "projectId is required");
@@ -186,8 +188,6 @@ namespace FiberizerCloud
                     return Extra(call);
                 case "reports":
                     return Reports(call);
-                case "settings":
-                    return Settings(call);
                 case "otdrs":
                     return Instruments(call, call.Project.Otdrs, o => o.Id, (o, id) => o.Id = id, "OtdrsHub", "OnAddOtdr", "OnDeleteOtdrs");
                 case "rtus":
@@ -839,10 +839,10 @@ namespace FiberizerCloud
             return Error(404, "No such resource");
         }
 
-        // The user's settings in this project (PUT keeps what GET gives back).
+        // The user's settings (PUT keeps what GET gives back).
         private static Result Settings(Call call)
         {
-            var key = call.User + "/" + call.Project.Project.Id;
+            var key = call.User;
             if (call.Method == "GET")
             {
                 lock (CloudData.Sync)
