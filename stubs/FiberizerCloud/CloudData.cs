@@ -442,11 +442,11 @@ namespace FiberizerCloud
             }
         }
 
-        // The local store's order string ("name, lastModified desc") as the REST sort ("+name,-lastModifiedDate").
+        // The local store's order string ("Type DESC,Name") as the REST sort ("-Type,+Name").
         public static string OrderStringToSort(string orderString)
         {
             return string.Join(",", (orderString ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Trim()).Select(p => (p.EndsWith(" desc") ? "-" : "+") + p.Replace(" desc", "").Trim()));
+                .Select(p => p.Trim()).Select(p => p.EndsWith(" desc", StringComparison.OrdinalIgnoreCase) ? "-" + p.Substring(0, p.Length - 5).Trim() : "+" + p));
         }
 
         // Copies files and collections (with what is under them) of a project into a collection (null: the root) of
