@@ -425,8 +425,10 @@ namespace FiberizerCloud
                 IOrderedEnumerable<StoredFile> ordered = null;
                 foreach (var key in (sort ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()))
                 {
-                    var descending = key.StartsWith("-");
                     var name = key.TrimStart('+', '-', ' ');
+                    var descending = key.StartsWith("-") || name.EndsWith(" desc", StringComparison.OrdinalIgnoreCase);
+                    if (name.EndsWith(" desc", StringComparison.OrdinalIgnoreCase))
+                        name = name.Substring(0, name.Length - 5).Trim();
                     Func<StoredFile, IComparable> by;
                     if (name.Equals("lastModifiedDate", StringComparison.OrdinalIgnoreCase) || name.Equals("lastModified", StringComparison.OrdinalIgnoreCase))
                         by = f => f.Meta.LastModifiedDate;
