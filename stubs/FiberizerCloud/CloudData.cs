@@ -255,9 +255,11 @@ namespace FiberizerCloud
 
         #region Files
 
+        // A file saved at the root of the project's files (the TL1 hub's measurements); its id.
         public static Guid AddFile(Guid projectId, string name, byte[] body)
         {
-            return AddFile(FindProject(projectId, null), null, System.IO.Path.GetFileNameWithoutExtension(name), System.IO.Path.GetExtension(name), body, null).Meta.Id;
+            var project = FindProject(projectId, null) ?? throw new ArgumentException("No project " + projectId);
+            return AddFile(project, null, System.IO.Path.GetFileNameWithoutExtension(name), System.IO.Path.GetExtension(name), body, null).Meta.Id;
         }
 
         // Keeps the file (name without extension, extension) under the collection (null: the root).
