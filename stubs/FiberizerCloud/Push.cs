@@ -1,5 +1,6 @@
 // The cloud stand-in's one way to SignalR (SignalRServer, issue 20): the events of a change, sent to the project's
-// other connections (all of them when the change came through WCF, which has no connection id).
+// other connections (all of them when the change came through WCF, which has no connection id). Its body is
+// `SignalRServer.Push(project.Project.Id, connectionIdToSkip, hub, method, args);` once SignalRServer has Push.
 namespace FiberizerCloud
 {
     public static class Push
