@@ -1,6 +1,9 @@
-// Stands in for the Fiberizer cloud server on this machine: `mono FiberizerCloud.exe http://127.0.0.1:PORT/` serves
-// the REST API (/v1/), the WCF services (/services/) and SignalR 2's long-polling transport (/signalr) until Enter.
+// Stands in for the Fiberizer cloud server on this machine: `mono FiberizerCloud.exe http://127.0.0.1:PORT/
+// [email:password ...] [--data=FOLDER]` serves the REST API (/v1/), the WCF services (/services/) and SignalR 2's
+// long-polling transport (/signalr) to the users given (none given: user@example.com:password) until Enter or the end of
+// its input; with a folder, what it keeps is read from there at the start and saved there at the end.
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -8,16 +11,31 @@ namespace FiberizerCloud
 {
     public static class Program
     {
+        // The site's address, ending with '/'.
+        public static string Site { get; private set; }
+
         public static void Main(string[] args)
         {
             var site = args.Length > 0 ? args[0] : "http://127.0.0.1:8090/";
+            Site = site.EndsWith("/") ? site : site + "/";
+            var data = args.Skip(1).Where(a => a.StartsWith("--data=")).Select(a => a.Substring("--data=".Length)).LastOrDefault();
+            var users = args.Skip(1).Where(a => !a.StartsWith("--")).Select(a => a.Split(new[] { ':' }, 2)).Where(a => a.Length == 2).ToList();
+            if (users.Count == 0)
+                users.Add(new[] { "user@example.com", "password" });
+            foreach (var user in users)
+                CloudData.AddUser(user[0], user[1]);
+            if (data != null)
+                CloudData.Load(data);
             var listener = new HttpListener();
-            listener.Prefixes.Add(site.EndsWith("/") ? site : site + "/");
+            listener.Prefixes.Add(Site);
             listener.Start();
-            Console.WriteLine("Fiberizer cloud stand-in at " + site);
+            Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
+            SorOperations.Stop();
             listener.Stop();
+            if (data != null)
+                CloudData.Save(data);
         }
 
         private static async Task Serve(HttpListener listener)
@@ -41,7 +59,7 @@ namespace FiberizerCloud
         {
             try
             {
-                if (!SignalRServer.TryHandle(context) && !RestApi.TryHandle(context))
+                if (!SignalRServer.TryHandle(context) && !WcfServices.TryHandle(context) && !RestApi.TryHandle(context))
                     context.Response.StatusCode = 404;
             }
             catch (Exception e)

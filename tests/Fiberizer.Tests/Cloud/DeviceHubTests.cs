@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -23,16 +23,18 @@ namespace Fiberizer.Tests.Cloud
     {
         private readonly Func<Type, string, object> _ioc = IoC.GetInstance;
         private readonly Process _server;
-        private readonly Guid _projectId = Guid.NewGuid();
+        private readonly string _site;
+        private readonly WebApiClient _webApi;
+        private readonly Guid _projectId;
         private readonly WebApiClientCredentials _credentials = new WebApiClientCredentials();
 
         public DeviceHubTests()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var site = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            _site = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
             listener.Stop();
-            _server = Process.Start(new ProcessStartInfo("mono", $"FiberizerCloud.exe {site}/")
+            _server = Process.Start(new ProcessStartInfo("mono", $"FiberizerCloud.exe {_site}/")
             {
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
                 UseShellExecute = false,
@@ -42,7 +44,12 @@ namespace Fiberizer.Tests.Cloud
             _server.StandardOutput.ReadLine(); // "Fiberizer cloud stand-in at ..."
 
             _credentials.Init("user@example.com", "password");
-            UseServer(site);
+            UseServer(_site);
+            // The user's default project, through the REST API as the program opens it.
+            _webApi = new WebApiClient(new WpfApplicationLogger());
+            _webApi.SetBaseAddress(_site);
+            _projectId = _webApi.GetProjects().Result.Single().Id;
+            _webApi.SetProjectId(_projectId, null);
         }
 
         public void Dispose()
@@ -78,7 +85,7 @@ namespace Fiberizer.Tests.Cloud
             });
             var sorFileId = await tl1.HubProxy.Invoke<Guid>("RunAndGetFullMeasurement", "measured");
 
-            var sor = SorPersist.Load(ProjectFile(sorFileId));
+            var sor = SorPersist.Load(await _webApi.GetFileBody(sorFileId));
             Assert.Equal(1310, sor.ActualWavelength);
             Assert.Equal(30, sor.FixedParametersPulseWidth);
         }
@@ -99,12 +106,6 @@ namespace Fiberizer.Tests.Cloud
         {
             var server = new FiberizerCloudServerProvider(new LorvarelSettings { CurrentFceServer = site });
             IoC.GetInstance = (type, key) => type == typeof(WebApiClientCredentials) ? _credentials : (object)server;
-        }
-
-        // The file's body as the stand-in keeps it (its CloudData).
-        private byte[] ProjectFile(Guid fileId)
-        {
-            return File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files", _projectId.ToString(), fileId.ToString()));
         }
     }
 }
