@@ -12,7 +12,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
             InitializeComponent();
 
             // EventTable's list (007 eventtable.xaml) names no source: its rows are the document's events and segments
-            var list = Events.ui_eventTable;
+            var list = ui_events.ui_eventTable;
             list.ItemTemplate = (DataTemplate)Resources["EventRow"];
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("EventsTable.EventsAndSegments"));
             list.SetBinding(Selector.SelectedIndexProperty, new Binding("EventsTable.CurrentEventInTable") { Mode = BindingMode.TwoWay });

@@ -11,9 +11,9 @@ namespace FiberizerWeb.DocumentManagement.Documents
             InitializeComponent();
 
             // The hosted view's grid and buttons name no source: the rows are the view model's FlexItems
-            Tester._dataGridEditMode.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("FlexItems"));
-            Message.SetAttach(Tester.Undo, "Undo");
-            Message.SetAttach(Tester.Redo, "Redo");
+            ui_tester._dataGridEditMode.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("FlexItems"));
+            Message.SetAttach(ui_tester.Undo, "Undo");
+            Message.SetAttach(ui_tester.Redo, "Redo");
         }
     }
 }
