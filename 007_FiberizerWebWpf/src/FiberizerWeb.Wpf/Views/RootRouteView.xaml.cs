@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace FiberizerWeb.Views
+{
+    public partial class RootRouteView : UserControl
+    {
+        public RootRouteView()
+        {
+            InitializeComponent();
+        }
+    }
+}
