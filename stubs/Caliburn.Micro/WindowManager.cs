@@ -1,9 +1,10 @@
 // Stands in for Caliburn.Micro's IWindowManager and WindowManager (with ViewLocator's naming rule): finds the view of
-// a view model by name (…ViewModels.XViewModel -> …Views.XView, or XView beside it; View.Model uses the same rule),
+// a view model by name (…ViewModels.XViewModel[2] -> …Views.XView[2], or XView beside it; View.Model uses the same rule),
 // binds it to the view model by convention (View.cs), puts it into a window and shows it.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -80,10 +81,11 @@ namespace Caliburn.Micro
 
         internal static FrameworkElement LocateView(object model)
         {
-            var name = model.GetType().FullName;
-            if (name.EndsWith("ViewModel"))
+            // …XViewModel -> …XView; a numbered one (…XViewModel2) -> …XView2.
+            var match = Regex.Match(model.GetType().FullName, @"^(.*View)Model(\d*)$");
+            if (match.Success)
             {
-                name = name.Substring(0, name.Length - "Model".Length);
+                var name = match.Groups[1].Value + match.Groups[2].Value;
                 var names = new[] { name.Replace(".ViewModels.", ".Views."), name };
                 var assemblies = new[] { model.GetType().Assembly }.Concat(AssemblySource.Instance).Distinct();
                 var viewType = names.SelectMany(x => assemblies.Select(a => a.GetType(x))).FirstOrDefault(x => x != null);
