@@ -15,19 +15,26 @@ namespace FiberizerWeb.Shared.Views.Settings
         }
 
         // A PasswordBox's password can't be bound: the box shows the view model's Password (also when the model changes
-        // it: a server's saved credentials, signing out) and sets it as the user types.
+        // it: a server's saved credentials, signing out) and sets it as the user types. (The box is kept as an object:
+        // the tests' WPF shells have no PasswordBox type.)
         private void OnPasswordLoaded(object sender, RoutedEventArgs e)
         {
-            var box = (PasswordBox)sender;
             if (!(DataContext is FiberizerCloudSettingsViewModel model))
                 return;
             _showPassword = (s, a) =>
             {
-                if (a.PropertyName == nameof(model.Password) && box.Password != (model.Password ?? string.Empty))
-                    box.Password = model.Password ?? string.Empty;
+                if (a.PropertyName == nameof(model.Password))
+                    ShowPassword(sender, model.Password);
             };
-            _showPassword(model, new PropertyChangedEventArgs(nameof(model.Password)));
+            ShowPassword(sender, model.Password);
             model.PropertyChanged += _showPassword;
+        }
+
+        private static void ShowPassword(object box, string password)
+        {
+            var passwordBox = (PasswordBox)box;
+            if (passwordBox.Password != (password ?? string.Empty))
+                passwordBox.Password = password ?? string.Empty;
         }
 
         private void OnPasswordUnloaded(object sender, RoutedEventArgs e)
