@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Brasazo.SorExaminer.InputModes
+{
+    public partial class SpanMarkersView : UserControl
+    {
+        public SpanMarkersView()
+        {
+            InitializeComponent();
+        }
+    }
+}
