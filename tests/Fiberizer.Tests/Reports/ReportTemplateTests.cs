@@ -1,14 +1,25 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
+using Fiberizer.Common;
+using Fiberizer.Dal;
+using Fiberizer.Dal.Models;
+using Fiberizer.Dal.Utils;
+using Fiberizer.Tests.Dal;
 using FiberizerApi.Shared.Models;
 using FiberizerReport;
+using FiberizerShared;
 using FiberizerShared.ReportGenerator;
+using FiberizerWeb.Infrastructure;
+using FiberizerWeb.Site.DataAccessLayer.Context;
+using NativeFeatures;
 using Xunit;
 
 namespace Fiberizer.Tests.Reports
 {
+    [Collection(LocalDatabaseCollection.Name)]
     public class ReportTemplateTests
     {
         // A template: its report sheet (cells with tags, a band over a named range of the report type), the <#CONFIG>
@@ -103,6 +114,31 @@ namespace Fiberizer.Tests.Reports
                 var second = workbook.Worksheet("Report (2)");
                 Assert.Equal("ACME", second.Cell("A1").GetText());
                 Assert.Equal("Fiber 12 at North", second.Cell("A2").GetText());
+            }
+        }
+
+        private static UploadFileModel Upload(string name, string extension, byte[] data) =>
+            new UploadFileModel { Name = name, Extension = extension, ZippedData = ZipUtility.Zip(data) };
+
+        [Fact]
+        public void AnUploadedTraceBatchesTemplateMakesAReportOfTheSelectedSor()
+        {
+            using (new LocalDatabase())
+            {
+                var acc = CollectionsAndProjectsTests.DefaultProject();
+                ICollectionsRepository collections = new CollectionRepository();
+                IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
+                var reports = new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger());
+                var sor = files.UploadFiles(acc, null, new List<UploadFileModel> { Upload("a", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())) }).Item2.Single();
+
+                var uploaded = reports.UploadReport(acc, Upload("Batches", ".xlsx", Template("TraceBatches")));
+                var report = reports.BuildReport(acc, new GenerateReport
+                {
+                    Media = ReportMedia.Excel, Locale = "en",
+                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = new List<Guid> { sor.Id } } }
+                });
+                using (var workbook = new XLWorkbook(new MemoryStream(report)))
+                    Assert.Equal("ACME", workbook.Worksheet("Report").Cell("A1").GetText());
             }
         }
 
