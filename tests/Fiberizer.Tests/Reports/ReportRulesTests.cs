@@ -119,7 +119,7 @@ namespace Fiberizer.Tests.Reports
             var linkMap = new ApiLinkMap
             {
                 Nodes = new List<ApiLinkMapNode> { Node("linkStart", 0), Node("Welding", 5), Node("linkEnd", 10) },
-                SpanParameters = new ApiLinkMapSpanParameters { EndIndex = 2 },
+                SpanParameters = new ApiLinkMapSpanParameters { EndIndex = 0 },
                 SourceTraces = new List<ApiLinkMapSourceTrace> { new ApiLinkMapSourceTrace { Wavelength = 1550, RefractiveIndex = 1.468, BackscatteringCoeff = -81 } }
             };
 

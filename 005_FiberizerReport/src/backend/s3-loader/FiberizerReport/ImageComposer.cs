@@ -81,11 +81,11 @@ namespace FiberizerReport.VScout
 
         private static LinkMapSpan CreateSpan(ApiLinkMap linkMap)
         {
-            var parameters = linkMap.SpanParameters ?? new ApiLinkMapSpanParameters { EndIndex = linkMap.Nodes.Count - 1 };
+            var parameters = linkMap.SpanParameters ?? new ApiLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIncludesEventLoss = true };
             return new LinkMapSpan
             {
                 BeginIndex = parameters.BeginIndex,
-                EndIndex = parameters.EndIndex,
+                EndIndex = linkMap.Nodes.Count - 1 - parameters.EndIndex,
                 IncludeBeginEvent = parameters.BeginIncludesEventLoss,
                 IncludeEndEvent = parameters.EndIncludesEventLoss,
                 BeginCompensatedLoss = parameters.BeginCompensatedLoss,
