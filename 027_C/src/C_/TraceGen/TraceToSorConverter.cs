@@ -42,6 +42,7 @@ namespace TraceGen
             bool forceStartAtZero)
         {
             var dataPointsGroup = Convert(trace, forceStartAtZero);
+            var dfs = otdr.Dfs(new DfsResult { SchemeSorGenParameters = new FiberizerShared.SchemeSorGenParameters() });
             return new OtdrDataKnownBlocks
             {
                 GeneralParameters = new GeneralParametersBlock
@@ -55,6 +56,7 @@ namespace TraceGen
                     AveragingTime = averagingTime,
                     TimeStampUtc = DateTime.UtcNow,
                     RefractionIndex = refractiveIndex,
+                    BackscatterCoefficient = dfs.SchemeSorGenParameters.EndToEndLengthInKm > 0 ? dfs.AggregateBackscatterCoefficient / dfs.SchemeSorGenParameters.EndToEndLengthInKm : 0,
                     DataSpacing = new[] { DelayTimeToOwt(trace.Resolution) },
                     ActualWavelength = (int)(measurementParameters.Wavelength * 1e9),
                     PulseWidths = new[] { measurementParameters.PulseLength * 1e9 },
