@@ -5,7 +5,7 @@ using FiberizerWeb.Site.Tools; // extensions methods
 using InventoryProj.Common.PCL.Utils;
 using Brasazo.SharedCommons;
 using SchemeEditorShared.V2;
-using SchemeEditorShared.V2.Serialization.Extensions;
+using SchemeEditorShared.Serialization.Extensions;
 
 namespace Fiberizer.Dal.Infrastructure.Tools
 {

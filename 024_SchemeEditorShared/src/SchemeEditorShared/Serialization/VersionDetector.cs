@@ -41,6 +41,8 @@ namespace SchemeEditorShared.Serialization
                 throw new ArgumentNullException();
             if (StartsWithBom(xmlBytes))
                 return true;
+            if (xmlBytes.Length > 1 && xmlBytes[1] == '?')
+                return IsV1(Encoding.UTF8.GetString(xmlBytes));
             if (xmlBytes.Length < 8)
                 throw new ArgumentException("XML bytes buffer is too short to detect it's version");
             return xmlBytes[7] == '>';

@@ -2,7 +2,7 @@ using System;
 using FiberizerWeb.Site.DataAccessLayer.Context;
 using FiberizerWeb.Site.DataAccessLayer.Entities;
 using FiberizerWeb.Site.Tools;
-using SchemeEditorShared.V2.Serialization.Extensions;
+using SchemeEditorShared.Serialization.Extensions;
 using TraceGen;
 using File = FiberizerWeb.Site.DataAccessLayer.Entities.File;
 using Otdr = TraceGen.Otdr;
