@@ -65,10 +65,7 @@ namespace Fiberizer.Tests.Scheme
             AssertSameLine(Serializer.FromXmlString(xml));
         }
 
-        [Fact]
-        public void Old_V1_file_is_upgraded_to_V2()
-        {
-            const string v1 = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        internal const string V1 = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <Scheme xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
   <SchemeName>Old</SchemeName>
   <GraphTopology>
@@ -82,7 +79,10 @@ namespace Fiberizer.Tests.Scheme
   </Elements>
 </Scheme>";
 
-            var scheme = Serializer.FromXmlString(v1);
+        [Fact]
+        public void Old_V1_file_is_upgraded_to_V2()
+        {
+            var scheme = Serializer.FromXmlString(V1);
 
             AssertSameLine(scheme);
             Assert.Equal(100, scheme.MeasurementParameters.PulseWidth);
