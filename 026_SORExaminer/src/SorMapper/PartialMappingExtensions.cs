@@ -30,7 +30,7 @@ namespace Brasazo.SorExaminer
             mapper.Map(s.FixedParameters ?? FixedParametersBlock.Default, d);
             mapper.Map(s.GeneralParameters ?? GeneralParametersBlock.Default, d);
             mapper.Map(s.SupplierParameters ?? SupplierParametersBlock.Default, d);
-            mapper.Map(s.IitParameters ?? IitParametersBlock.Default, d);
+            mapper.Map(s.IitParameters ?? new IitParametersBlock(), d);
 
             if(s.LinkParameters != null)
             {
@@ -56,7 +56,7 @@ namespace Brasazo.SorExaminer
             dest.FixedParameters = mapper.Map(source, dest.FixedParameters ?? new FixedParametersBlock());
             dest.GeneralParameters = mapper.Map(source, dest.GeneralParameters ?? new GeneralParametersBlock());
             dest.SupplierParameters = mapper.Map(source, dest.SupplierParameters ?? new SupplierParametersBlock());
-            dest.IitParameters = mapper.Map(source, dest.IitParameters ?? new IitParametersBlock());
+            dest.IitParameters = dest.IitParameters == null ? null : mapper.Map(source, dest.IitParameters);
             mapper.Map(source.KeyEvents, dest.KeyEvents);
         }
         

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.OtdrDataFormat;
 using Brasazo.SorExaminer.OtdrDataFormat.IO;
 using Brasazo.SorExaminer.OtdrDataFormat.Structures;
@@ -42,13 +43,16 @@ namespace Fiberizer.Tests.Sor
             var simulated = new OtdrReader(new MemoryStream(SimulatedSor.ToBytes(SimulatedSor.Blocks()))).Data;
             var vendor = new OtdrBlock(typeof(SpecialProprietaryBlock), new MapInfo { BlockId = "Vendor", BlockRevisionNumber = 3 },
                 new SpecialProprietaryBlock { Data = new byte[] { 1, 2, 3 } });
-            var file = SimulatedSor.ToBytes(new OtdrDataKnownBlocks(new OtdrData(simulated.Blocks.Concat(new[] { vendor }))));
+            var file = SimulatedSor.ToBytes(new OtdrDataKnownBlocks(new OtdrData(simulated.Blocks.Where(b => b.Id != "IITParams").Concat(new[] { vendor }))));
 
             var resaved = new OtdrReader(new MemoryStream(SimulatedSor.ToBytes(Load(file)))).Data;
 
             var block = resaved.Blocks.Single(b => b.Id == "Vendor");
             Assert.Equal(new byte[] { 1, 2, 3 }, ((SpecialProprietaryBlock)block.Body).Data);
             Assert.Equal(3, block.RevisionNumber);
+            // A SOR without the IITParams block is written without it, also through the program's model.
+            Assert.Equal(file, SimulatedSor.ToBytes(Load(file)));
+            Assert.Equal(file.Length, SorPersist.Load(file).ToBytes().Length);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace Brasazo.SorExaminer.OtdrDataFormat.Structures
 
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1);
 
-        public static IitParametersBlock Default => new IitParametersBlock();
+        public static IitParametersBlock Default => null;
 
         // Named by the AutoMapper profiles, not stored in the block.
         public string Origin { get; set; }
