@@ -1,8 +1,9 @@
 /* Stand-in for the vendor's AutomatC.dll (OTDR trace analysis, filter, link map), written from its callers in
    014 (AutomatCFunctions.cs, SorAutoAnalyser.cs, SorHandle.cs). It reads SR-4731 SOR files (Map, FxdParams and
    KeyEvents blocks, issue 1 or 2). Analysis and filter keep the events the SOR holds and give the SOR back as it
-   came; span totals are the KeyEvents block's end-to-end loss and ORL; the link map is built from the traces' key
-   events; link-map span parameters are applied to the JSON given. Every handle is an obj, freed by any Free call. */
+   came; span totals are the KeyEvents block's end-to-end loss and ORL; the link map (version 2.10) is built from the
+   traces' key events, group index and backscatter; link-map span parameters are applied to the JSON given and its span
+   totals recomputed for them. Every handle is an obj, freed by any Free call. */
 #define _GNU_SOURCE
 #include <locale.h>
 #include <stdint.h>
@@ -17,8 +18,8 @@ typedef struct {
     trace *traces; int ntraces;     /* a SOR data group */
     double span[8];                 /* link-map span parameters, in the order of span_keys */
 } obj;
-typedef struct { double pos, loss, refl; int wl; } kevent;
-typedef struct { int wl; double n, e2e, orl; int nev; kevent *ev; } sorinfo;
+typedef struct { double pos, slope, loss, refl, secLen, secLoss; int wl; } kevent;
+typedef struct { int wl; double n, bc, e2e, orl; int nev; kevent *ev; } sorinfo;
 
 static const char *span_keys[8] = { "beginCompensatedLoss", "beginIncludesEventLoss", "beginIndex", "beginSubIndex",
                                     "endCompensatedLoss", "endIncludesEventLoss", "endIndex", "endSubIndex" };
@@ -65,7 +66,7 @@ static long find_block(const uint8_t *d, uint32_t n, const char *name, int *v2)
     return -1;
 }
 
-/* Wavelength, group index and key events (positions in km) of a SOR; 0 if it lacks FxdParams or KeyEvents. */
+/* Wavelength, group index, backscatter and key events (positions in km) of a SOR; 0 if it lacks FxdParams or KeyEvents. */
 static int read_sor(const uint8_t *d, uint32_t n, sorinfo *s)
 {
     int v2;
@@ -73,9 +74,10 @@ static int read_sor(const uint8_t *d, uint32_t n, sorinfo *s)
     if (f < 0 || k < 0 || f + 20 > n || k + 2 > n) return 0;
     long pw = f + (v2 ? 16 : 12), pos;
     int npw = rd16(d + pw);
-    if (pw + 6 + 10 * npw > n) return 0;
+    if (pw + 8 + 10 * npw > n) return 0;
     s->wl = (rd16(d + f + 6) + 5) / 10;
     s->n = rd32(d + pw + 2 + 10 * npw) / 100000.0;
+    s->bc = rd16(d + pw + 6 + 10 * npw) / -10.0;
     if ((s->nev = rd16(d + k)) < 0) return 0;
     s->ev = calloc(s->nev + 1, sizeof(kevent));
     long fixed = v2 ? 42 : 22;   /* number, time, slope, loss, reflectance, code, technique (+ 5 markers) */
@@ -85,6 +87,7 @@ static int read_sor(const uint8_t *d, uint32_t n, sorinfo *s)
         if (!end) { free(s->ev); return 0; }
         kevent *ev = s->ev + i;
         ev->pos = rd32(e + 2) * 1e-10 * 299792.458 / (s->n > 0 ? s->n : 1);
+        ev->slope = rd16(e + 6) / 1000.0;
         ev->loss = rd16(e + 8) / 1000.0;
         ev->refl = rd32(e + 10) / 1000.0;
         ev->wl = s->wl;
@@ -191,9 +194,12 @@ static obj *build_link_map(obj *g, double macrobend)
     for (i = 0; i < g->ntraces; i++) {
         read_sor(g->traces[i].data, g->traces[i].size, s + i);
         all = realloc(all, (nall + s[i].nev + 1) * sizeof(kevent));
-        for (j = 0; j < s[i].nev; j++, nall++) {
-            all[nall] = s[i].ev[j];
-            if (g->traces[i].dir) all[nall].pos = s[i].ev[s[i].nev - 1].pos - all[nall].pos;
+        for (j = 0; j < s[i].nev; j++, nall++) {   /* the section before each event from A: its lead-in fibre */
+            kevent *e = s[i].ev, *lead = g->traces[i].dir ? (j + 1 < s[i].nev ? e + j + 1 : NULL) : (j ? e + j : NULL);
+            all[nall] = e[j];
+            all[nall].secLen = lead ? lead->pos - lead[-1].pos : 0;
+            all[nall].secLoss = lead ? lead->slope * all[nall].secLen : 0;
+            if (g->traces[i].dir) all[nall].pos = e[s[i].nev - 1].pos - all[nall].pos;
         }
     }
     qsort(all, nall, sizeof(kevent), by_pos);
@@ -210,15 +216,22 @@ static obj *build_link_map(obj *g, double macrobend)
         }
         fprintf(f, "%s{\"events\":[", i ? "," : "");
         for (k = i; k < j; k++)
-            fprintf(f, "%s{\"loss\":%.15g,\"position\":%.15g,\"reflectance\":%.15g,\"wavelength\":%d}", k > i ? "," : "",
-                    all[k].loss, all[k].pos, all[k].refl, all[k].wl);
+            fprintf(f, "%s{\"loss\":%.15g,\"position\":%.15g,\"reflectance\":%.15g,\"sectionLength\":%.15g,\"sectionLoss\":%.15g,"
+                    "\"wavelength\":%d}", k > i ? "," : "", all[k].loss, all[k].pos, all[k].refl, all[k].secLen, all[k].secLoss, all[k].wl);
         fprintf(f, "],\"type\":\"%s\"}", i == 0 ? "linkStart" : j == nall ? "linkEnd"
                 : all[hi].wl > all[lo].wl && all[hi].loss - all[lo].loss > macrobend ? "macrobend"
                 : reflective ? "connector" : "splice");
     }
+    fputs("],\"parameters\":[", f);
+    for (i = 0, k = 0; i < g->ntraces; i++) {   /* one per wavelength: its first trace's */
+        for (j = 0; j < i && s[j].wl != s[i].wl; j++) ;
+        if (j == i)
+            fprintf(f, "%s{\"backscatteringCoeff\":%.15g,\"refractiveIndex\":%.15g,\"wavelength\":%d}", k++ ? "," : "",
+                    s[i].bc, s[i].n, s[i].wl);
+    }
     fputs("],\"sourceTraces\":[", f);
     for (i = 0; i < g->ntraces; i++) {
-        fprintf(f, "%s{\"name\":", i ? "," : "");
+        fprintf(f, "%s{\"backscatteringCoeff\":%.15g,\"name\":", i ? "," : "", s[i].bc);
         json_str(f, g->traces[i].name);
         fprintf(f, ",\"refractiveIndex\":%.15g,\"totalLoss\":%.15g,\"wavelength\":%d}", s[i].n, s[i].e2e, s[i].wl);
     }
@@ -237,7 +250,7 @@ static obj *build_link_map(obj *g, double macrobend)
         fprintf(f, "%s{\"length\":%.15g,\"loss\":%.15g,\"orl\":%.15g,\"wavelength\":%d}", k++ ? "," : "",
                 len / count, loss / count, orl / count, s[i].wl);
     }
-    fputs("]}", f);
+    fputs("],\"version\":\"2.10\"}", f);
     fclose(f);
     for (i = 0; i < g->ntraces; i++) free(s[i].ev);
     free(s);
@@ -353,30 +366,104 @@ int automatc2_SetLinkMapSpanParameters(obj *lm, obj *span)
     return 1;
 }
 
-/* The JSON given with its top-level spanParameters written anew (added when missing). */
-obj *automatc2_SerializeLinkMapToJson(obj *lm)
+/* The element after the one at p of a JSON array (p at its '[' for the first one), NULL past the last. */
+static const char *next_item(const char *p)
 {
-    if (!lm) return NULL;
-    const char *json = (char *)lm->data, *end, *at, *v = find_key(json, "spanParameters", &end, &at), *last;
+    p = skip_ws(*p == '[' ? p + 1 : skip_value(p));
+    if (*p == ',') p = skip_ws(p + 1);
+    return *p && *p != ']' ? p : NULL;
+}
+
+static const char *first_item(const char *json, const char *key)
+{
+    const char *end, *v = find_key(json, key, &end, NULL);
+    return v && *v == '[' ? next_item(v) : NULL;
+}
+
+static double num(const char *o, const char *key)
+{
+    const char *end, *v = find_key(o, key, &end, NULL);
+    return v ? strtod(v, NULL) : 0;
+}
+
+/* Span totals of the span, per wavelength of the source traces: the length between the span's end nodes, the loss of
+   the events inside it (an end node's when included, with its compensated loss) and of the fibre, at the attenuation
+   the traces' total loss leaves past the link's inner events; the ORL stays the whole link's. */
+static void write_totals(FILE *f, const char *json, const double *span)
+{
+    const char *n, *e, *t, *u;
+    int nn = 0, i, k = 0;
+    for (n = first_item(json, "nodes"); n; n = next_item(n)) nn++;
+    double *pos = calloc(nn + 1, sizeof(double)), *loss = calloc(nn + 1, sizeof(double));
+    int b = (int)span[2] < nn ? (int)span[2] : 0, last = nn - 1 - (int)span[6] >= b ? nn - 1 - (int)span[6] : nn - 1;
+    fputs("\"spanTotals\":[", f);
+    for (t = first_item(json, "sourceTraces"); t && nn; t = next_item(t)) {
+        int wl = (int)num(t, "wavelength");
+        for (u = first_item(json, "sourceTraces"); u != t && (int)num(u, "wavelength") != wl; u = next_item(u)) ;
+        if (u != t) continue;
+        double total = 0, count = 0, inner = 0, orl = 0;
+        for (u = t; u; u = next_item(u))
+            if ((int)num(u, "wavelength") == wl) total += num(u, "totalLoss"), count++;
+        for (u = first_item(json, "spanTotals"); u; u = next_item(u))
+            if ((int)num(u, "wavelength") == wl) orl = num(u, "orl");
+        for (n = first_item(json, "nodes"), i = 0; n; n = next_item(n), i++)
+            for (pos[i] = loss[i] = 0, e = first_item(n, "events"); e; e = next_item(e))
+                if ((int)num(e, "wavelength") == wl) pos[i] = num(e, "position"), loss[i] += num(e, "loss");
+        for (i = 1; i < nn - 1; i++) inner += loss[i];
+        double att = pos[nn - 1] > pos[0] ? (total / count - inner) / (pos[nn - 1] - pos[0]) : 0, sum = 0;
+        for (i = b + 1; i < last; i++) sum += loss[i];
+        if (span[1]) sum += span[0] + loss[b];
+        if (span[5] && last > b) sum += span[4] + loss[last];
+        fprintf(f, "%s{\"length\":%.15g,\"loss\":%.15g,\"orl\":%.15g,\"wavelength\":%d}", k++ ? "," : "",
+                pos[last] - pos[b], sum + att * (pos[last] - pos[b]), orl, wl);
+    }
+    fputc(']', f);
+    free(pos);
+    free(loss);
+}
+
+/* The JSON given with its top-level member of the key replaced by the one given (added when missing). */
+static char *with_member(const char *json, const char *key, const char *member)
+{
+    const char *end, *at, *last;
     char *text;
     size_t size;
     FILE *f = open_memstream(&text, &size);
-    locale_t c = newlocale(LC_NUMERIC_MASK, "C", 0), old = uselocale(c);
-    if (v) {
+    if (find_key(json, key, &end, &at)) {
         fwrite(json, 1, at - json, f);
-        write_span(f, lm->span);
+        fputs(member, f);
         fputs(end, f);
     } else {
         last = strrchr(json, '}');
         fwrite(json, 1, last - json, f);
         if (*skip_ws(strchr(json, '{') + 1) != '}') fputc(',', f);
-        write_span(f, lm->span);
+        fputs(member, f);
         fputs(last, f);
     }
+    fclose(f);
+    return text;
+}
+
+/* The JSON given with its top-level spanParameters and spanTotals written anew for the span set (added when missing). */
+obj *automatc2_SerializeLinkMapToJson(obj *lm)
+{
+    if (!lm) return NULL;
+    char *span, *totals;
+    size_t size;
+    locale_t c = newlocale(LC_NUMERIC_MASK, "C", 0), old = uselocale(c);
+    FILE *f = open_memstream(&span, &size);
+    write_span(f, lm->span);
+    fclose(f);
+    f = open_memstream(&totals, &size);
+    write_totals(f, (char *)lm->data, lm->span);
+    fclose(f);
+    char *with_span = with_member((char *)lm->data, "spanParameters", span), *text = with_member(with_span, "spanTotals", totals);
     uselocale(old);
     freelocale(c);
-    fclose(f);
-    obj *o = new_obj(text, (uint32_t)size);
+    obj *o = new_obj(text, (uint32_t)strlen(text));
+    free(span);
+    free(totals);
+    free(with_span);
     free(text);
     return o;
 }

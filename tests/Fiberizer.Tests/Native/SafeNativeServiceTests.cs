@@ -56,12 +56,19 @@ namespace Fiberizer.Tests.Native
             Assert.Equal(new[] { "linkStart", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
             Assert.All(linkMap.Nodes, n => Assert.Equal(2, n.Events.Count));
             Assert.Equal(10.0, linkMap.Nodes[1].Events[0].Position, 2);
+            // Version 2.10 and up: the preview's LinkMapViewModel2; one wavelength's parameters from the traces.
+            Assert.True(new Version(linkMap.Version) >= new Version(2, 10));
+            var parameters = Assert.Single(linkMap.Parameters);
+            Assert.Equal((1550, SimulatedSor.RefractiveIndex, -81.0), (parameters.Wavelength, parameters.RefractiveIndex, parameters.BackscatteringCoeff));
+            Assert.Equal(10.0, linkMap.SpanTotals.Single().Length, 2);
 
             var changed = JsonConvert.DeserializeObject<ApiLinkMap>(_native.ChangeLinkMapSpan(json,
                 new ChangedLinkMapSpanParameters { BeginIncludesEventLoss = true, EndIndex = -2 }));
 
             Assert.True(changed.SpanParameters.BeginIncludesEventLoss);
             Assert.Equal(1, changed.SpanParameters.EndIndex);
+            // The span is the first node alone, its event loss included: 0 km, the 0.3 dB connector.
+            Assert.Equal((0.0, 0.3), (changed.SpanTotals.Single().Length, Math.Round(changed.SpanTotals.Single().Loss, 3)));
             Assert.Equal(new[] { "A→B", "B→A" }, changed.SourceTraces.Select(t => t.Name));
         }
 
