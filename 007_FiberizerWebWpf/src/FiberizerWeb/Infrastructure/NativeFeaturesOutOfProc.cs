@@ -114,7 +114,19 @@ namespace FiberizerWeb.Infrastructure
           }
         }
 
-        return serviceCall(_serviceProxy);
+        for (var attempt = 1; ; attempt++)
+        {
+          try
+          {
+            return serviceCall(_serviceProxy);
+          }
+          // Mono's named pipe listener takes each call on a socket that it closes after the reply and then opens anew:
+          // a call that connects meanwhile is reset before its request is sent, and is made again on the new socket.
+          catch (System.IO.IOException e) when (Type.GetType("Mono.Runtime") != null && attempt < 10 &&
+            (e.InnerException as System.Net.Sockets.SocketException)?.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionReset)
+          {
+          }
+        }
       }
       catch (Exception e)
       {
