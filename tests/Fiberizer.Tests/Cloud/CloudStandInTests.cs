@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Fiberizer.Dal.Models;
+using Microsoft.AspNet.SignalR.Client;
 using Fiberizer.Tests.Dal;
 using FiberizerApi.Shared.Models;
 using FiberizerShared;
@@ -36,6 +38,7 @@ namespace Fiberizer.Tests.Cloud
         private readonly WebApiClientCredentials _credentials = new WebApiClientCredentials();
         private readonly WcfServicesFactory _wcfServicesFactory = new WcfServicesFactory(new WpfApplicationLogger());
         private readonly Func<Type, string, object> _getInstance = IoC.GetInstance;
+        private readonly List<WebApiHubs> _hubs = new List<WebApiHubs>();
 
         public CloudStandInTests()
         {
@@ -51,18 +54,25 @@ namespace Fiberizer.Tests.Cloud
                 RedirectStandardOutput = true
             });
             Assert.StartsWith("Fiberizer cloud stand-in at", _server.StandardOutput.ReadLine());
-            // The hubs' view models are not used until the hubs connect.
-            var hubs = new WebApiHubs(null, null, null, null, null, null, null, _credentials);
+            // One program's hubs for each store (the view models they hand the events to are WPF's, not used here).
             IoC.GetInstance = (type, key) =>
                 type == typeof(WebApiClientCredentials) ? _credentials
                 : type == typeof(WcfServicesFactory) ? _wcfServicesFactory
-                : type == typeof(WebApiHubs) ? hubs
+                : type == typeof(WebApiHubs) ? NewHubs()
                 : _getInstance(type, key);
+        }
+
+        private WebApiHubs NewHubs()
+        {
+            var hubs = new WebApiHubs(null, null, null, null, null, null, null, _credentials);
+            _hubs.Add(hubs);
+            return hubs;
         }
 
         public void Dispose()
         {
             IoC.GetInstance = _getInstance;
+            _hubs.ForEach(h => h.Disconnect());
             _server.StandardInput.Close();
             if (!_server.WaitForExit(5000))
                 _server.Kill();
@@ -100,47 +110,63 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(HttpStatusCode.Unauthorized, refusal.StatusCode);
         }
 
-        // The default project's REST and WCF clients as CloudDataStore.SetProjectId sets them once the hubs have connected.
-        private async Task<(WebApiClient, WcfClient)> OpenDefaultProject()
+        // The user's default project opened as the program opens it: its hubs connected, then its REST and WCF clients set.
+        private async Task<CloudDataStore> OpenDefaultProject()
         {
-            var store = Connect(Password, out var apiUrl);
-            var projectId = (await store.GetProjects()).Single().Id;
-            var webApi = new WebApiClient(new WpfApplicationLogger());
-            webApi.SetBaseAddress(apiUrl);
-            webApi.SetProjectId(projectId, null);
-            var wcf = new WcfClient();
-            wcf.SetProjectId(projectId);
-            return (webApi, wcf);
+            var store = Connect(Password, out _);
+            await store.SetProjectId((await store.GetProjects()).Single().Id);
+            return store;
+        }
+
+        // WebApiHubs' handler hands the event on to the WPF dispatcher (App.Current), which Mono has not: the connection
+        // reports the handler's call of it.
+        [Fact]
+        public async Task A_collection_added_through_one_connection_reaches_the_hubs_of_the_projects_other_connection()
+        {
+            var first = await OpenDefaultProject();
+            await OpenDefaultProject();
+            var other = (HubConnection)typeof(WebApiHubs).GetField("_hubConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_hubs[1]);
+            var received = new StringWriter();
+            var handled = new TaskCompletionSource<Exception>();
+            other.TraceWriter = received;
+            other.Error += e => handled.TrySetResult(e);
+
+            await first.AddCollection("Route 8");
+
+            Assert.Same(handled.Task, await Task.WhenAny(handled.Task, Task.Delay(10000)));
+            Assert.Contains("Application.get_Current", handled.Task.Result.Message);
+            Assert.Matches("\"H\":\"CollectionsHub\",\"M\":\"OnAddCollection\".*\"Name\":\"Route 8\"", received.ToString());
         }
 
         [Fact]
         public async Task Sors_uploaded_into_a_new_collection_are_listed_by_name_a_page_at_a_time_with_their_bodies()
         {
-            var (webApi, wcf) = await OpenDefaultProject();
+            var store = await OpenDefaultProject();
             var sor = SimulatedSor.ToBytes(SimulatedSor.Blocks());
 
-            var collection = await webApi.AddCollection("Route 7", null);
-            await wcf.UploadFilesAsync(collection.Id, new[] { "c", "a", "b" }
-                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = sor.Zip() }).ToList(), true);
-            var page = await webApi.GetCollectionFiles(collection.Id, new GetFilesInfo(2, 2), new FileQuerySettings(null, "name"));
+            var collection = await store.AddCollection("Route 7", null);
+            await store.UploadFiles(collection.Id, new[] { "c", "a", "b" }
+                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = sor.Zip() }).ToList());
+            var page = await store.GetCollectionFiles(collection.Id, new GetFilesInfo(2, 2), new FileQuerySettings(null, "name"));
 
-            Assert.Equal("Route 7", Assert.Single(await webApi.GetCollections(null)).Name);
+            Assert.Equal("Route 7", Assert.Single(await store.GetCollections(null)).Name);
             Assert.Equal(3, page.Item1);
             var file = Assert.Single(page.Item2);
             Assert.Equal(("c", "sor", 1550), (file.Name, file.Type, ((ApiSorFile)file).NominalWavelenght));
-            Assert.Equal(sor, await webApi.GetFileBody(file.Id));
+            store.ResetFileBodyCache(file.Id); // the upload's copy, kept by the store
+            Assert.Equal(sor, await store.GetFileBody(file.Id));
         }
 
         [Fact]
         public async Task A_location_and_a_cable_from_it_are_read_back_in_the_infrastructure()
         {
-            var (_, wcf) = await OpenDefaultProject();
+            var store = await OpenDefaultProject();
             var cable = new Cable { Id = Guid.NewGuid(), Name = "C1", ProtoCableId = Guid.NewGuid() };
             var location = new Location { Id = Guid.NewGuid(), Name = "Exchange", City = "Leeds", Cables = { cable.Id } };
 
-            await wcf.AddLocationAsync(location);
-            await wcf.AddCableAsync(cable);
-            var graph = (await wcf.GetInfrastructureAsync()).Graph;
+            await store.AddLocation(location);
+            await store.AddCable(cable);
+            var graph = (await store.GetInfrastructure()).Graph;
 
             Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
