@@ -32,7 +32,6 @@ namespace FiberizerCloud
             Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
-            SorOperations.Stop();
             listener.Stop();
             if (data != null)
                 CloudData.Save(data);

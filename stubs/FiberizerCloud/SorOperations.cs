@@ -1,6 +1,6 @@
 // The cloud stand-in's work on SOR bodies (issue 19), as the local database does it (003 FilesRepository,
-// OperationRepository): analysis, filtering, change sets and link maps through the program's native service
-// (SafeNativeService.Host, started on first use), the properties common to several SORs and their bulk change.
+// OperationRepository): analysis, filtering, change sets and link maps through the program's native features in process
+// (014's NativeFeaturesWrapper, as the local tests use it), the properties common to several SORs and their bulk change.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,15 +22,7 @@ namespace FiberizerCloud
 {
     public static class SorOperations
     {
-        private static readonly Lazy<NativeFeaturesOutOfProc> LazyNative = new Lazy<NativeFeaturesOutOfProc>(() => new NativeFeaturesOutOfProc(new WpfApplicationLogger()));
-
-        public static INativeFeatures Native => LazyNative.Value;
-
-        public static void Stop()
-        {
-            if (LazyNative.IsValueCreated)
-                LazyNative.Value.Dispose();
-        }
+        public static INativeFeatures Native { get; } = new NativeFeatures.NativeFeaturesWrapper();
 
         private static StoredFile Sor(CloudProject project, Guid sorId)
         {
