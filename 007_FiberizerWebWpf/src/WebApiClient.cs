@@ -630,7 +630,7 @@ namespace FiberizerWeb.ServiceClients.WebApi
             var str = await client.DownloadStringTaskAsync(uri);
             byte[] bytes;
             if (str.StartsWith("ew0KICAiY29kZSI6") ||
-                str.StartsWith("eyJjb2RlIjo="))
+                str.StartsWith("eyJjb2RlIjo"))
             {
                 var decoded = Convert.FromBase64String(str);
                 var check = Brasazo.OtdrDataFormat.SorSerialization.Encoding.UTF8.GetString(decoded);
