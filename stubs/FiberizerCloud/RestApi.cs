@@ -92,8 +92,7 @@ namespace FiberizerCloud
             }
             else
             {
-                // A binary download's error must start as the indented envelope "{\r\n  \"code\":" the client looks for.
-                bytes = Encoding.UTF8.GetBytes(Envelope(result).ToString(Formatting.Indented).Replace("\r\n", "\n").Replace("\n", "\r\n"));
+                bytes = Encoding.UTF8.GetBytes(Envelope(result).ToString(Formatting.None));
                 response.ContentType = "application/json; charset=utf-8";
             }
             if ((request.Headers["Accept-Encoding"] ?? "").Contains("gzip") && result.Data != null)

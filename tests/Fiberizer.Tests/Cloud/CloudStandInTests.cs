@@ -118,6 +118,16 @@ namespace Fiberizer.Tests.Cloud
             return store;
         }
 
+        [Fact]
+        public async Task The_body_of_a_file_that_is_not_there_is_refused_not_given_as_the_errors_bytes()
+        {
+            var store = await OpenDefaultProject();
+
+            var refusal = await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.GetFileBody(Guid.NewGuid()));
+
+            Assert.Equal(HttpStatusCode.NotFound, refusal.StatusCode);
+        }
+
         // WebApiHubs' handler hands the event on to the WPF dispatcher (App.Current), which Mono has not: the connection
         // reports the handler's call of it.
         [Fact]
