@@ -13,6 +13,8 @@ using FiberizerApi.Shared.Models;
 using FiberizerShared;
 using FiberizerShared.Filter;
 using FiberizerWeb.FiberizerWebDataOperationsService;
+using InventoryProj.Common.PCL.Models;
+using InventoryProj.Common.PCL.Models.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -46,7 +48,12 @@ namespace FiberizerCloud
         public List<JObject> NetRoutes { get; } = new List<JObject>();
         public List<JObject> FiberTypes { get; } = new List<JObject>();
         public List<Filter> Filters { get; } = new List<Filter>();
-        public Infrastructure Infrastructure { get; set; } = new Infrastructure { Graph = new Graph(), Prototypes = new Prototypes() };
+        // The ODF types are the server's (the client adds none): 24 ports of three connectors.
+        public Infrastructure Infrastructure { get; set; } = new Infrastructure { Graph = new Graph(), Prototypes = new Prototypes
+        {
+            OdfTypes = new[] { OpticalConnectorType.FcUpc, OpticalConnectorType.ScUpc, OpticalConnectorType.ScApc }
+                .Select(c => new OdfType { Id = Guid.NewGuid(), Name = "ODF 24 " + c, DefaultOpticalConnectorType = c }.Initialize(24)).ToDictionary(t => t.Id)
+        } };
         public JToken Settings { get; set; }
         public int NextOrder { get; set; }
     }

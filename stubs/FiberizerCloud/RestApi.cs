@@ -709,12 +709,27 @@ namespace FiberizerCloud
             }).ToList();
         }
 
-        // network/routes and network/fiberTypes: kept as they are sent (fibre types also in the inventory's prototypes).
+        // network/routes and network/fiberTypes: kept as they are sent, and in the inventory (its routes and prototypes).
         private static Result Network(Call call)
         {
             var p = call.Path;
             var m = call.Method;
             var project = call.Project;
+            var serializer = JsonSerializer.Create(JsonSettings.SerializerSettings);
+            void Keep(Guid id, JObject json)
+            {
+                project.Infrastructure.Graph.NetRoutes.RemoveAll(r => r.Id == id);
+                project.Infrastructure.Prototypes.FiberTypes.Remove(id);
+                if (json == null)
+                    return;
+                if (p[1] == "fiberTypes")
+                    project.Infrastructure.Prototypes.FiberTypes[id] = json.ToObject<ApiFiberType>(serializer);
+                else
+                {
+                    var route = json.ToObject<ApiNetRoute>(serializer);
+                    project.Infrastructure.Graph.NetRoutes.Add(new FiberizerWeb.FiberizerWebDataOperationsService.NetRoute { Id = id, Name = route.Name, Cables = route.Path ?? new List<string>(), EndLocations = route.Locations ?? new List<Guid>() });
+                }
+            }
             if (p.Length < 2 || (p[1] != "routes" && p[1] != "fiberTypes"))
                 return Error(404, "No such resource");
             var list = p[1] == "routes" ? project.NetRoutes : project.FiberTypes;
@@ -725,8 +740,7 @@ namespace FiberizerCloud
                 lock (CloudData.Sync)
                 {
                     list.Add(json);
-                    if (p[1] == "fiberTypes")
-                        project.Infrastructure.Prototypes.FiberTypes[(Guid)json["id"]] = json.ToObject<ApiFiberType>(JsonSerializer.Create(JsonSettings.SerializerSettings));
+                    Keep((Guid)json["id"], json);
                 }
                 return Created(json);
             }
@@ -737,7 +751,7 @@ namespace FiberizerCloud
                 {
                     list.RemoveAll(x => ids.Contains((Guid)x["id"]));
                     foreach (var id in ids)
-                        project.Infrastructure.Prototypes.FiberTypes.Remove(id);
+                        Keep(id, null);
                 }
                 return NoContent();
             }
@@ -752,8 +766,7 @@ namespace FiberizerCloud
                     if (list.RemoveAll(x => (Guid)x["id"] == id) == 0)
                         return Error(404, "Not found");
                     list.Add(json);
-                    if (p[1] == "fiberTypes")
-                        project.Infrastructure.Prototypes.FiberTypes[id] = json.ToObject<ApiFiberType>(JsonSerializer.Create(JsonSettings.SerializerSettings));
+                    Keep(id, json);
                 }
                 return NoContent();
             }

@@ -18,6 +18,14 @@ using FiberizerWeb;
 using FiberizerWeb.Infrastructure;
 using FiberizerWeb.Models;
 using FiberizerWeb.Models.Signalr;
+using FiberizerWeb.Abstract;
+using FiberizerWeb.FiberizerWebDataOperationsService;
+using FiberizerWeb.ViewModels;
+using InventoryProj.Common.PCL.Models;
+using InventoryProj.Common.PCL.Models.Types;
+using InventoryProj.Common.PCL.Utils;
+using Module = FiberizerWeb.FiberizerWebDataOperationsService.Module;
+using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Utils;
 using Xunit;
@@ -180,6 +188,51 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
+        }
+
+        // Two patch cords between one pair of connector types (FC/UPC and SC/APC ODFs of two cables), saved and read back,
+        // are the connectors the ODF's fibre-to-fibre list shows (the location's view models as the program builds them).
+        [Fact]
+        public async Task An_odfs_patch_cords_of_one_connector_pair_are_read_back_as_its_fibres_connectors()
+        {
+            var store = await OpenDefaultProject();
+            var odfTypes = (await store.GetInfrastructure()).Prototypes.OdfTypes.Values;
+            var (a, b) = (NewCable(), NewCable());
+            var odfA = NewOdf(1, a, odfTypes.First(t => t.DefaultOpticalConnectorType == OpticalConnectorType.FcUpc));
+            var odfB = NewOdf(2, b, odfTypes.First(t => t.DefaultOpticalConnectorType == OpticalConnectorType.ScApc));
+            foreach (var fiber in new[] { 0, 1 })
+            {
+                var cord = "FcUpc-ScApc_" + (fiber + 1);
+                odfA.FiberToFiberConnections[a.Id.FiberKey(0, fiber)] = new FiberAndConnectorType { FiberKey = b.Id.FiberKey(0, fiber), ConnectorTypeKey = cord };
+                odfB.FiberToFiberConnections[b.Id.FiberKey(0, fiber)] = new FiberAndConnectorType { FiberKey = a.Id.FiberKey(0, fiber), ConnectorTypeKey = cord };
+            }
+
+            await store.AddCable(a);
+            await store.AddCable(b);
+            await store.AddLocation(new Location { Id = Guid.NewGuid(), Cables = { a.Id, b.Id }, Odfs = { [1] = odfA, [2] = odfB } });
+            var provider = new InfrastructureProvider();
+            provider.Initialize(await store.GetInfrastructure());
+            IoC.GetInstance = (type, key) =>
+                type == typeof(InfrastructureProvider) ? provider
+                : type == typeof(IOdfFiberToPortConnectionList) ? new OdfFiberToPortConnectionListViewModel()
+                : type == typeof(IOdfFiberToFiberConnectionList) ? new OdfFiberToFiberConnectionListViewModel()
+                : type == typeof(IOdfFiberToFiberConnectionHelper) ? (object)new OdfFiberToFiberConnectionHelper()
+                : null;
+            var odf = ModelProvider.LoadLocationViewModels(provider.Graph).Single().OdfsViewModel.Single(x => x.Odf.Id == 1);
+            odf.Update();
+
+            Assert.Equal(new[] { "FcUpc-ScApc_1", "FcUpc-ScApc_2" }, odf.OdfFiberConnections.OdfFiberToFiberConnectionList.Items.Select(x => x.Connector));
+        }
+
+        private static Cable NewCable() => new Cable { Id = Guid.NewGuid(), Modules = { new Module { Fibers = { new Fiber { Id = 0 }, new Fiber { Id = 1 } } } } };
+
+        // An ODF of the type on the cable, its fibres on the first ports.
+        private static Odf NewOdf(int id, Cable cable, OdfType type)
+        {
+            var odf = new Odf { Id = id, Cable = cable.Id, OdfTypeId = type.Id };
+            foreach (var fiber in cable.Modules[0].Fibers)
+                odf.FiberToPortConnections[cable.Id.FiberKey(0, fiber.Id)] = type.Ports[fiber.Id];
+            return odf;
         }
     }
 }

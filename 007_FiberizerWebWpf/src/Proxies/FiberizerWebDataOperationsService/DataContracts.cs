@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using FiberizerApi.Shared.Models;
 using InventoryProj.Common.PCL.Models.Portable;
 using InventoryProj.Common.PCL.Models.Types;
+using Newtonsoft.Json;
 using Closure = InventoryProj.Common.PCL.Models.v2.Closure;
 using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
 
@@ -77,11 +78,16 @@ namespace FiberizerWeb.FiberizerWebDataOperationsService
         [DataMember]
         public List<Guid> Cables { get; set; } = new List<Guid>();
 
-        [DataMember]
         public Dictionary<int, Closure> Closures { get; set; } = new Dictionary<int, Closure>();
 
-        [DataMember]
         public Dictionary<int, Odf> Odfs { get; set; } = new Dictionary<int, Odf>();
+
+        // Closures and ODFs go as JSON: the data contract serializer leaves out their cables and connections (private setters).
+        [DataMember(Name = "Closures")]
+        private string ClosuresJson { get => JsonConvert.SerializeObject(Closures); set => Closures = JsonConvert.DeserializeObject<Dictionary<int, Closure>>(value); }
+
+        [DataMember(Name = "Odfs")]
+        private string OdfsJson { get => JsonConvert.SerializeObject(Odfs); set => Odfs = JsonConvert.DeserializeObject<Dictionary<int, Odf>>(value); }
     }
 
     // A cable of the network, of a proto cable's type, with its own module and fibre layout.

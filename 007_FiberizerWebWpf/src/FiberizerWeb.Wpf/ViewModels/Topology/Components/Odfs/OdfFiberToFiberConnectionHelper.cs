@@ -8,10 +8,11 @@ using InventoryProj.Common.PCL.Utils;
 namespace FiberizerWeb.ViewModels
 {
     // The fibres an ODF fibre can be patched to: the fibres on the ports of the location's other ODFs; and the patch
-    // cord (connector pair key) between two connector types.
+    // cords (connector pair keys) between two connector types: those the location's connections use, or a first one.
     public class OdfFiberToFiberConnectionHelper : IOdfFiberToFiberConnectionHelper
     {
         private readonly Dictionary<string, List<string>> _connectors = new Dictionary<string, List<string>>();
+        private List<string> _keys;
 
         public List<OdfFiberPortInfoViewModel> AllAvailableTargets { get; private set; }
 
@@ -27,6 +28,7 @@ namespace FiberizerWeb.ViewModels
                     return new OdfFiberPortInfoViewModel(new FiberInfoViewModel(cable, module, connection.Key.Fiber()), odf, connection.Value);
                 }))
                 .ToList();
+            _keys = viewModel.OdfViewModelsThatCouldBeConnectedToMe.SelectMany(odf => odf.Odf.FiberToFiberConnections.Values).Select(c => c.ConnectorTypeKey).Distinct().ToList();
             return this;
         }
 
@@ -41,7 +43,11 @@ namespace FiberizerWeb.ViewModels
         {
             var pair = string.Join("-", new[] { firstEndType, secondEndType }.Select(x => x?.ToString() ?? "None").OrderBy(x => x, StringComparer.Ordinal));
             if (!_connectors.TryGetValue(pair, out var keys))
-                _connectors[pair] = keys = new List<string> { ConnectorTypeKeyExtensions.BuildKey(pair, "0") };
+            {
+                _connectors[pair] = keys = _keys.Where(k => string.Join("-", k.FirstPart().Split('-').OrderBy(x => x, StringComparer.Ordinal)) == pair).ToList();
+                if (keys.Count == 0)
+                    keys.Add(ConnectorTypeKeyExtensions.BuildKey(pair, "0"));
+            }
             return keys;
         }
     }
