@@ -3,6 +3,8 @@
 // long-polling transport (/signalr) to the users given (none given: user@example.com:password) until Enter or the end of
 // its input; with a folder, what it keeps is read from there at the start and saved there at the end.
 using System;
+using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -16,6 +18,11 @@ namespace FiberizerCloud
 
         public static void Main(string[] args)
         {
+            AppDomain.CurrentDomain.AssemblyResolve += (_, e) =>
+            {
+                var shell = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpf", new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(shell) ? Assembly.LoadFrom(shell) : null;
+            };
             var site = args.Length > 0 ? args[0] : "http://127.0.0.1:8090/";
             Site = site.EndsWith("/") ? site : site + "/";
             var data = args.Skip(1).Where(a => a.StartsWith("--data=")).Select(a => a.Substring("--data=".Length)).LastOrDefault();
@@ -32,6 +39,7 @@ namespace FiberizerCloud
             Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
+            SorGeneration.Stop();
             listener.Stop();
             if (data != null)
                 CloudData.Save(data);

@@ -536,8 +536,10 @@ namespace FiberizerCloud
         public Guid GenerateCableInstanceReport(string name, Guid reportId, Guid cableInstanceId, FiberizerShared.ReportGenerator.ReportMedia reportMedia,
             Dictionary<string, object> settings, string locale, TimeSpan timeZoneOffset) => throw WcfServices.NotDone(nameof(GenerateCableInstanceReport));
 
-        public Guid GenerateSor(Guid? collectionId, string name, Guid schemeId, FiberizerWeb.LorvarelService.MeasurementParameters measurementParameters, Guid otdrId) => throw WcfServices.NotDone(nameof(GenerateSor));
+        public Guid GenerateSor(Guid? collectionId, string name, Guid schemeId, FiberizerWeb.LorvarelService.MeasurementParameters measurementParameters, Guid otdrId) =>
+            SorGeneration.GenerateSor(WcfServices.Project(), collectionId, name, schemeId, measurementParameters, otdrId);
 
-        public SorGenParameters GetAutomaticSorGenParameters(Guid schemeId, Guid otdrId, double wavelength) => throw WcfServices.NotDone(nameof(GetAutomaticSorGenParameters));
+        public SorGenParameters GetAutomaticSorGenParameters(Guid schemeId, Guid otdrId, double wavelength) =>
+            SorGeneration.GetAutomaticSorGenParameters(WcfServices.Project(), schemeId, otdrId, wavelength);
     }
 }

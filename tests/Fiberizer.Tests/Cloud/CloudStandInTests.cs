@@ -28,6 +28,9 @@ using Module = FiberizerWeb.FiberizerWebDataOperationsService.Module;
 using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Utils;
+using SchemeEditorShared.V2.Serialization.Extensions;
+using FiberizerApi.Site.Infrastracture;
+using Brasazo.SorExaminer;
 using Xunit;
 
 namespace Fiberizer.Tests.Cloud
@@ -188,6 +191,28 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
+        }
+
+        // A trace generated on the server from a scheme (a SOR's, its fibre made 5 km long) and the project's OTDR, after the
+        // parameters proposed for it, as the generate-trace dialog asks them.
+        [Fact]
+        public async Task A_trace_generated_from_a_scheme_is_a_sor_of_the_project_at_the_wavelength_asked()
+        {
+            var store = await OpenDefaultProject();
+            var otdr = await store.AddOtdr(Fiberizer.Dal.SamplesCreator.CreateDefaultOtdr().ToApiOtdr());
+            var sorId = Guid.NewGuid();
+            await store.UploadFiles(null, new List<UploadFileModel> { new UploadFileModel { Id = sorId, Name = "a", Extension = ".sor", ZippedData = SimulatedSor.ToBytes(SimulatedSor.Blocks()).Zip() } });
+            var schemeId = await store.GenerateOxScheme(null, "route", sorId);
+            var scheme = (await store.GetFileBody(schemeId)).ToScheme();
+            scheme.Elements.OfType<SchemeEditorShared.V2.Fiber>().Single().Length = 5;
+            await store.UpdateFileBody(schemeId, scheme.ToXmlBytes());
+
+            var proposed = await store.GetAutomaticSorGenParameters(schemeId, otdr.Id, 1550);
+            var generated = await store.GenerateSor(null, "generated", schemeId, new SchemeEditorShared.V2.MeasurementParameters
+                { Wavelength = 1550, PulseWidth = 100, DistanceRange = proposed.MeasurementParameters.DistanceRange, SamplingResolution = 1, RefractiveIndex = 1.47, AveragingTime = TimeSpan.FromSeconds(15) }, otdr.Id);
+
+            Assert.Equal(5.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the scheme's fibre and the OTDR's 50 m
+            Assert.Equal(1550, (int)(await store.GetFileBody(generated)).ToSorData().GeneralParameters.NominalWavelength);
         }
 
         // Two patch cords between one pair of connector types (FC/UPC and SC/APC ODFs of two cables), saved and read back,
