@@ -58,7 +58,8 @@ namespace FiberizerCloud
             return sor == null ? null : ZipUtility.Zip(sor);
         }
 
-        // One measurement a wavelength, each saved into the project's files, with the numbers the cable instance shows.
+        // One measurement a wavelength, each saved into the project's files, with the numbers the cable instance shows (and
+        // keeps).
         public Dictionary<double, WavelengthMeasurement> GenerateTraceFull(MeasurementParameters[] parametersCollection, string name,
             Guid cableInstanceFileId, string fiberKey)
         {
@@ -86,6 +87,8 @@ namespace FiberizerCloud
                     }
                 };
             }
+            if (cableInstanceFileId != Guid.Empty)
+                CableInstances.Record(CloudData.FindProject(ProjectId, null), cableInstanceFileId, fiberKey, result);
             return result;
         }
 

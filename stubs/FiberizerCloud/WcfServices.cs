@@ -512,9 +512,10 @@ namespace FiberizerCloud
 
         public Guid GenerateBidir(Guid? collectionId, BidirSource bidirSource) => SorOperations.GenerateBidir(WcfServices.Project(), collectionId, bidirSource);
 
-        public CableInstanceParameters GetRefreshedCableInstanceParameters(Guid cableInstanceFileId) => throw WcfServices.NotDone(nameof(GetRefreshedCableInstanceParameters));
+        public CableInstanceParameters GetRefreshedCableInstanceParameters(Guid cableInstanceFileId) => CableInstances.Read(WcfServices.Project(), cableInstanceFileId);
 
-        public void SetEventLossThreshold(Guid cableInstanceFileId, double eventLossThreshold) => throw WcfServices.NotDone(nameof(SetEventLossThreshold));
+        public void SetEventLossThreshold(Guid cableInstanceFileId, double eventLossThreshold) =>
+            CableInstances.Change(WcfServices.Project(), cableInstanceFileId, p => p.CreationParameters.EventLossThreshold = eventLossThreshold);
 
         // The traces of each pair related as the two ends of a fibre (OperationRepository.CreateBidirLink).
         public bool CreateBidirLink(List<BidirSource> bidirSources)
@@ -527,11 +528,16 @@ namespace FiberizerCloud
 
         public Guid GenerateOxScheme(Guid? collectionId, string name, Guid sorId) => SorOperations.GenerateOxScheme(WcfServices.Project(), collectionId, name, sorId);
 
-        public bool CreateRelationFromCableInstanceToSor(Guid cableInstanceId, Guid sorId) => throw WcfServices.NotDone(nameof(CreateRelationFromCableInstanceToSor));
+        public bool CreateRelationFromCableInstanceToSor(Guid cableInstanceId, Guid sorId)
+        {
+            CableInstances.Relate(WcfServices.Project(), cableInstanceId, sorId);
+            return true;
+        }
 
-        public Guid GenerateCableInstance(Guid protoCableId, string cableInstanceName, CableInstanceParameters cableInstanceParameters) => throw WcfServices.NotDone(nameof(GenerateCableInstance));
+        public Guid GenerateCableInstance(Guid protoCableId, string cableInstanceName, CableInstanceParameters cableInstanceParameters) =>
+            CableInstances.Generate(WcfServices.Project(), protoCableId, cableInstanceName, cableInstanceParameters);
 
-        public string GetFirstCableInstanceFileNameHavingProtoFiberId(Guid protoFiberId) => throw WcfServices.NotDone(nameof(GetFirstCableInstanceFileNameHavingProtoFiberId));
+        public string GetFirstCableInstanceFileNameHavingProtoFiberId(Guid protoFiberId) => CableInstances.FirstHavingProtoFiber(WcfServices.Project(), protoFiberId);
 
         public Guid GenerateCableInstanceReport(string name, Guid reportId, Guid cableInstanceId, FiberizerShared.ReportGenerator.ReportMedia reportMedia,
             Dictionary<string, object> settings, string locale, TimeSpan timeZoneOffset) => throw WcfServices.NotDone(nameof(GenerateCableInstanceReport));

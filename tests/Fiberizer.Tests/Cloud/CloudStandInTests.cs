@@ -16,6 +16,7 @@ using FiberizerShared;
 using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb;
 using FiberizerWeb.Infrastructure;
+using FiberizerWeb.LorvarelService;
 using FiberizerWeb.Models;
 using FiberizerWeb.Models.Signalr;
 using FiberizerWeb.Abstract;
@@ -70,6 +71,7 @@ namespace Fiberizer.Tests.Cloud
                 type == typeof(WebApiClientCredentials) ? _credentials
                 : type == typeof(WcfServicesFactory) ? _wcfServicesFactory
                 : type == typeof(WebApiHubs) ? NewHubs()
+                : type == typeof(FiberizerCloudServerProvider) ? new FiberizerCloudServerProvider(new LorvarelSettings { CurrentFceServer = _site.TrimEnd('/') })
                 : _getInstance(type, key);
         }
 
@@ -213,6 +215,29 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.Equal(5.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the scheme's fibre and the OTDR's 50 m
             Assert.Equal(1550, (int)(await store.GetFileBody(generated)).ToSorData().GeneralParameters.NominalWavelength);
+        }
+
+        // A cable instance made from a proto cable and one of its fibres measured in full through the TL1 hub, as its view
+        // does it: the instance's refreshed parameters hold the fibre's measurement, its SOR a file of the project.
+        [Fact]
+        public async Task A_cable_instances_fibre_measured_in_full_is_in_its_refreshed_parameters()
+        {
+            var store = await OpenDefaultProject();
+            var fibreType = Guid.NewGuid();
+            var instanceId = await store.GenerateCableInstance(Guid.NewGuid(), "Drum 4", new CableInstanceParameters
+            {
+                CreationParameters = new CreationParameters { SerialNumber = "S4", Length = 2 },
+                FiberMeasurements = new Dictionary<string, FiberMeasurement> { ["0_1"] = new FiberMeasurement { ProtoFiberId = fibreType } }
+            });
+            var tl1 = new Tl1ServiceHubWrapper { ProjectId = (await store.GetProjects()).Single().Id, OtdrId = Guid.NewGuid() };
+            await tl1.InitializeAsync();
+
+            await tl1.HubProxy.Invoke<Dictionary<double, WavelengthMeasurement>>("GenerateTraceFull", new[] { new MeasurementParameters
+                { Wavelength = 1310, PulseWidth = 30, DistanceRange = 10, SamplingResolution = 1, AveragingTime = TimeSpan.FromSeconds(15) } }, "Drum 4 fibre 2", instanceId, "0_1");
+            var measured = (await store.GetRefreshedCableInstanceParameters(instanceId)).FiberMeasurements["0_1"].WavelengthMeasurements[1310];
+
+            Assert.Equal(1310, (int)(await store.GetFileBody(measured.SorFileId)).ToSorData().GeneralParameters.NominalWavelength);
+            Assert.Equal("Drum 4", await store.GetFirstCableInstanceFileNameHavingProtoFiberId(fibreType));
         }
 
         // Two patch cords between one pair of connector types (FC/UPC and SC/APC ODFs of two cables), saved and read back,
