@@ -5,20 +5,33 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
+using Brasazo.SorExaminer;
 using Caliburn.Micro;
 using Fiberizer.Dal.Models;
 using Fiberizer.Tests.Dal;
 using FiberizerApi.Shared.Models;
+using FiberizerApi.Site.Infrastracture;
 using FiberizerShared;
-using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb;
+using FiberizerWeb.Abstract;
+using FiberizerWeb.FiberizerWebDataOperationsService;
 using FiberizerWeb.Infrastructure;
+using FiberizerWeb.LorvarelService;
 using FiberizerWeb.Models;
 using FiberizerWeb.Models.Signalr;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Utils;
+using FiberizerWeb.ViewModels;
+using InventoryProj.Common.PCL.Models;
+using InventoryProj.Common.PCL.Models.Types;
+using InventoryProj.Common.PCL.Utils;
+using Microsoft.AspNet.SignalR.Client;
+using SchemeEditorShared.V2.Serialization.Extensions;
 using Xunit;
+using Module = FiberizerWeb.FiberizerWebDataOperationsService.Module;
+using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
 
 namespace Fiberizer.Tests.Cloud
 {
@@ -36,6 +49,7 @@ namespace Fiberizer.Tests.Cloud
         private readonly WebApiClientCredentials _credentials = new WebApiClientCredentials();
         private readonly WcfServicesFactory _wcfServicesFactory = new WcfServicesFactory(new WpfApplicationLogger());
         private readonly Func<Type, string, object> _getInstance = IoC.GetInstance;
+        private readonly List<WebApiHubs> _hubs = new List<WebApiHubs>();
 
         public CloudStandInTests()
         {
@@ -51,18 +65,26 @@ namespace Fiberizer.Tests.Cloud
                 RedirectStandardOutput = true
             });
             Assert.StartsWith("Fiberizer cloud stand-in at", _server.StandardOutput.ReadLine());
-            // The hubs' view models are not used until the hubs connect.
-            var hubs = new WebApiHubs(null, null, null, null, null, null, null, _credentials);
+            // One program's hubs for each store (the view models they hand the events to are WPF's, not used here).
             IoC.GetInstance = (type, key) =>
                 type == typeof(WebApiClientCredentials) ? _credentials
                 : type == typeof(WcfServicesFactory) ? _wcfServicesFactory
-                : type == typeof(WebApiHubs) ? hubs
+                : type == typeof(WebApiHubs) ? NewHubs()
+                : type == typeof(FiberizerCloudServerProvider) ? new FiberizerCloudServerProvider(new LorvarelSettings { CurrentFceServer = _site.TrimEnd('/') })
                 : _getInstance(type, key);
+        }
+
+        private WebApiHubs NewHubs()
+        {
+            var hubs = new WebApiHubs(null, null, null, null, null, null, null, _credentials);
+            _hubs.Add(hubs);
+            return hubs;
         }
 
         public void Dispose()
         {
             IoC.GetInstance = _getInstance;
+            _hubs.ForEach(h => h.Disconnect());
             _server.StandardInput.Close();
             if (!_server.WaitForExit(5000))
                 _server.Kill();
@@ -100,50 +122,166 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(HttpStatusCode.Unauthorized, refusal.StatusCode);
         }
 
-        // The default project's REST and WCF clients as CloudDataStore.SetProjectId sets them once the hubs have connected.
-        private async Task<(WebApiClient, WcfClient)> OpenDefaultProject()
+        // The user's default project opened as the program opens it: its hubs connected, then its REST and WCF clients set.
+        private async Task<CloudDataStore> OpenDefaultProject()
         {
-            var store = Connect(Password, out var apiUrl);
-            var projectId = (await store.GetProjects()).Single().Id;
-            var webApi = new WebApiClient(new WpfApplicationLogger());
-            webApi.SetBaseAddress(apiUrl);
-            webApi.SetProjectId(projectId, null);
-            var wcf = new WcfClient();
-            wcf.SetProjectId(projectId);
-            return (webApi, wcf);
+            var store = Connect(Password, out _);
+            await store.SetProjectId((await store.GetProjects()).Single().Id);
+            return store;
+        }
+
+        [Fact]
+        public async Task The_body_of_a_file_that_is_not_there_is_refused_not_given_as_the_errors_bytes()
+        {
+            var store = await OpenDefaultProject();
+
+            var refusal = await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.GetFileBody(Guid.NewGuid()));
+
+            Assert.Equal(HttpStatusCode.NotFound, refusal.StatusCode);
+        }
+
+        // WebApiHubs' handler hands the event on to the WPF dispatcher (App.Current), which Mono has not: the connection
+        // reports the handler's call of it.
+        [Fact]
+        public async Task A_collection_added_through_one_connection_reaches_the_hubs_of_the_projects_other_connection()
+        {
+            var first = await OpenDefaultProject();
+            await OpenDefaultProject();
+            var other = (HubConnection)typeof(WebApiHubs).GetField("_hubConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_hubs[1]);
+            var received = new StringWriter();
+            var handled = new TaskCompletionSource<Exception>();
+            other.TraceWriter = received;
+            other.Error += e => handled.TrySetResult(e);
+
+            await first.AddCollection("Route 8");
+
+            Assert.Same(handled.Task, await Task.WhenAny(handled.Task, Task.Delay(10000)));
+            Assert.Contains("Application.get_Current", handled.Task.Result.Message);
+            Assert.Matches("\"H\":\"CollectionsHub\",\"M\":\"OnAddCollection\".*\"Name\":\"Route 8\"", received.ToString());
         }
 
         [Fact]
         public async Task Sors_uploaded_into_a_new_collection_are_listed_by_name_a_page_at_a_time_with_their_bodies()
         {
-            var (webApi, wcf) = await OpenDefaultProject();
+            var store = await OpenDefaultProject();
             var sor = SimulatedSor.ToBytes(SimulatedSor.Blocks());
 
-            var collection = await webApi.AddCollection("Route 7", null);
-            await wcf.UploadFilesAsync(collection.Id, new[] { "c", "a", "b" }
-                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = sor.Zip() }).ToList(), true);
-            var page = await webApi.GetCollectionFiles(collection.Id, new GetFilesInfo(2, 2), new FileQuerySettings(null, "name"));
+            var collection = await store.AddCollection("Route 7", null);
+            await store.UploadFiles(collection.Id, new[] { "c", "a", "b" }
+                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = sor.Zip() }).ToList());
+            var page = await store.GetCollectionFiles(collection.Id, new GetFilesInfo(2, 2), new FileQuerySettings(null, "name"));
 
-            Assert.Equal("Route 7", Assert.Single(await webApi.GetCollections(null)).Name);
+            Assert.Equal("Route 7", Assert.Single(await store.GetCollections(null)).Name);
             Assert.Equal(3, page.Item1);
             var file = Assert.Single(page.Item2);
             Assert.Equal(("c", "sor", 1550), (file.Name, file.Type, ((ApiSorFile)file).NominalWavelenght));
-            Assert.Equal(sor, await webApi.GetFileBody(file.Id));
+            store.ResetFileBodyCache(file.Id); // the upload's copy, kept by the store
+            Assert.Equal(sor, await store.GetFileBody(file.Id));
         }
 
         [Fact]
         public async Task A_location_and_a_cable_from_it_are_read_back_in_the_infrastructure()
         {
-            var (_, wcf) = await OpenDefaultProject();
+            var store = await OpenDefaultProject();
             var cable = new Cable { Id = Guid.NewGuid(), Name = "C1", ProtoCableId = Guid.NewGuid() };
             var location = new Location { Id = Guid.NewGuid(), Name = "Exchange", City = "Leeds", Cables = { cable.Id } };
 
-            await wcf.AddLocationAsync(location);
-            await wcf.AddCableAsync(cable);
-            var graph = (await wcf.GetInfrastructureAsync()).Graph;
+            await store.AddLocation(location);
+            await store.AddCable(cable);
+            var graph = (await store.GetInfrastructure()).Graph;
 
             Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
+        }
+
+        // A trace generated on the server from a scheme (a SOR's, its fibre made 5 km long) and the project's OTDR, after the
+        // parameters proposed for it, as the generate-trace dialog asks them.
+        [Fact]
+        public async Task A_trace_generated_from_a_scheme_is_a_sor_of_the_project_at_the_wavelength_asked()
+        {
+            var store = await OpenDefaultProject();
+            var otdr = await store.AddOtdr(Fiberizer.Dal.SamplesCreator.CreateDefaultOtdr().ToApiOtdr());
+            var sorId = Guid.NewGuid();
+            await store.UploadFiles(null, new List<UploadFileModel> { new UploadFileModel { Id = sorId, Name = "a", Extension = ".sor", ZippedData = SimulatedSor.ToBytes(SimulatedSor.Blocks()).Zip() } });
+            var schemeId = await store.GenerateOxScheme(null, "route", sorId);
+            var scheme = (await store.GetFileBody(schemeId)).ToScheme();
+            scheme.Elements.OfType<SchemeEditorShared.V2.Fiber>().Single().Length = 5;
+            await store.UpdateFileBody(schemeId, scheme.ToXmlBytes());
+
+            var proposed = await store.GetAutomaticSorGenParameters(schemeId, otdr.Id, 1550);
+            var generated = await store.GenerateSor(null, "generated", schemeId, new SchemeEditorShared.V2.MeasurementParameters
+                { Wavelength = 1550, PulseWidth = 100, DistanceRange = proposed.MeasurementParameters.DistanceRange, SamplingResolution = 1, RefractiveIndex = 1.47, AveragingTime = TimeSpan.FromSeconds(15) }, otdr.Id);
+
+            Assert.Equal(5.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the scheme's fibre and the OTDR's 50 m
+            Assert.Equal(1550, (int)(await store.GetFileBody(generated)).ToSorData().GeneralParameters.NominalWavelength);
+        }
+
+        // A cable instance made from a proto cable and one of its fibres measured in full through the TL1 hub, as its view
+        // does it: the instance's refreshed parameters hold the fibre's measurement, its SOR a file of the project.
+        [Fact]
+        public async Task A_cable_instances_fibre_measured_in_full_is_in_its_refreshed_parameters()
+        {
+            var store = await OpenDefaultProject();
+            var fibreType = Guid.NewGuid();
+            var instanceId = await store.GenerateCableInstance(Guid.NewGuid(), "Drum 4", new CableInstanceParameters
+            {
+                CreationParameters = new CreationParameters { SerialNumber = "S4", Length = 2 },
+                FiberMeasurements = new Dictionary<string, FiberMeasurement> { ["0_1"] = new FiberMeasurement { ProtoFiberId = fibreType } }
+            });
+            var tl1 = new Tl1ServiceHubWrapper { ProjectId = (await store.GetProjects()).Single().Id, OtdrId = Guid.NewGuid() };
+            await tl1.InitializeAsync();
+
+            await tl1.HubProxy.Invoke<Dictionary<double, WavelengthMeasurement>>("GenerateTraceFull", new[] { new MeasurementParameters
+                { Wavelength = 1310, PulseWidth = 30, DistanceRange = 10, SamplingResolution = 1, AveragingTime = TimeSpan.FromSeconds(15) } }, "Drum 4 fibre 2", instanceId, "0_1");
+            var measured = (await store.GetRefreshedCableInstanceParameters(instanceId)).FiberMeasurements["0_1"].WavelengthMeasurements[1310];
+
+            Assert.Equal(1310, (int)(await store.GetFileBody(measured.SorFileId)).ToSorData().GeneralParameters.NominalWavelength);
+            Assert.Equal("Drum 4", await store.GetFirstCableInstanceFileNameHavingProtoFiberId(fibreType));
+        }
+
+        // Two patch cords between one pair of connector types (FC/UPC and SC/APC ODFs of two cables), saved and read back,
+        // are the connectors the ODF's fibre-to-fibre list shows (the location's view models as the program builds them).
+        [Fact]
+        public async Task An_odfs_patch_cords_of_one_connector_pair_are_read_back_as_its_fibres_connectors()
+        {
+            var store = await OpenDefaultProject();
+            var odfTypes = (await store.GetInfrastructure()).Prototypes.OdfTypes.Values;
+            var (a, b) = (NewCable(), NewCable());
+            var odfA = NewOdf(1, a, odfTypes.First(t => t.DefaultOpticalConnectorType == OpticalConnectorType.FcUpc));
+            var odfB = NewOdf(2, b, odfTypes.First(t => t.DefaultOpticalConnectorType == OpticalConnectorType.ScApc));
+            foreach (var fiber in new[] { 0, 1 })
+            {
+                var cord = "FcUpc-ScApc_" + (fiber + 1);
+                odfA.FiberToFiberConnections[a.Id.FiberKey(0, fiber)] = new FiberAndConnectorType { FiberKey = b.Id.FiberKey(0, fiber), ConnectorTypeKey = cord };
+                odfB.FiberToFiberConnections[b.Id.FiberKey(0, fiber)] = new FiberAndConnectorType { FiberKey = a.Id.FiberKey(0, fiber), ConnectorTypeKey = cord };
+            }
+
+            await store.AddCable(a);
+            await store.AddCable(b);
+            await store.AddLocation(new Location { Id = Guid.NewGuid(), Cables = { a.Id, b.Id }, Odfs = { [1] = odfA, [2] = odfB } });
+            var provider = new InfrastructureProvider();
+            provider.Initialize(await store.GetInfrastructure());
+            IoC.GetInstance = (type, key) =>
+                type == typeof(InfrastructureProvider) ? provider
+                : type == typeof(IOdfFiberToPortConnectionList) ? new OdfFiberToPortConnectionListViewModel()
+                : type == typeof(IOdfFiberToFiberConnectionList) ? new OdfFiberToFiberConnectionListViewModel()
+                : type == typeof(IOdfFiberToFiberConnectionHelper) ? (object)new OdfFiberToFiberConnectionHelper()
+                : null;
+            var odf = ModelProvider.LoadLocationViewModels(provider.Graph).Single().OdfsViewModel.Single(x => x.Odf.Id == 1);
+            odf.Update();
+
+            Assert.Equal(new[] { "FcUpc-ScApc_1", "FcUpc-ScApc_2" }, odf.OdfFiberConnections.OdfFiberToFiberConnectionList.Items.Select(x => x.Connector));
+        }
+
+        private static Cable NewCable() => new Cable { Id = Guid.NewGuid(), Modules = { new Module { Fibers = { new Fiber { Id = 0 }, new Fiber { Id = 1 } } } } };
+
+        // An ODF of the type on the cable, its fibres on the first ports.
+        private static Odf NewOdf(int id, Cable cable, OdfType type)
+        {
+            var odf = new Odf { Id = id, Cable = cable.Id, OdfTypeId = type.Id };
+            foreach (var fiber in cable.Modules[0].Fibers)
+                odf.FiberToPortConnections[cable.Id.FiberKey(0, fiber.Id)] = type.Ports[fiber.Id];
+            return odf;
         }
     }
 }
