@@ -14,6 +14,7 @@ using Fiberizer.Tests.Dal;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.Site.Infrastracture;
 using FiberizerShared;
+using FiberizerShared.Abstract;
 using FiberizerWeb;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.FiberizerWebDataOperationsService;
@@ -177,6 +178,8 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(("c", "sor", 1550), (file.Name, file.Type, ((ApiSorFile)file).NominalWavelenght));
             store.ResetFileBodyCache(file.Id); // the upload's copy, kept by the store
             Assert.Equal(sor, await store.GetFileBody(file.Id));
+            // Through WCF: a body larger than the reader's default array quota (16 KB).
+            Assert.Equal(1550, SorPersist.Load(await store.GetAnalyzedFileBody(file.Id, AnalyzeSettings.FromSor)).ActualWavelength);
         }
 
         [Fact]

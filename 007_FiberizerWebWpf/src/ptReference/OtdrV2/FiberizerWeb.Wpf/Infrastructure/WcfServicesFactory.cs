@@ -48,10 +48,12 @@ namespace FiberizerWeb
         private CustomBinding GetBinding(string address, bool setMessageSize = false)
         {
             HttpTransportBindingElement transportBindingElement = IsHttps(address) ? (HttpTransportBindingElement) new HttpsTransportBindingElement() : new HttpTransportBindingElement();
-            var result = new CustomBinding(new BinaryMessageEncodingBindingElement(), transportBindingElement);
+            var encodingBindingElement = new BinaryMessageEncodingBindingElement();
+            var result = new CustomBinding(encodingBindingElement, transportBindingElement);
 
             if (setMessageSize)
             {
+                encodingBindingElement.ReaderQuotas.MaxArrayLength = int.MaxValue;
                 transportBindingElement.MaxReceivedMessageSize = int.MaxValue;
                 transportBindingElement.MaxBufferSize = int.MaxValue;
             }
