@@ -1,6 +1,7 @@
 // Stands in for Caliburn.Micro's IWindowManager and WindowManager (with ViewLocator's naming rule): finds the view of
-// a view model by name (…ViewModels.XViewModel[2] -> …Views.XView[2], or XView beside it; View.Model uses the same rule),
-// binds it to the view model by convention (View.cs), puts it into a window and shows it.
+// a view model by name (…ViewModels.XViewModel[2] -> …Views.XView[2], or XView beside it, or where a namespace
+// mapping puts it; View.Model uses the same rule), binds it to the view model by convention (View.cs), puts it into a
+// window and shows it.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -86,7 +87,7 @@ namespace Caliburn.Micro
             if (match.Success)
             {
                 var name = match.Groups[1].Value + match.Groups[2].Value;
-                var names = new[] { name.Replace(".ViewModels.", ".Views."), name };
+                var names = new[] { name.Replace(".ViewModels.", ".Views."), name }.Concat(ViewLocator.MappedNames(name));
                 var assemblies = new[] { model.GetType().Assembly }.Concat(AssemblySource.Instance).Distinct();
                 var viewType = names.SelectMany(x => assemblies.Select(a => a.GetType(x))).FirstOrDefault(x => x != null);
                 if (viewType != null)
@@ -100,5 +101,22 @@ namespace Caliburn.Micro
     internal static class AssemblySource
     {
         public static readonly List<Assembly> Instance = new List<Assembly>();
+    }
+
+    // Caliburn's ViewLocator: the namespace mappings that the bootstrapper adds (a view model's namespace -> where its
+    // view stands), tried after the naming rule's own places.
+    public static class ViewLocator
+    {
+        private static readonly List<KeyValuePair<string, string>> NamespaceMappings = new List<KeyValuePair<string, string>>();
+
+        public static void AddNamespaceMapping(string nsSource, string nsTarget)
+        {
+            NamespaceMappings.Add(new KeyValuePair<string, string>(nsSource + ".", nsTarget + "."));
+        }
+
+        internal static IEnumerable<string> MappedNames(string viewName)
+        {
+            return NamespaceMappings.Where(x => viewName.StartsWith(x.Key)).Select(x => x.Value + viewName.Substring(x.Key.Length));
+        }
     }
 }

@@ -51,6 +51,7 @@ namespace FiberizerWeb
             ConventionManager.AddElementConvention<TimePicker>(TimePicker.ValueProperty, "Value", "ValueChanged");
 
             ConventionManager.ApplyValidation = (binding, vmType, prop) => binding.ValidatesOnExceptions = true;
+            ViewLocator.AddNamespaceMapping("FiberizerWeb.DocumentManagement.Documents", "FiberizerWeb.Views");
 
             _container = new SimpleContainer();
 
