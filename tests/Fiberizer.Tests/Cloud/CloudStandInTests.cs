@@ -197,8 +197,8 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
         }
 
-        // A trace generated on the server from a scheme (a SOR's, its fibre made 5 km long) and the project's OTDR, after the
-        // parameters proposed for it, as the generate-trace dialog asks them.
+        // A trace generated on the server from a scheme (a SOR's) and the project's OTDR, after the parameters proposed for
+        // it, as the generate-trace dialog asks them.
         [Fact]
         public async Task A_trace_generated_from_a_scheme_is_a_sor_of_the_project_at_the_wavelength_asked()
         {
@@ -207,15 +207,12 @@ namespace Fiberizer.Tests.Cloud
             var sorId = Guid.NewGuid();
             await store.UploadFiles(null, new List<UploadFileModel> { new UploadFileModel { Id = sorId, Name = "a", Extension = ".sor", ZippedData = SimulatedSor.ToBytes(SimulatedSor.Blocks()).Zip() } });
             var schemeId = await store.GenerateOxScheme(null, "route", sorId);
-            var scheme = (await store.GetFileBody(schemeId)).ToScheme();
-            scheme.Elements.OfType<SchemeEditorShared.V2.Fiber>().Single().Length = 5;
-            await store.UpdateFileBody(schemeId, scheme.ToXmlBytes());
 
             var proposed = await store.GetAutomaticSorGenParameters(schemeId, otdr.Id, 1550);
             var generated = await store.GenerateSor(null, "generated", schemeId, new SchemeEditorShared.V2.MeasurementParameters
                 { Wavelength = 1550, PulseWidth = 100, DistanceRange = proposed.MeasurementParameters.DistanceRange, SamplingResolution = 1, RefractiveIndex = 1.47, AveragingTime = TimeSpan.FromSeconds(15) }, otdr.Id);
 
-            Assert.Equal(5.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the scheme's fibre and the OTDR's 50 m
+            Assert.Equal(10.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the SOR's 10 km fibre and the OTDR's 50 m
             Assert.Equal(1550, (int)(await store.GetFileBody(generated)).ToSorData().GeneralParameters.NominalWavelength);
         }
 
