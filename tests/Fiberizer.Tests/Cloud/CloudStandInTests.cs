@@ -29,7 +29,6 @@ using InventoryProj.Common.PCL.Models;
 using InventoryProj.Common.PCL.Models.Types;
 using InventoryProj.Common.PCL.Utils;
 using Microsoft.AspNet.SignalR.Client;
-using SchemeEditorShared.V2.Serialization.Extensions;
 using Xunit;
 using Module = FiberizerWeb.FiberizerWebDataOperationsService.Module;
 using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
