@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Brasazo.SorExaminer;
@@ -44,7 +42,7 @@ namespace Fiberizer.Tests.Cloud
     {
         private const string Email = "tester@example.com";
         private const string Password = "secret";
-        private readonly Process _server;
+        private readonly CloudStandIn _server = new CloudStandIn($"{Email}:{Password}");
         private readonly string _site;
         private readonly WebApiClientCredentials _credentials = new WebApiClientCredentials();
         private readonly WcfServicesFactory _wcfServicesFactory = new WcfServicesFactory(new WpfApplicationLogger());
@@ -53,18 +51,7 @@ namespace Fiberizer.Tests.Cloud
 
         public CloudStandInTests()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            _site = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            _server = Process.Start(new ProcessStartInfo("mono", $"FiberizerCloud.exe {_site} {Email}:{Password}")
-            {
-                WorkingDirectory = Path.GetDirectoryName(typeof(CloudStandInTests).Assembly.Location),
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
-            Assert.StartsWith("Fiberizer cloud stand-in at", _server.StandardOutput.ReadLine());
+            _site = _server.Site;
             // One program's hubs for each store (the view models they hand the events to are WPF's, not used here).
             IoC.GetInstance = (type, key) =>
                 type == typeof(WebApiClientCredentials) ? _credentials
@@ -85,9 +72,7 @@ namespace Fiberizer.Tests.Cloud
         {
             IoC.GetInstance = _getInstance;
             _hubs.ForEach(h => h.Disconnect());
-            _server.StandardInput.Close();
-            if (!_server.WaitForExit(5000))
-                _server.Kill();
+            _server.Dispose();
         }
 
         private CloudDataStore Connect(string password, out string apiUrl)

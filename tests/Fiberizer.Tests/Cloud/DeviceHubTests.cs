@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Brasazo.SorExaminer;
 using Caliburn.Micro;
@@ -22,7 +19,7 @@ namespace Fiberizer.Tests.Cloud
     public class DeviceHubTests : IDisposable
     {
         private readonly Func<Type, string, object> _ioc = IoC.GetInstance;
-        private readonly Process _server;
+        private readonly CloudStandIn _server = new CloudStandIn();
         private readonly string _site;
         private readonly WebApiClient _webApi;
         private readonly Guid _projectId;
@@ -30,19 +27,7 @@ namespace Fiberizer.Tests.Cloud
 
         public DeviceHubTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _site = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
-            _server = Process.Start(new ProcessStartInfo("mono", $"FiberizerCloud.exe {_site}/")
-            {
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
-            _server.StandardOutput.ReadLine(); // "Fiberizer cloud stand-in at ..."
-
+            _site = _server.Site.TrimEnd('/');
             _credentials.Init("user@example.com", "password");
             UseServer(_site);
             // The user's default project, through the REST API as the program opens it.
@@ -55,9 +40,7 @@ namespace Fiberizer.Tests.Cloud
         public void Dispose()
         {
             IoC.GetInstance = _ioc;
-            _server.StandardInput.WriteLine();
-            if (!_server.WaitForExit(5000))
-                _server.Kill();
+            _server.Dispose();
         }
 
         [Fact]
