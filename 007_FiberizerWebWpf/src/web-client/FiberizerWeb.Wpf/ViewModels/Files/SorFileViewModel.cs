@@ -130,5 +130,10 @@ namespace FiberizerWeb.ViewModels.Files
             DataStore.Current.UpdateBodyCache(Id, _source);
             IsDirty = false;
         }
+
+        public async Task GenerateOxScheme()
+        {
+            await ShellViewModel.GenerateOxScheme(this);
+        }
     }
 }
