@@ -89,7 +89,7 @@ namespace Caliburn.Micro
             CollectNamedElements(view, view, elements);
             foreach (var element in elements)
             {
-                var method = viewModel.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                var method = viewModel.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                     .Where(x => x.Name == element.Name).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
                 if (method == null)
                     BindProperty(element, viewModel.GetType());
@@ -262,7 +262,7 @@ namespace Caliburn.Micro
 
             private MethodInfo FindMethod(Type type)
             {
-                return type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(x => x.Name == _methodName && x.GetParameters().Length == _parameters.Length);
+                return type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).FirstOrDefault(x => x.Name == _methodName && x.GetParameters().Length == _parameters.Length);
             }
 
             // $dataContext, $source, $eventArgs; 'text'; an element's name (its convention's parameter property) or
