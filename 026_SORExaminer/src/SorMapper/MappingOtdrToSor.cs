@@ -86,7 +86,12 @@ namespace Brasazo.SorExaminer
                               d => d.Ignore())
                    .ForMember(d => d.PonType,
                               d => d.Ignore())
-                   .AfterMap((s, d) => { for (var i = 0; i < d.KeyEvents.Count; i++) d.KeyEvents[i].LeadInSegmentLength = d.KeyEvents[i].EventPropagationTime - (i == 0 ? (Owt)0 : d.KeyEvents[i - 1].EventPropagationTime); })
+                   .AfterMap((s, d) =>
+                             {
+                                 for (var i = 0; i < d.KeyEvents.Count; i++)
+                                     d.KeyEvents[i].LeadInSegmentLength = d.KeyEvents[i].EventPropagationTime
+                                                                          - (i == 0 ? (Owt)0 : d.KeyEvents[i - 1].EventPropagationTime);
+                             })
                    .AfterMap((s, d) => PartialMappingExtensions.OtdrToSorAfterMap(d, s));
         }
 #pragma warning restore SA0002 // Code must not contain empty statement.
