@@ -67,37 +67,6 @@ namespace FiberizerCloud
         // The users' settings, as PUT settings sends them.
         public static readonly Dictionary<string, JToken> UserSettings = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
 
-        private class Saved
-        {
-            public List<CloudProject> Projects { get; set; }
-            public Dictionary<string, JToken> UserSettings { get; set; }
-        }
-
-        private static readonly JsonSerializerSettings SaveSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
-
-        // What a previous run saved in the folder (data.json), if any.
-        public static void Load(string folder)
-        {
-            var path = System.IO.Path.Combine(folder, "data.json");
-            if (!System.IO.File.Exists(path))
-                return;
-            var saved = JsonConvert.DeserializeObject<Saved>(System.IO.File.ReadAllText(path), SaveSettings);
-            lock (Sync)
-            {
-                Projects.AddRange(saved.Projects);
-                foreach (var pair in saved.UserSettings)
-                    UserSettings[pair.Key] = pair.Value;
-            }
-        }
-
-        public static void Save(string folder)
-        {
-            System.IO.Directory.CreateDirectory(folder);
-            lock (Sync)
-                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "data.json"),
-                    JsonConvert.SerializeObject(new Saved { Projects = Projects, UserSettings = UserSettings }, SaveSettings));
-        }
-
         public static void AddUser(string email, string password)
         {
             lock (Sync)

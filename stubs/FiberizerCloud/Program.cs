@@ -1,7 +1,7 @@
 // Stands in for the Fiberizer cloud server on this machine: `mono FiberizerCloud.exe http://127.0.0.1:PORT/
-// [email:password ...] [--data=FOLDER]` serves the REST API (/v1/), the WCF services (/services/) and SignalR 2's
-// long-polling transport (/signalr) to the users given (none given: user@example.com:password) until Enter or the end of
-// its input; with a folder, what it keeps is read from there at the start and saved there at the end.
+// [email:password ...]` serves the REST API (/v1/), the WCF services (/services/) and SignalR 2's long-polling transport
+// (/signalr) to the users given (none given: user@example.com:password) until Enter or the end of its input; what it
+// keeps stays in memory.
 using System;
 using System.IO;
 using System.Reflection;
@@ -25,14 +25,11 @@ namespace FiberizerCloud
             };
             var site = args.Length > 0 ? args[0] : "http://127.0.0.1:8090/";
             Site = site.EndsWith("/") ? site : site + "/";
-            var data = args.Skip(1).Where(a => a.StartsWith("--data=")).Select(a => a.Substring("--data=".Length)).LastOrDefault();
-            var users = args.Skip(1).Where(a => !a.StartsWith("--")).Select(a => a.Split(new[] { ':' }, 2)).Where(a => a.Length == 2).ToList();
+            var users = args.Skip(1).Select(a => a.Split(new[] { ':' }, 2)).Where(a => a.Length == 2).ToList();
             if (users.Count == 0)
                 users.Add(new[] { "user@example.com", "password" });
             foreach (var user in users)
                 CloudData.AddUser(user[0], user[1]);
-            if (data != null)
-                CloudData.Load(data);
             var listener = new HttpListener();
             listener.Prefixes.Add(Site);
             listener.Start();
@@ -41,8 +38,6 @@ namespace FiberizerCloud
             Console.ReadLine();
             SorGeneration.Stop();
             listener.Stop();
-            if (data != null)
-                CloudData.Save(data);
         }
 
         private static async Task Serve(HttpListener listener)

@@ -61,7 +61,7 @@ namespace FiberizerCloud
 
             public void Push(string hub, string method, params object[] args)
             {
-                FiberizerCloud.Push.Send(Project, ConnectionId, hub, method, args);
+                SignalRServer.Push(Project.Project.Id, ConnectionId, hub, method, args);
             }
         }
 

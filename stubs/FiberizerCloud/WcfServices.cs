@@ -247,7 +247,7 @@ namespace FiberizerCloud
                 file.Body = WcfServices.Unzip(body);
                 file.Meta.LastModifiedDate = DateTime.UtcNow;
             }
-            Push.Send(project, null, "FilesHub", "OnUpdateFile", file.Meta);
+            SignalRServer.Push(project.Project.Id, null, "FilesHub", "OnUpdateFile", file.Meta);
         }
 
         public void UpdateFileUiParameters(Guid fileId, string uiParameters)
@@ -309,7 +309,7 @@ namespace FiberizerCloud
                 report = project.Reports.FirstOrDefault(r => r.Id == reportId) ?? throw new FaultException("404 Report not found");
                 project.ReportBodies[reportId] = WcfServices.Unzip(body);
             }
-            Push.Send(project, null, "ReportsHub", "OnUpdateReport", report);
+            SignalRServer.Push(project.Project.Id, null, "ReportsHub", "OnUpdateReport", report);
         }
 
         public List<Connector> GetStandardComponents()
