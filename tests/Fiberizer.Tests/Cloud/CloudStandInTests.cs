@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Brasazo.SorExaminer;
 using Caliburn.Micro;
@@ -125,8 +126,6 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(HttpStatusCode.NotFound, refusal.StatusCode);
         }
 
-        // WebApiHubs' handler hands the event on to the WPF dispatcher (App.Current), which Mono has not: the connection
-        // reports the handler's call of it.
         [Fact]
         public async Task A_collection_added_through_one_connection_reaches_the_hubs_of_the_projects_other_connection()
         {
@@ -134,15 +133,14 @@ namespace Fiberizer.Tests.Cloud
             await OpenDefaultProject();
             var other = (HubConnection)typeof(WebApiHubs).GetField("_hubConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_hubs[1]);
             var received = new StringWriter();
-            var handled = new TaskCompletionSource<Exception>();
             other.TraceWriter = received;
-            other.Error += e => handled.TrySetResult(e);
 
             await first.AddCollection("Route 8");
 
-            Assert.Same(handled.Task, await Task.WhenAny(handled.Task, Task.Delay(10000)));
-            Assert.Contains("Application.get_Current", handled.Task.Result.Message);
-            Assert.Matches("\"H\":\"CollectionsHub\",\"M\":\"OnAddCollection\".*\"Name\":\"Route 8\"", received.ToString());
+            var pushed = new Regex("\"H\":\"CollectionsHub\",\"M\":\"OnAddCollection\".*\"Name\":\"Route 8\"");
+            for (var waited = 0; waited < 10000 && !pushed.IsMatch(received.ToString()); waited += 100)
+                await Task.Delay(100);
+            Assert.Matches(pushed, received.ToString());
         }
 
         [Fact]
