@@ -2,8 +2,8 @@
    014 (AutomatCFunctions.cs, SorAutoAnalyser.cs, SorHandle.cs). It reads SR-4731 SOR files (Map, FxdParams and
    KeyEvents blocks, issue 1 or 2). Analysis and filter keep the events the SOR holds and give the SOR back as it
    came; span totals are the KeyEvents block's end-to-end loss and ORL; the link map (version 2.10) is built from the
-   traces' key events, group index and backscatter; link-map span parameters are applied to the JSON given and its span
-   totals recomputed for them. Every handle is an obj, freed by any Free call. */
+   traces' key events (on each node one per wavelength), group index and backscatter; link-map span parameters are
+   applied to the JSON given and its span totals recomputed for them. Every handle is an obj, freed by any Free call. */
 #define _GNU_SOURCE
 #include <locale.h>
 #include <stdint.h>
@@ -190,7 +190,7 @@ static obj *build_link_map(obj *g, double macrobend)
 {
     sorinfo *s = calloc(g->ntraces, sizeof(sorinfo));
     kevent *all = NULL;
-    int nall = 0, i, j, k;
+    int nall = 0, i, j, k, m, n;
     for (i = 0; i < g->ntraces; i++) {
         read_sor(g->traces[i].data, g->traces[i].size, s + i);
         all = realloc(all, (nall + s[i].nev + 1) * sizeof(kevent));
@@ -215,9 +215,12 @@ static obj *build_link_map(obj *g, double macrobend)
             if (all[j].wl > all[hi].wl) hi = j;
         }
         fprintf(f, "%s{\"events\":[", i ? "," : "");
-        for (k = i; k < j; k++)
-            fprintf(f, "%s{\"loss\":%.15g,\"position\":%.15g,\"reflectance\":%.15g,\"sectionLength\":%.15g,\"sectionLoss\":%.15g,"
-                    "\"wavelength\":%d}", k > i ? "," : "", all[k].loss, all[k].pos, all[k].refl, all[k].secLen, all[k].secLoss, all[k].wl);
+        for (k = i, n = 0; k < j; k++) {   /* one per wavelength: the node's first of it */
+            for (m = i; m < k && all[m].wl != all[k].wl; m++) ;
+            if (m == k)
+                fprintf(f, "%s{\"loss\":%.15g,\"position\":%.15g,\"reflectance\":%.15g,\"sectionLength\":%.15g,\"sectionLoss\":%.15g,"
+                        "\"wavelength\":%d}", n++ ? "," : "", all[k].loss, all[k].pos, all[k].refl, all[k].secLen, all[k].secLoss, all[k].wl);
+        }
         fprintf(f, "],\"type\":\"%s\"}", i == 0 ? "linkStart" : j == nall ? "linkEnd"
                 : all[hi].wl > all[lo].wl && all[hi].loss - all[lo].loss > macrobend ? "macrobend"
                 : reflective ? "connector" : "splice");

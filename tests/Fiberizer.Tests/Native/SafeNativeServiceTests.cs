@@ -54,7 +54,7 @@ namespace Fiberizer.Tests.Native
 
             Assert.Equal(new[] { "A→B", "B→A" }, linkMap.SourceTraces.Select(t => t.Name));
             Assert.Equal(new[] { "linkStart", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
-            Assert.All(linkMap.Nodes, n => Assert.Equal(2, n.Events.Count));
+            Assert.All(linkMap.Nodes, n => Assert.Single(n.Events));
             Assert.Equal(10.0, linkMap.Nodes[1].Events[0].Position, 2);
             // Version 2.10 and up: the preview's LinkMapViewModel2; one wavelength's parameters from the traces.
             Assert.True(new Version(linkMap.Version) >= new Version(2, 10));

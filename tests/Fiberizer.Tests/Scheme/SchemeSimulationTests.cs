@@ -27,13 +27,8 @@ namespace Fiberizer.Tests.Scheme
             using (new LocalDatabase())
             {
                 var acc = CollectionsAndProjectsTests.DefaultProject();
-                IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), new CollectionRepository(), new DapperContext(), new WpfApplicationLogger());
-                Guid Upload(string name, string extension, byte[] data) => files.UploadFiles(acc, null, new List<UploadFileModel>
-                {
-                    new UploadFileModel { Name = name, Extension = extension, ZippedData = ZipUtility.Zip(data) }
-                }).Item2.Single().Id;
-                var fromSor = NotInTheRepository.GenerateOxScheme(acc, null, "From SOR", Upload("Trace", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())));
-                var v1 = Upload("Old", ".oxscheme", Encoding.UTF8.GetBytes(SchemeSerializationTests.V1));
+                var fromSor = NotInTheRepository.GenerateOxScheme(acc, null, "From SOR", Uploaded(acc, "Trace", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())));
+                var v1 = Uploaded(acc, "Old", ".oxscheme", Encoding.UTF8.GetBytes(SchemeSerializationTests.V1));
                 var otdr = new FiberizerWeb.Site.DataAccessLayer.Entities.Otdr
                 {
                     Id = Guid.NewGuid(), AccountId = acc.AccountId, SupplierName = "TraceGen", MainframeId = "1", OpticalModuleSerialNumber = "1", SoftwareVersion = "1", InnerFiberLengthInMeters = 2, MaxNumberOfSamplingPoints = 256000,
@@ -60,5 +55,27 @@ namespace Fiberizer.Tests.Scheme
                 }
             }
         }
+
+        [Fact]
+        public void A_scheme_generated_from_a_link_map_of_two_traces_of_one_wavelength_has_their_fibre()
+        {
+            using (new LocalDatabase())
+            {
+                var acc = CollectionsAndProjectsTests.DefaultProject();
+                var sors = new[] { "A", "B" }.Select(name => Uploaded(acc, name, ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks()))).ToList();
+                var linkMap = new OperationRepository(new NativeFeaturesWrapper()).CreateLinkMap(acc, null, "Map", sors, 0.2);
+
+                var scheme = NotInTheRepository.GenerateOxScheme(acc, null, "From map", linkMap);
+
+                using (var ctx = new OxDataContext())
+                    Assert.Equal(10, ctx.Files.Include("FileBody").Single(f => f.Id == scheme).GetUnzippedData().ToScheme().Elements.OfType<Fiber>().Single().Length, 3);
+            }
+        }
+
+        private static Guid Uploaded(Fiberizer.Dal.Models.CurrentProject acc, string name, string extension, byte[] data) =>
+            ((IFilesRepository)new FilesRepository(new NativeFeaturesWrapper(), new CollectionRepository(), new DapperContext(), new WpfApplicationLogger())).UploadFiles(acc, null, new List<UploadFileModel>
+            {
+                new UploadFileModel { Name = name, Extension = extension, ZippedData = ZipUtility.Zip(data) }
+            }).Item2.Single().Id;
     }
 }
