@@ -228,7 +228,16 @@ namespace FiberizerCloud
             var uploaded = new List<ApiFile>();
             foreach (var file in files)
             {
-                var stored = CloudData.AddFile(project, collectionId, file.Name, file.Extension, WcfServices.Unzip(file.ZippedData), file.Id == Guid.Empty ? (Guid?)null : file.Id);
+                var body = WcfServices.Unzip(file.ZippedData);
+                if (file.Is(FiberizerApi.DAL.Models.FileType.FileType.Pdf))
+                {
+                    // As the local database does (ODataInterceptors.AddPdfEmbeddedSors): its SORs beside it, kept without them.
+                    var pdf = SorOperations.Native.GetPdfEmbeddedSorsAndPdfWithoutAttachments(body);
+                    body = pdf.PdfData;
+                    foreach (var sor in pdf.EmbededSors)
+                        CloudData.AddFile(project, collectionId, Path.GetFileNameWithoutExtension(sor.Name), ".sor", sor.Data, null);
+                }
+                var stored = CloudData.AddFile(project, collectionId, file.Name, file.Extension, body, file.Id == Guid.Empty ? (Guid?)null : file.Id);
                 uploaded.Add(stored.Meta);
             }
             result.UploadedApiFilesJson = JsonConvert.SerializeObject(uploaded, JsonSettings.SerializerSettings);

@@ -164,6 +164,9 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(sor, await store.GetFileBody(file.Id));
             // Through WCF: a body larger than the reader's default array quota (16 KB).
             Assert.Equal(1550, SorPersist.Load(await store.GetAnalyzedFileBody(file.Id, AnalyzeSettings.FromSor)).ActualWavelength);
+            // A PDF's embedded SOR is taken out beside it, as on the local database.
+            await store.UploadFiles(collection.Id, new List<UploadFileModel> { new UploadFileModel { Id = Guid.NewGuid(), Name = "Report", Extension = ".pdf", ZippedData = TestFiles.PdfWithAttachment("Embedded.sor", sor).Zip() } });
+            Assert.Contains("Embedded", await store.GetFileNamesWithExtension(collection.Id, ".sor"));
         }
 
         [Fact]
