@@ -442,7 +442,7 @@ namespace FiberizerCloud
         {
             var project = WcfServices.Project();
             lock (CloudData.Sync)
-                project.Infrastructure.Prototypes.ProtoCables[newProtoCable.Id] = newProtoCable;
+                (newProtoCable.IsCable ? project.Infrastructure.Prototypes.ProtoCables : project.Infrastructure.Prototypes.ProtoModules)[newProtoCable.Id] = newProtoCable;
         }
 
         public void RemoveProtoCable(List<Guid> protoCableIds)
@@ -450,7 +450,8 @@ namespace FiberizerCloud
             var project = WcfServices.Project();
             lock (CloudData.Sync)
                 foreach (var id in protoCableIds)
-                    project.Infrastructure.Prototypes.ProtoCables.Remove(id);
+                    if (!project.Infrastructure.Prototypes.ProtoCables.Remove(id))
+                        project.Infrastructure.Prototypes.ProtoModules.Remove(id);
         }
 
         public void UpdateProtoCable(ProtoCable protoCable)

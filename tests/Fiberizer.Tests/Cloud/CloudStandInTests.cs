@@ -184,6 +184,22 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
         }
 
+        // A module's prototype (not a cable's) is among the modules, where AddProtoCableTask and the collections panel read them.
+        [Fact]
+        public async Task A_proto_module_is_read_back_among_the_modules_until_removed()
+        {
+            var store = await OpenDefaultProject();
+            var module = new ProtoCable { Id = Guid.NewGuid(), Name = "M12", IsCable = false };
+
+            await store.AddProtoCable(module);
+            var prototypes = (await store.GetInfrastructure()).Prototypes;
+            await store.DeleteProtoCables(module.Id);
+
+            Assert.Equal("M12", prototypes.ProtoModules[module.Id].Name);
+            Assert.Empty(prototypes.ProtoCables);
+            Assert.Empty((await store.GetInfrastructure()).Prototypes.ProtoModules);
+        }
+
         // A trace generated on the server from a scheme (a SOR's) and the project's OTDR, after the parameters proposed for
         // it, as the generate-trace dialog asks them.
         [Fact]
