@@ -162,6 +162,9 @@ namespace Fiberizer.Tests.Cloud
             Assert.Equal(sor, await store.GetFileBody(file.Id));
             // Through WCF: a body larger than the reader's default array quota (16 KB).
             Assert.Equal(1550, SorPersist.Load(await store.GetAnalyzedFileBody(file.Id, AnalyzeSettings.FromSor)).ActualWavelength);
+            // A PDF's embedded SOR is taken out beside it, as on the local database.
+            await store.UploadFiles(collection.Id, new List<UploadFileModel> { new UploadFileModel { Id = Guid.NewGuid(), Name = "Report", Extension = ".pdf", ZippedData = TestFiles.PdfWithAttachment("Embedded.sor", sor).Zip() } });
+            Assert.Contains("Embedded", await store.GetFileNamesWithExtension(collection.Id, ".sor"));
         }
 
         [Fact]
@@ -177,6 +180,22 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.Equal(("Exchange", "Leeds", cable.Id), (graph.Locations[location.Id].Name, graph.Locations[location.Id].City, graph.Locations[location.Id].Cables.Single()));
             Assert.Equal(("C1", cable.ProtoCableId), (graph.Cables[cable.Id].Name, graph.Cables[cable.Id].ProtoCableId));
+        }
+
+        // A module's prototype (not a cable's) is among the modules, where AddProtoCableTask and the collections panel read them.
+        [Fact]
+        public async Task A_proto_module_is_read_back_among_the_modules_until_removed()
+        {
+            var store = await OpenDefaultProject();
+            var module = new ProtoCable { Id = Guid.NewGuid(), Name = "M12", IsCable = false };
+
+            await store.AddProtoCable(module);
+            var prototypes = (await store.GetInfrastructure()).Prototypes;
+            await store.DeleteProtoCables(module.Id);
+
+            Assert.Equal("M12", prototypes.ProtoModules[module.Id].Name);
+            Assert.Empty(prototypes.ProtoCables);
+            Assert.Empty((await store.GetInfrastructure()).Prototypes.ProtoModules);
         }
 
         // A trace generated on the server from a scheme (a SOR's) and the project's OTDR, after the parameters proposed for
