@@ -277,7 +277,7 @@ namespace FiberizerCloud
         public List<FileFullName> GetFileNamesWithExtension(Guid? collectionId, string extension)
         {
             var project = WcfServices.Project();
-            return CloudData.Query(project, f => f.CollectionId == collectionId, new[] { extension.TrimStart('.') }, null)
+            return CloudData.Query(project, f => f.CollectionId == collectionId, extension == null ? null : new[] { extension.TrimStart('.') }, null)
                 .Select(f => new FileFullName { Name = f.Meta.Name, Extenstion = f.Meta.Type }).ToList();
         }
 

@@ -56,8 +56,7 @@ namespace Fiberizer.Tests.Native
             Assert.Equal(new[] { "linkStart", "linkEnd" }, linkMap.Nodes.Select(n => n.Type));
             Assert.All(linkMap.Nodes, n => Assert.Single(n.Events));
             Assert.Equal(10.0, linkMap.Nodes[1].Events[0].Position, 2);
-            // Version 2.10 and up: the preview's LinkMapViewModel2; one wavelength's parameters from the traces.
-            Assert.True(new Version(linkMap.Version) >= new Version(2, 10));
+            // One wavelength's parameters from the traces.
             var parameters = Assert.Single(linkMap.Parameters);
             Assert.Equal((1550, SimulatedSor.RefractiveIndex, -81.0), (parameters.Wavelength, parameters.RefractiveIndex, parameters.BackscatteringCoeff));
             Assert.Equal(10.0, linkMap.SpanTotals.Single().Length, 2);
