@@ -39,7 +39,7 @@ namespace FiberizerCloud
             Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
-            SorGeneration.Stop();
+            LocalMirror.Stop();
             listener.Stop();
             if (data != null)
                 CloudData.Save(data);
