@@ -10,12 +10,15 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using Fiberizer.Dal.Models;
 using FiberizerApi.Shared;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.Shared.Models.LinkMap;
+using FiberizerApi.Site.Infrastracture;
 using FiberizerShared;
 using FiberizerShared.Abstract;
 using FiberizerShared.Filter;
+using FiberizerShared.ReportGenerator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -833,7 +836,28 @@ namespace FiberizerCloud
                 return NoContent();
             }
             if (p.Length == 2 && m == "POST" && p[1] == "create")
-                return Error(501, "Report generation is not served by the cloud stand-in");
+            {
+                var json = call.Json<JObject>();
+                var serializer = JsonSerializer.Create(JsonSettings.SerializerSettings);
+                var request = new GenerateReport
+                {
+                    CollectionId = (Guid?)json["collectionId"],
+                    Name = (string)json["name"],
+                    Media = (string)json["type"] == "pdf" ? ReportMedia.Pdf : ReportMedia.Excel,
+                    DistanceUnit = (int)json["distanceUnit"],
+                    Locale = (string)json["locale"],
+                    // A part's file ids come joined by commas.
+                    Templates = json["parts"].Select(part =>
+                    {
+                        part["fileIds"] = new JArray(((string)part["fileIds"]).Split(','));
+                        return part.ToObject<GenerateReportTemplate>(serializer);
+                    }).ToList()
+                };
+                lock (CloudData.Sync)
+                    if (request.Templates.Any(t => project.Reports.All(r => r.Id != t.ReportId)))
+                        return Error(404, "Report not found");
+                return Created(ReportGeneration.CreateReport(project, request).Meta);
+            }
             ApiReport stored;
             lock (CloudData.Sync)
                 stored = project.Reports.FirstOrDefault(r => r.Id == Guid.Parse(p[1]));
@@ -847,7 +871,13 @@ namespace FiberizerCloud
                 return NoContent();
             }
             if (p.Length == 3 && m == "GET" && p[2] == "settings")
-                return Ok(new ApiReportSettings { Fields = new List<ApiDynamicField>(), Sets = new List<ApiDynamicFieldSet>() });
+            {
+                byte[] template;
+                lock (CloudData.Sync)
+                    template = project.ReportBodies[stored.Id];
+                // As the local database reads them (LocalDataStore.GetReportSettings).
+                return Ok(new FiberizerReport.ReportSettingProvider().Get(template).ToApiReportSettings());
+            }
             return Error(404, "No such resource");
         }
 

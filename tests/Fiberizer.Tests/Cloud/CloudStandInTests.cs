@@ -7,12 +7,15 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Brasazo.SorExaminer;
 using Caliburn.Micro;
+using ClosedXML.Excel;
 using Fiberizer.Dal.Models;
 using Fiberizer.Tests.Dal;
+using Fiberizer.Tests.Reports;
 using FiberizerApi.Shared.Models;
 using FiberizerApi.Site.Infrastracture;
 using FiberizerShared;
 using FiberizerShared.Abstract;
+using FiberizerShared.ReportGenerator;
 using FiberizerWeb;
 using FiberizerWeb.Abstract;
 using FiberizerWeb.FiberizerWebDataOperationsService;
@@ -23,6 +26,7 @@ using FiberizerWeb.Models.Signalr;
 using FiberizerWeb.ServiceClients.WebApi;
 using FiberizerWeb.Utils;
 using FiberizerWeb.ViewModels;
+using FiberizerWeb.ViewModels.Dialogs;
 using InventoryProj.Common.PCL.Models;
 using InventoryProj.Common.PCL.Models.Types;
 using InventoryProj.Common.PCL.Utils;
@@ -198,6 +202,54 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.Equal(10.05, proposed.SchemeParameters.EndToEndLengthInKm, 3); // the SOR's 10 km fibre and the OTDR's 50 m
             Assert.Equal(1550, (int)(await store.GetFileBody(generated)).ToSorData().GeneralParameters.NominalWavelength);
+        }
+
+        // A report made on the server as the report dialog asks it: the project's TraceBatches template (its band of batches
+        // holding a band of their traces), its first settings set, two SORs of a collection. A template that is gone is refused.
+        [Fact]
+        public async Task A_report_of_two_sors_is_made_from_the_projects_template_into_their_collection()
+        {
+            var store = await OpenDefaultProject();
+            var collection = await store.AddCollection("Route 9", null);
+            await store.UploadFiles(collection.Id, new[] { "a", "b" }
+                .Select(name => new UploadFileModel { Id = Guid.NewGuid(), Name = name, Extension = ".sor", ZippedData = SimulatedSor.ToBytes(SimulatedSor.Blocks()).Zip() }).ToList());
+            // The program's data store is the cloud one while a cloud project is open; the files' and the report tag's other
+            // services are the shell's, not used here.
+            IoC.GetInstance = (type, key) => type == typeof(DataStore) ? new DataStore(store, null) { Current = store } : null;
+            var sors = ModelProvider.MapPreservingType((await store.GetCollectionFiles(collection.Id, new GetFilesInfo(1, 10), new FileQuerySettings(null, "name"))).Item2).ToList();
+            byte[] batches;
+            using (var workbook = new XLWorkbook(new MemoryStream(ReportTemplateTests.Template("TraceBatches"))))
+            using (var stream = new MemoryStream())
+            {
+                var sheet = workbook.Worksheet("Report");
+                sheet.Cell("A3").Value = "Traces";
+                sheet.Cell("A4").Value = "<#Traces.FileName>";
+                workbook.DefinedNames.Delete("__TraceBatches__");
+                workbook.DefinedNames.Add("__TraceBatches__", sheet.Range("A3:B4"));
+                workbook.DefinedNames.Add("__Traces__", sheet.Range("A4:B4"));
+                workbook.SaveAs(stream);
+                batches = stream.ToArray();
+            }
+            var template = await store.AddReport(new UploadFileModel { Name = "Batches", Extension = ".xlsx", ZippedData = batches.Zip() });
+            var part = new GenerateReportPart(sors, ModelProvider.LoadReportModels(new[] { template }).ToList());
+            var settings = await store.GetReportSettings(template.Id);
+            part.SelectedReportSettingMap[template.Id] = new ReportSettingViewModel(settings.Fields, settings.Sets[0]);
+
+            var report = await store.CreateReport(collection.Id, "Route 9 report", ReportMedia.Excel, new List<GenerateReportPart> { part }, 0, "en");
+            await store.RemoveReports(new List<Guid> { template.Id });
+            var refusal = await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.CreateReport(collection.Id, "again", ReportMedia.Excel, new List<GenerateReportPart> { part }, 0, "en"));
+
+            Assert.Equal(new[] { "Set A", "Set B" }, settings.Sets.Select(s => s.Name));
+            Assert.Equal(new[] { "a", "b", "Route 9 report" }, (await store.GetCollectionFiles(collection.Id, new GetFilesInfo(1, 10), new FileQuerySettings(null, "name"))).Item2.Select(f => f.Name));
+            Assert.Equal(report.Id, Assert.Single((await store.GetReportFiles(template.Id, new GetFilesInfo(1, 10), new FileQuerySettings(null, "name"))).Item2).Id);
+            Assert.Equal(new[] { "a", "b" }, (await store.GetFile(report.Id)).RightRelations.Select(r => r.RightFile.Name).OrderBy(n => n));
+            Assert.Equal(HttpStatusCode.NotFound, refusal.StatusCode);
+            using (var workbook = new XLWorkbook(new MemoryStream(await store.GetFileBody(report.Id))))
+            {
+                var sheet = workbook.Worksheet("Report");
+                Assert.Equal("ACME", sheet.Cell("A1").GetText());
+                Assert.Equal(new[] { "a", "b" }, new[] { sheet.Cell("A4").GetString(), sheet.Cell("A5").GetString() });
+            }
         }
 
         // A cable instance made from a proto cable and one of its fibres measured in full through the TL1 hub, as its view

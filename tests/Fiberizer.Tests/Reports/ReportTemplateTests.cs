@@ -24,7 +24,7 @@ namespace Fiberizer.Tests.Reports
     {
         // A template: its report sheet (cells with tags, a band over a named range of the report type), the <#CONFIG>
         // sheet and the #dynamic settings sheet with two sets.
-        private static byte[] Template(string rangeName, params string[] extraSheets)
+        internal static byte[] Template(string rangeName, params string[] extraSheets)
         {
             using (var workbook = new XLWorkbook())
             using (var stream = new MemoryStream())
