@@ -36,7 +36,7 @@ namespace FiberizerCloud
             Console.WriteLine("Fiberizer cloud stand-in at " + Site);
             Task.Run(() => Serve(listener));
             Console.ReadLine();
-            SorGeneration.Stop();
+            LocalMirror.Stop();
             listener.Stop();
         }
 
