@@ -22,8 +22,8 @@ namespace Fiberizer.Tests.Reports
     [Collection(LocalDatabaseCollection.Name)]
     public class ReportTemplateTests
     {
-        // A template: its report sheet (cells with tags, a band over a named range of the report type), the <#CONFIG>
-        // sheet and the #dynamic settings sheet with two sets.
+        // A template: its report sheet (cells with tags, a band over a named range of the report type; in a TraceBatches
+        // template, the band of a batch's traces in it), the <#CONFIG> sheet and the #dynamic settings sheet with two sets.
         private static byte[] Template(string rangeName, params string[] extraSheets)
         {
             using (var workbook = new XLWorkbook())
@@ -32,8 +32,13 @@ namespace Fiberizer.Tests.Reports
                 var report = workbook.AddWorksheet("Report");
                 report.Cell("A1").Value = "<#CompanyName>";
                 report.Cell("A2").Value = "Fiber <#Fiber> at <#Location>";
-                report.Cell("A3").Value = "<#" + rangeName + ".FileName>";
-                workbook.DefinedNames.Add("__" + rangeName + "__", report.Range("A3:B3"));
+                report.Cell("A3").Value = "Traces";
+                report.Cell("A4").Value = "<#Traces.FileName>";
+                report.Cell("B4").Value = "<#Traces.Wavelength>";
+                report.Cell("A5").Value = "End";
+                workbook.DefinedNames.Add("__" + rangeName + "__", report.Range("A3:B4"));
+                if (rangeName == "TraceBatches")
+                    workbook.DefinedNames.Add("__Traces__", report.Range("A4:B4"));
 
                 var config = workbook.AddWorksheet("<#CONFIG>");
                 config.Cell("A3").Value = "v2.1";
@@ -106,6 +111,7 @@ namespace Fiberizer.Tests.Reports
                 // Both reports in one workbook, the second one's sheets renamed; no settings sheet is left.
                 var names = workbook.Worksheets.Select(s => s.Name).ToList();
                 Assert.DoesNotContain("#dynamic", names);
+                Assert.DoesNotContain("<#CONFIG>", names);
                 Assert.Equal(new[] { "Report", "Report (2)" }, names.Where(n => n.StartsWith("Report")));
 
                 var first = workbook.Worksheet("Report");
@@ -129,16 +135,27 @@ namespace Fiberizer.Tests.Reports
                 ICollectionsRepository collections = new CollectionRepository();
                 IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
                 var reports = new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger());
-                var sor = files.UploadFiles(acc, null, new List<UploadFileModel> { Upload("a", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())) }).Item2.Single();
+                var blocks1310 = SimulatedSor.Blocks();
+                blocks1310.GeneralParameters.NominalWavelength = 1310;
+                var sors = files.UploadFiles(acc, null, new List<UploadFileModel>
+                {
+                    Upload("a", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())), Upload("b", ".sor", SimulatedSor.ToBytes(blocks1310))
+                }).Item2;
 
                 var uploaded = reports.UploadReport(acc, Upload("Batches", ".xlsx", Template("TraceBatches")));
                 var report = reports.BuildReport(acc, new GenerateReport
                 {
                     Media = ReportMedia.Excel, Locale = "en",
-                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = new List<Guid> { sor.Id } } }
+                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = sors.Select(f => f.Id).ToList() } }
                 });
                 using (var workbook = new XLWorkbook(new MemoryStream(report)))
-                    Assert.Equal("ACME", workbook.Worksheet("Report").Cell("A1").GetText());
+                {
+                    // One batch: its header row, a row for each SOR (its name and wavelength), then the rows after the band.
+                    var sheet = workbook.Worksheet("Report");
+                    Assert.Equal("ACME", sheet.Cell("A1").GetText());
+                    Assert.Equal(new[] { "Traces", "a", "b", "End" }, Enumerable.Range(3, 4).Select(r => sheet.Cell(r, 1).GetText()));
+                    Assert.Equal(new[] { 1550d, 1310d }, new[] { sheet.Cell("B4").GetDouble(), sheet.Cell("B5").GetDouble() });
+                }
             }
         }
 
