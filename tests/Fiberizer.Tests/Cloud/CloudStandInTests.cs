@@ -234,20 +234,7 @@ namespace Fiberizer.Tests.Cloud
             // services are the shell's, not used here.
             IoC.GetInstance = (type, key) => type == typeof(DataStore) ? new DataStore(store, null) { Current = store } : null;
             var sors = ModelProvider.MapPreservingType((await store.GetCollectionFiles(collection.Id, new GetFilesInfo(1, 10), new FileQuerySettings(null, "name"))).Item2).ToList();
-            byte[] batches;
-            using (var workbook = new XLWorkbook(new MemoryStream(ReportTemplateTests.Template("TraceBatches"))))
-            using (var stream = new MemoryStream())
-            {
-                var sheet = workbook.Worksheet("Report");
-                sheet.Cell("A3").Value = "Traces";
-                sheet.Cell("A4").Value = "<#Traces.FileName>";
-                workbook.DefinedNames.Delete("__TraceBatches__");
-                workbook.DefinedNames.Add("__TraceBatches__", sheet.Range("A3:B4"));
-                workbook.DefinedNames.Add("__Traces__", sheet.Range("A4:B4"));
-                workbook.SaveAs(stream);
-                batches = stream.ToArray();
-            }
-            var template = await store.AddReport(new UploadFileModel { Name = "Batches", Extension = ".xlsx", ZippedData = batches.Zip() });
+            var template = await store.AddReport(new UploadFileModel { Name = "Batches", Extension = ".xlsx", ZippedData = ReportTemplateTests.Template("TraceBatches").Zip() });
             var part = new GenerateReportPart(sors, ModelProvider.LoadReportModels(new[] { template }).ToList());
             var settings = await store.GetReportSettings(template.Id);
             part.SelectedReportSettingMap[template.Id] = new ReportSettingViewModel(settings.Fields, settings.Sets[0]);
@@ -266,6 +253,7 @@ namespace Fiberizer.Tests.Cloud
                 var sheet = workbook.Worksheet("Report");
                 Assert.Equal("ACME", sheet.Cell("A1").GetText());
                 Assert.Equal(new[] { "a", "b" }, new[] { sheet.Cell("A4").GetString(), sheet.Cell("A5").GetString() });
+                Assert.Equal(1550, sheet.Cell("B5").GetDouble());
             }
         }
 
