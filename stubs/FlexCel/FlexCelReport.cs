@@ -85,7 +85,12 @@ namespace FlexCel.Report
                 var rows = table.Cast<object>().ToList();
                 int top = b.Top + shift, height = b.Bottom - b.Top + 1;
                 if (rows.Count == 0)
+                {
                     sheet.Rows(top, top + height - 1).Delete();
+                    // Its name refers to no cell any more (ClosedXML would move it onto the rows above).
+                    if (sheet.Workbook.DefinedNames.Contains("__" + b.Name + "__"))
+                        sheet.Workbook.DefinedNames.Delete("__" + b.Name + "__");
+                }
                 else if (rows.Count > 1)
                 {
                     sheet.Row(top + height - 1).InsertRowsBelow(height * (rows.Count - 1));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ClosedXML.Excel;
 using Fiberizer.Common;
 using Fiberizer.Dal;
@@ -155,6 +156,49 @@ namespace Fiberizer.Tests.Reports
                     Assert.Equal("ACME", sheet.Cell("A1").GetText());
                     Assert.Equal(new[] { "Traces", "a", "b", "End" }, Enumerable.Range(3, 4).Select(r => sheet.Cell(r, 1).GetText()));
                     Assert.Equal(new[] { 1550d, 1310d }, new[] { sheet.Cell("B4").GetDouble(), sheet.Cell("B5").GetDouble() });
+                }
+            }
+        }
+
+        // An OLTS file's report: its band of files, and the footer's band of thresholds, which has no row when no
+        // threshold is set.
+        [Fact]
+        public void AnUploadedOltsTemplateMakesAReportOfTheSelectedOltsFile()
+        {
+            using (new LocalDatabase())
+            {
+                var acc = CollectionsAndProjectsTests.DefaultProject();
+                ICollectionsRepository collections = new CollectionRepository();
+                IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
+                var reports = new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger());
+                var olts = files.UploadFiles(acc, null, new List<UploadFileModel>
+                {
+                    Upload("o", ".oxlts", Encoding.UTF8.GetBytes("{\"FiberId\":\"F7\",\"Tables\":[{\"Rows\":{\"1550\":{\"Ab\":{},\"Ba\":{}}}}]}"))
+                }).Item2.Single();
+                byte[] template;
+                using (var workbook = new XLWorkbook(new MemoryStream(Template("OltsFiles"))))
+                using (var stream = new MemoryStream())
+                {
+                    var sheet = workbook.Worksheet("Report");
+                    sheet.Cell("A4").Value = "<#OltsFiles.FileName>";
+                    sheet.Cell("B4").Value = "<#OltsFiles.FiberId>";
+                    sheet.Cell("A7").Value = "<FooterSettings></FooterSettings>";
+                    workbook.DefinedNames.Add("__OltsThresholds__", sheet.Range("A7:B7"));
+                    workbook.SaveAs(stream);
+                    template = stream.ToArray();
+                }
+
+                var uploaded = reports.UploadReport(acc, Upload("Olts", ".xlsx", template));
+                var report = reports.BuildReport(acc, new GenerateReport
+                {
+                    Media = ReportMedia.Excel, Locale = "en",
+                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = new List<Guid> { olts.Id } } }
+                });
+                using (var workbook = new XLWorkbook(new MemoryStream(report)))
+                {
+                    var sheet = workbook.Worksheet("Report");
+                    Assert.Equal(new[] { "o", "F7" }, new[] { sheet.Cell("A4").GetText(), sheet.Cell("B4").GetText() });
+                    Assert.Equal("End", sheet.Cell("A5").GetText());
                 }
             }
         }
