@@ -127,15 +127,32 @@ namespace Fiberizer.Tests.Reports
         private static UploadFileModel Upload(string name, string extension, byte[] data) =>
             new UploadFileModel { Name = name, Extension = extension, ZippedData = ZipUtility.Zip(data) };
 
+        // The local project's repositories, joined as the program joins them.
+        private static (IFilesRepository Files, ReportRepository Reports) Repositories()
+        {
+            ICollectionsRepository collections = new CollectionRepository();
+            IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
+            return (files, new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger()));
+        }
+
+        // The files' report made with the uploaded template and its first settings set.
+        private static byte[] Report(CurrentProject acc, ReportRepository reports, string name, byte[] template, List<Guid> fileIds)
+        {
+            var uploaded = reports.UploadReport(acc, Upload(name, ".xlsx", template));
+            return reports.BuildReport(acc, new GenerateReport
+            {
+                Media = ReportMedia.Excel, Locale = "en",
+                Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = fileIds } }
+            });
+        }
+
         [Fact]
         public void AnUploadedTraceBatchesTemplateMakesAReportOfTheSelectedSor()
         {
             using (new LocalDatabase())
             {
                 var acc = CollectionsAndProjectsTests.DefaultProject();
-                ICollectionsRepository collections = new CollectionRepository();
-                IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
-                var reports = new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger());
+                var (files, reports) = Repositories();
                 var blocks1310 = SimulatedSor.Blocks();
                 blocks1310.GeneralParameters.NominalWavelength = 1310;
                 var sors = files.UploadFiles(acc, null, new List<UploadFileModel>
@@ -143,12 +160,7 @@ namespace Fiberizer.Tests.Reports
                     Upload("a", ".sor", SimulatedSor.ToBytes(SimulatedSor.Blocks())), Upload("b", ".sor", SimulatedSor.ToBytes(blocks1310))
                 }).Item2;
 
-                var uploaded = reports.UploadReport(acc, Upload("Batches", ".xlsx", Template("TraceBatches")));
-                var report = reports.BuildReport(acc, new GenerateReport
-                {
-                    Media = ReportMedia.Excel, Locale = "en",
-                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = sors.Select(f => f.Id).ToList() } }
-                });
+                var report = Report(acc, reports, "Batches", Template("TraceBatches"), sors.Select(f => f.Id).ToList());
                 using (var workbook = new XLWorkbook(new MemoryStream(report)))
                 {
                     // One batch: its header row, a row for each SOR (its name and wavelength), then the rows after the band.
@@ -168,9 +180,7 @@ namespace Fiberizer.Tests.Reports
             using (new LocalDatabase())
             {
                 var acc = CollectionsAndProjectsTests.DefaultProject();
-                ICollectionsRepository collections = new CollectionRepository();
-                IFilesRepository files = new FilesRepository(new NativeFeaturesWrapper(), collections, new DapperContext(), new WpfApplicationLogger());
-                var reports = new ReportRepository(new NativeFeaturesWrapper(), collections, files, new WpfApplicationLogger());
+                var (files, reports) = Repositories();
                 var olts = files.UploadFiles(acc, null, new List<UploadFileModel>
                 {
                     Upload("o", ".oxlts", Encoding.UTF8.GetBytes("{\"FiberId\":\"F7\",\"Tables\":[{\"Rows\":{\"1550\":{\"Ab\":{},\"Ba\":{}}}}]}"))
@@ -188,12 +198,7 @@ namespace Fiberizer.Tests.Reports
                     template = stream.ToArray();
                 }
 
-                var uploaded = reports.UploadReport(acc, Upload("Olts", ".xlsx", template));
-                var report = reports.BuildReport(acc, new GenerateReport
-                {
-                    Media = ReportMedia.Excel, Locale = "en",
-                    Templates = new List<GenerateReportTemplate> { new GenerateReportTemplate { ReportId = uploaded.Id, SettingIndex = 0, FileIds = new List<Guid> { olts.Id } } }
-                });
+                var report = Report(acc, reports, "Olts", template, new List<Guid> { olts.Id });
                 using (var workbook = new XLWorkbook(new MemoryStream(report)))
                 {
                     var sheet = workbook.Worksheet("Report");
