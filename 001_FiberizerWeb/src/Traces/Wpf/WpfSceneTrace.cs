@@ -107,7 +107,7 @@ namespace FiberizerWeb.AbstractUi.Traces.Wpf
         private double CalculateSpanBegin()
         {
             var s2sMatrix = new ViewPortAndRenderSize();
-            s2sMatrix.Update(Trace.ViewPort, Screen);
+            s2sMatrix.Update(EffectiveViewPort, Screen);
 
             var sp = Trace.EventsToNorm.Transform(new PortableGeometry.Point((double)Trace.SpanBegin.GetValueOrDefault() - 1, 0));
             var scXY = s2sMatrix.ViewPortToScreen.Transform(new PortableGeometry.Point(sp.X, sp.Y));
