@@ -218,10 +218,11 @@ namespace FiberizerWeb.AbstractUi.Traces.Wpf
 
         public void Handle(string message)
         {
-            if ((message == "VerticalOffset" && UseVerticalOffset) ||
+            if (SceneTraces != null &&
+                ((message == "VerticalOffset" && UseVerticalOffset) ||
                 (message == "EnableFilter") ||
                 (message == "Points") ||
-                (message == "ViewPort" && UseViewPort))
+                (message == "ViewPort" && UseViewPort)))
             {
                 foreach (var trace in SceneTraces)
                 {
@@ -230,7 +231,7 @@ namespace FiberizerWeb.AbstractUi.Traces.Wpf
 
                 StaticContentBitmap = _traceDrawer.DrawScene(StaticContentBitmap, _finalSize, SceneTraces, ShowTraceFull, false);
             }
-            else if(message == "Traces")
+            else if(message == "Traces" && SceneTraces != null)
             {
                 StaticContentBitmap = _traceDrawer.DrawScene(StaticContentBitmap, _finalSize, SceneTraces, ShowTraceFull, false);
             }
