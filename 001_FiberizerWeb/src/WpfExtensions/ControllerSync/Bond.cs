@@ -115,7 +115,7 @@ namespace FiberizerWeb.AbstractUi.Markers
             if (!maxDistanceOnScreenIsNaN && !maxDistanceIsNaN) throw new InvalidOperationException("Don't set both MaxDistanceOnScreen and MaxDistance");
 
             if (maxDistanceIsNaN && maxDistanceOnScreenIsNaN) return 1.0;
-            if (LeftController.Transformations == null) return null;
+            if (LeftController.Transformations == null) return maxDistanceIsNaN ? 1.0 : MaxDistance;
             return maxDistanceIsNaN
                        ? LeftController.Transformations.ScreenToViewPort.TransformWidth(MaxDistanceOnScreen)
                        : MaxDistance;
