@@ -97,6 +97,9 @@ namespace FiberizerWeb.AbstractUi.ZoomPanel
                 if (value < 0)
                     return;
 
+                value = CoerceVerticalZoom(value);
+                VerticalZoom = value;
+
                 ViewPort = new Rect(ViewPort.X, _center.Y - 100/value/2, ViewPort.Width, 100/value);
 
                 VerticalLogZoom = Math.Log(value).Clamp(MinVertLogZoom, MaxVertLogZoom);
@@ -139,6 +142,9 @@ namespace FiberizerWeb.AbstractUi.ZoomPanel
             {
                 if (value < 0)
                     return;
+
+                value = CoerceHorizontalZoom(value);
+                HorizontalZoom = value;
 
                 ViewPort = new Rect(_center.X - 100/value/2, ViewPort.Y, 100/value, ViewPort.Height);
 
