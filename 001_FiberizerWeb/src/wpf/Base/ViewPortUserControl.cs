@@ -27,6 +27,7 @@ namespace FiberizerWeb.AbstractUi.Base
         protected virtual void OnViewPortChanged(Rect value)
         {
             InvalidateMeasure();
+            _finalSize = new Size();
             UpdateMatrixes(RenderSize);
         }
 
