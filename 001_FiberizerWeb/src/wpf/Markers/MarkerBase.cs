@@ -155,7 +155,8 @@ namespace FiberizerWeb.AbstractUi.Markers
         {
             var markerBase = (MarkerBase)d;
             if (markerBase.Trace == null) return;
-            markerBase._Y = markerBase.GetYbyX();
+            if (markerBase.Orientation == Orientation.Vertical)
+                markerBase._Y = markerBase.GetYbyX();
             markerBase.InvalidateArrange();
         }
 
