@@ -282,7 +282,7 @@ namespace FiberizerWeb.Site.DataAccessLayer.Context
                 throw new InvalidOperationException(string.Format("path {0} is outside the root folder", path));
             }
 
-            return Path.Combine(RootFolder, path);
+            return Path.Combine(root, path);
         }
     }
 }
