@@ -377,6 +377,10 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
+                var collectionsTree = ctx.DoGetAllCollectionsWithChildTags(acc).ToRootApiCollectionsTree();
+                var list = new List<Guid>();
+                ExpandTagIds(collectionsTree, filter.TagIds, list);
+                filter.TagIds = list;
                 var query = ctx.GetFilterFilesQuery(acc, filter, querySettings, usedInCountQuery: true);
                 return query.Count();
             }
