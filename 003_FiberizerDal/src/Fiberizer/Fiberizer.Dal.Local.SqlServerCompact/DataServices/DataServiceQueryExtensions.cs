@@ -213,7 +213,7 @@ namespace Fiberizer.Dal
 
 		public static IQueryable<File> GetFilesQuery(this OxDataContext ctx, CurrentProject acc, FileQuerySettings querySettings = null, bool usedInCountQuery = false, bool isTracked = true)
 		{
-			var files = ctx.GetFilesQuery(acc.AccountId, querySettings, false, isTracked);
+			var files = ctx.GetFilesQuery(acc.AccountId, querySettings, usedInCountQuery, isTracked);
 
 			return files;
 		}
