@@ -503,7 +503,7 @@ namespace FiberizerCloud
                 return Any(filter.FileNameParts, part => f.Meta.Name.Contains(part))
                        && Any(filter.TagIds, id => f.CollectionId == id)
                        && Any(filter.RelationTypes, type => type == RelationType.NoRelation
-                           ? relations.Any(r => r.Item3 == f.Meta.Id && r.Item1 == RelationType.Cable)
+                           ? !relations.Any(r => r.Item3 == f.Meta.Id && r.Item1 == RelationType.Cable)
                            : relations.Any(r => r.Item2 == f.Meta.Id && r.Item1 == type))
                        && Any(filter.LastModificationPeriods, period => f.Meta.LastModifiedDate >= period.From && f.Meta.LastModifiedDate < period.To.AddSeconds(1))
                        && (!filter.IsFilterBySor || sor != null

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Brasazo.SharedCommons.Lists;
+using Fiberizer.Dal;
 using FiberizerApi.DAL.Models.FileType;
+using FiberizerShared;
 using FiberizerShared.Filter;
 using FiberizerShared.ReportGenerator;
 using FiberizerWeb.ViewModels;
+using FiberizerWeb.Site.DataAccessLayer.Entities;
 using FiberizerWeb.ViewModels.MoveDialog;
 using Xunit;
 
@@ -79,6 +83,10 @@ namespace Fiberizer.Tests.App
             Assert.True(new FilterParameters().IsEmpty());
             Assert.True("".ToFilterParameters().IsEmpty());
             Assert.True(new FilterParameters.DateTimePeriod { From = new DateTime(2024, 2, 1), To = new DateTime(2024, 1, 1) }.IsEmpty());
+
+            // Files of no relation are those not yet put on a cable.
+            var ofNoRelation = new FilterParameters { RelationTypes = { RelationType.NoRelation } }.ToPredicate().Compile();
+            Assert.True(ofNoRelation(new SorFile { LeftRelations = new List<Relation>(), RightRelations = new List<Relation>() }));
         }
 
         [Fact]

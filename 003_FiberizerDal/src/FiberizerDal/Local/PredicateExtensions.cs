@@ -69,7 +69,7 @@ namespace Fiberizer.Dal
 				var r = relationType;
 				if (relationType == RelationType.NoRelation)
 				{
-					predicates.Add(file => file.LeftRelations.Any(x => x.Type == (byte)RelationType.Cable));
+					predicates.Add(file => !file.LeftRelations.Any(x => x.Type == (byte)RelationType.Cable));
 					continue;
 				}
 
