@@ -408,8 +408,8 @@ namespace FiberizerWeb.Site.Tools
             double eventMatchingThreshold, 
             Matrix destOwtToDistance)
         {
-            var minThreshold = destOwtToDistance.TransformX(eptDistance) - (eventMatchingThreshold / 2);
-            var maxThreshold = destOwtToDistance.TransformX(eptDistance) + (eventMatchingThreshold / 2);
+            var minThreshold = eptDistance - (eventMatchingThreshold / 2);
+            var maxThreshold = eptDistance + (eventMatchingThreshold / 2);
             return _destEvents.Any(x => destOwtToDistance.TransformX(x.EventPropagationTime.Value) > minThreshold &&
                                         destOwtToDistance.TransformX(x.EventPropagationTime.Value) < maxThreshold);
         }
