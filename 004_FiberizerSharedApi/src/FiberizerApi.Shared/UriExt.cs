@@ -11,14 +11,15 @@ namespace FiberizerApi.Shared
                 throw new InvalidOperationException("can't get domain name from relative uri");
             }
 
-            var pathIndex = uri.AbsoluteUri.LastIndexOf(uri.AbsolutePath, StringComparison.Ordinal);
+            var leftPart = uri.GetLeftPart(UriPartial.Path);
+            var pathIndex = leftPart.LastIndexOf(uri.AbsolutePath, StringComparison.Ordinal);
 
             if (pathIndex == -1)
             {
                 throw new InvalidOperationException();
             }
 
-            return uri.AbsoluteUri.Substring(0, pathIndex);
+            return leftPart.Substring(0, pathIndex);
         }
 
         public static string GetDomainNameExcludePort(this Uri uri)
