@@ -1,5 +1,6 @@
 using Brasazo.SorExaminer;
 using Brasazo.SorExaminer.EventsTable;
+using FiberizerApi.Shared.Models.OpticalTester;
 using FiberizerShared;
 using Xunit;
 
@@ -31,6 +32,15 @@ namespace Fiberizer.Tests.Model
             Assert.False(olts.IsPassOlts(OltsThresholdMode.Loss, sor.EndToEndLoss, "1550"));
             Assert.True(olts.IsPassOlts(OltsThresholdMode.Loss, 1.2, "1550"));
             Assert.Null(olts.IsPassOlts(OltsThresholdMode.Loss, 1.2, "1310"));
+
+            // An OLTS report row of both directions, 3 dB lost each way: the average fails as they do, against the loss limit.
+            var value = new ApiOpticalTesterValue
+            {
+                Ab = new ApiOpticalTesterData { InsertionLossdB = -3, ReferencePowerdBm = -5 },
+                Ba = new ApiOpticalTesterData { InsertionLossdB = -3, ReferencePowerdBm = -5 }
+            };
+            Assert.False(new FiberizerReport.ReportOpticalTesterData2("1550", 0, value, olts).AveragePass);
+            Assert.Equal(1.5, new FiberizerReport.ReportOpticalTesterData("1550", 0, value, olts).MaxThreshold);
         }
     }
 }

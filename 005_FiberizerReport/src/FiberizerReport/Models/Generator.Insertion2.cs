@@ -122,7 +122,7 @@ namespace FiberizerReport
         public double? BaThreshold { get; set; }
 
         public bool? AveragePass => _thresholdChecker != null
-            ? _thresholdChecker.IsPassOlts(OltsThresholdMode.InsertionLoss, Average, Wavelength)
+            ? _thresholdChecker.IsPassOlts(OltsThresholdMode.InsertionLoss, Average != null ? -Average : null, Wavelength)
             : true;
 
         public double? Average
@@ -350,7 +350,7 @@ namespace FiberizerReport
                 if (_thresholdChecker == null)
                     return null;
 
-                if (AbOpticalReturnLoss != null || BaOpticalReturnLoss != null)
+                if (AbInsertionLoss != null || BaInsertionLoss != null)
                 {
                     if (_thresholdChecker.CheckerSettings.GetOltsThreshold(Wavelength)?.LossThreshold.Min?.IsEnabled != true)
                         return null;
@@ -372,7 +372,7 @@ namespace FiberizerReport
                 if (_thresholdChecker == null)
                     return null;
 
-                if (AbOpticalReturnLoss != null || BaOpticalReturnLoss != null)
+                if (AbInsertionLoss != null || BaInsertionLoss != null)
                 {
                     if (_thresholdChecker.CheckerSettings.GetOltsThreshold(Wavelength)?.LossThreshold.Max?.IsEnabled != true)
                         return null;
