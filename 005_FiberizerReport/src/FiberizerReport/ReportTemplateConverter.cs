@@ -109,10 +109,12 @@ namespace FiberizerReport
                 col++;
                 file.SetCellValue(dynamicSheetIndex, 1, col, dynSet.Name, titleFormatIndex);
                 row = 1;
-                foreach (var value in dynSet.Values)
+                foreach (var value in set.Values)
                 {
                     row++;
-                    file.SetCellValue(dynamicSheetIndex, row, col, value.Value, -1);
+                    object cellValue;
+                    if (dynSet.Values.TryGetValue(value.Key, out cellValue))
+                        file.SetCellValue(dynamicSheetIndex, row, col, cellValue, -1);
                 }
             }
         }
