@@ -94,13 +94,13 @@ namespace FiberizerReport.VScout.ViewModels
 
             if (_eventWithReflectance != null)
             {
-                ReflectanceIsValid = _eventWithReflectance.ReflectanceIsValid;
+                ReflectanceIsValid = Events.Where(x => x.ReflectanceType != ApiLinkMapReflectanceType.NoReflectance).All(x => x.ReflectanceIsValid);
                 IsValid = IsValid && ReflectanceIsValid;
             }
 
             if (_eventWithLoss != null)
             {
-                LossIsValid = _eventWithLoss.LossIsValid;
+                LossIsValid = Events.Where(x => x.Loss != null).All(x => x.LossIsValid);
                 IsValid = IsValid && LossIsValid;
             }
 

@@ -95,6 +95,7 @@ namespace Fiberizer.Tests.Reports
             var span = new LinkMapSpan { BeginIndex = 1, EndIndex = 3 };
             var data = new FiberizerShared.UserSettingsData { EnableOtdrPassFail = true, PassFailConnectorLossActive = true, PassFailReflectanceActive = true };
             data.PassFailOtdrThresholds[1550] = new FiberizerShared.PassFailOtdrThresholds { ConnectorLoss = 0.5, Reflectance = -40 };
+            data.PassFailOtdrThresholds[1310] = new FiberizerShared.PassFailOtdrThresholds { ConnectorLoss = 0.5, Reflectance = -30 };
             var settings = new Brasazo.SorExaminer.EventsTable.OtdrThresholdChekerSettings(data);
             var inside = Connector(2, 5, 0.8, -30, ApiLinkMapReflectanceType.Normal, 1.0, span);
             var outside = Connector(0, 0, 0.8, -30, ApiLinkMapReflectanceType.Normal, null, span);
@@ -106,6 +107,13 @@ namespace Fiberizer.Tests.Reports
             Assert.False(inside.LossIsValid);
             Assert.True(outside.IsValid);
             Assert.True(outside.OutOfSpan);
+
+            // Each wavelength against its own limit: -38 dB fails at 1550 nm, though the connector's worst, -35 dB at 1310 nm, passes.
+            var twoWavelengths = Connector(2, 5, 0.1, -38, ApiLinkMapReflectanceType.Normal, 1.0, span);
+            twoWavelengths.Events.Add(new ReportVScoutEventViewModel { Wavelength = 1310, Position = 5, Loss = 0.1, Reflectance = -35, ReflectanceType = ApiLinkMapReflectanceType.Normal, Merged = new ReportVScoutMergedEventViewModel[0] });
+            twoWavelengths.Init().Validate(settings);
+            Assert.False(twoWavelengths.IsValid);
+            Assert.False(twoWavelengths.ReflectanceIsValid);
         }
 
         [Fact]

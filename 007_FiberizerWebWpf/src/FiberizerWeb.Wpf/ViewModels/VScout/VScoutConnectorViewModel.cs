@@ -418,12 +418,12 @@ namespace FiberizerWeb.ViewModels.VScout
 			}
 			if (_eventWithReflectance != null)
 			{
-				ReflectanceIsValid = _eventWithReflectance.ReflectanceIsValid;
+				ReflectanceIsValid = Events.Where(x => x.IsReflective).All(x => x.ReflectanceIsValid);
 				IsValid &= ReflectanceIsValid;
 			}
 			if (_eventWithLoss != null)
 			{
-				LossIsValid = _eventWithLoss.LossIsValid;
+				LossIsValid = Events.Where(x => x.Loss != null).All(x => x.LossIsValid);
 				IsValid &= LossIsValid;
 			}
 			return wavelengthsValidated;
