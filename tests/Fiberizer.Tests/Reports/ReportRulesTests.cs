@@ -61,9 +61,9 @@ namespace Fiberizer.Tests.Reports
             return new ReportVScoutConnectorViewModel { Index = index, Span = span, Type = ConnectorType.Connector, Events = new ObservableCollection<ReportVScoutEventViewModel> { e } }.Init();
         }
 
-        private static SpanTotalItem Total(double firstReflectance, ApiLinkMapReflectanceType firstType)
+        private static SpanTotalItem Total(double firstReflectance, ApiLinkMapReflectanceType firstType, bool includeBeginEvent = true)
         {
-            var span = new LinkMapSpan { BeginIndex = 0, EndIndex = 2, IncludeBeginEvent = true, IncludeEndEvent = true, EndCompensatedLoss = 0.1 };
+            var span = new LinkMapSpan { BeginIndex = 0, EndIndex = 2, IncludeBeginEvent = includeBeginEvent, IncludeEndEvent = true, EndCompensatedLoss = 0.1 };
             var elements = new List<IVScoutElement>
             {
                 Connector(0, 0, 0.5, firstReflectance, firstType, null, span),
@@ -87,6 +87,16 @@ namespace Fiberizer.Tests.Reports
             // A -30 dB reflection over the fibre's backscatter (about 35 dB for 10 km): a little under 30 dB.
             Assert.InRange(total.Orl, 28, 30);
             Assert.InRange(Total(0, ApiLinkMapReflectanceType.None).Orl, 33, 37);
+            // Without the begin event its 0.5 dB is left out, and not taken for the end's.
+            Assert.Equal(2.6, Total(-30, ApiLinkMapReflectanceType.Normal, includeBeginEvent: false).Loss, 9);
+
+            // A wavelength measured outside the span only: its totals are empty.
+            var span = new LinkMapSpan { BeginIndex = 0, EndIndex = 1 };
+            var outside = Connector(2, 10, 0.2, 0, ApiLinkMapReflectanceType.None, 1.0, span);
+            outside.Events[0].Wavelength = 1310;
+            var elements = new List<IVScoutElement> { Connector(0, 0, 0.5, -30, ApiLinkMapReflectanceType.Normal, null, span), Connector(1, 5, 0.3, 0, ApiLinkMapReflectanceType.None, 1.0, span), outside };
+            var totals = new LinkMapSummaryCalculator<ReportVScoutConnectorViewModel, ReportVScoutEventViewModel>(span, elements, null).Calculate();
+            Assert.Equal(0, totals.Single(t => t.Wavelength == 1310).Length);
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace FiberizerWeb.ViewModels.VScout
                     // Begin connector is included
                     connectorOrEventLoss = _span.BeginCompensatedLoss + eventsWithinSpan.Sum(e => e.Loss ?? 0);
                 }
-                else if (_span.IncludeEndEvent)
+                else if (index == connectorsWithinSpan.Length - 1 && _span.IncludeEndEvent)
                 {
                     // End connector is included
                     connectorOrEventLoss = _span.EndCompensatedLoss + eventsWithinSpan.Sum(e => e.Loss ?? 0);
@@ -203,7 +203,7 @@ namespace FiberizerWeb.ViewModels.VScout
 
         private static double CalculateSpanLength(TEventViewModel[] eventsWithinSpan)
         {
-            return eventsWithinSpan.Select(e => e.Position).Max() - eventsWithinSpan.Select(e => e.Position).Min();
+            return eventsWithinSpan.Select(e => e.Position).DefaultIfEmpty().Max() - eventsWithinSpan.Select(e => e.Position).DefaultIfEmpty().Min();
         }
     }
 
