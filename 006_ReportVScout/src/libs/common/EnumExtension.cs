@@ -48,7 +48,7 @@ namespace Fiberizer.Common
         {
             return Enum.GetValues(enumType)
                 .OfType<Enum>()
-                .SingleOrDefault(x => x.GetDisplayNameValue() == displayName);
+                .FirstOrDefault(x => x.GetDisplayNameValue() == displayName);
         }
 
         public static TAttribute GetAttribute<TAttribute>(this Enum value) where TAttribute : Attribute
