@@ -81,7 +81,7 @@ namespace FiberizerWeb.ViewModels.VScout
                 {
                     compensatedLoss = _span.BeginCompensatedLoss + events.Sum(e => e.Loss ?? 0);
                 }
-                else if (_span.IncludeEndEvent)
+                else if (ci == connectorsWithinSpan.Length - 1 && _span.IncludeEndEvent)
                 {
                     compensatedLoss = _span.EndCompensatedLoss + events.Sum(e => e.Loss ?? 0);
                 }
@@ -204,7 +204,7 @@ namespace FiberizerWeb.ViewModels.VScout
 
         private static double CalculateSpanLength(TEventViewModel[] events)
         {
-            return events.Select(e => e.Position).Max() - events.Select(e => e.Position).Min();
+            return events.Select(e => e.Position).DefaultIfEmpty().Max() - events.Select(e => e.Position).DefaultIfEmpty().Min();
         }
         
         private class OrlEntry
