@@ -530,7 +530,7 @@ namespace FiberizerWeb.Shared.ViewModels.Settings
                                                                                   : backupCollectionItem.CollectionName,
                                                                               parentCollectionOnServer?.Id);
 
-                if (backupCollectionItem.IncludeFiles)
+                if (backupCollectionItem.IncludeFiles && (backupCollectionItem.CollectionId != null || appendDate))
                 {
                     await UploadFiles(backupCollectionItem, collectionOnServer);
                 }
