@@ -70,6 +70,7 @@ namespace Brasazo.SorExaminer.DocumentManagement {
 
 		public void Detach(PropertyAttribute property) {
 			SelectedItemChanged -= OnSelectionChanged;
+			BindingOperations.ClearBinding(this, SelectedItemProperty);
 			Items.Clear();
 		}
 		#endregion
