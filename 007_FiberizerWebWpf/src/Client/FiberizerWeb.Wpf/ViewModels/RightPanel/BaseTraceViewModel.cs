@@ -117,7 +117,8 @@ namespace FiberizerWeb.ViewModels.RightPanel
                     {
                         AsyncMethod = async (IHubProxy hubProxy) =>
                         {
-                            await hubProxy.Invoke<bool>("SetPortBaseTraceAsync", PortIndex, sorFileVm.Id);
+                            if (!await hubProxy.Invoke<bool>("SetPortBaseTraceAsync", PortIndex, sorFileVm.Id))
+                                hasFailed = true;
                         },
                         OnFailure = () => { hasFailed = true; }
                     }
