@@ -416,7 +416,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
 				case 1:
 					return found[0].Index;
 				default:
-					IoC.Get<Fiberizer.Common.IMessageBoxService>($"There found {found.Count} events within {threshold * 1000:F1}m threshold!");
+					IoC.Get<Fiberizer.Common.IMessageBoxService>().ShowWarning($"There found {found.Count} events within {threshold * 1000:F1}m threshold!", null);
 					return -2;				
 			}				
 		}
@@ -424,7 +424,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
 		private void CopyMetaEventTo(int index, Owt[] markers, SorFileViewModel sor, bool transposeMarkers)
 		{
 			if (index < 0)
-				InsertEvent(markers, sor.Data);
+				InsertEvent(markers, sor.Data, transposeMarkers);
 			else
 				SaveEvent(index, markers, sor.Data, transposeMarkers);
 		}
