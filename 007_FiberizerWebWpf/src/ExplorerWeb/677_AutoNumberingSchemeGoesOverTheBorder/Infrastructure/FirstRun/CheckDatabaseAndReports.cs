@@ -57,7 +57,14 @@ namespace FiberizerWeb.Infrastructure.FirstRun
                 Log.Information(process.StandardOutput.ReadLine());
             }
             process.WaitForExit();
+            int exitCode = process.ExitCode;
             process.Close();
+
+            if (exitCode != 0)
+            {
+                Log.Error("EF migrations failed with exit code {ExitCode}", exitCode);
+                return;
+            }
 
             Log.Information("EF migrations finished");
             SamplesCreator.EliminateAllNameCollisionsInReportTemplates(null, null, null);
