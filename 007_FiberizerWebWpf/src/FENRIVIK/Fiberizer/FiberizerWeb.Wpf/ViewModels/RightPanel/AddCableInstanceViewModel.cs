@@ -100,7 +100,14 @@ namespace FiberizerWeb.ViewModels.RightPanel
 
         private async Task ValidateNameAsync()
         {
-            IsNewName = await _dataStore.Current.IsNewCableInstanceFileName(Name);
+            var name = Name;
+            var isNewName = await _dataStore.Current.IsNewCableInstanceFileName(name);
+            if (name != Name)
+            {
+                return;
+            }
+
+            IsNewName = isNewName;
 
             App.Current.DispatcherBeginInvoke(() =>
             {
