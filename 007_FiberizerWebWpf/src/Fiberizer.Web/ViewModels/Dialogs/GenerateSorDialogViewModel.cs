@@ -140,7 +140,8 @@ namespace FiberizerWeb.ViewModels.Dialogs
             }
             finally
             {
-                CanOk = UiIsEnabled = true;
+                UiIsEnabled = true;
+                CanOk = !MeasurementParameters.HasErrors;
             }
         }
 
