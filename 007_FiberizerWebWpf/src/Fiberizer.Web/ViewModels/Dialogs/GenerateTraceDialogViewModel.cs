@@ -45,9 +45,12 @@ namespace FiberizerWeb.ViewModels.Dialogs
 
                 await _tl1ServiceHub.HubProxy.Invoke("SetOtdrParameters", MeasurementParameters);
 
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < 10 && !(Result?.WasCancelled ?? false); i++)
                 {
                     var resultSorId = await _tl1ServiceHub.HubProxy.Invoke<Guid>("RunAndGetFullMeasurement", ResultingSorName);
+
+                    if (Result?.WasCancelled ?? false)
+                        return;
 
                     if (resultSorId == Guid.Empty)
                     {
@@ -64,8 +67,10 @@ namespace FiberizerWeb.ViewModels.Dialogs
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                AddMessageOnUi(SignalrMessage.ErrorMessage(ex.Message));
+                Result = new GenerationResult { WasException = true, ExceptionMessage = ex.Message };
             }
             finally
             {
