@@ -213,7 +213,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
                         {
                             var offset = row * bmpContext.Width;
                             var offset2 = row * bmpContext2.Width;
-                            for (var column = halfWidth; column < bitmap.PixelWidth; column++)
+                            for (var column = halfWidth; column < halfWidth * 2; column++)
                             {
                                 var pixel = bmpContext.Pixels[offset + column];
                                 bmpContext2.Pixels[offset2 + column - halfWidth] = pixel;
