@@ -143,6 +143,11 @@ namespace FiberizerWeb.ViewModels
                 shareLink = await DataStore.Cloud.GetShare(id, isCollection);
             }, false);
 
+            if (shareLink == null)
+            {
+                return;
+            }
+
             var shareLinkDialog = new CopyLinkDialogViewModel($"{IoC.Get<FiberizerCloudServerProvider>().ActiveConnection.ServerUrl}/s/{shareLink.Id}");
             await WindowManager.ShowDialogAsync(shareLinkDialog);
         }
