@@ -14,7 +14,7 @@ namespace FiberizerWeb
                         batch.Add(enumerator.Current);
                     }
                     yield return batch;
-                    batch.Clear();
+                    batch = new List<T>(BatchSize);
                 }
             }
         }
