@@ -357,6 +357,8 @@ namespace FiberizerWeb.ViewModels
                 sorCommonProperties = await DataStore.Current.GetSorCommonProperties(fileIds);
             });
 
+            if (sorCommonProperties == null) return;
+
             var dialog = new SorFilesBulkEditDialogViewModel(sorCommonProperties);
 
             await WindowManager.ShowDialogAsync(dialog);
