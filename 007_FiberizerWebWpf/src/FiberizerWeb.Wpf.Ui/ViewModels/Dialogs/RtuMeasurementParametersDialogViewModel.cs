@@ -27,6 +27,8 @@ namespace FiberizerWeb.ViewModels.Dialogs
                 var tempDistanceRange = DistanceRange;
                 DistanceRanges = distanceRanges.Keys.ToList();
                 DistanceRange = DistanceRanges.Contains(tempDistanceRange) ? tempDistanceRange : DistanceRanges.First();
+                if (DistanceRange == tempDistanceRange)
+                    NotifyOfPropertyChange(() => DistanceRange);
             });
 
             _distanceRangeSubscription = this.TrackProp().RegisterHandler(x => x.DistanceRange, _ =>
