@@ -125,8 +125,12 @@ namespace FiberizerWeb.DocumentManagement.Documents
 
             foreach (var viewModel in GetAllFibers())
             {
+                CableInstanceParameters.FiberMeasurements[viewModel.FiberKey].WavelengthMeasurements =
+                    refreshedFiberMeasurements[viewModel.FiberKey].WavelengthMeasurements;
                 viewModel.Initialize(refreshedFiberMeasurements[viewModel.FiberKey].WavelengthMeasurements);
             }
+
+            GetAndUpdateTestStatus(ItemsSource.Single());
 
             _dataStore.Current.UpdateBodyCache(_cableInstanceFileViewModel.Id, refreshed.SerializeToBytesJson(),
                 isFilteredSorBody: false);
