@@ -110,6 +110,8 @@ namespace Fiberizer.Tests.Cloud
             var refusal = await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.GetProjects());
 
             Assert.Equal(HttpStatusCode.Unauthorized, refusal.StatusCode);
+            // A refused save fails too, and is not taken for done.
+            await Assert.ThrowsAsync<WebApiStatusCodeException>(() => store.SetSorCommonProperties(new List<Guid> { Guid.NewGuid() }, new ApiSorCommonProperties()));
         }
 
         // The user's default project opened as the program opens it: its hubs connected, then its REST and WCF clients set.

@@ -216,7 +216,7 @@ namespace FiberizerWeb
             return _webApiClient.SetSorCommonProperties(sorIds, changeset)
               .ContinueWith(t =>
               {
-                  if (t.Exception != null) return;
+                  t.GetAwaiter().GetResult();
                   foreach (var sorId in sorIds)
                   {
                       ResetFileBodyCache(sorId);
