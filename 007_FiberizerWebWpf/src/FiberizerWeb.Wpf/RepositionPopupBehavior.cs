@@ -11,7 +11,8 @@ namespace FiberizerWeb.Utils
         {
             base.OnAttached();
 
-            var w = Window.GetWindow(AssociatedObject.PlacementTarget);
+            AssociatedObject.Loaded += AssociatedObject_Loaded;
+            var w = AssociatedObject.PlacementTarget == null ? null : Window.GetWindow(AssociatedObject.PlacementTarget);
             if (w == null)
             {
                 return;
@@ -19,23 +20,29 @@ namespace FiberizerWeb.Utils
             
             w.LocationChanged += OnLocationChanged;
             w.SizeChanged += OnSizeChanged;
-            AssociatedObject.Loaded += AssociatedObject_Loaded;
         }
 
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
+            var w = AssociatedObject.PlacementTarget == null ? null : Window.GetWindow(AssociatedObject.PlacementTarget);
+            if (w == null) return;
+
+            w.LocationChanged -= OnLocationChanged;
+            w.SizeChanged -= OnSizeChanged;
+            w.LocationChanged += OnLocationChanged;
+            w.SizeChanged += OnSizeChanged;
         }
 
         protected override void OnDetaching()
         {
             base.OnDetaching();
-            var w = Window.GetWindow(AssociatedObject.PlacementTarget);
+            AssociatedObject.Loaded -= AssociatedObject_Loaded;
+            var w = AssociatedObject.PlacementTarget == null ? null : Window.GetWindow(AssociatedObject.PlacementTarget);
 
             if (w == null) return;
             
             w.LocationChanged -= OnLocationChanged;
             w.SizeChanged -= OnSizeChanged;
-            AssociatedObject.Loaded -= AssociatedObject_Loaded;
         }
 
         private void OnLocationChanged(object sender, EventArgs e)
