@@ -120,7 +120,7 @@ namespace FiberizerWeb.ViewModels
                 if (!_isLoadedFromStorage)
                 {
                     var empty = _stringValue.IsNullOrEmpty();
-                    var dubbed = empty == false && ConnectionsRef.Any(x => !x.Name.Equals(this) && x.Name.StringValue == _stringValue);
+                    var dubbed = empty == false && ConnectionsRef != null && ConnectionsRef.Any(x => !x.Name.Equals(this) && x.Name.StringValue == _stringValue);
                     Errors = null;
                     if (empty || dubbed)
                     {
