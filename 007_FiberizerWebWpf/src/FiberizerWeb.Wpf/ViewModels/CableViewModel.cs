@@ -109,7 +109,7 @@ namespace FiberizerWeb.ViewModels
 
             if (cables.All(x => x.Cable.Id != targetCableId))
             {
-                cables.Add(new CableViewModel(newCable, vm.B.SelectedLocation));
+                vm.B.SelectedLocation.CablesViewModel.Add(new CableViewModel(newCable, vm.B.SelectedLocation));
                 await _exceptionHandler.RunSafelySave(DataStore.Current.UpdateLocation(vm.B.SelectedLocation.Location));
             }
             else
