@@ -319,8 +319,8 @@ namespace FiberizerWeb.ViewModels.Dialogs
             {
                 ParameterName = "Orl",
                 StringValue = oltsThreshold.OrlThreshold.Value.ToString(CultureInfo.InvariantCulture),
-                IsValid = (s) => !string.IsNullOrEmpty(s),
-                WhyNotValid = (s) => Strings.IDS_Cannot_be_empty
+                IsValid = (s) => SimpleParameterViewModel.IsDouble(s),
+                WhyNotValid = (s) => SimpleParameterViewModel.WhyNotDouble(s)
             };
 
             LossMinEnabled = oltsThreshold.LossThreshold.Min.IsEnabled;
