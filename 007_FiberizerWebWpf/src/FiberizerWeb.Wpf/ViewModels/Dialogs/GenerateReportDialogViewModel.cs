@@ -39,6 +39,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
         private bool _isXlsxEnabled = true;
 
         private bool _loadSettingError;
+        private int _loadSettingsVersion;
 
         public List<ReportTagViewModel> ReportTags
         {
@@ -344,7 +345,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
             Parts[CurrentPart].DistanceZoomArea = normToOwt.Transform(viewPortInOwt);
             NotifyOfPropertyChange(() => CanResetZoomArea);
             NotifyOfPropertyChange(() => CanResetBidirZoomArea);
-            SetParts(Parts);
+            GoToPart(CurrentPart);
         }
 
         public async Task SetBidirZoomArea()
@@ -367,7 +368,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
                 SaveBidirState(vm);
                 NotifyOfPropertyChange(() => CanResetZoomArea);
                 NotifyOfPropertyChange(() => CanResetBidirZoomArea);
-                SetParts(Parts);
+                GoToPart(CurrentPart);
             });
         }
 
@@ -461,11 +462,14 @@ namespace FiberizerWeb.ViewModels.Dialogs
         private void SaveCurrentState()
         {
             Parts[CurrentPart].SelectedReportTag = SelectedReportTag;
-            Parts[CurrentPart].SelectedReportSettingMap[SelectedReportTag.Id] = SelectedReportSetting;
+            if (SelectedReportTag != null)
+                Parts[CurrentPart].SelectedReportSettingMap[SelectedReportTag.Id] = SelectedReportSetting;
         }
 
         private async Task LoadTemplateSettings()
         {
+            var version = ++_loadSettingsVersion;
+            var tag = SelectedReportTag;
             _loadSettingError = false;
             ReportSettings = null;
             SelectedReportSetting = null;
@@ -479,11 +483,12 @@ namespace FiberizerWeb.ViewModels.Dialogs
                 ReportSettingViewModel selectedReportSettings = null;
                 if (list == null)
                 {
-                    var settings = await IoC.Get<DataStore>().Current.GetReportSettings(SelectedReportTag.Id);
+                    var settings = await IoC.Get<DataStore>().Current.GetReportSettings(tag.Id);
                     list = settings.Sets
                         .Select(x => new ReportSettingViewModel(settings.Fields, x, part.DefaultValues))
                         .OrderBy(x => x.Set.Id).ToList();
-                    part.ReportSettingsMap[SelectedReportTag.Id] = list;
+                    part.ReportSettingsMap[tag.Id] = list;
+                    if (version != _loadSettingsVersion) return;
                 }
                 else
                 {
@@ -505,12 +510,14 @@ namespace FiberizerWeb.ViewModels.Dialogs
             }
             catch (System.Exception)
             {
+                if (version != _loadSettingsVersion) return;
                 ReportSettingStatus = Strings.IDS_Error;
                 _loadSettingError = true;
             }
             finally
             {
-                SetTemplateSettingLoaded(true);
+                if (version == _loadSettingsVersion)
+                    SetTemplateSettingLoaded(true);
             }
         }
 
