@@ -207,6 +207,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
         /// </summary>
         public async Task<MultiRenameFilesDialogViewModel> Initialize()
         {
+            _filesInDestinationFolder = null;
             await IoC.Get<IExceptionHandler>()
                 .RunSafely(BusyIndicatorState.Loading, async () =>
                 {
@@ -228,6 +229,8 @@ namespace FiberizerWeb.ViewModels.Dialogs
         public async Task ChangeDestinationFolder()
         {
             var oldDestinationFolder = DestinationProjectAndCollection;
+            if (SelectDestinationProjectAndCollectionFunc == null)
+                return;
             var pair = await SelectDestinationProjectAndCollectionFunc();
             if (pair != null)
             {
@@ -268,16 +271,17 @@ namespace FiberizerWeb.ViewModels.Dialogs
         {
             await SwitchToProjectDoSomethingAndSwitchBack(projectAndCollection.Project, async () =>
             {
-                _filesInDestinationFolder = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+                var files = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
                 // get files from project and store names. To avoid overloading, get several pages (100 items each)
                 for (var i = 0; i < PageCountLimit; i++)
                 {
                     var pagingResult =
                         await projectAndCollection.Collection.GetFiles(new GetFilesInfo(i + 1, PageSize), FileQuerySettings);
-                    _filesInDestinationFolder.AddRange(pagingResult.Files.Where(file => FileOpensWithoutRelations(file.Extension)).Select(file => file.Name + file.Extension));
+                    files.AddRange(pagingResult.Files.Where(file => FileOpensWithoutRelations(file.Extension)).Select(file => file.Name + file.Extension));
                     if (pagingResult.Count <= (i + 1) * PageSize)
                         break;
                 }
+                _filesInDestinationFolder = files;
             });
         }
         
@@ -393,7 +397,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
                 newName += fromTo.Metadata[(int)MetadataIndex.Extension];   // file name suffix with format-specific file extension in any case
                 
                 fromTo.TargetPath = newName;
-                fromTo.IsConflicting = newFilesCollection.Contains(newName) || _filesInDestinationFolder.Contains(newName);
+                fromTo.IsConflicting = newFilesCollection.Contains(newName) || _filesInDestinationFolder == null || _filesInDestinationFolder.Contains(newName);
                 fromTo.ConflictMessage = fromTo.IsConflicting ? (newFilesCollection.Contains(newName) ? "rename duplicate" : "such file exists in target collection") : null;
                 newFilesCollection.Add(newName);
             }
