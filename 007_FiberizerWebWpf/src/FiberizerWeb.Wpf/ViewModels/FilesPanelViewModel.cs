@@ -345,6 +345,7 @@ namespace FiberizerWeb.ViewModels
         {
             CheckedGroups.Insert(0, CurrentCheckedItems.ToObservableCollection());
             ClearItemsSelection();
+            CurrentCheckedItems.Clear();
 
             NotifyOfPropertyChange(() => IsAnyItemChecked);
             NotifyOfPropertyChange(() => IsItemCheckedInCurrent);
@@ -1010,6 +1011,13 @@ namespace FiberizerWeb.ViewModels
 
             try
             {
+                if (_mpoViewSubscription != null && !_mpoViewTiles.Any(t => t.FileId == fiberscopeFileVm.Id))
+                {
+                    _mpoViewSubscription.Dispose();
+                    _mpoViewSubscription = null;
+                    _mpoViewTiles = null;
+                }
+
                 if (_mpoViewSubscription == null)
                 {
                     var fiberscopeViewModel = new FiberscopeViewModel(fiberscopeFileVm, IoC.Get<IFullSizeManager>(), fileData);
@@ -1551,8 +1559,7 @@ namespace FiberizerWeb.ViewModels
 
         private void UpdateInRelations(Guid fileId, Action<FileViewModel> updateAction)
         {
-            var checkedFile = CheckedItems.SingleOrDefault(x => x.Id == fileId);
-            if (checkedFile != null)
+            foreach (var checkedFile in CheckedItems.Where(x => x.Id == fileId))
                 updateAction(checkedFile);
 
             foreach (var file in Items)
@@ -1630,7 +1637,8 @@ namespace FiberizerWeb.ViewModels
 
         private void HandleIfSelectedFileWasRemoved(List<Guid> fileIds)
         {
-            SelectedOxSchemeFileViewModel = null;
+            if (SelectedOxSchemeFileViewModel != null && fileIds.Contains(SelectedOxSchemeFileViewModel.Id))
+                SelectedOxSchemeFileViewModel = null;
 
             SelectedFile.If(x => fileIds.Any(y => y == x.Id))
                .Do(_ => ClearSelection());
