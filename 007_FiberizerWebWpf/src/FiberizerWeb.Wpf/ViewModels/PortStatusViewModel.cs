@@ -64,7 +64,7 @@ namespace FiberizerWeb.ViewModels
             }
         }
 
-        public bool CanNavigateToSorFileAsync => Guid.Empty != SorFileId;
+        public bool CanNavigateToSorFileAsync => SorFileId.HasValue && Guid.Empty != SorFileId;
 
         public async Task NavigateToSorFileAsync()
         {
