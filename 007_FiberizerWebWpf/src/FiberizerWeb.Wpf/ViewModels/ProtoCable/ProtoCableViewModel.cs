@@ -154,18 +154,21 @@ namespace FiberizerWeb.ViewModels
             if (! await _messageBoxService.AskDelete(string.Format(Strings.IDS_Are_you_sure_you_want_to_delete_X, Name ?? "New proto cable"), Strings.IDS_Remove_protoCable))
                 return;
 
-            await _exceptionHandler.RunSafelySave(DataStore.Current.DeleteProtoCables(new[] { ProtoCable.Id }));
-            if (ProtoCable.IsCable)
+            await _exceptionHandler.RunSafelySave(async () =>
             {
-                _protoCables.Remove(ProtoCable.Id);
-                _cableTypes.Remove(ProtoCable.Id);
-            }
-            else
-            {
-                _protoModules.Remove(ProtoCable.Id);
-                _moduleTypes.Remove(ProtoCable.Id);
-            }
-            _collectionsPanel.MyProtoCables.RemoveChild(this);
+                await DataStore.Current.DeleteProtoCables(new[] { ProtoCable.Id });
+                if (ProtoCable.IsCable)
+                {
+                    _protoCables.Remove(ProtoCable.Id);
+                    _cableTypes.Remove(ProtoCable.Id);
+                }
+                else
+                {
+                    _protoModules.Remove(ProtoCable.Id);
+                    _moduleTypes.Remove(ProtoCable.Id);
+                }
+                _collectionsPanel.MyProtoCables.RemoveChild(this);
+            }, false);
         }
 
         public async Task CreateCableAsync()
