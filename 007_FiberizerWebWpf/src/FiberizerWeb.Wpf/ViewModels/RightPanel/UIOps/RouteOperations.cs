@@ -171,7 +171,7 @@ namespace FiberizerWeb.ViewModels.UIOps
 
         public void OnAddRoute(ApiRoute apiRoute)
         {
-            Guid? parentId = apiRoute.Collections?.Select(x => x.Id).FirstOrDefault();
+            Guid? parentId = apiRoute.Collections?.Select(x => (Guid?)x.Id).FirstOrDefault();
             var routeVm = new RouteViewModel(apiRoute);
             _routesCache.Add(routeVm);
             if (parentId != null)
@@ -383,7 +383,7 @@ namespace FiberizerWeb.ViewModels.UIOps
             };
 
             var routeIdToPortStatus = rtus.Where(x => x.Model.IsMonitoringEnabled).SelectMany(x => x.Model.Ports.Join(
-                    x.Model.Connections,
+                    x.Model.Connections ?? Enumerable.Empty<ApiRtuRouteConnection>(),
                     port => port.PortNumber,
                     connection => connection.PortNumber - 1,
                     (rtuPort, rtuRouteConnection) => new { RtuPort = rtuPort, RtuRouteConnection = rtuRouteConnection }))
