@@ -97,20 +97,17 @@ namespace FiberizerWeb.ViewModels
                         {
                             if (!x.SelectedProject.IsLocalProject)
                             {
-                                new CloudOperations(_infrastructureProvider, DataStore, ExceptionHandler,
-                                        CollectionsPanel).ProjectLoad()
-                                    .ContinueWith(async _ =>
-                                    {
-                                        await TryConnectToCloud();
-                                        await ExceptionHandler.RunSafely(BusyIndicatorState.Loading, LoadCloudProjects, false);
-                                    });
+                                await new CloudOperations(_infrastructureProvider, DataStore, ExceptionHandler,
+                                        CollectionsPanel).ProjectLoad();
+                                await TryConnectToCloud();
+                                await ExceptionHandler.RunSafely(BusyIndicatorState.Loading, LoadCloudProjects, false);
                             }
                             else
                             {
-                                new LocalOperations(_infrastructureProvider, DataStore, ExceptionHandler,
+                                await new LocalOperations(_infrastructureProvider, DataStore, ExceptionHandler,
                                         CollectionsPanel, ProjectToolbarViewModel)
-                                    .ProjectLoad()
-                                    .ContinueWith(_ => TryConnectToCloud());
+                                    .ProjectLoad();
+                                await TryConnectToCloud();
                             }
                         }                        
                         catch (Exception e)
@@ -122,10 +119,10 @@ namespace FiberizerWeb.ViewModels
 
             await ExceptionHandler.RunSafely(BusyIndicatorState.Loading, async () =>
             {
-                new LocalOperations(_infrastructureProvider, DataStore, ExceptionHandler, CollectionsPanel,
+                await new LocalOperations(_infrastructureProvider, DataStore, ExceptionHandler, CollectionsPanel,
                         ProjectToolbarViewModel)
-                    .ProjectLoad()
-                    .ContinueWith(_ => TryConnectToCloud());
+                    .ProjectLoad();
+                await TryConnectToCloud();
             }, false);
             NotifyCan();
         }
@@ -528,8 +525,11 @@ namespace FiberizerWeb.ViewModels
                 var apiRoute = ToApiRoute(updatedRoute);
                 apiRoute.Id = netRouteVm.Id;
                 
-                await ExceptionHandler.RunSafelySave(DataStore.Current.UpdateNetRoute(apiRoute));
-                OnUpdateNetRoute(apiRoute);
+                await ExceptionHandler.RunSafelySave(async () =>
+                {
+                    await DataStore.Current.UpdateNetRoute(apiRoute);
+                    OnUpdateNetRoute(apiRoute);
+                });
             }
         }
 

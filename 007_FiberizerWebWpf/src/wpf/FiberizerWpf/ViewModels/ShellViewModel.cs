@@ -36,8 +36,11 @@ namespace FiberizerWeb.ViewModels
                 return;
 
             var routeIds = new List<Guid> { netRouteVm.Id };
-            await ExceptionHandler.RunSafelySave(DataStore.Current.DeleteNetRoutes(routeIds));
-            OnRemoveNetRoutes(routeIds);
+            await ExceptionHandler.RunSafelySave(async () =>
+            {
+                await DataStore.Current.DeleteNetRoutes(routeIds);
+                OnRemoveNetRoutes(routeIds);
+            });
 
             CollectionsPanel.MyNetRoutes.IsSelected = true;
         }
