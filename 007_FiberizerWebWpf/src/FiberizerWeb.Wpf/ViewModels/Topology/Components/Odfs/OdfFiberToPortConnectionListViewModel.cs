@@ -79,6 +79,7 @@ namespace FiberizerWeb.ViewModels
         private void RefreshIsUsedFlagForEveryAvailableTarget()
         {
             var idx = new HashSet<int>(Model.FiberToPortConnections.Values.Select(x => x.Index));
+            if (Items.Count == 0) return;
             var availableTargets = Items[0].AvailableTargets;
             foreach (var target in availableTargets)
                 target.IsUsed = idx.Contains(target.Port.Index);
