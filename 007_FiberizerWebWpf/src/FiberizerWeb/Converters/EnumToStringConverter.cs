@@ -10,8 +10,8 @@ namespace FiberizerWeb.Converters {
         return ((Enum) value).GetDisplayNameValue();
       }
 
-      if (value is System.Collections.Generic.IEnumerable<Enum>) {
-        return ((System.Collections.Generic.IEnumerable<Enum>) value).Select(x => x.GetDisplayNameValue()).ToList();
+      if (value is System.Collections.IEnumerable && !(value is string) && ((System.Collections.IEnumerable) value).Cast<object>().All(x => x is Enum)) {
+        return ((System.Collections.IEnumerable) value).Cast<Enum>().Select(x => x.GetDisplayNameValue()).ToList();
       }
 
       return null;
