@@ -148,6 +148,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
                     case SaveOrDiscardViewModel.Action.DiscardChanges:
                         IsEditing = false;
                         _fileEditor.Discard();
+                        IsDirty = false;
                         return true;
                     case SaveOrDiscardViewModel.Action.Save:
                         var b = await Save();
