@@ -36,7 +36,7 @@ namespace FiberizerWeb.DocumentManagement.Nodes {
             }
 
             foreach (var element in root.Elements()) {
-                properties[element.Name.LocalName] = element.FirstNode == null || element.Value == element.FirstNode.ToString() ? element.Value : element.FirstNode;
+                properties[element.Name.LocalName] = element.FirstNode == null || element.FirstNode is XText ? element.Value : element.FirstNode;
             }
             return new ParametersDictionary(properties);
         }
@@ -121,7 +121,7 @@ namespace FiberizerWeb.DocumentManagement.Nodes {
                 value = default(T);
                 return false;
             }
-            value = (T) val;
+            value = GetProperty<T>(name, default(T));
             return true;
         }
     }
