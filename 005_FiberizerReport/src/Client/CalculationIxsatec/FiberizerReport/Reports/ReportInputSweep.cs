@@ -60,11 +60,11 @@ namespace FiberizerReport
                     SweepTableIndex = ost.SweepTableIndex,
                     DateTime = ost.DateTime,
                     Note = ost.Note,
-                    BudgetDb = ost.Rows[0].BudgetDb,
-                    Rows = new List<SweepTableRow>(ost.Rows.Count),
+                    BudgetDb = ost.Rows?.FirstOrDefault()?.BudgetDb,
+                    Rows = new List<SweepTableRow>(ost.Rows?.Count ?? 0),
                 };
 
-                foreach (var ostRow in ost.Rows)
+                foreach (var ostRow in ost.Rows ?? new List<ApiOpticalTesterSweepTableRow>())
                 {
                     var row = new SweepTableRow()
                     {

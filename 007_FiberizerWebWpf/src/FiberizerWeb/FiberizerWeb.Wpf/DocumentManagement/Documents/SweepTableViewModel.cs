@@ -44,8 +44,9 @@ namespace FiberizerWeb.DocumentManagement.Documents
         public SweepTableViewModel(ApiOpticalTesterSweepTable sweepTable)
         {
             SweepTable = sweepTable;
-            var items = new List<FlexItem2>(SweepTable.Rows.Count);
+            var items = new List<FlexItem2>(SweepTable.Rows?.Count ?? 0);
 
+            if (SweepTable.Rows != null)
             foreach (var row in SweepTable.Rows)
             {
                 items.Add(new FlexItem2(row));
