@@ -62,6 +62,10 @@ namespace Brasazo.SorExaminer.DocumentManagement
         {
             NotifyOfPropertyChange(() => SpanAttenuation);
             NotifyOfPropertyChange(() => SpanLoss);
+            NotifyOfPropertyChange(() => SpanDistance);
+            NotifyOfPropertyChange(() => SpanBeginIndex);
+            NotifyOfPropertyChange(() => SpanReverseEndIndex);
+            NotifyOfPropertyChange(() => Latency);
             NotifyPasses();
         }
 
