@@ -47,7 +47,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
                 CanStop = true;
                 InitSignalRSubscriptions();
 
-                for (var attempts = 0; attempts < 10; attempts++)
+                for (var attempts = 0; attempts < 10 && !(Result?.WasCancelled ?? false); attempts++)
                 {
                     // Whole trace measurement
                     var wavelengthMeasurements =
@@ -55,6 +55,9 @@ namespace FiberizerWeb.ViewModels.Dialogs
                                                                                          MeasurementParametersCollection,
                                                                                          ResultingSorName, CableInstanceFileId,
                                                                                          FiberKey);
+
+                    if (Result?.WasCancelled ?? false)
+                        return;
                     if (wavelengthMeasurements == null)
                     {
                         AddMessageOnUi(SignalrMessage.OkMessage("connection or device is busy"));
@@ -76,8 +79,14 @@ namespace FiberizerWeb.ViewModels.Dialogs
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                AddMessageOnUi(SignalrMessage.ErrorMessage(e.Message));
+                Result = new Tl1ServiceResult
+                {
+                    WasException = true,
+                    ExceptionMessage = e.Message,
+                };
             }
             finally
             {
