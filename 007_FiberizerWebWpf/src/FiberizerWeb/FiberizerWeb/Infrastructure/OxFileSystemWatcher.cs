@@ -45,6 +45,7 @@ namespace FiberizerWeb.Infrastructure
         private CancellationTokenSource _cancellationTokenSource;
         private IDisposable _fullSynchSubscription;
         private readonly Subject<string> _fullSynchSubject = new Subject<string>();
+        private int _fullSynchPending;
         private TaskCompletionSource<bool> _busyTcs = new TaskCompletionSource<bool>();
         private static readonly char[] SkipSymbols = {'\\', '/'};
 
@@ -107,9 +108,11 @@ namespace FiberizerWeb.Infrastructure
 
         private async Task FullSync()
         {
+            var ran = false;
             await _localSynchLock.BlockOrFail(
                 async () =>
                 {
+                    ran = true;
                     await _exceptionHandler.RunSafely(BusyIndicatorState.Synchronizing, async () =>
                     {
                         _applicationLogger.Information("File synchronization started");
@@ -178,8 +181,10 @@ namespace FiberizerWeb.Infrastructure
                     }, false);
                 }, () =>
                 {
-                    _fullSynchSubject.OnNext(string.Empty);
+                    Interlocked.Exchange(ref _fullSynchPending, 1);
                 });
+            if (ran && Interlocked.Exchange(ref _fullSynchPending, 0) == 1)
+                await FullSync();
         }
 
         private class TagViewModelAndPath
