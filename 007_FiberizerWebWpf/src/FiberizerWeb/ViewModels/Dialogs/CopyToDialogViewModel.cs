@@ -43,7 +43,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
 
     public async Task CreateNewCollection()
     {
-      var parent = SelectedCollection;
+      var parent = SelectedCollection ?? Collections?.FirstOrDefault();
       var projectNotChanged = InitialProject == SelectedProject;
 
       var existingNames = parent.Children.Select<MoveDialog.CheckableTagViewModel, string>(child => child.Name).ToList();
