@@ -747,7 +747,9 @@ namespace FiberizerWeb.DocumentManagement.Documents.VScout
                 A.Add(yi);
                 Y.Add(CalcY(yi));
 
-                orl += (1 - Math.Exp(-2 * alpha * L)) / (yij * yij * alpha);
+                orl += alpha != 0.0
+                    ? (1 - Math.Exp(-2 * alpha * L)) / (yij * yij * alpha)
+                    : 2 * L / (yij * yij);
             }
 
             var sium1 = 0.0;
