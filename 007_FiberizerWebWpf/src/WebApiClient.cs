@@ -105,12 +105,12 @@ namespace FiberizerWeb.ServiceClients.WebApi
 
         public async Task<ApiProjectTeamMember> InviteUser(Guid projectId, string userName)
         {
-            return (await CallPostService<ApiProjectTeamMember>(string.Format("projects/{0}/invite?user={1}", projectId.ToString(), userName), string.Empty, HttpStatusCode.OK)).Body;
+            return (await CallPostService<ApiProjectTeamMember>(string.Format("projects/{0}/invite?user={1}", projectId.ToString(), Uri.EscapeDataString(userName)), string.Empty, HttpStatusCode.OK)).Body;
         }
 
         public async Task LeaveUser(Guid projectId, string userName)
         {
-            await CallPostService<object>(string.Format("projects/{0}/leave?user={1}", projectId.ToString(), userName), string.Empty, HttpStatusCode.NoContent);
+            await CallPostService<object>(string.Format("projects/{0}/leave?user={1}", projectId.ToString(), Uri.EscapeDataString(userName)), string.Empty, HttpStatusCode.NoContent);
         }
 
         public void SetMeProperty(ApiProjectViewModel projectVm)
@@ -265,8 +265,9 @@ namespace FiberizerWeb.ServiceClients.WebApi
 
         private string EncodeFileQuerySettings(FileQuerySettings querySettings)
         {
-            if (querySettings.TypeFilter != null && !querySettings.TypeFilter.IsEmpty())
-                return $"types={string.Join(",", querySettings.TypeFilter.SetFileTypes.Select(t => t.ToTypeString()))}";
+            var typesStr = querySettings.TypeFilter != null && !querySettings.TypeFilter.IsEmpty()
+                ? $"types={string.Join(",", querySettings.TypeFilter.SetFileTypes.Select(t => t.ToTypeString()))}"
+                : string.Empty;
             if (!string.IsNullOrEmpty(querySettings.OrderString))
             {
                 IEnumerable<string> list = querySettings.OrderString.Split(',')
@@ -281,9 +282,10 @@ namespace FiberizerWeb.ServiceClients.WebApi
                             return $"+{parameter}";
                         return $"-{parameter}";
                     }));
-                return $"sort={string.Join(",", list)}";
+                var sortStr = $"sort={string.Join(",", list)}";
+                return string.IsNullOrEmpty(typesStr) ? sortStr : typesStr + "&" + sortStr;
             }
-            return string.Empty;
+            return typesStr;
         }
 
         private string GetFilesQueryIncludeAndPaging(GetFilesInfo info, FileQuerySettings querySettings)
