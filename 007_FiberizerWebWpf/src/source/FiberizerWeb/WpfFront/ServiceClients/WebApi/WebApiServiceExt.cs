@@ -7,7 +7,7 @@ namespace FiberizerWeb.ServiceClients.WebApi
     {
         public static WebClient JsonContentType(this WebClient client)
         {
-            client.Headers["Content-Type"] = "application / json";
+            client.Headers["Content-Type"] = "application/json";
             return client;
         }
 
