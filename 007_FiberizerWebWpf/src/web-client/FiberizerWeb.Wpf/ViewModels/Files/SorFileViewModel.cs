@@ -89,7 +89,7 @@ namespace FiberizerWeb.ViewModels.Files
         // The trace analysed anew (events found again) with these thresholds: an edit to save.
         public async Task Analyze(AnalyzeSettings settings)
         {
-            SetSource(await DataStore.Current.GetAnalyzedFileBody(Id, settings));
+            Data = SorPersist.Load(await DataStore.Current.GetAnalyzedFileBody(Id, settings));
             IsDirty = true;
         }
 
