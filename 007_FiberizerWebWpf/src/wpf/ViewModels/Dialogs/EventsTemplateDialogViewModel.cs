@@ -42,7 +42,7 @@ namespace FiberizerWeb.ViewModels.Dialogs
             //
             // Определяем otherEnd
             //
-            var templateSourceVm = _checkedSors[0];
+            var templateSourceVm = _templateSource;
             var rightRel = templateSourceVm.RightRelations.SingleOrDefault(x =>
                 x.Type.ToRelationType() == RelationType.Bidirectional);
             if (rightRel != null)
