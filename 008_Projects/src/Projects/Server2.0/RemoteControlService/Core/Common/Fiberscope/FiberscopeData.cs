@@ -147,7 +147,7 @@ namespace Fiberizer.Common.Fiberscope
             {
                 result.Criteria = $"[{limits.SizeMin};∞]";
                 result.Threshold = (Math.Abs(limits.SizeMax - 9999) < 0.01 ? limits.CountMax : 0).ToString();
-                result.Count = defects.Critical.ToString();
+                result.Count = (Math.Abs(limits.SizeMax - 9999) < 0.01 ? defects.Significant : defects.Critical).ToString();
                 result.IsPass = IsPass(defects, limits);
             }
             else
