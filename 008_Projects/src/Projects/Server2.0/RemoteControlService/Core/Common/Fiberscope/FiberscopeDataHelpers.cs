@@ -172,7 +172,7 @@ namespace Fiberizer.Common.Fiberscope
             val += " TableIsValid " + (data.AllowAnalysis ? '1' : '0') + "\n";
 
             // analysis param id
-            val += " AnalysisParam " + (uint)data.Analysis.Index + "\n";
+            val += " AnalysisParam " + (data.Analysis != null ? (uint)data.Analysis.Index : (uint)data.AnalysisParamIndex) + "\n";
 
             return val;
         }
