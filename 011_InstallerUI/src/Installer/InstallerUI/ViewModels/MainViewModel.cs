@@ -330,6 +330,12 @@ namespace InstallerUI.ViewModels
             }));
             if (e.Status >= 0)
                 _engine.Apply(_interactionService.GetMainWindowHandle());
+            else
+            {
+                _interactionService.ShowErrorMessageBoxSync();
+                _engine.Quit(1603);
+                _interactionService.CloseUiAndExit();
+            }
         }
 
         private void ExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs e)
