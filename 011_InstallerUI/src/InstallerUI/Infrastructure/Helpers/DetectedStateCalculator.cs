@@ -143,8 +143,8 @@ namespace InstallerUI.Infrastructure.Helpers
             return packagesToAnalyze.ToDictionary(p => p.Id, p => new PackageDetectedState
             {
                 InstalledVersion = installedVersions[p.Id],
-                InstallOptions = installOptions[p.Id],
-                SelectedInstallOption = selectedInstallOption[p.Id],
+                InstallOptions = installOptions.TryGetValue(p.Id, out var options) ? options : new[] { InstallOption.Skip },
+                SelectedInstallOption = selectedInstallOption.TryGetValue(p.Id, out var selected) ? selected : InstallOption.Skip,
             });
         }
 
