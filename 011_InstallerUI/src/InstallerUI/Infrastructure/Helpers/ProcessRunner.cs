@@ -37,13 +37,14 @@ namespace InstallerUI.Infrastructure.Helpers
             };
 
             process.Start();
+            var errTask = process.StandardError.ReadToEndAsync();
 
             while (!process.StandardOutput.EndOfStream)
             {
                 _logger.Log(process.StandardOutput.ReadLine());
             }
 
-            var err = process.StandardError.ReadToEnd();
+            var err = errTask.Result;
             if (!string.IsNullOrEmpty(err))
             {
                 _logger.Log(err);
