@@ -33,6 +33,9 @@ namespace InventoryProj.Common.PCL.Models.Portable {
             var trimmedColor = color.TrimStart('#');
             var bytes = Enumerable.Range(0, trimmedColor.Length).Where(x => x%2 == 0)
                 .Select(x => Convert.ToByte(trimmedColor.Substring(x, 2), 16)).ToArray();
+            if (bytes.Length == 3) {
+                bytes = new byte[] {255}.Concat(bytes).ToArray();
+            }
             A = bytes[0];
             R = bytes[1];
             G = bytes[2];
