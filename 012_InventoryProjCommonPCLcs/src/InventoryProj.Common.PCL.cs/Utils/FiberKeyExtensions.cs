@@ -9,10 +9,8 @@ namespace InventoryProj.Common.PCL.Utils {
         public const string DELIM = "_";
         public const Char DELIM_CHAR = '_';
 
-        static readonly StringBuilder StringBuilder = new StringBuilder();
-
         public static String FiberKey(this Guid cableId, int fiberModuleId, int fiberId) {
-            var stringBuilder = StringBuilder
+            var stringBuilder = new StringBuilder()
                 .Append(cableId)
                 .Append(DELIM)
                 .Append(fiberModuleId)
