@@ -68,7 +68,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		Miles,
 		Kilometer = Kilometers,
 		Kilometre = Kilometers,
-		KiloFeet = Feet,
+		KiloFeet = Kilofeet,
 		Kiloft = Kilofeet,
 		Meter = Meters,
 		USFeet = Kilofeet,

@@ -39,7 +39,7 @@ namespace FiberizerWeb.Shared.MarkupExt
             {
                 { UnitOfDistance.Kilometers, km },
                 { UnitOfDistance.Meters, meters },
-                { UnitOfDistance.KiloFeet, feet },
+                { UnitOfDistance.Feet, feet },
                 { UnitOfDistance.Kiloft, kf },
                 { UnitOfDistance.Miles, mi }
             };
@@ -48,7 +48,7 @@ namespace FiberizerWeb.Shared.MarkupExt
             {
                 { UnitOfDistance.Kilometers, dBkm },
                 { UnitOfDistance.Meters, dBkm },
-                { UnitOfDistance.KiloFeet, dBkf },
+                { UnitOfDistance.Feet, dBkf },
                 { UnitOfDistance.Kiloft, dBkf },
                 { UnitOfDistance.Miles, dBmi }
             };
@@ -57,7 +57,7 @@ namespace FiberizerWeb.Shared.MarkupExt
             {
                 { UnitOfDistance.Kilometers, meters },
                 { UnitOfDistance.Meters, meters },
-                { UnitOfDistance.KiloFeet, feet },
+                { UnitOfDistance.Feet, feet },
                 { UnitOfDistance.Kiloft, feet },
                 { UnitOfDistance.Miles, meters }
             };
