@@ -24,7 +24,7 @@ namespace Brasazo.SharedCommons
 
 		public static double GHzToNm(double frequency)
 		{
-			return 299792.458 / frequency;
+			return 299792458.0 / frequency;
 		}
 	}
 }
