@@ -15,14 +15,21 @@ namespace Fiberizer.Dal.Utils
     {
         /// <summary>
         /// Where the trace was measured: the GPS position of its first landmark that has one
-        /// (SR-4731 link parameters, each angle written as the digits ±DDDMMSSCC); null when none has.
+        /// (SR-4731 link parameters, each angle written as the digits ±DDDMMSSCC); null when none has, or its digits are no angle.
         /// </summary>
         public static GeoLocation GetSorGeoLocation(this OtdrDataKnownBlocks sorData)
         {
             var landmark = sorData.LinkParameters?.LandmarkBlocks?.FirstOrDefault(x => x.GpsLatitude != 0 || x.GpsLongitude != 0);
-            return landmark == null
-                ? null
-                : new GeoLocation { Latitude = ToGeoAngle(landmark.GpsLatitude), Longitude = ToGeoAngle(landmark.GpsLongitude) };
+            try
+            {
+                return landmark == null
+                    ? null
+                    : new GeoLocation { Latitude = ToGeoAngle(landmark.GpsLatitude), Longitude = ToGeoAngle(landmark.GpsLongitude) };
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
         }
 
         private static GeoAngle ToGeoAngle(int ddmmsscc)

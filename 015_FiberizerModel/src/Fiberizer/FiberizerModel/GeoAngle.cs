@@ -12,16 +12,16 @@ namespace Brasazo.FiberizerModel.Utils
 
         public GeoAngle(int degree)
         {
-            if (degree < 0 && degree > 360) throw new ArgumentException("degree must be in [0;360] range");
+            if (degree < 0 || degree > 360) throw new ArgumentException("degree must be in [0;360] range");
             Degree = degree;
         }
 
         public GeoAngle(int degree, int minute, int second, int centisecond, bool isNegative)
         {
-            if (degree < 0 && degree > 360) throw new ArgumentException("degree must be in [0;360] range");
-            if (minute < 0 && minute > 59) throw new ArgumentException("minute must be in [0;59] range");
-            if (second < 0 && second > 59) throw new ArgumentException("second must be in [0;59] range");
-            if (centisecond < 0 && centisecond > 99) throw new ArgumentException("centicecond must be in [0;99] range");
+            if (degree < 0 || degree > 360) throw new ArgumentException("degree must be in [0;360] range");
+            if (minute < 0 || minute > 59) throw new ArgumentException("minute must be in [0;59] range");
+            if (second < 0 || second > 59) throw new ArgumentException("second must be in [0;59] range");
+            if (centisecond < 0 || centisecond > 99) throw new ArgumentException("centicecond must be in [0;99] range");
             IsNegative = isNegative;
             Degree = degree;
             Minute = minute;
@@ -45,13 +45,11 @@ namespace Brasazo.FiberizerModel.Utils
             geoAngle = null;
             if (decimalDegree < -360 || decimalDegree > 360) return false;
             var positiveDecimalDegree = Math.Abs(decimalDegree);
-            var degree = (int)Math.Floor(positiveDecimalDegree);
-            var fraction = positiveDecimalDegree - degree;
-            var totalSeconds = (int)Math.Floor(3600 * fraction);
-            var second = totalSeconds % 60;
-            var minute = (int)Math.Floor(totalSeconds / 60.0);
-            fraction = fraction * 3600 - totalSeconds;
-            var centisecond = (int)Math.Round(100 * fraction);
+            var totalCentiseconds = (int)Math.Round(positiveDecimalDegree * 360000);
+            var degree = totalCentiseconds / 360000;
+            var minute = totalCentiseconds / 6000 % 60;
+            var second = totalCentiseconds / 100 % 60;
+            var centisecond = totalCentiseconds % 100;
             geoAngle = new GeoAngle(degree, minute, second, centisecond, decimalDegree < 0);
             return true;
         }
