@@ -43,6 +43,11 @@ namespace Fiberizer.Tests.Model
             // R = BC + 10 log10((10^(H/5) - 1) * pulse width in ns), H = peak height over the fibre before it
             double height = 4 - 0.3;
             Assert.Equal(-81 + 10 * System.Math.Log10((System.Math.Pow(10, height / 5) - 1) * 10), connector.EventReflectance.Value, 2);
+            // The noise floor that the peak is weighed against: its level times its scale factor in thousandths.
+            var sor = Trace(0);
+            sor.NoiseFloorLevel = -20;
+            sor.NoiseFloorScaleFactor = 2000;
+            Assert.Equal(-40, SorView.GetView(sor, sor.GetTransform(Space.RawOwt, Space.Owt)).GetNoiseFloorLevel().Value, 9);
         }
 
         [Fact]

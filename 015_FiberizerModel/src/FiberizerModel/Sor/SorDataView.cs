@@ -42,7 +42,7 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 
             public Db GetNoiseFloorLevel()
             {
-                return Target.NoiseFloorLevel * (int) Target.NoiseFloorScaleFactor * (int) Target.NoiseFloorScaleFactor * 1.0e-6;
+                return Target.NoiseFloorLevel * Target.NoiseFloorScaleFactor * 1.0e-3;
             }
             
             public LsaCoeffsByOwt Lsa(Owt begin, Owt end)
