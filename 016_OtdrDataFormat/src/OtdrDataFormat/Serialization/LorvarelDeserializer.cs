@@ -198,13 +198,13 @@ namespace Brasazo.SharedCommons.SorSerialization
             if (ctx.LocalValues.TryGetValue(field.Scale.FactorField, out factor))
             {
                 ctx.SomeFieldsAreOk = true;
-                field.SetValue(ctx.Block, value);
+                field.Scale.FactorField.SetValue(ctx.Block, factor);
                 double factorVal = Convert.ToDouble(factor);
 
                 if (factorVal == 0)
                     factorVal = 1.0;
 
-                field.Scale.FactorField.SetValue(ctx.Block, (double)value / factorVal);
+                field.SetValue(ctx.Block, (double)value / factorVal);
             }
             else
                 ctx.LocalValues[field] = value;
