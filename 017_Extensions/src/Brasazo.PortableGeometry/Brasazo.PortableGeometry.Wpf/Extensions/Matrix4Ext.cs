@@ -34,12 +34,12 @@ namespace Brasazo.PortableGeometry.Extensions
         /// </summary>
         public static Matrix FlipVertical(this Matrix m, System.Windows.Rect r)
         {
-            return m * CreateScale(1f, -1f, 0f) * CreateTranslation(0f, (float)(2.0 * r.Top + r.Height), 0f);
+            return m * CreateScale(1f, -1f, 1f) * CreateTranslation(0f, (float)(2.0 * r.Top + r.Height), 0f);
         }
 
         public static Matrix FlipVertical(this Matrix m, Brasazo.PortableGeometry.Rect r)
         {
-            return m * CreateScale(1f, -1f, 0f) * CreateTranslation(0f, (float)(2.0 * r.Top + r.Height), 0f);
+            return m * CreateScale(1f, -1f, 1f) * CreateTranslation(0f, (float)(2.0 * r.Top + r.Height), 0f);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Brasazo.PortableGeometry.Extensions
             if (r.Width <= 0) { throw new ArgumentOutOfRangeException("r"); }
             if (r.Height <= 0) { throw new ArgumentOutOfRangeException("r"); }
             var t = Matrix.Translation((float)-r.Left, (float)-r.Top, 0);
-            var s = Matrix.Scaling((float)(1.0 / r.Width), (float)(1.0 / r.Height), 0);
+            var s = Matrix.Scaling((float)(1.0 / r.Width), (float)(1.0 / r.Height), 1);
             return m * t * s;
         }
 
@@ -61,7 +61,7 @@ namespace Brasazo.PortableGeometry.Extensions
         {
             if (r.Width <= 0) { throw new ArgumentOutOfRangeException("r"); }
             if (r.Height <= 0) { throw new ArgumentOutOfRangeException("r"); }
-            var s = Matrix.Scaling((float)r.Width, (float)r.Height, 0);
+            var s = Matrix.Scaling((float)r.Width, (float)r.Height, 1);
             var t = Matrix.Translation((float)r.Left, (float)r.Top, 0);
             return m * s * t;
         }
@@ -74,7 +74,7 @@ namespace Brasazo.PortableGeometry.Extensions
             if (a.Width <= 0) { throw new ArgumentOutOfRangeException("a"); }
             if (a.Height <= 0) { throw new ArgumentOutOfRangeException("a"); }
             var t1 = Matrix.Translation((float)-a.Left, (float)-a.Top, 0);
-            var s = Matrix.Scaling((float)(b.Width / a.Width), (float)(b.Height / a.Height), 0);
+            var s = Matrix.Scaling((float)(b.Width / a.Width), (float)(b.Height / a.Height), 1);
             var t2 = Matrix.Translation((float)b.Left, (float)b.Top, 0);
             return m * t1 * s * t2;
         }
@@ -87,7 +87,7 @@ namespace Brasazo.PortableGeometry.Extensions
             if (a.Width <= 0) { throw new ArgumentOutOfRangeException("a"); }
             if (a.Height <= 0) { throw new ArgumentOutOfRangeException("a"); }
             var t1 = Matrix.Translation((float)-a.Left, (float)-a.Top, 0);
-            var s = Matrix.Scaling((float)(b.Width / a.Width), (float)(b.Height / a.Height), 0);
+            var s = Matrix.Scaling((float)(b.Width / a.Width), (float)(b.Height / a.Height), 1);
             var t2 = Matrix.Translation((float)b.Left, (float)b.Top, 0);
             return m * t1 * s * t2;
         }
