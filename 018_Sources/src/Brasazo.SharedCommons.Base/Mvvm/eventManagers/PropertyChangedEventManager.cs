@@ -58,7 +58,8 @@ namespace Brasazo.SharedCommons.Mvvm
 
                 if (!_bySource.TryGetValue(source, out listsByProperty)) return; // нет ни одного подписчика на события объекта
             }
-            if (!listsByProperty.TryGetValue(args.PropertyName, out listeners)) return; // нет ни одного подписчика на событие в конкретном свойстве
+            if (string.IsNullOrEmpty(args.PropertyName)) listeners = listsByProperty.Values.SelectMany(x => x).GroupBy(x => x.Target).Select(x => x.First()).ToList(); // изменились все свойства
+            else if (!listsByProperty.TryGetValue(args.PropertyName, out listeners)) return; // нет ни одного подписчика на событие в конкретном свойстве
 
             foreach (var reference in listeners.ToArray())
             {
