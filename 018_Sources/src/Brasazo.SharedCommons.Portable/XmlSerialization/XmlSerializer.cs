@@ -30,7 +30,7 @@ namespace Brasazo.SharedCommons.XmlSerialization
 
         public void Serialize(XmlWriter writer, object graph)
         {
-            if (graph is IEnumerable)
+            if (graph is IEnumerable && !IsSimpleType(graph.GetType()))
             {
                 writer.WriteStartElement(_context.GetTypeOf(graph).Alias);
                 SerializeInternals(writer, graph);
@@ -44,6 +44,10 @@ namespace Brasazo.SharedCommons.XmlSerialization
             {
                 writer.WriteStartElement(_context.GetTypeOf(graph).Alias);
                 SerializeInternals(writer, graph);
+                if (IsSimpleType(graph.GetType()) && _context.GetTypeOf(graph).Ctor == null)
+                {
+                    writer.WriteString(_context.ConvertToString(graph));
+                }
                 writer.WriteEndElement();
             }
         }
