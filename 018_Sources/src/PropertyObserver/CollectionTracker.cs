@@ -149,8 +149,8 @@ namespace Brasazo.SharedCommons.Mvvm.PropertyObserver
                     {
                         var oldItem = e.OldItems[index];
                         var newItem = (TElement)e.NewItems[index];
-                        var observer = _observers.Single(x => x.PropertySource == oldItem);
-                        var i = _observers.IndexOf(observer);
+                        var i = e.OldStartingIndex >= 0 ? e.OldStartingIndex + index : _observers.FindIndex(x => x.PropertySource == oldItem);
+                        var observer = _observers[i];
                         observer.Dispose();
                         _observers[i] = (CreateObserver(newItem));
                         foreach (var perItemHandler in _perItemHandlers)
@@ -175,9 +175,9 @@ namespace Brasazo.SharedCommons.Mvvm.PropertyObserver
                             if ((perItemHandler.Filter & NotificationFilter.Remove) != 0)
                             {
                                 perItemHandler.Act(ItemLevel.ItemRemoved, observer.PropertySource);
-                                observer.Dispose();
                             }
                         }
+                        observer.Dispose();
                     }
                     _observers.Clear();
                     _observers.AddRange(_values.Select(CreateObserver));
@@ -197,6 +197,11 @@ namespace Brasazo.SharedCommons.Mvvm.PropertyObserver
                     }
                     break;
                 case NotifyCollectionChangedAction.Move:
+                {
+                    var moved = _observers.GetRange(e.OldStartingIndex, e.OldItems.Count);
+                    _observers.RemoveRange(e.OldStartingIndex, e.OldItems.Count);
+                    _observers.InsertRange(e.NewStartingIndex, moved);
+                }
                     break;
                 default:
                     break;
@@ -241,6 +246,9 @@ namespace Brasazo.SharedCommons.Mvvm.PropertyObserver
 
         public void Dispose()
         {
+            var notifier = _values as INotifyCollectionChanged;
+            if (notifier != null)
+                notifier.CollectionChanged -= NotifierOnCollectionChanged;
             foreach (var observer in _observers)
             {
                 observer.Dispose();
