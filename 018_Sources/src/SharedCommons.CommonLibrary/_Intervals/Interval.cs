@@ -52,7 +52,7 @@ namespace Brasazo.SharedCommons.Intervals
 
         private static bool AlmostEqual(double x, double y, double delta)
         {
-            return (Math.Abs(x - y) < delta);
+            return x == y || (Math.Abs(x - y) < delta);
         }
 
         public bool Equals(Interval other)
