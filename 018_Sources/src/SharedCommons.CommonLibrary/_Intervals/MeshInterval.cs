@@ -109,7 +109,7 @@ namespace Brasazo.SharedCommons.Intervals
         public bool Equals(MeshInterval other)
         {
             var d = Length / 1000;
-            return AlmostEqual(other.L, L, d) && AlmostEqual(other.R, R, d);
+            return (other.L == L && other.R == R) || (AlmostEqual(other.L, L, d) && AlmostEqual(other.R, R, d));
         }
 
         public override bool Equals(object obj)
