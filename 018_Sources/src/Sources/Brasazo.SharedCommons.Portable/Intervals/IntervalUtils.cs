@@ -25,7 +25,7 @@ namespace Brasazo.SharedCommons.Intervals
             var gap = Miscellanea.DoubleUtils.Round((len - (newStep * (count - 1))) / 2, step);
             for (var i = 0; i < count; i++)
             {
-                yield return (DoubleUtils.Round(l, step)) + gap + newStep * i;
+                yield return (DoubleUtils.Floor(l, step)) + gap + newStep * i;
             }
         }
     }
