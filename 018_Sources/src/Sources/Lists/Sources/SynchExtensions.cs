@@ -237,7 +237,6 @@ namespace Brasazo.SharedCommons.Lists
 
                         if (!src.MoveNext())
                         {
-                            FinishRemoving(dest, iDest);
                             return;
                         }
 
@@ -307,7 +306,7 @@ namespace Brasazo.SharedCommons.Lists
                     // need to add all source elements that doesn't exist in dest yet
                     do
                     {
-                        dest.Insert(iDest++, convert(origP));
+                        yield return convert(origP);
 
                         if (!src.MoveNext())
                         {
