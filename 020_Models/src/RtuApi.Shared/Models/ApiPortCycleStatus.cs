@@ -27,6 +27,7 @@ namespace RtuApi.Shared.Models
         /// <summary>
         /// Gets or sets traces.
         /// </summary>
+        [JsonProperty("Traces")]
         public RtuApiCollectionWrapper<ApiPortCycleTrace> TracesItems { get; set; }
 
         /// <summary>
