@@ -132,7 +132,9 @@ namespace SchemeEditor.Infrastucture
 
         public static SchemeViewModel FromXmlString(string xml)
         {
-            return ViewModelMapper.ToViewModel(Serializer.FromXmlString(xml));
+            var scheme = ViewModelMapper.ToViewModel(Serializer.FromXmlString(xml));
+            SetElementTypes(scheme);
+            return scheme;
         }
 
         public static string ToXmlString(SchemeViewModel vm)
