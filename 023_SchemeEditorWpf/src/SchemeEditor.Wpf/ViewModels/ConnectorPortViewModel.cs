@@ -54,7 +54,7 @@ namespace SchemeEditor.ViewModels
 
         private void SetNonDefaultPercentage(double value, bool resetIsDefault)
         {
-            if (_nonDefaultPercentage.Equals(value))
+            if (_nonDefaultPercentage.Equals(value) && !(resetIsDefault && IsDefaultPercentage))
             {
                 return;
             }
