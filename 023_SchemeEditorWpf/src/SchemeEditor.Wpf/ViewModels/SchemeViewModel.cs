@@ -77,6 +77,7 @@ namespace SchemeEditor.ViewModels
             }
             _delayedTopologyChangedEventSubscription?.Dispose();
             _delayedTopologyChangedEventSubscription = null;
+            _delayedTopologyChangedEventSubject = null;
 
             foreach (var fiberViewModel in Elements.OfType<FiberViewModel>())
             {
@@ -326,6 +327,10 @@ namespace SchemeEditor.ViewModels
             else
             {
                 equipmentToInsert = CreateSelectedToolboxItemWithDefinedWavelengths();
+                if (equipmentToInsert == null)
+                {
+                    return null;
+                }
             }
 
             InsertBefore(connection, equipmentToInsert);
