@@ -73,7 +73,7 @@ namespace SchemeEditor.ViewModels
             _cachedMaxUsedPortIndex = maxUsedPortIndex;
 
             var enabledTypes = SchemeViewModelProvider.StandardConnectors
-                .Where(x => maxUsedPortIndex < x.NumberOfOutputPorts).ToList();
+                .Where(x => maxUsedPortIndex == null || maxUsedPortIndex < x.NumberOfOutputPorts).ToList();
 
             foreach (var type in _types.Where(x => x.Name != "Custom"))
             {
@@ -134,12 +134,12 @@ namespace SchemeEditor.ViewModels
             set
             {
                 if (_numberOfOutputPorts == value) return;
-                _numberOfOutputPorts = value;
                 if (SchemeViewModel != null)
                 {
                     // do not update for designer or before initialization
-                    UpdateOutgoingConnections(_numberOfOutputPorts);
+                    UpdateOutgoingConnections(value);
                 }
+                _numberOfOutputPorts = value;
                 UpdateIcons();
                 NotifyOfPropertyChange(() => NumberOfOutputPorts);
             }
