@@ -17,6 +17,7 @@ namespace Fiberizer.Tests.Model
             edited.KeyEvents[1] = end.Modify(edited, new Owt[] { moved - 2000, moved - 500, moved, moved + 500, moved + 2000 });
             edited.KeyEvents[0].Comment = "Patch panel";
             edited.CableId = "Cable 7";
+            edited.Span.EndIncludesEventLoss = !edited.Span.EndIncludesEventLoss;
 
             var changeSet = edited.ToChangeSet();
             copy.UpdateWithChangeSet(changeSet);
@@ -31,6 +32,7 @@ namespace Fiberizer.Tests.Model
                 Assert.Equal("Patch panel", sor.KeyEvents[0].Comment);
                 Assert.True(sor.KeyEvents[1].IsEndOfFiber);
                 Assert.Equal("Cable 7", sor.CableId);
+                Assert.Equal(edited.Span.EndIncludesEventLoss, sor.Span.EndIncludesEventLoss);
                 Assert.Equal(edited.EndToEndLoss.Value, sor.EndToEndLoss.Value, 0.005); // the file keeps attenuations to 0.001 dB/km
             }
         }

@@ -92,6 +92,8 @@ namespace Brasazo.SorExaminer
 
 				sorData.Span.BeginIndex = newSorData.Span.BeginIndex;
 				sorData.Span.EndIndex = newSorData.Span.EndIndex;
+				sorData.Span.BeginIncludesEventLoss = newSorData.Span.BeginIncludesEventLoss;
+				sorData.Span.EndIncludesEventLoss = newSorData.Span.EndIncludesEventLoss;
 				sorData.Job = newSorData.Job;
 				sorData.Group = newSorData.Group;
 				sorData.MeasurementDirection = newSorData.MeasurementDirection;
