@@ -57,7 +57,7 @@ namespace Brasazo.SorExaminer
             dest.GeneralParameters = mapper.Map(source, dest.GeneralParameters ?? new GeneralParametersBlock());
             dest.SupplierParameters = mapper.Map(source, dest.SupplierParameters ?? new SupplierParametersBlock());
             dest.IitParameters = dest.IitParameters == null ? null : mapper.Map(source, dest.IitParameters);
-            mapper.Map(source.KeyEvents, dest.KeyEvents);
+            dest.KeyEvents = mapper.Map(source.KeyEvents, dest.KeyEvents);
         }
         
     }

@@ -53,6 +53,10 @@ namespace Fiberizer.Tests.Sor
             // A SOR without the IITParams block is written without it, also through the program's model.
             Assert.Equal(file, SimulatedSor.ToBytes(Load(file)));
             Assert.Equal(file.Length, SorPersist.Load(file).ToBytes().Length);
+            // The model's events are written into a SOR read without a KeyEvents block too.
+            var sor = SorPersist.Load(SimulatedSor.ToBytes(SimulatedSor.Blocks()));
+            sor.Source.KeyEvents = null;
+            Assert.Equal(sor.KeyEvents.Count, SorPersist.Load(sor.ToBytes()).KeyEvents.Count);
         }
 
         [Fact]
