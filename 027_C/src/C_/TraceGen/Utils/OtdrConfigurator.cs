@@ -13,7 +13,7 @@ namespace TraceGen.Utils
             MeasurementDistanceResolution = 10;
             MeasurementRefractiveIndex = 1.496;
 
-            MeasurementWavelength = 1310;
+            MeasurementWavelength = 1310e-9;
             OtdrDynamicRange = 60;
             OtdrAttenuationDeadZone = 4;
             SuppressGhosts = true;
