@@ -35,10 +35,14 @@ namespace TraceGen
                 {
                     throw new ArgumentException("Cannot connect to a port of the same component");
                 }
+                if (_connectedTo != null)
+                {
+                    _connectedTo._connectedTo = null;
+                }
                 _connectedTo = value;
                 if (_connectedTo != null)
                 {
-                    _connectedTo._connectedTo = this;
+                    _connectedTo.ConnectedTo = this;
                 }
             }
         }
