@@ -1,4 +1,4 @@
-// The cloud stand-in's cable instances (issue 19): a cable instance is a "cableinstance" file of the project whose body is
+// The cloud stand-in's cable instances: a cable instance is a "cableinstance" file of the project whose body is
 // its parameters as the client reads and writes them (SerializeToBytesJson); a full TL1 measurement of one of its fibres
 // records the numbers there and relates its SORs to it (RelationType.Cable).
 using System;

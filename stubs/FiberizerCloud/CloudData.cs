@@ -1,4 +1,4 @@
-// Stands in for the cloud server's storage (issue 19): the users given at the start, their projects and teams, and
+// Stands in for the cloud server's storage: the users given at the start, their projects and teams, and
 // each project's collections, files with their bodies, reports, routes, instruments, filters, settings and network
 // inventory, kept in memory while the stand-in runs.
 using System;

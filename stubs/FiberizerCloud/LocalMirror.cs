@@ -1,4 +1,4 @@
-// The cloud stand-in's copy of the shipped database (issues 19, 25), made on first use, over which the local database's
+// The cloud stand-in's copy of the shipped database, made on first use, over which the local database's
 // own code does what the server does with a project's files (trace and report generation): the files of a call are put
 // into it as they are now (replacing those of an earlier call) in the local user's default project.
 using System;

@@ -1,4 +1,4 @@
-// The cloud stand-in's report creation (issue 25): reports/create handed on to the local database's own code (003
+// The cloud stand-in's report creation: reports/create handed on to the local database's own code (003
 // ReportRepository with 005's ReportGenerator and the FlexCel stand-in) over its copy (LocalMirror): the templates and
 // the files are put into it for the call, the report is taken out into the project's files under the collection asked,
 // related to its files as the local database relates them and listed under its (first) template. The Traces/OTDR and

@@ -1,4 +1,4 @@
-// Stands in for the cloud server's REST API under /v1/ (issue 19), as 007's WebApiClient calls it: HTTP 200 always with
+// Stands in for the cloud server's REST API under /v1/, as 007's WebApiClient calls it: HTTP 200 always with
 // the envelope {code, headers {X-Total-Count}, body} in camelCase JSON (errors: body.message), the method in
 // X-HTTP-Method-Override, gzip uploads and downloads, Basic authorization (user = e-mail), the project in ?projectId=
 // and the caller's SignalR connection in ?connectionid= (its changes are pushed to the project's other connections).

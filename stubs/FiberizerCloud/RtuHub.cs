@@ -1,4 +1,4 @@
-// Stands in for the site's RtuHub and the RTU devices behind it (issue 20): an RTU at each address keeps what it is set
+// Stands in for the site's RtuHub and the RTU devices behind it: an RTU at each address keeps what it is set
 // (ports count, monitoring state and periods, base traces) and answers from it; it measures with Tl1Measurement.
 using System;
 using System.Collections.Concurrent;

@@ -1,5 +1,5 @@
 // Stands in for the cloud server's SignalR 2 endpoints (long polling): /signalr (data hubs), /signalr/hubs/signalr
-// (RTU and TL1 device hubs) (issues 19, 20).
+// (RTU and TL1 device hubs).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

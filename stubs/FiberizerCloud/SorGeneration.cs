@@ -1,4 +1,4 @@
-// The cloud stand-in's trace generation (issue 19): GenerateSor and GetAutomaticSorGenParameters handed on to the local
+// The cloud stand-in's trace generation: GenerateSor and GetAutomaticSorGenParameters handed on to the local
 // database's own code (003 NotInTheRepository: the scheme or link map and the OTDR mapped to TraceGen, with the standard
 // fibres and connectors of the shipped database) over its copy (LocalMirror): the file and the OTDR are put into it
 // for the call, the generated SOR is taken out into the project's files, related to its scheme.

@@ -1,4 +1,4 @@
-// The cloud stand-in's work on SOR bodies (issue 19), as the local database does it (003 FilesRepository,
+// The cloud stand-in's work on SOR bodies, as the local database does it (003 FilesRepository,
 // OperationRepository): analysis, filtering, change sets and link maps through the program's native features in process
 // (014's NativeFeaturesWrapper, as the local tests use it), the properties common to several SORs and their bulk change.
 using System;

@@ -1,5 +1,5 @@
 // Stands in for an OTDR's measurement (TL1 service, RTU): the project's TraceGen (027) simulates the line behind the
-// port with the parameters asked and TraceToSorConverter makes the SOR (issue 20).
+// port with the parameters asked and TraceToSorConverter makes the SOR.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for the site's Tl1ServiceHub and the real OTDRs behind it (issue 20): each OTDR keeps the measurement
+// Stands in for the site's Tl1ServiceHub and the real OTDRs behind it: each OTDR keeps the measurement
 // parameters it is set and measures with them (Tl1Measurement); full measurements land in the project's files.
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Stands in for the cloud server's WCF services at {site}/services/ (issue 19): AliveService.svc,
+// Stands in for the cloud server's WCF services at {site}/services/: AliveService.svc,
 // FiberizerWebDataOperationsService.svc and LorvarelService.svc as the client's binding calls them (SOAP 1.2 messages in
 // binary encoding over HTTP), with the Basic authorization header and the SOAP header X-Project-id of WcfClient and
 // LorvarelServiceModel.
