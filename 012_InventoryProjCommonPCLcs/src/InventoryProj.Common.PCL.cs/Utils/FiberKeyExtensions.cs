@@ -10,16 +10,13 @@ namespace InventoryProj.Common.PCL.Utils {
         public const Char DELIM_CHAR = '_';
 
         public static String FiberKey(this Guid cableId, int fiberModuleId, int fiberId) {
-            var stringBuilder = new StringBuilder()
+            return new StringBuilder()
                 .Append(cableId)
                 .Append(DELIM)
                 .Append(fiberModuleId)
                 .Append(DELIM)
-                .Append(fiberId);
-
-            var result = stringBuilder.ToString();
-            stringBuilder.Clear();
-            return result;
+                .Append(fiberId)
+                .ToString();
         }
 
 
