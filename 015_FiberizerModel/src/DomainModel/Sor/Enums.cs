@@ -71,7 +71,6 @@ namespace Brasazo.SorExaminer.DomainModel.Sor
 		KiloFeet = Kilofeet,
 		Kiloft = Kilofeet,
 		Meter = Meters,
-		USFeet = Kilofeet,
 		USMile = Miles
 	}
 

@@ -712,7 +712,7 @@ namespace FiberizerWeb.DocumentManagement.Documents
                 case UnitOfDistance.Feet:
                     normToArea.Scale(3280.839895013, 1);
                     break;
-                case UnitOfDistance.USFeet:
+                case UnitOfDistance.Kilofeet:
                     normToArea.Scale(3.280839895013, 1);
                     break;
                 case UnitOfDistance.USMile:
