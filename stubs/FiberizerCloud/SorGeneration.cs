@@ -48,8 +48,8 @@ namespace FiberizerCloud
         {
             lock (LocalMirror.Sync)
             {
-                Mirror(project, schemeId, otdrId);
-                return NotInTheRepository.GetAutomaticSorGenParameters(schemeId, otdrId, wavelength);
+                var acc = Mirror(project, schemeId, otdrId);
+                return NotInTheRepository.GetAutomaticSorGenParameters(acc, schemeId, otdrId, wavelength);
             }
         }
 

@@ -614,7 +614,7 @@ namespace FiberizerWeb {
         }
 
         public Task RemoveFilter(Guid id) {
-            return Task.Run(() => Fiberizer.Dal.NotInTheRepository.RemoveFilter(id));
+            return Task.Run(() => Fiberizer.Dal.NotInTheRepository.RemoveFilter(Acc, id));
         }
 
         #endregion
@@ -771,7 +771,7 @@ namespace FiberizerWeb {
         }
 
         public Task<SorGenParameters> GetAutomaticSorGenParameters(Guid schemeId, Guid otdrId, double wavelength) {
-            return Task.Run(() => Fiberizer.Dal.NotInTheRepository.GetAutomaticSorGenParameters(schemeId, otdrId, wavelength));
+            return Task.Run(() => Fiberizer.Dal.NotInTheRepository.GetAutomaticSorGenParameters(Acc, schemeId, otdrId, wavelength));
         }
 
         public Task<Guid> GenerateOxScheme(Guid? collectionId, string name, Guid id) {

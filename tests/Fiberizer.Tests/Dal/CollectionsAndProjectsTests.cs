@@ -151,6 +151,14 @@ namespace Fiberizer.Tests.Dal
 
                     editor.FilterParameters = new FilterParameters(); // a new filter
                     Assert.Empty(editor.FileNamePartsPanel.Items);
+
+                    // removed only through its own project
+                    await store.SetProjectId(Guid.NewGuid());
+                    await Assert.ThrowsAsync<NotFoundIdException>(() => store.RemoveFilter(filter.Id));
+                    await store.SetProjectId(DefaultProject().AccountId);
+                    Assert.Single(await store.GetFilters());
+                    await store.RemoveFilter(filter.Id);
+                    Assert.Empty(await store.GetFilters());
                 }
             }
             finally

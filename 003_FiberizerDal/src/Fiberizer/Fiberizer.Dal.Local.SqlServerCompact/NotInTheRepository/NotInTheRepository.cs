@@ -271,12 +271,11 @@ namespace Fiberizer.Dal
             }
         }
 
-        public static void RemoveFilter(Guid filterId)
+        public static void RemoveFilter(Models.CurrentProject acc, Guid filterId)
         {
             using (var ctx = new OxDataContext())
             {
-                var filter = new Filter { Id = filterId };
-                ctx.Filters.Attach(filter);
+                var filter = ctx.DoGetFilter(acc, filterId);
                 ctx.Filters.Remove(filter);
                 ctx.SaveChanges();
             }
@@ -545,11 +544,11 @@ namespace Fiberizer.Dal
             sorData.Span.SetSpanDefaults();
         }
 
-        public static FiberizerShared.SorGenParameters GetAutomaticSorGenParameters(Guid fileId, Guid otdrId, double wavelength)
+        public static FiberizerShared.SorGenParameters GetAutomaticSorGenParameters(Models.CurrentProject acc, Guid fileId, Guid otdrId, double wavelength)
         {
             using (var ctx = new OxDataContext())
             {
-                var otdr = ctx.Otdrs.Single(x => x.Id == otdrId);
+                var otdr = ctx.Otdrs.Single(x => x.AccountId == acc.AccountId && x.Id == otdrId);
                 var otdrParameters = JsonConvert.DeserializeObject<dynamic[]>(otdr.Parameters).Select(x => new
                 {
                     Wavelength = (double)x["Wavelength"],
@@ -564,7 +563,7 @@ namespace Fiberizer.Dal
                     InnerFiberLengthMeters = otdr.InnerFiberLengthInMeters,
                     OpticalConnectorType = otdrParameters.OpticalConnectorType,
                 };
-                var matched = mapper.Map(ctx.Files.Include(f => f.FileBody).Single(f => f.Id == fileId));
+                var matched = mapper.Map(ctx.Files.Include(f => f.FileBody).Single(f => f.AccountId == acc.AccountId && f.Id == fileId));
                 var bestEndToEndParameters = GetBestEndToEndParameters(matched);
                 
                 return new FiberizerShared.SorGenParameters()
