@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Brasazo.SorExaminer;
@@ -32,6 +33,7 @@ using InventoryProj.Common.PCL.Models;
 using InventoryProj.Common.PCL.Models.Types;
 using InventoryProj.Common.PCL.Utils;
 using Microsoft.AspNet.SignalR.Client;
+using Microsoft.Win32;
 using Xunit;
 using Module = FiberizerWeb.FiberizerWebDataOperationsService.Module;
 using Odf = InventoryProj.Common.PCL.Models.v2.Odf;
@@ -100,6 +102,23 @@ namespace Fiberizer.Tests.Cloud
 
             Assert.True(project.IsDefault);
             Assert.Equal(Email, Assert.Single(project.Team).UserName);
+
+            // Sign in keeps the password in the user's registry, protected, and the next start reads it to sign in again;
+            // one kept in plain text by an earlier version still reads.
+            var settingsKey = @"HKEY_CURRENT_USER\" + LorvarelSettings.RootKeyPath;
+            var earlier = Registry.GetValue(settingsKey, nameof(LorvarelSettings.Password), null);
+            try
+            {
+                LorvarelSettings.Load().Password = Password;
+                Assert.DoesNotContain(Password, Encoding.UTF8.GetString(Assert.IsType<byte[]>(Registry.GetValue(settingsKey, nameof(LorvarelSettings.Password), null))));
+                Assert.Equal(Password, LorvarelSettings.Load().Password);
+                Registry.SetValue(settingsKey, nameof(LorvarelSettings.Password), "plain");
+                Assert.Equal("plain", LorvarelSettings.Load().Password);
+            }
+            finally
+            {
+                Registry.SetValue(settingsKey, nameof(LorvarelSettings.Password), earlier ?? "");
+            }
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using Caliburn.Micro;
 using Microsoft.Win32;
 using Brasazo.SorExaminer.DomainModel.Sor;
@@ -42,6 +44,11 @@ namespace FiberizerWeb.Infrastructure
             continue;
           }
 
+          if (value is byte[] protectedBytes) // the password, kept as the credentials cache keeps it
+          {
+            value = Encoding.UTF8.GetString(ProtectedData.Unprotect(protectedBytes, null, DataProtectionScope.CurrentUser));
+          }
+
           if (pair.Value.PropertyType.IsEnum)
           {
             var enumValue = System.Enum.Parse(pair.Value.PropertyType, (string) value);
@@ -61,7 +68,10 @@ namespace FiberizerWeb.Infrastructure
 
         using (var key = Registry.CurrentUser.CreateSubKey(RootKeyPath))
         {
-          key.SetValue(e.PropertyName, PersistedProperties[e.PropertyName].GetValue(result));
+          var value = PersistedProperties[e.PropertyName].GetValue(result);
+          if (e.PropertyName == nameof(Password) && value is string password)
+            value = ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser);
+          key.SetValue(e.PropertyName, value);
         }
       };
 
