@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Fiberizer.Common.Fiberscope;
 using Xunit;
 
@@ -29,6 +30,12 @@ namespace Fiberizer.Tests.Fiberscope
             Assert.True(read.DefectSummary.ADefects.IsPass);
             Assert.False(read.DefectSummary.BDefects.IsPass);
             Assert.Equal("7", read.DefectSummary.BDefects.Count.Split('\n')[0]);
+
+            // a camera's JPEG, with an EXIF APP1 and no APP0: the text takes the EXIF's place
+            var camera = TestFiles.MinimalJpeg();
+            camera[3] = 0xE1;
+            Assert.True(JpegExif.SerializeImageDataToJpeg(ref camera, "text"));
+            Assert.Equal(new KeyValuePair<bool, string>(true, "text"), new JpegExif().ParseImageDataFromJpeg(camera));
         }
     }
 }

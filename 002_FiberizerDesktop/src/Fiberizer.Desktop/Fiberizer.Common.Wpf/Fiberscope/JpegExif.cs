@@ -153,6 +153,7 @@ namespace Fiberizer.Common.Fiberscope
                 return false;
             }
 
+            var inserted = false;
             for (int i = 0; i < data.Length; ++i)
             {
                 if (data[i++] != MARKER)
@@ -175,7 +176,10 @@ namespace Fiberizer.Common.Fiberscope
                     case SOI_MARKER: // no break
                     case EOI_MARKER: i += ProcessUnknownNoSizeBlock(ref data, i + 1);
                         continue;
-                    case SOS_MARKER: i = data.Length - 3;
+                    case SOS_MARKER:
+                        if (!inserted) // no APP0 to follow: the block goes before the scan
+                            InsertAPP1Block(ref data, i - 1);
+                        i = data.Length - 3;
                         continue;
                     case SOF0_MARKER: // no break
                     case SOF2_MARKER: // no break
@@ -204,6 +208,7 @@ namespace Fiberizer.Common.Fiberscope
                     case APP0_MARKER:
                         i += ProcessUnknownBlock(ref data, i + 1);
                         i += InsertAPP1Block(ref data, i + 1);
+                        inserted = true;
                         continue;
                 }
             }
