@@ -145,8 +145,9 @@ namespace AbstractUi.Wpf.Fiberscope
         {
             System.Drawing.Image image;
             using (var ms = new MemoryStream(imageBytes))
+            using (var decoded = System.Drawing.Image.FromStream(ms))
             {
-                image = System.Drawing.Image.FromStream(ms);
+                image = new System.Drawing.Bitmap(decoded); // a copy that needs the stream no more
             }
 
             var newImage = new System.Drawing.Bitmap(newWidth, newHeight);
