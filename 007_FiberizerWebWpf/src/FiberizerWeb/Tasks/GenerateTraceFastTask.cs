@@ -55,6 +55,7 @@ namespace FiberizerWeb.Tasks {
 		public async Task RunAsync() {
 			try {
 				SilverlightStopwatch sw = new SilverlightStopwatch();
+				_cancellationTokenSource = new CancellationTokenSource(); // before the first wait, so that Stop reaches this run
 
 				MeasurementParametersAndData measurementParametersAndData = await _configureMeasurementParametersTask.GetMeasurementParametersAsync();
 				if (measurementParametersAndData == null) {
@@ -74,7 +75,6 @@ namespace FiberizerWeb.Tasks {
 				await _tl1ServiceHub.HubProxy.Invoke("SetOtdrParameters",
 					measurementParametersAndData.MeasurementParametersCollection.First());
 
-				_cancellationTokenSource = new CancellationTokenSource();
 				while (!_cancellationTokenSource.IsCancellationRequested) {
 					sw.Start();
 
