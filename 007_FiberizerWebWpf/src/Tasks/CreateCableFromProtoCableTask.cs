@@ -64,10 +64,10 @@ namespace FiberizerWeb.Tasks
             {
                 await this._dataStore.Current.AddCable(newCable);
                 await this._dataStore.Current.UpdateLocation(changedLocations.Select(x => x.Location).ToArray());
-            }, false);
 
-            foreach (var location in changedLocations)
-                location.CablesViewModel.Add(new CableViewModel(newCable, location));
+                foreach (var location in changedLocations)
+                    location.CablesViewModel.Add(new CableViewModel(newCable, location));
+            }, false);
         }
 
         private async Task CreateCableInstanceAsync()
