@@ -37,6 +37,7 @@ namespace Fiberizer.Tests.SchemeEditor
             var connector = (ConnectorViewModel)Append(scheme, ToolboxItem.Connector, fiber);
             connector.Name = "C1";
             connector.Parameters[1].Reflectance = -45;
+            Assert.Throws<System.ComponentModel.DataAnnotations.ValidationException>(() => connector.Parameters[0].Reflectance = -5); // refused: none is set
             connector.Parameters[1].ExcessLoss = 0.3;
             connector.NumberOfOutputPortsViewModel.StringValue = "2";
             connector.Parameters[1].PortParameters[0].Percentage = 60;

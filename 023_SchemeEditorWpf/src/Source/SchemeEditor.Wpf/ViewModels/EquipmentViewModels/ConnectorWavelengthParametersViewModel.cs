@@ -24,7 +24,6 @@ namespace SchemeEditor.ViewModels
             set
             {
                 if (Reflectance == value) return;
-                HasReflectanceValue = value.HasValue;
                 if(value.HasValue)
                 {
                     if (value.Value < MinReflectanceValue || MaxReflectanceValue < value.Value || double.IsNaN(value.Value))
@@ -32,6 +31,7 @@ namespace SchemeEditor.ViewModels
                             $"{Strings.IDS_should_be_in_range} [{MinReflectanceValue}; {MaxReflectanceValue}]");
                     _reflectanceValue = value.Value;
                 }
+                HasReflectanceValue = value.HasValue;
                 NotifyOfPropertyChange(() => Reflectance);
             }
         }
