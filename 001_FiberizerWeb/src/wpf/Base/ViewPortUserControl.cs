@@ -17,7 +17,7 @@ namespace FiberizerWeb.AbstractUi.Base
                                                                                                  new PropertyMetadata(
                                                                                                      new Rect(0, 0, 1,
                                                                                                               1),
-                                                                                                     OnViewPortChanged));
+                                                                                                     OnViewPortChanged, CoerceViewPort));
 
         private static void OnViewPortChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
