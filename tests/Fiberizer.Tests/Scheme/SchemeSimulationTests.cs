@@ -44,7 +44,7 @@ namespace Fiberizer.Tests.Scheme
 
                 // the proposed parameters are read from the project's own scheme and OTDR only
                 Assert.Equal(10.002, NotInTheRepository.GetAutomaticSorGenParameters(acc, fromSor, otdr.Id, 1550).SchemeParameters.EndToEndLengthInKm, 3);
-                Assert.Throws<InvalidOperationException>(() => NotInTheRepository.GetAutomaticSorGenParameters(new Fiberizer.Dal.Models.CurrentProject { AccountId = Guid.NewGuid() }, fromSor, otdr.Id, 1550));
+                Assert.Throws<NotFoundIdException>(() => NotInTheRepository.GetAutomaticSorGenParameters(new Fiberizer.Dal.Models.CurrentProject { AccountId = Guid.NewGuid() }, fromSor, otdr.Id, 1550));
 
                 var measurement = new MeasurementParameters { Wavelength = 1550, PulseWidth = 100, DistanceRange = 20, SamplingResolution = 2, RefractiveIndex = 1.468, AveragingTime = TimeSpan.FromSeconds(15) };
                 var sors = new[] { fromSor, v1 }.Select(id => NotInTheRepository.GenerateSor(acc, null, "Simulated " + id, id, measurement, otdr.Id, new NativeFeaturesWrapper())).ToList();

@@ -548,7 +548,7 @@ namespace Fiberizer.Dal
         {
             using (var ctx = new OxDataContext())
             {
-                var otdr = ctx.Otdrs.Single(x => x.AccountId == acc.AccountId && x.Id == otdrId);
+                var otdr = ctx.DoGetOtdr(acc, otdrId);
                 var otdrParameters = JsonConvert.DeserializeObject<dynamic[]>(otdr.Parameters).Select(x => new
                 {
                     Wavelength = (double)x["Wavelength"],
@@ -563,7 +563,7 @@ namespace Fiberizer.Dal
                     InnerFiberLengthMeters = otdr.InnerFiberLengthInMeters,
                     OpticalConnectorType = otdrParameters.OpticalConnectorType,
                 };
-                var matched = mapper.Map(ctx.Files.Include(f => f.FileBody).Single(f => f.AccountId == acc.AccountId && f.Id == fileId));
+                var matched = mapper.Map(ctx.DoGetFile(acc, fileId, includeFileBody: true));
                 var bestEndToEndParameters = GetBestEndToEndParameters(matched);
                 
                 return new FiberizerShared.SorGenParameters()
